@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ShowGlobalPositionComponent : MonoBehaviour
+{
+    public Vector3 WorldPosition => transform.position;
+}

@@ -1,0 +1,13 @@
+namespace Zenrovik.CyneZa.Runtime
+{
+    public enum BrushShape
+    {
+        Sphere,
+        Square,
+    }
+
+    public enum BrushType
+    {
+        Base,
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+namespace Zenrovik.CyneZa.Runtime
+{
+    interface IBvhIntersector
+    {
+        bool Intersects(int targetID);
+    }
+
+    interface IBvhIntersectionAccumulator
+    {
+        void Add(int id);
+    }
+}

@@ -1,0 +1,35 @@
+using UnityEngine;
+
+namespace Zenrovik.CyneZa.Runtime
+{
+    public enum MaterialType
+    {
+        Material,
+        Preview,
+        TextureColor,
+        TextureSingleChannel,
+        UV,
+    }
+
+    public enum EditorMaterialPass
+    {
+        PaintBrush = 0,
+        DecalPaint,
+        LayerComposite,
+        CopyValue,
+        TextureComposite,
+        Clear,
+        ThumbnailBackground,
+        BitMaskFillRect,
+        UVEdgeLine,
+        Duplicate,
+        ClearWithAlpha,
+        SolidColorMasking,
+        DilationPixel,
+        ApplyDilation,
+        Masking,
+        TextureOverlay,
+        PaintBrushArray,
+        NormalBake,
+    }
+}

@@ -1,0 +1,18 @@
+namespace Zenrovik.CyneZa.Runtime
+{
+	public class FaceUVIter:FaceElemIter
+	{
+		protected readonly int UVChannel = -1;
+
+		public FaceUVIter(EdMesh inEdMesh, int inFaceID, int uvChannel, bool inReverseIter = false)
+			:base(inEdMesh, inFaceID, inReverseIter)
+		{
+			UVChannel = uvChannel;
+		}
+
+		protected override int GetCurrentElem()
+		{
+			return edMesh.LoopPool.GetMultiUVChannelUVID(currentLoopID, UVChannel);
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Zenrovik.CyneZa.Runtime
+{
+    public interface IObjectMode
+    {
+        bool IsObjectMode { get; set; }
+    }
+}

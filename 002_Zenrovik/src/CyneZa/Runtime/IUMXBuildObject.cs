@@ -1,0 +1,7 @@
+namespace Zenrovik.CyneZa.Runtime
+{
+    public interface IUMXBuildObject
+    {
+        void SetDirty(UMXCommandModificationType inModificationType, EdBuildHint inHint);
+    }
+}

@@ -1,0 +1,66 @@
+/*
+ * An undoable command that deletes one hole from a face by killing every loop around the hole and
+ * then the hole itself. Verify requires the hole to be alive, and BackupData saves the hole
+ * beforehand. OnUndo does nothing itself; after undo, each restored loop is marked for a full
+ * cache rebuild.
+ */
+using UnityEngine;
+
+namespace Zenrovik.CyneZa.Runtime {
+  public class KillHoleInFaceCommand : UMXModelerCommandBase
+  {
+    [field: SerializeField]
+    public int FaceHoleID
+    {
+      get;
+      set;
+    }
+
+    private static readonly EdBuildHint hint = EdBuildHint.All;
+    public override EdBuildHint BuildHint => hint;
+
+    public KillHoleInFaceCommand() { }
+    public KillHoleInFaceCommand(int inFaceHoleID)
+    {
+      FaceHoleID = inFaceHoleID;
+    }
+
+    protected override void OnExecute(UMXCommandContext commandContext)
+    {
+      int holeID = FaceHoleID;
+
+      // The loops are removed before the hole because the iterator reaches them through the hole.
+      foreach (int loopID in new FaceHoleLoopIter(GetEdMesh(), holeID))
+      {
+        EdMeshUtility.KillLoop(GetEdMesh(), loopID);
+      }
+
+      GetEdMesh().KillFaceHole(holeID);
+    }
+
+    protected override void OnUndo(UMXCommandContext commandContext)
+    {
+    }
+
+    internal override void OnPostUndo()
+    {
+      base.OnPostUndo();
+
+      int holeID = FaceHoleID;
+      foreach (int loopID in new FaceHoleLoopIter(GetEdMesh(), holeID))
+      {
+        GetEdMesh().MeshCache.MarkHintLoop(loopID, EdLoopHint.All);
+      }
+    }
+
+    public override bool Verify()
+    {
+      return GetEdMesh().FaceHolePool.IsAlive(FaceHoleID);
+    }
+
+    public override void BackupData()
+    {
+      EdMeshBackup.SaveFaceHole(FaceHoleID, GetEdMesh());
+    }
+  }
+}

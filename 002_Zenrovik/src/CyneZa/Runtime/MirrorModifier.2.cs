@@ -1,0 +1,15 @@
+namespace Zenrovik.CyneZa.Runtime
+{
+    public enum MirrorAxis
+    {
+        X,
+        Y,
+        Z,
+    }
+
+    public enum MirrorOriginType
+    {
+        Local,
+        World,
+    }
+}

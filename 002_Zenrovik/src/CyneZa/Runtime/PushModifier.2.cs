@@ -1,0 +1,12 @@
+namespace Zenrovik.CyneZa.Runtime
+{
+    public enum ProjectionType
+    {
+        Surface, Screen
+    }
+
+    public enum SelectMode
+    {
+        Reset, Plus, Subtract
+    }
+}

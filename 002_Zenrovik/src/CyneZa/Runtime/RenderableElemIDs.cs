@@ -1,0 +1,77 @@
+/*
+ * Holds the vertex, edge and face IDs to draw, plus soft vertex IDs with a separate list of
+ * weights. The fields are readonly, so the list instances never change, and callers fill or clear
+ * their contents instead.
+ */
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Zenrovik.CyneZa.Runtime
+{
+    [System.Serializable]
+    public class RenderableElemIDs
+    {
+        [SerializeField]
+        public readonly List<int> vertexIDs = new List<int>();
+        [SerializeField]
+        public readonly List<int> edgeIDs = new List<int>();
+        [SerializeField]
+        public readonly List<int> faceIDs = new List<int>();
+
+        [SerializeField]
+        public readonly List<int> softVertexIDs = new List<int>();
+        [SerializeField]
+        public readonly List<float> softVertexWeights = new List<float>();
+
+        public RenderableElemIDs()
+        {
+        }
+
+        public RenderableElemIDs(IEnumerable<int> inVertexIDs, IEnumerable<int> inEdgeIDs, IEnumerable<int> inFaceIDs, IEnumerable<int> inSoftVertexIDs = null, IEnumerable<float> inSoftVertexWeights = null)
+        {
+            Empty();
+
+            // A null sequence leaves its list empty.
+            if (inVertexIDs != null)
+            {
+                vertexIDs.AddRange(inVertexIDs);
+            }
+
+            if (inEdgeIDs != null)
+            {
+                edgeIDs.AddRange(inEdgeIDs);
+            }
+
+            if (inFaceIDs != null)
+            {
+                faceIDs.AddRange(inFaceIDs);
+            }
+
+            // Soft IDs and weights are copied independently. Each weight lines up with its ID only
+            // when the caller passes sequences of the same order and length.
+            if (inSoftVertexIDs != null)
+            {
+                softVertexIDs.AddRange(inSoftVertexIDs);
+            }
+            
+            if(inSoftVertexWeights != null)
+            {
+                softVertexWeights.AddRange(inSoftVertexWeights);
+            }
+
+
+        }
+
+        public void Empty()
+        {
+            // Clears the contents of all five lists but keeps the same instances, so references
+            // held elsewhere see the empty lists.
+            vertexIDs.Clear();
+            edgeIDs.Clear();
+            faceIDs.Clear();
+            softVertexIDs.Clear();
+            softVertexWeights.Clear();
+        }
+    }
+
+}

@@ -1,0 +1,13 @@
+namespace Zenrovik.CyneZa.Runtime
+{
+    public class UVEditorCompositeCommand : UMXCompositeCommand
+    {
+        public UVEditorCompositeCommand()
+        {
+        }
+
+        protected override void ExecuteCommandsImpl()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zenrovik.UModeler.Loggings
+{
+    public interface ILogAppender
+    {
+        void Append(UMLogInfo logInfo, AppendContext appendContext);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zenrovik.UModeler.UI.Data
+{
+    public abstract class Brush : UIElement
+    {
+        internal Brush()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Zenrovik.UModeler.Resources;
+
+namespace Zenrovik.UModeler.UI.Data
+{
+    public sealed class ImageBrush : Brush
+    {
+        public object ImageSource { get; set; }
+
+        public Thickness Border { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zenrovik.UModeler.UI
+{
+    public interface IApplicationService
+    {
+        object Create(Application application);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zenrovik.UModeler.UI
+{
+    public interface ISelectable
+    {
+        bool IsSelected { get; set; }
+    }
+}

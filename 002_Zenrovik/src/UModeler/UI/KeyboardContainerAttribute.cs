@@ -1,0 +1,12 @@
+using System;
+
+namespace Zenrovik.UModeler.UI
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class KeyboardContainerAttribute : Attribute
+    {
+        public KeyboardContainerAttribute()
+        {
+        }
+    }
+}
