@@ -1,0 +1,53 @@
+/* Stand-in for Unity's Time: game and real time, advanced by the stand-in's frame driver (UnityEngine.StandIn.Engine.Frame). */
+using System.Diagnostics;
+
+namespace UnityEngine
+{
+    public static class Time
+    {
+        private static readonly Stopwatch realtime = Stopwatch.StartNew();
+        private static float levelLoadTime;
+
+        /// <summary>Scaled seconds that the current frame advanced game time by.</summary>
+        public static float deltaTime { get; private set; }
+
+        public static float unscaledDeltaTime { get; private set; }
+
+        /// <summary>Scaled seconds since the start.</summary>
+        public static float time { get; private set; }
+
+        public static float unscaledTime { get; private set; }
+
+        public static float timeSinceLevelLoad => time - levelLoadTime;
+
+        public static float timeScale { get; set; } = 1f;
+
+        public static float fixedDeltaTime { get; set; } = 0.02f;
+
+        public static int frameCount { get; private set; }
+
+        public static float realtimeSinceStartup => (float)realtime.Elapsed.TotalSeconds;
+
+        internal static void Advance(float unscaled)
+        {
+            unscaledDeltaTime = unscaled;
+            deltaTime = unscaled * timeScale;
+            unscaledTime += unscaled;
+            time += deltaTime;
+            frameCount++;
+        }
+
+        internal static void MarkLevelLoaded()
+        {
+            levelLoadTime = time;
+        }
+
+        internal static void Reset()
+        {
+            deltaTime = unscaledDeltaTime = time = unscaledTime = levelLoadTime = 0f;
+            timeScale = 1f;
+            fixedDeltaTime = 0.02f;
+            frameCount = 0;
+        }
+    }
+}
