@@ -28,7 +28,6 @@ public class Player
     {
         this.output = output;
         Engine.Reset();
-        Devices.Reset();
         GameScenes.Register();
         UnityEngine.SceneManagement.SceneManager.LoadScene(0);
         Frame();

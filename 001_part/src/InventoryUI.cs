@@ -52,7 +52,7 @@ public class InventoryUI : MonoBehaviour
     {
         foreach (Transform item in itemListContainer)
         {
-            TextMeshProUGUI label = item.GetComponentInChildren<TextMeshProUGUI>();
+            TextMeshProUGUI label = item.GetComponent<TextMeshProUGUI>();
             if (label)
             {
                 label.text = item.name + " " + GM.INV.Stock(item.name);

@@ -27,7 +27,7 @@ namespace UnityEngine
         /// <summary>The ray from the camera through a point in pixels, (0, 0) at the bottom left.</summary>
         public Ray ScreenPointToRay(Vector3 pos)
         {
-            float h = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+            float h = (float)System.Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
             Vector3 local = new Vector3((2f * pos.x / Screen.width - 1f) * h * aspect, (2f * pos.y / Screen.height - 1f) * h, 1f);
             return new Ray(transform.position, transform.rotation * local);
         }

@@ -38,7 +38,7 @@ namespace UnityEngine
                 if (time <= colorKeys[i].time)
                 {
                     c = i == 0 ? colorKeys[0].color
-                        : Color.Lerp(colorKeys[i - 1].color, colorKeys[i].color, Mathf.InverseLerp(colorKeys[i - 1].time, colorKeys[i].time, time));
+                        : Color.Lerp(colorKeys[i - 1].color, colorKeys[i].color, (time - colorKeys[i - 1].time) / (colorKeys[i].time - colorKeys[i - 1].time));
                     break;
                 }
             }
@@ -48,7 +48,7 @@ namespace UnityEngine
                 if (time <= alphaKeys[i].time)
                 {
                     a = i == 0 ? alphaKeys[0].alpha
-                        : Mathf.Lerp(alphaKeys[i - 1].alpha, alphaKeys[i].alpha, Mathf.InverseLerp(alphaKeys[i - 1].time, alphaKeys[i].time, time));
+                        : Mathf.Lerp(alphaKeys[i - 1].alpha, alphaKeys[i].alpha, (time - alphaKeys[i - 1].time) / (alphaKeys[i].time - alphaKeys[i - 1].time));
                     break;
                 }
             }

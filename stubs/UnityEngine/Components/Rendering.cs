@@ -78,11 +78,4 @@ namespace UnityEngine
         public bool interactable = true;
         public bool blocksRaycasts = true;
     }
-
-    public class RectTransform : Component
-    {
-        public Vector2 offsetMin;
-        public Vector2 offsetMax;
-        public Vector2 anchoredPosition;
-    }
 }

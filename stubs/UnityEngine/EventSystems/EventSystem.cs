@@ -1,7 +1,5 @@
 // Stand-in for UnityEngine.EventSystems: the pointer enter/exit handlers, their event data and the
 // EventSystem, which sends enter/exit as the start moves the pointer over a UI object.
-using System.Collections.Generic;
-
 namespace UnityEngine.EventSystems
 {
     public interface IEventSystemHandler
@@ -45,14 +43,14 @@ namespace UnityEngine.EventSystems
         {
             if (over == target) return;
             PointerEventData data = new PointerEventData(this) { position = Input.mousePosition, pointerEnter = target };
-            if (over != null)
+            for (Transform t = over != null ? over.transform : null; t != null; t = t.parent)
             {
-                foreach (IPointerExitHandler h in over.GetComponentsInParent<IPointerExitHandler>()) h.OnPointerExit(data);
+                foreach (Component c in t.gameObject.m_Components.ToArray()) (c as IPointerExitHandler)?.OnPointerExit(data);
             }
             over = target;
-            if (over != null)
+            for (Transform t = over != null ? over.transform : null; t != null; t = t.parent)
             {
-                foreach (IPointerEnterHandler h in over.GetComponentsInParent<IPointerEnterHandler>()) h.OnPointerEnter(data);
+                foreach (Component c in t.gameObject.m_Components.ToArray()) (c as IPointerEnterHandler)?.OnPointerEnter(data);
             }
         }
     }

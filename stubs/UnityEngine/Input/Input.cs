@@ -110,7 +110,7 @@ namespace UnityEngine.StandIn
 
         public static void Scroll(float amount) { Input.scroll += amount; }
 
-        public static void Reset()
+        internal static void Reset()
         {
             Input.held.Clear();
             Input.EndFrame();

@@ -28,11 +28,12 @@ namespace UnityEngine
 
         internal static Bounds WorldBox(Transform t, Vector3 center, Vector3 size)
         {
-            Bounds b = new Bounds(t.TransformPoint(center), Vector3.zero);
+            Matrix4x4 m = t.localToWorldMatrix;
+            Bounds b = new Bounds(m.MultiplyPoint3x4(center), Vector3.zero);
             for (int i = 0; i < 8; i++)
             {
                 Vector3 corner = new Vector3((i & 1) == 0 ? -0.5f : 0.5f, (i & 2) == 0 ? -0.5f : 0.5f, (i & 4) == 0 ? -0.5f : 0.5f);
-                b.Encapsulate(t.TransformPoint(center + Vector3.Scale(corner, size)));
+                b.Encapsulate(m.MultiplyPoint3x4(center + Vector3.Scale(corner, size)));
             }
             return b;
         }
@@ -103,6 +104,8 @@ namespace UnityEngine
         /// Called by the frame driver after the updates: sends OnTriggerEnter/OnTriggerExit(Collider)
         /// to both sides of each pair of overlapping boxes where one is a trigger and one has a Rigidbody.
         /// </summary>
+        internal static void Reset() { touching.Clear(); }
+
         internal static void Step()
         {
             List<Collider> live = Live();
@@ -139,7 +142,7 @@ namespace UnityEngine
 
         static void Send(GameObject go, string message, Collider other)
         {
-            foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+            foreach (MonoBehaviour mb in go.m_Components.FindAll(c => c is MonoBehaviour))
             {
                 MethodInfo m = mb.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(Collider) }, null);
                 if (m != null && mb.isActiveAndEnabled) m.Invoke(mb, new object[] { other });

@@ -43,15 +43,17 @@ namespace UnityEngine.SceneManagement
             pending = StandIn.Scenes.Get(s => s.name == sceneName, sceneName);
         }
 
-        /// <summary>Called by the frame driver before the frame's updates.</summary>
+        /// <summary>Called at the start of a frame: unloads the scene before and builds the one asked for.</summary>
         internal static void LoadPending()
         {
             if (pending == null) return;
             Scene scene = pending.Value;
             pending = null;
-            StandIn.Scenes.Unload();
+            if (active.IsValid()) StandIn.Engine.DestroySceneObjects(active.buildIndex);
             active = scene;
+            StandIn.Engine.ActiveScene = scene.buildIndex;
             StandIn.Scenes.builders[scene.buildIndex]();
+            StandIn.Engine.MarkLevelLoaded();
         }
     }
 }
@@ -78,16 +80,10 @@ namespace UnityEngine.StandIn
             return registered[i];
         }
 
-        internal static void Unload()
-        {
-            // TODO: destroy the roots not kept by DontDestroyOnLoad, reset timeSinceLevelLoad
-        }
-
         /// <summary>Every live GameObject, active or not.</summary>
-        public static IEnumerable<GameObject> AllObjects()
+        public static List<GameObject> AllObjects()
         {
-            // TODO
-            yield break;
+            return Engine.gameObjects.FindAll(go => Engine.SceneOf(go) != Engine.PrefabScene);
         }
     }
 }

@@ -39,7 +39,7 @@ namespace UnityEngine.UI
 
         public float normalizedValue
         {
-            get { return Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.InverseLerp(minValue, maxValue, value); }
+            get { return Mathf.Approximately(minValue, maxValue) ? 0f : (value - minValue) / (maxValue - minValue); }
         }
     }
 
