@@ -64,9 +64,8 @@ public static class GameScenes
         im.timeclk_snd = Clip("timeclock");
         im.deliver_snd = Clip("deliver");
 
-        // Prefabs wait under an inactive object, so only their copies run.
-        Transform prefabs = Obj("Prefabs", gmo.transform).transform;
-        prefabs.gameObject.SetActive(false);
+        // Prefabs are kept out of the scenes, so only their copies run.
+        Transform prefabs = Engine.CreatePrefab("Prefabs").transform;
         sim.peepParts = PeepPartsPrefab(prefabs);
         sim.petPrefab = PetPrefab(prefabs);
         sim.customerPrefab = Obj("CustomerErrand", prefabs);
@@ -119,7 +118,7 @@ public static class GameScenes
         Btn("Btn_ToggleLeft", canvas, im.ToggleLeft);
         Btn("Btn_CloseAll", canvas, im.CloseAll);
         im.InventoryPanel = InventoryPanel(canvas, gm, inv, sim);
-        im.TrackEdPanel = TrackEdPanel(canvas, gm, tinv);
+        im.TrackEdPanel = TrackEdPanel(canvas, gm, tinv, prefabs);
     }
 
     static GameObject InventoryPanel(Transform canvas, GameManager gm, Inventory inv, Simulation sim)
@@ -132,8 +131,7 @@ public static class GameScenes
         iui.itemListContainer = Obj("ItemList", panel.transform).transform;
         foreach (string item in new[] { "Tires", "Wheels", "Battery", "Motor", "Electronics", "Car" })
         {
-            Button row = Btn(item, iui.itemListContainer, () => iui.SelectItem(item));
-            Text("Label", row.transform, item);
+            Btn(item, iui.itemListContainer, () => iui.SelectItem(item)).gameObject.AddComponent<TextMeshProUGUI>().text = item;
         }
         iui.indi = Obj("indi", panel.transform).AddComponent<Image>();
         iui.addGrp = Obj("AddGrp", panel.transform);
@@ -154,7 +152,7 @@ public static class GameScenes
         return panel;
     }
 
-    static GameObject TrackEdPanel(Transform canvas, GameManager gm, TrackInventory tinv)
+    static GameObject TrackEdPanel(Transform canvas, GameManager gm, TrackInventory tinv, Transform prefabs)
     {
         GameObject panel = Obj("TrackEdPanel", canvas);
         panel.AddComponent<UIPanelDetector>();
@@ -167,7 +165,7 @@ public static class GameScenes
         tiui.validObj = Obj("Valid", panel.transform);
         tiui.notvalidObj = Obj("NotValid", panel.transform);
 
-        GameObject row = Obj("TrackRow", gm.transform.Find("Prefabs"));
+        GameObject row = Obj("TrackRow", prefabs);
         TrackItemUI rowUI = row.AddComponent<TrackItemUI>();
         rowUI.itemNameText = Text("Name", row.transform);
         rowUI.v3Text = Text("Position", row.transform);

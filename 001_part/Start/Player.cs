@@ -164,7 +164,7 @@ public class Player
     {
         Camera cam = Camera.main;
         Vector3 local = Quaternion.Inverse(cam.transform.rotation) * (world - cam.transform.position);
-        float h = Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
+        float h = (float)Math.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
         return new Vector3((local.x / local.z / (h * cam.aspect) + 1f) * 0.5f * Screen.width,
             (local.y / local.z / h + 1f) * 0.5f * Screen.height, 0f);
     }
@@ -181,9 +181,19 @@ public class Player
             return;
         }
         output.WriteLine(name + ": " + (go.activeInHierarchy ? "active" : "inactive") + " at " + go.transform.position);
-        foreach (TMP_Text label in go.GetComponentsInChildren<TMP_Text>())
+        Labels(go.transform);
+    }
+
+    void Labels(Transform t)
+    {
+        TMP_Text label = t.GetComponent<TMP_Text>();
+        if (label && t.gameObject.activeInHierarchy)
         {
             output.WriteLine("  " + label.name + ": " + label.text);
+        }
+        foreach (Transform child in t)
+        {
+            Labels(child);
         }
     }
 

@@ -29,7 +29,10 @@ public class GameManager : MonoBehaviour
     void Start()
     {
         // Simulation saves the funds under "funds" after each order.
-        funds = PlayerPrefs.GetInt("funds", funds);
+        if (PlayerPrefs.HasKey("funds"))
+        {
+            funds = PlayerPrefs.GetInt("funds");
+        }
         string[] hm = timeString.Split(':');
         minutes = int.Parse(hm[0]) * 60 + int.Parse(hm[1]);
     }

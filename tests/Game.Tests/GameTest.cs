@@ -15,7 +15,8 @@ public abstract class GameTest
 
     protected GameTest()
     {
-        PlayerPrefs.DeleteAll();
+        System.Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_PATH",
+            Path.Combine(Path.GetTempPath(), "game-tests-" + System.Guid.NewGuid() + ".txt"));
         Random.InitState(7);
         p = new Player(TextWriter.Null);
     }

@@ -180,7 +180,7 @@ public class ShopTests : GameTest
     public void PeepBodiesAreBuiltByTypeAndStaffWanderToWorkPois()
     {
         Assert.Equal("staff", Find("Owner").transform.Find("PeepParts(Clone)/Body").GetComponent<Renderer>().material.name);
-        Pet cat = Find("Cat").GetComponentInChildren<Pet>();
+        Pet cat = Find("Cat").transform.Find("CatBody(Clone)").GetComponent<Pet>();
         Assert.Same(cat.animator, Get<Peep>("Cat").animator);
 
         p.Wait(40);
@@ -230,6 +230,6 @@ public class ShopTests : GameTest
         Assert.Same(Get<Rack>("TiresRack"), GM.INV.TireRack);
         Assert.True(Find("Tires 2").activeSelf);
         Assert.False(Find("Tires 3").activeSelf);
-        Assert.Equal("Tires 2", Find("Tires").GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+        Assert.Equal("Tires 2", Text("Tires"));
     }
 }

@@ -82,13 +82,19 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
+        /// <summary>A new component; one that has only constructors with parameters is made without running any, as Unity does.</summary>
+        internal static Component NewComponent(Type type) =>
+            (Component)(type.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true)
+                : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type));
+
         /// <summary>Adds the component (and those its [RequireComponent] names); on an active object its Awake and OnEnable run at once.</summary>
         public Component AddComponent(Type componentType)
         {
             foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 if (required.m_Type0 != null && GetComponent(required.m_Type0) == null)
                     AddComponent(required.m_Type0);
-            Component component = (Component)Activator.CreateInstance(componentType, true);
+            Component component = NewComponent(componentType);
             if (component is Transform transform)
             {
                 // A RectTransform replaces the plain Transform, keeping its place in the hierarchy.

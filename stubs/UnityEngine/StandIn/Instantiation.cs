@@ -81,7 +81,7 @@ namespace UnityEngine.StandIn
                     map[c] = clone.transform;
                     continue;
                 }
-                Component copy = (Component)Activator.CreateInstance(c.GetType(), true);
+                Component copy = GameObject.NewComponent(c.GetType());
                 clone.AttachComponent(copy);
                 map[c] = copy;
             }
