@@ -3,8 +3,8 @@ using System;
 
 namespace UnityEngine
 {
-    [AttributeUsage(AttributeTargets.Field)]
-    public class SerializeField : Attribute
+    /// <remarks>As in Unity, it may be put on any member; only fields are serialized.</remarks>
+    public sealed class SerializeField : Attribute
     {
     }
 }

@@ -4,8 +4,12 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public static class Application
+    public sealed class Application
     {
+        private Application()
+        {
+        }
+
         public static bool isPlaying => true;
 
         public static string unityVersion => "2022.3.20f1";

@@ -91,6 +91,7 @@ namespace UnityEngine
 
         private static void WriteFields(StringBuilder sb, object obj, bool pretty, int depth)
         {
+            (obj as ISerializationCallbackReceiver)?.OnBeforeSerialize();
             List<FieldInfo> fields = SerializedFields(obj.GetType());
             sb.Append('{');
             for (int i = 0; i < fields.Count; i++)
@@ -188,6 +189,7 @@ namespace UnityEngine
             foreach (FieldInfo field in SerializedFields(target.GetType()))
                 if (element.TryGetProperty(field.Name, out JsonElement value))
                     field.SetValue(target, ReadValue(value, field.FieldType, field.GetValue(target)));
+            (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
             return target;
         }
 

@@ -117,6 +117,7 @@ namespace UnityEngine.StandIn
         /// <summary>Copies the serialized fields of source into target, from the most derived type down to the engine's base classes.</summary>
         private static void CopyFields(object source, object target, Dictionary<object, object> map)
         {
+            (source as ISerializationCallbackReceiver)?.OnBeforeSerialize();
             for (Type t = source.GetType(); t != null && !Lifecycle.IsEngineBase(t); t = t.BaseType)
             {
                 bool engine = IsEngineType(t);
@@ -131,6 +132,7 @@ namespace UnityEngine.StandIn
                         field.SetValue(target, value);
                 }
             }
+            (target as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
 
         private static object CopyValue(object value, bool engine, Dictionary<object, object> map)

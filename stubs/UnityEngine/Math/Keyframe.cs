@@ -1,0 +1,22 @@
+/* Stand-in for Unity's Keyframe: a point of an AnimationCurve with its in and out tangents. */
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Keyframe
+    {
+        public float time;
+        public float value;
+        public float inTangent;
+        public float outTangent;
+
+        public Keyframe(float time, float value)
+        {
+            this.time = time;
+            this.value = value;
+            inTangent = 0f;
+            outTangent = 0f;
+        }
+    }
+}
