@@ -304,7 +304,7 @@ public static class GameScenes
     static void BuildRace()
     {
         Transform race = Root("Race").transform;
-        GameObject car = Obj("Car", race);
+        GameObject car = Obj("PlayerVehicle", race);
         Collide(car, new Vector3(0, 0.5f, 0), new Vector3(1, 1, 2));
         car.AddComponent<Rigidbody>();
         car.AddComponent<ShowGlobalPositionComponent>();

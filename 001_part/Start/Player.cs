@@ -3,8 +3,8 @@
  * input lines into devices, clicks and waits, one action a line:
  *   key P | hold W 0.5 | click <button object> | mouse <x> <y> | mouse <object> [left|right|middle]
  *   [double] | scroll <amount> | over <UI object>|none | put <object> <x> <y> <z> | wait <seconds>
- *   | show <object>
- * "mouse <object>" aims the pointer at the object through the main camera.
+ *   | show <object> | seed <n> (makes the run repeatable)
+ * "mouse <object>" aims the pointer at the object through the main camera, following it as it moves.
  */
 using System;
 using System.Globalization;
@@ -96,6 +96,9 @@ public class Player
                     new Vector3(Num(w[w.Length - 3]), Num(w[w.Length - 2]), Num(w[w.Length - 1]));
                 Frame();
                 break;
+            case "seed":
+                UnityEngine.Random.InitState((int)Num(w[1]));
+                break;
             case "wait":
                 Wait(Num(w[1]));
                 break;
@@ -131,19 +134,22 @@ public class Player
     {
         string[] buttons = { "left", "right", "middle" };
         int n = w.TakeWhile(t => !buttons.Contains(t) && t != "double").Count();
-        float x, y;
-        if (n == 2 && float.TryParse(w[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
-            && float.TryParse(w[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+        float x = 0f, y = 0f;
+        bool atPoint = n == 2 && float.TryParse(w[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+            && float.TryParse(w[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y);
+        GameObject go = atPoint ? null : Find(string.Join(" ", w.Take(n)));
+        Action aim = () =>
         {
-            Devices.MoveMouse(x, y);
-        }
-        else
-        {
-            GameObject go = Find(string.Join(" ", w.Take(n)));
+            if (atPoint)
+            {
+                Devices.MoveMouse(x, y);
+                return;
+            }
             Collider c = go.GetComponent<Collider>();
             Vector3 p = ScreenPoint(c ? c.bounds.center : go.transform.position);
             Devices.MoveMouse(p.x, p.y);
-        }
+        };
+        aim();
         Frame();
         int b = Array.IndexOf(buttons, w.Skip(n).FirstOrDefault());
         if (b < 0)
@@ -152,6 +158,7 @@ public class Player
         }
         for (int i = w.Contains("double") ? 2 : 1; i > 0; i--)
         {
+            aim();
             Devices.PressMouse(b);
             Frame();
             Devices.ReleaseMouse(b);

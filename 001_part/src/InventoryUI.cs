@@ -29,6 +29,14 @@ public class InventoryUI : MonoBehaviour
     public Button ORDButton;
     public int itemCost = 100;
 
+    /// <summary>
+    /// The panel shows the stock as it is each time it opens.
+    /// </summary>
+    void OnEnable()
+    {
+        UpdateInventoryUI();
+    }
+
     public void HideItemImg()
     {
         tiresImg.SetActive(false);

@@ -317,7 +317,7 @@ public class Scene : MonoBehaviour
 						}
         
 						break;
-					case "Water Cooler" :
+					case "Water_Cooler" :
 						if(GM.IH.atTarget == true)
 						{
 							btn = btn_use.GetComponent<Button>();

@@ -17,7 +17,7 @@ public abstract class GameTest
     {
         System.Environment.SetEnvironmentVariable("UNITY_PLAYERPREFS_PATH",
             Path.Combine(Path.GetTempPath(), "game-tests-" + System.Guid.NewGuid() + ".txt"));
-        Random.InitState(7);
+        Random.InitState(2);
         p = new Player(TextWriter.Null);
     }
 

@@ -57,6 +57,7 @@ public class MenuTests : GameTest
         Assert.False(Find("PauseRoot").activeSelf);
         Assert.Equal(1f, Time.timeScale);
 
+        p.Do("click Btn_PauseToggle");
         p.Do("click Btn_FrontEnd");
         Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
     }

@@ -32,15 +32,15 @@ public class RaceTests : GameTest
     [Fact]
     public void SlowMotionZoneSlowsTimeUntilLeftOrT()
     {
-        p.Do("put Car 0 0 20");
+        p.Do("put PlayerVehicle 0 0 20");
         Assert.Equal(0.5f, Time.timeScale);
         Assert.Equal(0.01f, Time.fixedDeltaTime, 5);
         Assert.True(Find("Firework 1").activeSelf);
 
-        p.Do("put Car 0 0 0");
+        p.Do("put PlayerVehicle 0 0 0");
         Assert.Equal(1f, Time.timeScale);
 
-        p.Do("put Car 0 0 20");
+        p.Do("put PlayerVehicle 0 0 20");
         p.Do("key T");
         Assert.Equal(1f, Time.timeScale);
     }
@@ -59,7 +59,7 @@ public class RaceTests : GameTest
         Assert.True(Get<Animator>("Mechanic").GetCurrentAnimatorStateInfo(0).IsName("walk"));
 
         Transform cam = Find("SpecCam 1").transform;
-        Vector3 toCar = (Find("Car").transform.position - cam.position).normalized;
+        Vector3 toCar = (Find("PlayerVehicle").transform.position - cam.position).normalized;
         Assert.True(Vector3.Dot(cam.forward, toCar) > 0.999f);
     }
 

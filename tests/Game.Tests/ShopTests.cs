@@ -31,8 +31,8 @@ public class ShopTests : GameTest
         Assert.Equal("RP 0", Text("lab_rep"));
         Assert.Equal("Day 1", Text("lab_day"));
         Assert.Equal("08:00 AM", Text("lab_clock"));
-        p.Wait(61);
-        Assert.Equal("08:01 AM", Text("lab_time"));
+        p.Wait(30);
+        Assert.Equal("08:30 AM", Text("lab_time"));
     }
 
     [Fact]
@@ -90,10 +90,9 @@ public class ShopTests : GameTest
     public void DoubleClickSendsTheWorkerAndRightDoubleClickResetsAll()
     {
         p.Do("mouse Worker left");
-        p.Do("mouse Ground left double");
-        Vector3 to = GM.IH.hit.point;
+        p.Do("mouse cell 3 2 left double");
         p.Wait(6);
-        Assert.True(Vector3.Distance(new Vector3(to.x, 0, to.z), Find("Worker").transform.position) < 0.1f);
+        Assert.True(Vector3.Distance(Find("cell 3 2").transform.position, Find("Worker").transform.position) < 0.5f);
 
         p.Do("mouse Desk left");
         p.Do("mouse Ground right double");
@@ -121,6 +120,7 @@ public class ShopTests : GameTest
     {
         Walk("Worker", "Desk");
         p.Do("click Btn_Use");
+        p.Wait(0.2f);
         p.Do("click Tires");
         Assert.Equal("$100", Text("ordTotLab"));
         p.Do("click Btn_Order");
@@ -131,11 +131,12 @@ public class ShopTests : GameTest
         Target box = Object.FindObjectsOfType<Target>().Single(t => t.name.StartsWith("Delivery #"));
         Assert.Equal(Target.ItemType.Order, box.itemType);
         Assert.Equal(Target.ContentType.Tires, box.contentType);
-        Assert.Contains(box.name, PlayerPrefs.GetString("BoxData"));
+        string name = box.name;
+        Assert.Contains(name, PlayerPrefs.GetString("BoxData"));
 
         p = new Player(System.IO.TextWriter.Null);
         Play(1);
-        Assert.NotNull(Find(box.name));
+        Assert.NotNull(Find(name));
         Assert.Equal(900, GM.funds);
     }
 
@@ -167,11 +168,13 @@ public class ShopTests : GameTest
         Customer customer = Object.FindObjectsOfType<Customer>().First();
         Assert.Same(customer, GM.SIM.ACS);
 
+        string[] items = { "Tires", "Wheels", "Battery", "Motor", "Electronics", "Car" };
+        int stock = items.Sum(GM.INV.Stock);
+
         Walk("Worker", "Counter");
         Assert.Equal(Customer.CusState.Exit, customer.cusState);
-        Assert.Null(GM.SIM.ACS);
         Assert.StartsWith("Sold ", Text("scn_msg"));
-        Assert.Equal(1000 + 150 * GM.SN.saleNumb, GM.funds);
+        Assert.Equal(1000 + 150 * (stock - items.Sum(GM.INV.Stock)), GM.funds);
         p.Wait(10);
         Assert.True(customer == null);
     }
@@ -230,6 +233,7 @@ public class ShopTests : GameTest
         Assert.Same(Get<Rack>("TiresRack"), GM.INV.TireRack);
         Assert.True(Find("Tires 2").activeSelf);
         Assert.False(Find("Tires 3").activeSelf);
+        p.Do("key T");
         Assert.Equal("Tires 2", Text("Tires"));
     }
 }

@@ -60,6 +60,8 @@ public class TrackTests : GameTest
         p = new Player(System.IO.TextWriter.Null);
         Assert.Equal(6, GM.TINV.titems.Count);
         Assert.Equal(1, GM.TINV.endTrack);
+        Play(1);
+        p.Do("click Btn_TrackEd");
         Assert.Equal(6, GM.TINV.transform.childCount);
     }
 

@@ -82,11 +82,22 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
-        /// <summary>A new component; one that has only constructors with parameters is made without running any, as Unity does.</summary>
-        internal static Component NewComponent(Type type) =>
-            (Component)(type.GetConstructor(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-                ? Activator.CreateInstance(type, true)
-                : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type));
+        /// <summary>
+        /// A new component. One whose constructors all take parameters is made without running them, as Unity does;
+        /// the constructors of its base classes without parameters still run.
+        /// </summary>
+        internal static Component NewComponent(Type type)
+        {
+            const System.Reflection.BindingFlags all = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+            if (type.GetConstructor(all, null, Type.EmptyTypes, null) != null)
+                return (Component)Activator.CreateInstance(type, true);
+            object component = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+            Type baseType = type.BaseType;
+            while (baseType.GetConstructor(all, null, Type.EmptyTypes, null) == null)
+                baseType = baseType.BaseType;
+            baseType.GetConstructor(all, null, Type.EmptyTypes, null).Invoke(component, null);
+            return (Component)component;
+        }
 
         /// <summary>Adds the component (and those its [RequireComponent] names); on an active object its Awake and OnEnable run at once.</summary>
         public Component AddComponent(Type componentType)
