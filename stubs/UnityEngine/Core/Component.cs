@@ -33,11 +33,7 @@ namespace UnityEngine
             set => m_GameObject.tag = value;
         }
 
-        public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
-
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
 
         public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
 

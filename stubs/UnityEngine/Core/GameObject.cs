@@ -15,18 +15,8 @@ namespace UnityEngine
         private string m_Tag = "Untagged";
         private Transform m_Transform;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, Engine.ActiveScene)
         {
-        }
-
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type type in components)
-                AddComponent(type);
         }
 
         internal GameObject(string name, int scene)
@@ -62,8 +52,6 @@ namespace UnityEngine
         }
 
         public int layer { get; set; }
-
-        public bool CompareTag(string tag) => m_Tag == tag;
 
         public void SetActive(bool value)
         {
@@ -127,13 +115,12 @@ namespace UnityEngine
             return component != null;
         }
 
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-
-        public T GetComponentInParent<T>(bool includeInactive)
+        /// <summary>The first T on this object or a parent, looking only at active objects.</summary>
+        public T GetComponentInParent<T>()
         {
             for (Transform t = m_Transform; t != null; t = t.parent)
             {
-                if (!includeInactive && !t.gameObject.activeInHierarchy)
+                if (!t.gameObject.activeInHierarchy)
                     continue;
                 T found = t.gameObject.GetComponent<T>();
                 if (found != null)

@@ -72,7 +72,7 @@ namespace UnityEngine
             List<FieldInfo> fields = new List<FieldInfo>();
             foreach (Type t in chain)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && IsSerializable(f.FieldType))
+                    if (!f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && IsSerializable(f.FieldType))
                         fields.Add(f);
             return fields;
         }
@@ -85,7 +85,7 @@ namespace UnityEngine
                 return t.GetArrayRank() == 1 && IsSerializable(t.GetElementType());
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
                 return IsSerializable(t.GetGenericArguments()[0]);
-            return t.IsSerializable && !t.IsAbstract && !t.IsInterface && !typeof(Delegate).IsAssignableFrom(t)
+            return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && !t.IsInterface && !typeof(Delegate).IsAssignableFrom(t)
                 && t.Assembly != typeof(object).Assembly;
         }
 

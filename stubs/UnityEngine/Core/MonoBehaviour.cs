@@ -21,26 +21,6 @@ namespace UnityEngine
             return coroutine;
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.m_Owner == this)
-                routine.m_Done = true;
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in Engine.coroutines)
-                if (c.m_Owner == this && c.m_Routine == routine)
-                    c.m_Done = true;
-        }
-
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine c in Engine.coroutines)
-                if (c.m_Owner == this)
-                    c.m_Done = true;
-        }
-
         public static void print(object message) => Debug.Log(message);
     }
 }

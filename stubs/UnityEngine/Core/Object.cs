@@ -56,10 +56,7 @@ namespace UnityEngine
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
         /// <summary>Destroys the object at the end of the current frame (after LateUpdate).</summary>
-        public static void Destroy(Object obj) => Engine.ScheduleDestroy(obj, 0f);
-
-        /// <summary>Destroys the object at the end of the first frame at least t seconds of game time from now.</summary>
-        public static void Destroy(Object obj, float t) => Engine.ScheduleDestroy(obj, t);
+        public static void Destroy(Object obj) => Engine.ScheduleDestroy(obj);
 
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 

@@ -19,24 +19,25 @@ namespace UnityEngine
         {
         }
 
+        /// <summary>Set whenever this transform or one of its parents moves; code clears it.</summary>
         public bool hasChanged { get; set; } = true;
 
         public Vector3 localPosition
         {
             get => m_LocalPosition;
-            set { m_LocalPosition = value; hasChanged = true; }
+            set { m_LocalPosition = value; MarkChanged(); }
         }
 
         public Quaternion localRotation
         {
             get => m_LocalRotation;
-            set { m_LocalRotation = value; hasChanged = true; }
+            set { m_LocalRotation = value; MarkChanged(); }
         }
 
         public Vector3 localScale
         {
             get => m_LocalScale;
-            set { m_LocalScale = value; hasChanged = true; }
+            set { m_LocalScale = value; MarkChanged(); }
         }
 
         public Vector3 position
@@ -169,7 +170,7 @@ namespace UnityEngine
                 Vector3 parentScale = parent == null ? Vector3.one : parent.lossyScale;
                 localScale = new Vector3(Divide(worldScale.x, parentScale.x), Divide(worldScale.y, parentScale.y), Divide(worldScale.z, parentScale.z));
             }
-            hasChanged = true;
+            MarkChanged();
             Lifecycle.OnActiveChanged(gameObject, wasActive);
         }
 
@@ -178,6 +179,13 @@ namespace UnityEngine
         {
             m_Parent = parent;
             parent.m_Children.Add(this);
+        }
+
+        private void MarkChanged()
+        {
+            hasChanged = true;
+            foreach (Transform child in m_Children)
+                child.MarkChanged();
         }
 
         private static float Divide(float a, float b) => b == 0f ? 0f : a / b;
@@ -213,10 +221,6 @@ namespace UnityEngine
                 rotation = q * rotation;
         }
 
-        public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
-
-        public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
-
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {
             if (relativeTo == Space.Self)
@@ -225,25 +229,11 @@ namespace UnityEngine
                 rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
 
-        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
-
-        public void Translate(Vector3 translation, Space relativeTo)
+        public void LookAt(Transform target)
         {
-            if (relativeTo == Space.World)
-                position += translation;
-            else
-                position += TransformDirection(translation);
-        }
-
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 direction = worldPosition - position;
+            Vector3 direction = target.position - position;
             if (direction.sqrMagnitude > 0f)
-                rotation = Quaternion.LookRotation(direction, worldUp);
+                rotation = Quaternion.LookRotation(direction, Vector3.up);
         }
 
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;

@@ -15,7 +15,7 @@ namespace UnityEngine.StandIn
 
         internal static readonly List<GameObject> gameObjects = new List<GameObject>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        private static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
+        private static readonly List<Object> destroyQueue = new List<Object>();
 
         /// <summary>The handle of the scene that new GameObjects go to; SceneManager sets it.</summary>
         public static int ActiveScene { get; set; }
@@ -147,27 +147,19 @@ namespace UnityEngine.StandIn
                     routine.m_Done = true;
         }
 
-        internal static void ScheduleDestroy(Object obj, float delay)
+        internal static void ScheduleDestroy(Object obj)
         {
-            if ((object)obj == null || obj.m_Destroyed)
-                return;
-            destroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
+            if ((object)obj != null && !obj.m_Destroyed)
+                destroyQueue.Add(obj);
         }
 
+        /// <summary>Destroys what Destroy marked, and what their OnDestroy marks in turn.</summary>
         private static void ProcessDestroyQueue()
         {
-            for (int pass = 0; pass < 8; pass++)
+            for (int pass = 0; pass < 8 && destroyQueue.Count > 0; pass++)
             {
-                List<Object> due = new List<Object>();
-                destroyQueue.RemoveAll(entry =>
-                {
-                    if (entry.Value > Time.time)
-                        return false;
-                    due.Add(entry.Key);
-                    return true;
-                });
-                if (due.Count == 0)
-                    return;
+                Object[] due = destroyQueue.ToArray();
+                destroyQueue.Clear();
                 foreach (Object obj in due)
                     DestroyNow(obj);
             }

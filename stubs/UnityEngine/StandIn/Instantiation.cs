@@ -123,7 +123,7 @@ namespace UnityEngine.StandIn
                 bool engine = IsEngineType(t);
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsNotSerialized)
+                    if (field.IsDefined(typeof(NonSerializedAttribute), false))
                         continue;
                     if (!engine && (field.IsInitOnly || !(field.IsPublic || field.IsDefined(typeof(SerializeField), false) || field.IsDefined(typeof(SerializeReference), false))))
                         continue;
@@ -170,7 +170,7 @@ namespace UnityEngine.StandIn
                 }
                 return list;
             }
-            if (type.IsSerializable && type.Assembly != typeof(object).Assembly && !(value is Delegate))
+            if (type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly != typeof(object).Assembly && !(value is Delegate))
             {
                 object copy;
                 try
