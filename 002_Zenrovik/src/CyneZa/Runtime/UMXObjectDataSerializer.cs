@@ -7,6 +7,7 @@
  */
 using Zenrovik.UModeler.Loggings;
 using Zenrovik.CyneZa.Runtime.MessagePack;
+using MessagePack;
 using UnityEngine;
 
 namespace Zenrovik.CyneZa.Runtime

@@ -136,6 +136,17 @@ namespace Zenrovik.UModeler.Loggings
         }
 
         /// <summary>
+        /// 로깅의 디버그 수준 메시지를 분류 태그와 함께 출력합니다.
+        /// </summary>
+        /// <param name="message">로깅할 메시지 정보입니다.</param>
+        /// <param name="logFilterOptions">메시지의 분류이며, 각 분류의 이름이 태그가 됩니다.</param>
+        public static void Debug(object message, UMLogFilterOption logFilterOptions)
+        {
+            var tags = logFilterOptions == UMLogFilterOption.None ? new string[0] : $"{logFilterOptions}".Split(new[] { ", " }, StringSplitOptions.None);
+            EnqueueLogInfo(UMLogLevel.Debug, message, tags);
+        }
+
+        /// <summary>
         /// 로깅의 정보 수준 메시지를 출력합니다.
         /// </summary>
         /// <param name="message">로깅할 메시지 정보입니다.</param>

@@ -7,7 +7,7 @@ namespace Zenrovik.UModeler.Models
     public class DisposeAttribute : ManagedAttribute
     {
         public DisposeAttribute()
-            : base(deferred: false, autoDispose: true)
+            : base(canInitialize: false, canDispose: true)
         {
         }
     }

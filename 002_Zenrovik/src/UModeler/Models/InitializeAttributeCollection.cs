@@ -139,6 +139,20 @@ namespace Zenrovik.UModeler.Models {
 		}
 
 		/// <summary>
+		/// 型の階層ごとのコレクションを、基本型のものから順に配列へ格納する。
+		/// </summary>
+		/// <param name="array">階層の深さ+1の長さの配列。</param>
+		/// <param name="collection">最も派生した型のコレクション。</param>
+		/// <returns>格納した配列。</returns>
+		private static InitializeAttributeCollection[] Initialize(InitializeAttributeCollection[] array, InitializeAttributeCollection collection) {
+			for (var item = collection; item != null; item = item.Parent as InitializeAttributeCollection) {
+				array[item.Depth] = item;
+			}
+
+			return array;
+		}
+
+		/// <summary>
 		/// 属性が適用されている全メンバーの初期化を実行する。
 		/// </summary>
 		/// <param name="instance">実行対象インスタンス。</param>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace Zenrovik.UModeler.Models
 {
@@ -178,7 +179,7 @@ namespace Zenrovik.UModeler.Models
 
             SetField(ref field, value, propertyName);
         }
-        public void SetField<T>(ref T field, T value, string propertyName)
+        public void SetField<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
         {
             SetField(ref field, value, propertyName, false);
         }

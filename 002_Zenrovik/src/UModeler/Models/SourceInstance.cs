@@ -35,7 +35,7 @@ namespace Zenrovik.UModeler.Models
 
         public Type Type { get; }
 
-        public void Invoke(MethodInfo methodInfo, object[] parameters)
+        public void Invoke(MethodInfo methodInfo, params object[] parameters)
         {
             methodInfo.Invoke(this.Instance, parameters);
         }

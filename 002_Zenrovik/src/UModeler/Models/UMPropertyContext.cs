@@ -14,7 +14,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
-using Zenrovik.UModeler.UI.EditorControls;
 using UnityEngine;
 
 namespace Zenrovik.UModeler.Models

@@ -333,7 +333,7 @@ namespace Zenrovik.UModeler.Models
             // user defined descriptors
             foreach (var item in propertyDescritors)
             {
-                descriptoprTypeByType.Add(item.Type, item.DescriptorType);
+                descriptoprTypeByType.Add(item.DescriptorType, item.Type);
             }
         }
 
@@ -356,7 +356,7 @@ namespace Zenrovik.UModeler.Models
                                  };
             foreach (var item in converterTypes)
             {
-                TypeDescriptor.AddAttributes(item.Type, new TypeConverterAttribute(item.ConverterType));
+                TypeDescriptor.AddAttributes(item.ConverterType, new TypeConverterAttribute(item.Type));
             }
         }
 

@@ -12,13 +12,13 @@ namespace Zenrovik.UModeler.Models
     {
         private const string defaultCategory = "Misc";
 
-        public static string GetName(PropertyInfo propertyInfo)
+        public static string GetName(this PropertyInfo propertyInfo)
         {
             var propertyAttribute = GetPropertyAttribute(propertyInfo);
             return propertyAttribute.Name != string.Empty ? propertyAttribute.Name : propertyInfo.Name;
         }
 
-        public static string GetDisplayName(PropertyInfo propertyInfo)
+        public static string GetDisplayName(this PropertyInfo propertyInfo)
         {
             var propertyAttribute = GetPropertyAttribute(propertyInfo);
             var name              = propertyAttribute.Name != string.Empty ? propertyAttribute.Name : propertyInfo.Name;
@@ -32,13 +32,13 @@ namespace Zenrovik.UModeler.Models
                 @"([a-z])([A-Z])", "$1 $2");
         }
 
-        public static string GetContextName(Type declaringType)
+        public static string GetContextName(this Type declaringType)
         {
             var attribute = GetClassAttribute(declaringType);
             return attribute == null || attribute.Name == string.Empty ? declaringType.FullName : attribute.Name;
         }
 
-        public static string GetComment(PropertyInfo propertyInfo)
+        public static string GetComment(this PropertyInfo propertyInfo)
         {
             var propertyAttribute = GetPropertyAttribute(propertyInfo);
             if (propertyAttribute.Comment != string.Empty)
@@ -59,13 +59,13 @@ namespace Zenrovik.UModeler.Models
             return string.Empty;
         }
 
-        public static string GetShortcutID(PropertyInfo propertyInfo)
+        public static string GetShortcutID(this PropertyInfo propertyInfo)
         {
             var propertyAttribute = GetPropertyAttribute(propertyInfo);
             return propertyAttribute.ShortcutID != string.Empty ? propertyAttribute.ShortcutID : string.Empty;
         }
 
-        public static string GetCategory(PropertyInfo propertyInfo)
+        public static string GetCategory(this PropertyInfo propertyInfo)
         {
             var propertyAttribute = GetPropertyAttribute(propertyInfo);
             if (propertyAttribute.Category != string.Empty)
@@ -82,7 +82,7 @@ namespace Zenrovik.UModeler.Models
             return defaultCategory;
         }
 
-        public static Type GetDescriptorType(PropertyInfo propertyInfo)
+        public static Type GetDescriptorType(this PropertyInfo propertyInfo)
         {
             var propertyAttribute = GetPropertyAttribute(propertyInfo);
             var  descriptorType      = propertyAttribute.DescriptorType;
@@ -134,7 +134,7 @@ namespace Zenrovik.UModeler.Models
             }
         }
 
-        public static UMPropertyAttribute GetPropertyAttribute(PropertyInfo propertyInfo)
+        public static UMPropertyAttribute GetPropertyAttribute(this PropertyInfo propertyInfo)
         {
             if (propertyInfo == null)
             {
@@ -165,7 +165,7 @@ namespace Zenrovik.UModeler.Models
             return attribute;
         }
 
-        public static bool IsStaticClass(Type staticType)
+        public static bool IsStaticClass(this Type staticType)
         {
             if (staticType == null)
             {
@@ -182,7 +182,7 @@ namespace Zenrovik.UModeler.Models
                 return false;
             }
 
-            return staticType.GetEvent("PropertyChanged", BindingFlags.NonPublic | BindingFlags.Static) != null;
+            return staticType.GetEvent("PropertyChanged", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static) != null;
         }
 
         public static bool VerifyPropertyClass(object obj)
@@ -234,7 +234,7 @@ namespace Zenrovik.UModeler.Models
             }
         }
 
-        public static bool VerifyPropertyClass(Type staticType)
+        public static bool VerifyPropertyClass(this Type staticType)
         {
             return IsStaticClass(staticType) && HasPropertyChangedEvent(staticType);
         }
@@ -309,14 +309,14 @@ namespace Zenrovik.UModeler.Models
         public static void AttachPropertyChangedEvent(Type staticType, PropertyChangedEventHandler handler)
         {
             ValidatePropertyClass(staticType);
-            var eventInfo = staticType.GetEvent("PropertyChanged", BindingFlags.NonPublic | BindingFlags.Static);
+            var eventInfo = staticType.GetEvent("PropertyChanged", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
             eventInfo.AddEventHandler(null, handler);
         }
 
         public static void DetachPropertyChangedEvent(Type staticType, PropertyChangedEventHandler handler)
         {
             ValidatePropertyClass(staticType);
-            var eventInfo = staticType.GetEvent("PropertyChanged", BindingFlags.NonPublic | BindingFlags.Static);
+            var eventInfo = staticType.GetEvent("PropertyChanged", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
             eventInfo.RemoveEventHandler(null, handler);
         }
 

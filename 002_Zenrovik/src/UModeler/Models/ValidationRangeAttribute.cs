@@ -5,7 +5,7 @@
 using System;
 using System.Reflection;
 using Zenrovik.UModeler.UI.Data;
-using Zenrovik.UModeler.UI.EditorControls;
+using RangeInt = Zenrovik.UModeler.UI.Data.RangeInt;
 using UnityEngine;
 
 namespace Zenrovik.UModeler.Models

@@ -1,0 +1,10 @@
+/*
+ * The name under which the data packs import MessagePack's IgnoreMember attribute. It derives from the
+ * package's own attribute, which MessagePackSerializer also finds in derived form.
+ */
+namespace Zenrovik.CyneZa.Runtime.MessagePack
+{
+    public class IgnoreMemberAttribute : global::MessagePack.IgnoreMemberAttribute
+    {
+    }
+}
