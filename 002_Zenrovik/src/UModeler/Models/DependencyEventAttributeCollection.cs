@@ -1,9 +1,8 @@
 /*
  * Keeps the DependencyEventAttributes of one type, one collection per type, linked to the
- * collection of its base type as parent. A source named by an attribute must be a field or
- * property of the type, and a readonly source field must be marked with DependencySource. A
- * method that follows an event takes no parameters, or the event's sender and arguments, and
- * returns void.
+ * collection of its base type as parent. A source named by an attribute must be a property of the
+ * type or a readonly field marked with DependencySource. A method that follows an event takes no
+ * parameters, or the event's sender and arguments, and returns void.
  */
 using System;
 using System.Collections.Generic;
@@ -42,9 +41,15 @@ namespace Zenrovik.UModeler.Models
                 FieldInfo fieldInfo = objectType.GetField(attribute.SourceName, flags);
                 if (fieldInfo != null)
                 {
-                    if (fieldInfo.IsInitOnly && Attribute.GetCustomAttribute(fieldInfo, typeof(DependencySourceAttribute)) == null)
+                    string fullName = $"{fieldInfo.DeclaringType.FullName}.{fieldInfo.Name}";
+                    if (!fieldInfo.IsInitOnly)
                     {
-                        throw new ValidationException($"Field '{fieldInfo.DeclaringType.FullName}.{fieldInfo.Name}' does not have Attribute '{typeof(DependencySourceAttribute)}' defined.");
+                        throw new ValidationException($"Field '{fullName}' must be readonly.");
+                    }
+
+                    if (Attribute.GetCustomAttribute(fieldInfo, typeof(DependencySourceAttribute)) == null)
+                    {
+                        throw new ValidationException($"Field '{fullName}' does not have Attribute '{typeof(DependencySourceAttribute)}' defined.");
                     }
                 }
                 else if (objectType.GetProperty(attribute.SourceName, flags) == null)
