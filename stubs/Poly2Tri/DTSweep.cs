@@ -1,0 +1,76 @@
+/*
+ * Stand-in for the Poly2Tri sweep that the project's Poly2Tri copy lacks: hands the context's
+ * input to the constrained Delaunay sweep of the Poly2Tri.NetStandard2 package and puts the
+ * triangles it finds on the input, made of the input's own points. The package throws on some
+ * degenerate input; that run reports false and leaves no triangles.
+ */
+using System;
+using System.Collections.Generic;
+using Lib = Poly2Tri;
+
+namespace UMX3rdParty.Poly2Tri
+{
+    public static class DTSweep
+    {
+        public static bool Triangulate(DTSweepContext tcx)
+        {
+            // Each package point carries the position of its source point in this list.
+            List<TriangulationPoint> sources = new List<TriangulationPoint>();
+            Lib.Triangulatable input = ToLibrary(tcx.Triangulatable, sources);
+            try
+            {
+                Lib.P2T.Triangulate(Lib.TriangulationAlgorithm.DTSweep, input);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+            foreach (Lib.DelaunayTriangle triangle in input.Triangles)
+            {
+                tcx.Triangulatable.Triangles.Add(new DelaunayTriangle(
+                    sources[triangle.Points[0].Index], sources[triangle.Points[1].Index], sources[triangle.Points[2].Index]));
+            }
+            return true;
+        }
+
+        static Lib.Triangulatable ToLibrary(Triangulatable t, List<TriangulationPoint> sources)
+        {
+            switch (t)
+            {
+                case Polygon polygon:
+                    return ToLibrary(polygon, sources);
+                case ConstrainedPointSet constrained:
+                    return new Lib.ConstrainedPointSet(ToLibrary(constrained.Points, sources), constrained.EdgeIndex);
+                default:
+                    return new Lib.PointSet(ToLibrary(((PointSet)t).Points, sources));
+            }
+        }
+
+        static Lib.Polygon ToLibrary(Polygon polygon, List<TriangulationPoint> sources)
+        {
+            List<Lib.PolygonPoint> points = new List<Lib.PolygonPoint>();
+            foreach (PolygonPoint point in polygon.Points)
+            {
+                points.Add(new Lib.PolygonPoint(point.X, point.Y, sources.Count));
+                sources.Add(point);
+            }
+            Lib.Polygon result = new Lib.Polygon(points);
+            foreach (Polygon hole in polygon.Holes)
+            {
+                result.AddHole(ToLibrary(hole, sources));
+            }
+            return result;
+        }
+
+        static List<Lib.TriangulationPoint> ToLibrary(List<TriangulationPoint> points, List<TriangulationPoint> sources)
+        {
+            List<Lib.TriangulationPoint> result = new List<Lib.TriangulationPoint>();
+            foreach (TriangulationPoint point in points)
+            {
+                result.Add(new Lib.TriangulationPoint(point.X, point.Y, sources.Count));
+                sources.Add(point);
+            }
+            return result;
+        }
+    }
+}
