@@ -47,7 +47,7 @@ public class OpenSubdiv
     public static extern int InitSubdivision(int maxLevel, int numVertices, int numUVs, int numFaces, int[] vertsPerFace, int[] vertFaces, int[] uvFaces, ref int lenVertCount, ref int lenUVCount, ref int lenFacesCount, int subOptions);
 
     [DllImport("OpenSubdiv", EntryPoint = "UpdateSubdivisionVertexBuffer")]
-    public static extern void UpdateSubdivisionVertexBuffer(int subdivisionID, Vector3[] verts, Vector2[] uvs, Vector3[] outVertex, Vector2[] outUV);
+    public static extern void UpdateSubdivisionVertexBuffer(int subdivisionID, Vector3[] verts, Vector2[] uvs, [Out] Vector3[] outVertex, [Out] Vector2[] outUV);
 
     [DllImport("OpenSubdiv", EntryPoint = "UpdateSubdivisionIndexBuffer")]
     public static extern void UpdateSubdivisionIndexBuffer(int subdivisionID, int[] outVertIndices, int[] outUVIndices, int[] outParentFaces);
