@@ -1,12 +1,12 @@
 /*
  * Stand-in for the mesh simplifier library that the decimate modifier wrapped (its copy lived under
  * UMX3rdParty.UnityMeshSimplifier): a small quadric edge-collapse simplifier written for this project.
- * It takes triangles over shared vertices, with one UV and one tag (say, a face's material) on each
- * triangle corner and triangle, and collapses edges, cheapest first by the summed squared distance to
- * the planes around both ends (the kept vertex goes to the best point of the edge), until the triangle count comes down to quality times the count it began
- * with, or MaxIterationCount passes are done. A pass collapses at most 1 / (1 + Agressiveness) of the
- * triangles still to remove, so a higher Agressiveness orders the collapses more finely.
- */
+ * It takes triangles over shared vertices, with one UV on each triangle corner and one tag (say, a
+ * face's material) on each triangle, and collapses edges, cheapest first by the summed squared
+ * distance to the planes around both ends (the kept vertex goes to the best point of the edge), until
+ * the triangle count comes down to quality times the count it began with, or MaxIterationCount passes
+ * are done. A pass collapses at most 1 / (1 + Agressiveness) of the triangles still to remove, so a
+ * higher Agressiveness orders the collapses more finely. */
 using System;
 using System.Collections.Generic;
 using UnityEngine;
