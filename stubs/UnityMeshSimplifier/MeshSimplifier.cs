@@ -6,7 +6,8 @@
  * distance to the planes around both ends (the kept vertex goes to the best point of the edge), until
  * the triangle count comes down to quality times the count it began with, or MaxIterationCount passes
  * are done. A pass collapses at most 1 / (1 + Agressiveness) of the triangles still to remove, so a
- * higher Agressiveness orders the collapses more finely. */
+ * higher Agressiveness orders the collapses more finely.
+ */
 using System;
 using System.Collections.Generic;
 using UnityEngine;
