@@ -343,7 +343,7 @@ namespace UMX3rdParty.UnityMeshSimplifier
             return count;
         }
 
-        /// <summary>Drops removed triangles and unused vertices.</summary>
+        /// <summary>Drops removed and degenerate triangles and unused vertices.</summary>
         void Compact()
         {
             var map = new int[Vertices.Length];
@@ -355,7 +355,8 @@ namespace UMX3rdParty.UnityMeshSimplifier
             var tags = new List<int>();
             for (int t = 0; t < deleted.Length; t++)
             {
-                if (deleted[t])
+                int a = Triangles[t * 3], b = Triangles[t * 3 + 1], c = Triangles[t * 3 + 2];
+                if (deleted[t] || a == b || b == c || c == a)
                     continue;
                 for (int k = 0; k < 3; k++)
                 {
