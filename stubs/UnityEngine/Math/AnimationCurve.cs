@@ -19,6 +19,12 @@ namespace UnityEngine
         {
         }
 
+        public Keyframe[] keys => (Keyframe[])m_Curve.Clone();
+
+        public int length => m_Curve.Length;
+
+        public Keyframe this[int index] => m_Curve[index];
+
         public float Evaluate(float time)
         {
             if (m_Curve.Length == 0)

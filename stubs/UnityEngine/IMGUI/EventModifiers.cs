@@ -1,0 +1,18 @@
+/* Stand-in for Unity's EventModifiers: the modifier keys held during an IMGUI event. */
+using System;
+
+namespace UnityEngine
+{
+    [Flags]
+    public enum EventModifiers
+    {
+        None = 0,
+        Shift = 1,
+        Control = 2,
+        Alt = 4,
+        Command = 8,
+        Numeric = 16,
+        CapsLock = 32,
+        FunctionKey = 64,
+    }
+}
