@@ -6,6 +6,7 @@
  * the constructor and Attach made.
  */
 using System;
+using TriggerTargetType = Zenrovik.UModeler.UI.PropertyTarget;
 
 namespace Zenrovik.UModeler.UI {
     internal class PropertyTriggerItem : TriggerItemBase {

@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using Zenrovik.UModeler.UI.Data;
 using Rect = Zenrovik.UModeler.UI.Data.Rect;
+using Color = UnityEngine.Color;
 
 namespace Zenrovik.UModeler.UI
 {

@@ -2,7 +2,6 @@
  * Defines the extension point for choosing a Style for each element and item: subclasses implement
  * OnSelect, and framework code calls the internal Select, which forwards to it unchanged.
  */
-using Zenrovik.UModeler.UI.Notification;
 
 namespace Zenrovik.UModeler.UI {
     /// <summary>

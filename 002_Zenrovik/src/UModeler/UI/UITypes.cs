@@ -5,6 +5,7 @@ namespace Zenrovik.UModeler.UI
     public enum PropertyTarget
     {
         None,
+        Self = None,
         TemplatedParent,
         Ancestor,
     }

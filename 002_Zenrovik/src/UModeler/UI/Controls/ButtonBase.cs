@@ -2,7 +2,6 @@ using System;
 using Zenrovik.UModeler.UI.Controls.Extensions;
 using Zenrovik.UModeler.UI.Data;
 using Zenrovik.UModeler.UI.Input;
-using Zenrovik.UModeler.UI.Rendering;
 using UnityEngine;
 
 namespace Zenrovik.UModeler.UI.Controls

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Zenrovik.UModeler.UI.Data;
 using Zenrovik.UModeler.UI.Input;
-using Zenrovik.UModeler.UI.Presenters;
 using UnityEngine;
 
 namespace Zenrovik.UModeler.UI.Controls

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Zenrovik.UModeler.UI.Data;
-using Zenrovik.UModeler.UI.Widgets;
 using UnityEngine;
 
 namespace Zenrovik.UModeler.UI.Controls

@@ -1,4 +1,3 @@
-using Zenrovik.UModeler.UI.Shapings;
 using System;
 
 namespace Zenrovik.UModeler.UI.Controls

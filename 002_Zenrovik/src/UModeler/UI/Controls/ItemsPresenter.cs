@@ -1,6 +1,5 @@
 using Zenrovik.UModeler.UI.Controls.Extensions;
 using Zenrovik.UModeler.UI.Data;
-using Zenrovik.UModeler.UI.Rendering;
 using UnityEngine;
 
 namespace Zenrovik.UModeler.UI.Controls

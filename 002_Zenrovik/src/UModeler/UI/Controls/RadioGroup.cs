@@ -8,7 +8,6 @@
 using System;
 using System.Linq;
 using Zenrovik.UModeler.UI.Controls.Extensions;
-using Zenrovik.UModeler.UI.Controls.Internals;
 
 namespace Zenrovik.UModeler.UI.Controls
 {

@@ -1,5 +1,4 @@
 using Zenrovik.UModeler.UI.Data;
-using Zenrovik.UModeler.UI.Rendering;
 using UnityEngine;
 
 namespace Zenrovik.UModeler.UI.Controls

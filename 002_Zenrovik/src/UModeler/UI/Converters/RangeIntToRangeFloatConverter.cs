@@ -7,6 +7,8 @@ namespace Zenrovik.UModeler.UI.Converters
     using System;
     using Zenrovik.UModeler.UI.Data;
     using UnityEngine;
+    using Object = System.Object;
+    using RangeInt = UnityEngine.RangeInt;
 
     public sealed class RangeIntToRangeFloatConverter : IValueConverter
     {

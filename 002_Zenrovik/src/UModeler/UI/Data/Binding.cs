@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Zenrovik.UModeler.Resources;
 
 namespace Zenrovik.UModeler.UI.Data
 {

@@ -1,4 +1,3 @@
-using Zenrovik.UModeler.Resources;
 
 namespace Zenrovik.UModeler.UI.Data
 {

@@ -60,7 +60,7 @@ namespace Zenrovik.UModeler.UI.Runtimes
             this.OnSelectionChanged(EventArgs.Empty);
         }
 
-        object IApplicationService.Create(Application application)
+        object IApplicationService.Create(UI.Application application)
         {
             return this;
         }

@@ -11,7 +11,6 @@
  */
 using System;
 using System.Collections.Specialized;
-using Zenrovik.UModeler.Data;
 using Zenrovik.UModeler.Loggings;
 using Zenrovik.UModeler.UI.Data;
 using Zenrovik.UModeler.UI.Views;
