@@ -1,5 +1,5 @@
-// Stand-in for the third-party Timers asset: a timer calls its action after its interval of scaled
-// game time, once or again and again, for as long as its owner lives.
+/* Stand-in for the third-party Timers asset: a timer calls its action after its interval of scaled game time, once or
+ * again and again, for as long as its owner lives. */
 using UnityEngine;
 using UnityEngine.Events;
 

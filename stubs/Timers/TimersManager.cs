@@ -1,5 +1,5 @@
-// Stand-in for the third-party Timers asset's TimersManager: runs every timer from one hidden
-// object that survives scene loads, and drops a timer once its owner is destroyed.
+/* Stand-in for the third-party Timers asset's TimersManager: runs every timer from one hidden object that survives
+ * scene loads, and drops a timer once its owner is destroyed. */
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.AI: a NavMeshAgent that walks in a straight line over flat ground to its
-// destination at its speed, stepped by the frame driver, and a NavMeshObstacle that only keeps its state.
+/* Stand-in for UnityEngine.AI: a NavMeshAgent that walks in a straight line over flat ground to its destination at
+ * its speed, stepped by the frame driver, and a NavMeshObstacle that only keeps its state. */
 using System.Collections.Generic;
 
 namespace UnityEngine.AI

@@ -1,5 +1,5 @@
-// Stand-in for Unity's Animator: parameters (bools and triggers) and a current state on layer 0 that
-// follows the transitions its controller lists; nothing is animated.
+/* Stand-in for Unity's Animator: parameters (bools and triggers) and a current state on layer 0 that follows the
+ * transitions its controller lists; nothing is animated. */
 using System.Collections.Generic;
 
 namespace UnityEngine

@@ -1,4 +1,4 @@
-// Stand-in for Unity's audio: clips are names and a source keeps what it was asked to play; no sound.
+/* Stand-in for Unity's audio: clips are names and a source keeps what it was asked to play; no sound. */
 namespace UnityEngine
 {
     public class AudioClip : Object

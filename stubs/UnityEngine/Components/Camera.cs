@@ -1,5 +1,5 @@
-// Stand-in for Unity's Camera: a perspective view that turns screen points into rays; main is the
-// first active camera tagged MainCamera. Nothing is rendered.
+/* Stand-in for Unity's Camera: a perspective view that turns screen points into rays; main is the first active camera
+ * tagged MainCamera. Nothing is rendered. */
 using System.Collections.Generic;
 
 namespace UnityEngine

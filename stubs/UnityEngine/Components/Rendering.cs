@@ -1,5 +1,5 @@
-// Stand-in for Unity's renderers and materials: the colour, properties, keywords and render queue
-// that code sets are kept; nothing is drawn.
+/* Stand-in for Unity's renderers and materials: the colour, properties, keywords and render queue that code sets are
+ * kept; nothing is drawn. */
 using System.Collections.Generic;
 
 namespace UnityEngine

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.EventSystems: the pointer enter/exit handlers, their event data and the
-// EventSystem, which sends enter/exit as the start moves the pointer over a UI object.
+/* Stand-in for UnityEngine.EventSystems: the pointer enter/exit handlers, their event data and the EventSystem, which
+ * sends enter/exit as the start moves the pointer over a UI object. */
 namespace UnityEngine.EventSystems
 {
     public interface IEventSystemHandler

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Events: UnityAction and a UnityEvent that calls its listeners in order.
+/* Stand-in for UnityEngine.Events: UnityAction and a UnityEvent that calls its listeners in order. */
 using System.Collections.Generic;
 
 namespace UnityEngine.Events

@@ -1,5 +1,5 @@
-// Stand-in for Unity's Input class: keys, mouse buttons, axes and the pointer, fed by the start
-// through UnityEngine.StandIn.Devices; Engine.Frame ends each frame's down/up edges.
+/* Stand-in for Unity's Input class: keys, mouse buttons, axes and the pointer, fed by the start through
+ * UnityEngine.StandIn.Devices; Engine.Frame ends each frame's down/up edges. */
 using System.Collections.Generic;
 
 namespace UnityEngine

@@ -1,4 +1,4 @@
-// Stand-in for Unity's KeyCode: the letter keys, with Unity's values (their lower-case characters).
+/* Stand-in for Unity's KeyCode: the letter keys, with Unity's values (their lower-case characters). */
 namespace UnityEngine
 {
     public enum KeyCode

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Screen: the size of a 1920x1080 window, which the start may change.
+/* Stand-in for Unity's Screen: the size of a 1920x1080 window, which the start may change. */
 namespace UnityEngine
 {
     public static class Screen

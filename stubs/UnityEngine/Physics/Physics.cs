@@ -1,5 +1,5 @@
-// Stand-in for Unity's physics: colliders as world-space boxes, Physics.Raycast against them (with
-// layer masks) and trigger enter/exit sent by the frame driver. Bodies do not move by themselves.
+/* Stand-in for Unity's physics: colliders as world-space boxes, Physics.Raycast against them (with layer masks) and
+ * trigger enter/exit sent by the frame driver. Bodies do not move by themselves. */
 using System.Collections.Generic;
 using System.Reflection;
 

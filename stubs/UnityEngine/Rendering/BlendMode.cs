@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rendering.BlendMode: the two factors the game sets, with Unity's values.
+/* Stand-in for UnityEngine.Rendering.BlendMode: the two factors the game sets, with Unity's values. */
 namespace UnityEngine.Rendering
 {
     public enum BlendMode

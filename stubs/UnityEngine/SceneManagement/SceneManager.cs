@@ -1,7 +1,6 @@
-// Stand-in for UnityEngine.SceneManagement: scenes are builder callbacks that the start registers
-// by build index and name (UnityEngine.StandIn.Scenes). Loading one, at the start of the next
-// frame, destroys the objects of the scene before, except those kept by DontDestroyOnLoad, and
-// runs its builder.
+/* Stand-in for UnityEngine.SceneManagement: scenes are builder callbacks that the start registers by build index and
+ * name (UnityEngine.StandIn.Scenes). Loading one, at the start of the next frame, destroys the objects of the scene
+ * before, except those kept by DontDestroyOnLoad, and runs its builder. */
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Stand-in for the TextMeshPro package (TMPro): text components that keep their text.
+/* Stand-in for the TextMeshPro package (TMPro): text components that keep their text. */
 using UnityEngine.UI;
 
 namespace TMPro

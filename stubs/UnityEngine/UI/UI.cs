@@ -1,5 +1,5 @@
-// Stand-in for Unity's UI package (UnityEngine.UI): the components the game's screens use, keeping
-// their state; nothing is drawn.
+/* Stand-in for Unity's UI package (UnityEngine.UI): the components the game's screens use, keeping their state;
+ * nothing is drawn. */
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
