@@ -1,4 +1,4 @@
-/* Stand-in for Unity's Bounds: an axis-aligned box given by its centre and extents. */
+/* Stand-in for Unity's Bounds: an axis-aligned box given by its centre and extents; MessagePack writes it as [center, size]. */
 using System;
 using System.Globalization;
 using MessagePack;
@@ -9,8 +9,8 @@ namespace UnityEngine
     [MessagePackObject]
     public struct Bounds : IEquatable<Bounds>
     {
-        [Key(0)] public Vector3 m_Center;
-        [Key(1)] public Vector3 m_Extents;
+        [SerializeField] private Vector3 m_Center;
+        [SerializeField] private Vector3 m_Extents;
 
         public Bounds(Vector3 center, Vector3 size)
         {
@@ -18,8 +18,8 @@ namespace UnityEngine
             m_Extents = size * 0.5f;
         }
 
-        [IgnoreMember] public Vector3 center { get => m_Center; set => m_Center = value; }
-        [IgnoreMember] public Vector3 size { get => m_Extents * 2f; set => m_Extents = value * 0.5f; }
+        [Key(0)] public Vector3 center { get => m_Center; set => m_Center = value; }
+        [Key(1)] public Vector3 size { get => m_Extents * 2f; set => m_Extents = value * 0.5f; }
         [IgnoreMember] public Vector3 extents { get => m_Extents; set => m_Extents = value; }
         [IgnoreMember] public Vector3 min { get => m_Center - m_Extents; set => SetMinMax(value, max); }
         [IgnoreMember] public Vector3 max { get => m_Center + m_Extents; set => SetMinMax(min, value); }

@@ -9,8 +9,8 @@ namespace UnityEngine
     [MessagePackObject]
     public struct Plane
     {
-        private Vector3 m_Normal;
-        private float m_Distance;
+        [SerializeField] private Vector3 m_Normal;
+        [SerializeField] private float m_Distance;
 
         public Plane(Vector3 inNormal, Vector3 inPoint)
         {

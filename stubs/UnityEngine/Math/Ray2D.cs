@@ -8,8 +8,8 @@ namespace UnityEngine
     [MessagePackObject]
     public struct Ray2D
     {
-        private Vector2 m_Origin;
-        private Vector2 m_Direction;
+        [SerializeField] private Vector2 m_Origin;
+        [SerializeField] private Vector2 m_Direction;
 
         public Ray2D(Vector2 origin, Vector2 direction)
         {

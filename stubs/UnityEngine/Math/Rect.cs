@@ -9,10 +9,10 @@ namespace UnityEngine
     [MessagePackObject]
     public struct Rect : IEquatable<Rect>
     {
-        [Key(0)] public float m_XMin;
-        [Key(1)] public float m_YMin;
-        [Key(2)] public float m_Width;
-        [Key(3)] public float m_Height;
+        [SerializeField] private float m_XMin;
+        [SerializeField] private float m_YMin;
+        [SerializeField] private float m_Width;
+        [SerializeField] private float m_Height;
 
         public Rect(float x, float y, float width, float height)
         {
@@ -30,10 +30,10 @@ namespace UnityEngine
 
         public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
 
-        [IgnoreMember] public float x { get => m_XMin; set => m_XMin = value; }
-        [IgnoreMember] public float y { get => m_YMin; set => m_YMin = value; }
-        [IgnoreMember] public float width { get => m_Width; set => m_Width = value; }
-        [IgnoreMember] public float height { get => m_Height; set => m_Height = value; }
+        [Key(0)] public float x { get => m_XMin; set => m_XMin = value; }
+        [Key(1)] public float y { get => m_YMin; set => m_YMin = value; }
+        [Key(2)] public float width { get => m_Width; set => m_Width = value; }
+        [Key(3)] public float height { get => m_Height; set => m_Height = value; }
 
         [IgnoreMember]
         public Vector2 position
