@@ -10,7 +10,6 @@ namespace UnityEngine.AI
 
         public float speed = 3.5f;
         public float stoppingDistance;
-        public bool isStopped;
         public Vector3 velocity;
         Vector3 _destination;
         bool _hasPath;
@@ -22,8 +21,6 @@ namespace UnityEngine.AI
             get { return _destination; }
             set { SetDestination(value); }
         }
-
-        public bool hasPath { get { return _hasPath; } }
 
         /// <summary>Paths are found at once, so none is ever pending.</summary>
         public bool pathPending { get { return false; } }
@@ -60,7 +57,7 @@ namespace UnityEngine.AI
         void Move(float dt)
         {
             velocity = Vector3.zero;
-            if (!_hasPath || isStopped || dt <= 0f) return;
+            if (!_hasPath || dt <= 0f) return;
             Vector3 to = _destination - transform.position;
             float left = to.magnitude - stoppingDistance;
             if (left <= 0f) return;

@@ -41,8 +41,6 @@ namespace UnityEngine
             Advance();
         }
 
-        public void ResetTrigger(string name) { triggers.Remove(name); }
-
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             return new AnimatorStateInfo { name = state };

@@ -8,10 +8,9 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public bool isPlaying;
 
-        public void Play() { isPlaying = clip != null; }
-        public void Stop() { isPlaying = false; }
-        public void PlayOneShot(AudioClip clip) { }
+        public void Play()
+        {
+        }
     }
 }

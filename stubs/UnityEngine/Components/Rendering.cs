@@ -26,15 +26,12 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) { values[name] = value; }
         public void SetInt(string name, int value) { values[name] = value; }
-        public float GetFloat(string name) { float v; return values.TryGetValue(name, out v) ? v : 0f; }
         public void EnableKeyword(string keyword) { keywords.Add(keyword); }
         public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
     }
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         public Material sharedMaterial;
         bool own;
 
@@ -69,12 +66,10 @@ namespace UnityEngine
     public class Light : Behaviour
     {
         public float intensity = 1f;
-        public Color color = Color.white;
     }
 
     public class CanvasGroup : Component
     {
-        public float alpha = 1f;
         public bool interactable = true;
         public bool blocksRaycasts = true;
     }

@@ -2,25 +2,18 @@
  * sends enter/exit as the start moves the pointer over a UI object. */
 namespace UnityEngine.EventSystems
 {
-    public interface IEventSystemHandler
-    {
-    }
-
-    public interface IPointerEnterHandler : IEventSystemHandler
+    public interface IPointerEnterHandler
     {
         void OnPointerEnter(PointerEventData eventData);
     }
 
-    public interface IPointerExitHandler : IEventSystemHandler
+    public interface IPointerExitHandler
     {
         void OnPointerExit(PointerEventData eventData);
     }
 
     public class PointerEventData
     {
-        public Vector2 position;
-        public GameObject pointerEnter;
-
         public PointerEventData(EventSystem eventSystem)
         {
         }
@@ -33,8 +26,6 @@ namespace UnityEngine.EventSystems
 
         void OnEnable() { current = this; }
 
-        public bool IsPointerOverGameObject() { return over != null; }
-
         /// <summary>
         /// Stand-in only: the pointer now rests on target (null: on no UI object). Exit goes to the
         /// handlers on the old object and its parents, enter to those on the new one.
@@ -42,7 +33,7 @@ namespace UnityEngine.EventSystems
         public void SetPointerOver(GameObject target)
         {
             if (over == target) return;
-            PointerEventData data = new PointerEventData(this) { position = Input.mousePosition, pointerEnter = target };
+            PointerEventData data = new PointerEventData(this);
             for (Transform t = over != null ? over.transform : null; t != null; t = t.parent)
             {
                 foreach (Component c in t.gameObject.m_Components.ToArray()) (c as IPointerExitHandler)?.OnPointerExit(data);

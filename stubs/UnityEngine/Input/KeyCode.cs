@@ -1,8 +1,8 @@
-/* Stand-in for Unity's KeyCode: the letter keys, with Unity's values (their lower-case characters). */
+/* Stand-in for Unity's KeyCode: the keys the game reads, with Unity's values (their lower-case characters). */
 namespace UnityEngine
 {
     public enum KeyCode
     {
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z
+        B = 98, C = 99, G = 103, J = 106, L = 108, M = 109, N = 110, P = 112, T = 116, V = 118
     }
 }

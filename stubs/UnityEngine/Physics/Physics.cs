@@ -47,14 +47,6 @@ namespace UnityEngine
         public override Bounds bounds { get { return WorldBox(transform, center, size); } }
     }
 
-    public class SphereCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f;
-
-        public override Bounds bounds { get { return WorldBox(transform, center, Vector3.one * (2f * radius)); } }
-    }
-
     public class Rigidbody : Component
     {
         public bool useGravity = true;

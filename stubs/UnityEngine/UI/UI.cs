@@ -11,7 +11,6 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public Sprite sprite;
     }
 
     public class Button : MonoBehaviour
