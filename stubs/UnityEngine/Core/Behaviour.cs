@@ -18,7 +18,5 @@ namespace UnityEngine
                 Lifecycle.OnEnabledChanged(this);
             }
         }
-
-        public bool isActiveAndEnabled => m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy;
     }
 }

@@ -1,22 +1,15 @@
-/* Stand-in for Unity's Time: game and real time, advanced by the stand-in's frame driver (UnityEngine.StandIn.Engine.Frame). */
-using System.Diagnostics;
-
+/* Stand-in for Unity's Time: game time, advanced by the stand-in's frame driver (UnityEngine.StandIn.Engine.Frame). */
 namespace UnityEngine
 {
     public static class Time
     {
-        private static readonly Stopwatch realtime = Stopwatch.StartNew();
         private static float levelLoadTime;
 
         /// <summary>Scaled seconds that the current frame advanced game time by.</summary>
         public static float deltaTime { get; private set; }
 
-        public static float unscaledDeltaTime { get; private set; }
-
         /// <summary>Scaled seconds since the start.</summary>
         public static float time { get; private set; }
-
-        public static float unscaledTime { get; private set; }
 
         public static float timeSinceLevelLoad => time - levelLoadTime;
 
@@ -26,13 +19,9 @@ namespace UnityEngine
 
         public static int frameCount { get; private set; }
 
-        public static float realtimeSinceStartup => (float)realtime.Elapsed.TotalSeconds;
-
         internal static void Advance(float unscaled)
         {
-            unscaledDeltaTime = unscaled;
             deltaTime = unscaled * timeScale;
-            unscaledTime += unscaled;
             time += deltaTime;
             frameCount++;
         }
@@ -44,7 +33,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            deltaTime = unscaledDeltaTime = time = unscaledTime = levelLoadTime = 0f;
+            deltaTime = time = levelLoadTime = 0f;
             timeScale = 1f;
             fixedDeltaTime = 0.02f;
             frameCount = 0;
