@@ -18,5 +18,7 @@ namespace UnityEngine
                 Lifecycle.OnEnabledChanged(this);
             }
         }
+
+        public bool isActiveAndEnabled => m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy;
     }
 }

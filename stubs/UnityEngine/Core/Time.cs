@@ -8,6 +8,9 @@ namespace UnityEngine
         /// <summary>Scaled seconds that the current frame advanced game time by.</summary>
         public static float deltaTime { get; private set; }
 
+        /// <summary>Seconds that the current frame lasted, before Time.timeScale.</summary>
+        public static float unscaledDeltaTime { get; private set; }
+
         /// <summary>Scaled seconds since the start.</summary>
         public static float time { get; private set; }
 
@@ -21,6 +24,7 @@ namespace UnityEngine
 
         internal static void Advance(float unscaled)
         {
+            unscaledDeltaTime = unscaled;
             deltaTime = unscaled * timeScale;
             time += deltaTime;
             frameCount++;
@@ -33,7 +37,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            deltaTime = time = levelLoadTime = 0f;
+            deltaTime = unscaledDeltaTime = time = levelLoadTime = 0f;
             timeScale = 1f;
             fixedDeltaTime = 0.02f;
             frameCount = 0;
