@@ -1,7 +1,8 @@
 /* Part of the Unity stand-in: Object.Instantiate. A GameObject (or a component's GameObject) is copied with its children
  * and components; each copied field that points into the copied tree is pointed at the copy. Scripts are copied by
  * Unity's field rules (public and [SerializeField] fields of serializable types); the stand-in's own engine types keep
- * all their fields but [NonSerialized] ones. */
+ * all their fields but [NonSerialized] ones, and their own class instances are copied, not shared (a UnityEvent
+ * keeps the listeners the start wired, as Unity keeps an inspector's). */
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -170,7 +171,7 @@ namespace UnityEngine.StandIn
                 }
                 return list;
             }
-            if (type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly != typeof(object).Assembly && !(value is Delegate))
+            if ((type.IsDefined(typeof(SerializableAttribute), false) || IsEngineType(type)) && type.Assembly != typeof(object).Assembly && !(value is Delegate))
             {
                 object copy;
                 try
