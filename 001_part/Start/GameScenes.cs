@@ -116,6 +116,7 @@ public static class GameScenes
 
         Btn("Btn_ToggleLeft", canvas, im.ToggleLeft);
         Btn("Btn_CloseAll", canvas, im.CloseAll);
+        Btn("Btn_Deliver", canvas, sim.Deliver);
         im.InventoryPanel = InventoryPanel(canvas, gm, inv, sim);
         im.TrackEdPanel = TrackEdPanel(canvas, gm, tinv, prefabs);
     }

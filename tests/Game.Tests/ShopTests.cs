@@ -109,6 +109,13 @@ public class ShopTests : GameTest
         p.Do("scroll -5");
         Assert.Equal(26f, cam.localPosition.z, 3);
 
+        Transform rig = Find("CamRig").transform, worker = Find("Worker").transform;
+        p.Do("mouse Worker left");
+        float away = Vector3.Distance(rig.position, worker.position);
+        p.Do("key f");
+        p.Wait(1);
+        Assert.True(Vector3.Distance(rig.position, worker.position) < away);
+
         p.Do("hold w 0.2");
         Assert.True(Find("CamRig").transform.position.z < -2f);
         p.Do("hold a 2");
@@ -138,6 +145,16 @@ public class ShopTests : GameTest
         Play(1);
         Assert.NotNull(Find(name));
         Assert.Equal(900, GM.funds);
+    }
+
+    [Fact]
+    public void DeliverDropsASavedBox()
+    {
+        p.Do("click Btn_Deliver");
+        Assert.Equal("A box was delivered.", Text("scn_msg"));
+        Target box = Object.FindObjectsOfType<Target>().Single(t => t.name.StartsWith("Delivery "));
+        Assert.Equal(Find("drop").transform.position, box.transform.position);
+        Assert.Contains(box.name, PlayerPrefs.GetString("BoxData"));
     }
 
     [Fact]
