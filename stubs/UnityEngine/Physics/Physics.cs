@@ -25,18 +25,6 @@ namespace UnityEngine
         public abstract Bounds bounds { get; }
 
         public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
-
-        internal static Bounds WorldBox(Transform t, Vector3 center, Vector3 size)
-        {
-            Matrix4x4 m = t.localToWorldMatrix;
-            Bounds b = new Bounds(m.MultiplyPoint3x4(center), Vector3.zero);
-            for (int i = 0; i < 8; i++)
-            {
-                Vector3 corner = new Vector3((i & 1) == 0 ? -0.5f : 0.5f, (i & 2) == 0 ? -0.5f : 0.5f, (i & 4) == 0 ? -0.5f : 0.5f);
-                b.Encapsulate(m.MultiplyPoint3x4(center + Vector3.Scale(corner, size)));
-            }
-            return b;
-        }
     }
 
     public class BoxCollider : Collider
@@ -44,7 +32,20 @@ namespace UnityEngine
         public Vector3 center;
         public Vector3 size = Vector3.one;
 
-        public override Bounds bounds { get { return WorldBox(transform, center, size); } }
+        public override Bounds bounds
+        {
+            get
+            {
+                Matrix4x4 m = transform.localToWorldMatrix;
+                Bounds b = new Bounds(m.MultiplyPoint3x4(center), Vector3.zero);
+                for (int i = 0; i < 8; i++)
+                {
+                    Vector3 corner = new Vector3((i & 1) == 0 ? -0.5f : 0.5f, (i & 2) == 0 ? -0.5f : 0.5f, (i & 4) == 0 ? -0.5f : 0.5f);
+                    b.Encapsulate(m.MultiplyPoint3x4(center + Vector3.Scale(corner, size)));
+                }
+                return b;
+            }
+        }
     }
 
     public class Rigidbody : Component
