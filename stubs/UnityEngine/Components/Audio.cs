@@ -1,4 +1,4 @@
-// Stand-in for Unity's audio: clips are names and a source keeps what it was asked to play; no sound.
+/* Stand-in for Unity's audio: clips are names and a source keeps what it was asked to play; no sound. */
 namespace UnityEngine
 {
     public class AudioClip : Object
@@ -8,10 +8,9 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public bool isPlaying;
 
-        public void Play() { isPlaying = clip != null; }
-        public void Stop() { isPlaying = false; }
-        public void PlayOneShot(AudioClip clip) { }
+        public void Play()
+        {
+        }
     }
 }
