@@ -1,5 +1,5 @@
-// Stand-in for Unity's Animator: parameters (bools and triggers) and a current state on layer 0 that
-// follows the transitions its controller lists; nothing is animated.
+/* Stand-in for Unity's Animator: parameters (bools and triggers) and a current state on layer 0 that follows the
+ * transitions its controller lists; nothing is animated. */
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -40,8 +40,6 @@ namespace UnityEngine
             triggers.Add(name);
             Advance();
         }
-
-        public void ResetTrigger(string name) { triggers.Remove(name); }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Events: UnityAction and a UnityEvent that calls its listeners in order.
+/* Stand-in for UnityEngine.Events: UnityAction and a UnityEvent that calls its listeners in order. */
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
@@ -11,8 +11,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
 
         public void Invoke()
         {
