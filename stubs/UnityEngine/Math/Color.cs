@@ -52,6 +52,8 @@ namespace UnityEngine
         public static Color cyan => new Color(0f, 1f, 1f, 1f);
         public static Color clear => new Color(0f, 0f, 0f, 0f);
 
+        [IgnoreMember] public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
+
         public static Color Lerp(Color a, Color b, float t)
         {
             t = Mathf.Clamp01(t);

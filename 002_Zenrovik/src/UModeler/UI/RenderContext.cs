@@ -1254,7 +1254,7 @@ namespace Zenrovik.UModeler.UI {
         /// and enter go only to the deepest element, and only when it changes.
         /// </summary>
         private void OnPreviewMouseOver() {
-            var target = mouseCapturedElement != null ? this.mouseCapturedElements : GetPreviewHitTest(this.Root, point).ToArray();
+            var target = mouseCapturedElement != null ? this.mouseCapturedElements : GetPreviewHitTest(this.Root, this.point).ToArray();
             var next = target.LastOrDefault();
             var now = mouseOverElement;
             var oldMouseOverElements = mouseOverElements;

@@ -28,7 +28,7 @@ namespace Zenrovik.UModeler.UI
                         {
                             SourceType =  SourceType.Self
                         },
-                        new DataCondition($"{nameof(SelectorBase.PlacementTarget)}.{Panel.IsFirstProperty}", false)
+                        new DataCondition($"{nameof(Adorner.PlacementTarget)}.{Panel.IsFirstProperty}", false)
                         {
                             SourceType = SourceType.Self
                         }
@@ -46,7 +46,7 @@ namespace Zenrovik.UModeler.UI
                         {
                             SourceType =  SourceType.Self
                         },
-                        new DataCondition($"{nameof(SelectorBase.PlacementTarget)}.{Panel.IsLastProperty}", false)
+                        new DataCondition($"{nameof(Adorner.PlacementTarget)}.{Panel.IsLastProperty}", false)
                         {
                             SourceType = SourceType.Self
                         }
@@ -81,7 +81,7 @@ namespace Zenrovik.UModeler.UI
                 {
                     Conditions =
                     {
-                        new DataCondition(nameof(SelectorBase.PlacementTarget), true)
+                        new DataCondition(nameof(Adorner.PlacementTarget), true)
                         {
                             SourceType =  SourceType.Ancestor,
                             Source = typeof(Adorner),
@@ -96,7 +96,7 @@ namespace Zenrovik.UModeler.UI
 
                     Setters =
                     {
-                        { FrameworkElement.MarginProperty, new Binding($"{nameof(SelectorBase.PlacementTarget)}.Indent")
+                        { FrameworkElement.MarginProperty, new Binding($"{nameof(Adorner.PlacementTarget)}.Indent")
                         {
                             ValueConverter = new IndentToThickessConverter(),
                             SourceType =  SourceType.Ancestor,
@@ -123,7 +123,7 @@ namespace Zenrovik.UModeler.UI
                 {
                     Conditions =
                     {
-                        new DataCondition(nameof(SelectorBase.PlacementTarget), true)
+                        new DataCondition(nameof(Adorner.PlacementTarget), true)
                         {
                             SourceType =  SourceType.Ancestor,
                             Source = typeof(Adorner),
@@ -137,7 +137,7 @@ namespace Zenrovik.UModeler.UI
                     },
                     Setters =
                     {
-                        { FrameworkElement.MarginProperty, new Binding($"{nameof(SelectorBase.PlacementTarget)}.Indent")
+                        { FrameworkElement.MarginProperty, new Binding($"{nameof(Adorner.PlacementTarget)}.Indent")
                         {
                             ValueConverter = new IndentToThickessConverter(),
                             SourceType =  SourceType.Ancestor,
@@ -152,7 +152,7 @@ namespace Zenrovik.UModeler.UI
                 {
                     Conditions =
                     {
-                        new DataCondition(nameof(SelectorBase.PlacementTarget), true)
+                        new DataCondition(nameof(Adorner.PlacementTarget), true)
                         {
                             SourceType =  SourceType.Ancestor,
                             Source = typeof(Adorner),
@@ -176,7 +176,7 @@ namespace Zenrovik.UModeler.UI
                 {
                     Conditions =
                     {
-                        new DataCondition(nameof(SelectorBase.PlacementTarget), true)
+                        new DataCondition(nameof(Adorner.PlacementTarget), true)
                         {
                             SourceType =  SourceType.Ancestor,
                             Source = typeof(Adorner),
@@ -190,7 +190,7 @@ namespace Zenrovik.UModeler.UI
                     },
                     Setters =
                     {
-                        { FrameworkElement.MarginProperty, new Binding($"{nameof(SelectorBase.PlacementTarget)}.Indent")
+                        { FrameworkElement.MarginProperty, new Binding($"{nameof(Adorner.PlacementTarget)}.Indent")
                         {
                             ValueConverter = new IndentToThickessConverter(),
                             SourceType = SourceType.Ancestor,
@@ -205,7 +205,7 @@ namespace Zenrovik.UModeler.UI
                 {
                     Conditions =
                     {
-                        new DataCondition(nameof(SelectorBase.PlacementTarget), true)
+                        new DataCondition(nameof(Adorner.PlacementTarget), true)
                         {
                             SourceType =  SourceType.Ancestor,
                             Source = typeof(Adorner),

@@ -1,6 +1,7 @@
 using Zenrovik.UModeler.UI.Data;
 using Zenrovik.UModeler.UI.Input;
 using UnityEngine;
+using Rect = Zenrovik.UModeler.UI.Data.Rect;
 
 namespace Zenrovik.UModeler.UI
 {

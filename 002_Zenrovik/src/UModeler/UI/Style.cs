@@ -42,7 +42,7 @@ namespace Zenrovik.UModeler.UI
         {
             ElementType = elementType ?? throw new ArgumentNullException("elementType");
 
-            Setters = new SetterCollection(elementType, key, FrameworkElement.StyleProperty);
+            Setters = new SetterCollection(elementType, key, new[] { FrameworkElement.StyleProperty });
             Triggers = new TriggerCollection(elementType, key);
             Resources = new ResourceDictionary(this);
 
@@ -54,7 +54,7 @@ namespace Zenrovik.UModeler.UI
             BaseStyle = baseStyle ?? throw new ArgumentNullException("baseStyle");
             ElementType = elementType ?? throw new ArgumentNullException("elementType");
 
-            Setters = new SetterCollection(elementType, key, FrameworkElement.StyleProperty);
+            Setters = new SetterCollection(elementType, key, new[] { FrameworkElement.StyleProperty });
             Triggers = new TriggerCollection(elementType, key);
             Resources = new ResourceDictionary(this);
 

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Zenrovik.UModeler.UI.Data;
+using Zenrovik.UModeler.UI.Controls.Extensions;
 using UnityEngine;
 
 namespace Zenrovik.UModeler.UI.Controls

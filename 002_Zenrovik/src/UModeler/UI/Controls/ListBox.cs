@@ -72,9 +72,9 @@ namespace Zenrovik.UModeler.UI.Controls
 			{
 				if (GetContainerByItem(item) is SelectorItem selectorItem)
 				{
-					var itemRect = selectorItem.GetActualRect();
-					var viewportRect = scrollViewer.GetActualRect();
-					var contentRect = ItemsPanel.GetActualRect();
+					var itemRect = RenderContext.GetActualRect(selectorItem);
+					var viewportRect = RenderContext.GetActualRect(scrollViewer);
+					var contentRect = RenderContext.GetActualRect(ItemsPanel);
 					var top = itemRect.Top - contentRect.Top;
 
 					if (!viewportRect.Contains(itemRect))

@@ -38,21 +38,21 @@ namespace Zenrovik.UModeler.UI.Controls
 
 		static Panel()
 		{
-			BackgroundProperty = Register<Panel, Brush>(
+			BackgroundProperty = UIElementProperty.Register<Panel, Brush>(
 				nameof(Background),
 				FrameworkElementPropertyFlags.Render);
 
-			ZIndexProperty = RegisterAttached<Panel, int, FrameworkElement>(
+			ZIndexProperty = UIElementProperty.RegisterAttached<Panel, int, FrameworkElement>(
 				"GetZIndex",
 				new FrameworkElementPropertySettings<FrameworkElement, int>(FrameworkElementPropertyFlags.Layout)
 				{
 					ChangedCallback = ZIndexPropertyChangedCallback,
 				});
 
-			IsFirstPropertyKey = RegisterAttachedReadOnly<Panel, bool, FrameworkElement>("GetIsFirst");
+			IsFirstPropertyKey = UIElementProperty.RegisterAttachedReadOnly<Panel, bool, FrameworkElement>("GetIsFirst");
 			IsFirstProperty = IsFirstPropertyKey.Property;
 
-			IsLastPropertyKey = RegisterAttachedReadOnly<Panel, bool, FrameworkElement>("GetIsLast");
+			IsLastPropertyKey = UIElementProperty.RegisterAttachedReadOnly<Panel, bool, FrameworkElement>("GetIsLast");
 			IsLastProperty = IsLastPropertyKey.Property;
 
 			IsHitTestVisibleProperty.AddOverride(typeof(Panel),

@@ -168,7 +168,7 @@ namespace Zenrovik.UModeler.UI.Controls
 
             InvokeAction(InvokeSelectorItemMouseDown, e);
 
-            if (!e.Handled && e.GetButtonState(MouseButton.Left) == MouseButtonState.Pressed)
+            if (!e.Handled && e.GetButtonState((int)MouseButtons.Left) == MouseButtonState.Pressed)
             {
                 downPoint = e.GetPoint(this);
                 moveInfo = MoveInfo.Empty;

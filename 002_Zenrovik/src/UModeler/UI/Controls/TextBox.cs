@@ -5,6 +5,7 @@ using Zenrovik.UModeler.UI.Data;
 using Zenrovik.UModeler.UI.Input;
 using UnityEngine;
 using RangeInt = Zenrovik.UModeler.UI.Data.RangeInt;
+using Rect = Zenrovik.UModeler.UI.Data.Rect;
 
 namespace Zenrovik.UModeler.UI.Controls
 {

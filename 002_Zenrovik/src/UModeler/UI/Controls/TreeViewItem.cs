@@ -57,18 +57,18 @@ namespace Zenrovik.UModeler.UI.Controls
 		/// </summary>
 		static TreeViewItem()
 		{
-			ActionProperty = Register<TreeViewItem, IAction>(nameof(Action));
-			IsExpandedProperty = Register<TreeViewItem, bool>(nameof(IsExpanded),
+			ActionProperty = UIElementProperty.Register<TreeViewItem, IAction>(nameof(Action));
+			IsExpandedProperty = UIElementProperty.Register<TreeViewItem, bool>(nameof(IsExpanded),
 				new FrameworkElementPropertySettings<TreeViewItem, bool>(FrameworkElementPropertyFlags.Layout)
 				{
 					ChangedCallback = IsExpandedPropertyChangedCallback,
 				});
 
-			ImageSourceProperty = Register<TreeViewItem, object>(nameof(ImageSource),
+			ImageSourceProperty = UIElementProperty.Register<TreeViewItem, object>(nameof(ImageSource),
 				new FrameworkElementPropertySettings<TreeViewItem, object>(FrameworkElementPropertyFlags.Layout));
-			ParentProperty = Register<TreeViewItem, object>(nameof(Parent));  
-			ChildsProperty = Register<TreeViewItem, IEnumerable>(nameof(Childs));
-			IndentProperty = Register<TreeViewItem, int>(nameof(Indent));
+			ParentProperty = UIElementProperty.Register<TreeViewItem, object>(nameof(Parent));  
+			ChildsProperty = UIElementProperty.Register<TreeViewItem, IEnumerable>(nameof(Childs));
+			IndentProperty = UIElementProperty.Register<TreeViewItem, int>(nameof(Indent));
 
 			ExpandedEvent = UIElementEvent.Register(typeof(TreeViewItem), nameof(Expanded));
 			CollapsedEvent = UIElementEvent.Register(typeof(TreeViewItem), nameof(Collapsed));

@@ -59,6 +59,11 @@ namespace Zenrovik.UModeler.UI.Data
             return new Point(point1.X - point2.X, point1.Y - point2.Y);
         }
 
+        public static Point operator *(Point point, float scale)
+        {
+            return new Point(point.X * scale, point.Y * scale);
+        }
+
         public static Point operator /(Point point, float divisor)
         {
             return new Point(point.X / divisor, point.Y / divisor);
@@ -69,7 +74,7 @@ namespace Zenrovik.UModeler.UI.Data
             return new Point(vector.x, vector.y);
         }
 
-        public static explicit operator UnityEngine.Vector2(Point point)
+        public static implicit operator UnityEngine.Vector2(Point point)
         {
             return new UnityEngine.Vector2(point.X, point.Y);
         }

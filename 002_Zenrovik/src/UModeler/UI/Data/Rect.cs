@@ -39,7 +39,15 @@ namespace Zenrovik.UModeler.UI.Data
 
         public float Bottom => this.Y + this.Height;
 
-        public Point Location => new Point(this.X, this.Y);
+        public Point Location
+        {
+            get => new Point(this.X, this.Y);
+            set
+            {
+                this.X = value.X;
+                this.Y = value.Y;
+            }
+        }
 
         public Size Size => new Size(this.Width, this.Height);
 
@@ -54,14 +62,31 @@ namespace Zenrovik.UModeler.UI.Data
         }
 
         /// <summary>
+        /// True when the other rectangle lies wholly inside this one.
+        /// </summary>
+        public bool Contains(Rect rect)
+        {
+            return rect.Left >= this.Left && rect.Top >= this.Top && rect.Right <= this.Right && rect.Bottom <= this.Bottom;
+        }
+
+        /// <summary>
+        /// True when the point lies in the outer rectangle but not in the inner one: on the frame
+        /// between them.
+        /// </summary>
+        public static bool Contains(Rect outerRect, Rect innerRect, Point point)
+        {
+            return outerRect.Contains(point) && !innerRect.Contains(point);
+        }
+
+        /// <summary>
         /// The part that both rectangles cover; Empty when they don't overlap.
         /// </summary>
-        public static Rect Intersect(Rect rect1, Rect rect2)
+        public Rect Intersect(Rect rect)
         {
-            var left = Math.Max(rect1.Left, rect2.Left);
-            var top = Math.Max(rect1.Top, rect2.Top);
-            var right = Math.Min(rect1.Right, rect2.Right);
-            var bottom = Math.Min(rect1.Bottom, rect2.Bottom);
+            var left = Math.Max(this.Left, rect.Left);
+            var top = Math.Max(this.Top, rect.Top);
+            var right = Math.Min(this.Right, rect.Right);
+            var bottom = Math.Min(this.Bottom, rect.Bottom);
 
             if (right < left || bottom < top)
             {
@@ -69,6 +94,49 @@ namespace Zenrovik.UModeler.UI.Data
             }
 
             return FromLTRB(left, top, right, bottom);
+        }
+
+        /// <summary>
+        /// The smallest rectangle that covers both.
+        /// </summary>
+        public Rect Union(Rect rect)
+        {
+            return FromLTRB(Math.Min(this.Left, rect.Left), Math.Min(this.Top, rect.Top), Math.Max(this.Right, rect.Right), Math.Max(this.Bottom, rect.Bottom));
+        }
+
+        /// <summary>
+        /// This rectangle moved the least so that it lies inside the container; one larger than the
+        /// container keeps to the container's left or top.
+        /// </summary>
+        public Rect PutIn(Rect container)
+        {
+            var x = Math.Max(Math.Min(this.X, container.Right - this.Width), container.Left);
+            var y = Math.Max(Math.Min(this.Y, container.Bottom - this.Height), container.Top);
+            return new Rect(x, y, this.Width, this.Height);
+        }
+
+        /// <summary>
+        /// A rectangle of the given size centred in this one.
+        /// </summary>
+        public Rect Arrange(Size size)
+        {
+            return new Rect(this.X + (this.Width - size.Width) * 0.5f, this.Y + (this.Height - size.Height) * 0.5f, size.Width, size.Height);
+        }
+
+        /// <summary>
+        /// The largest rectangle with the proportions of the size that fits in this one, centred.
+        /// </summary>
+        public Rect Uniform(Size size)
+        {
+            return this.Arrange(size * Math.Min(this.Width / size.Width, this.Height / size.Height));
+        }
+
+        /// <summary>
+        /// The smallest rectangle with the proportions of the size that covers this one, centred.
+        /// </summary>
+        public Rect UniformToFill(Size size)
+        {
+            return this.Arrange(size * Math.Max(this.Width / size.Width, this.Height / size.Height));
         }
 
         public bool Equals(Rect other)
@@ -111,6 +179,11 @@ namespace Zenrovik.UModeler.UI.Data
             return new Rect(rect.X - offset.X, rect.Y - offset.Y, rect.Width, rect.Height);
         }
 
+        public static Rect operator *(Rect rect, float scale)
+        {
+            return new Rect(rect.X * scale, rect.Y * scale, rect.Width * scale, rect.Height * scale);
+        }
+
         public static Rect operator +(Rect rect, Size size)
         {
             return new Rect(rect.X, rect.Y, rect.Width + size.Width, rect.Height + size.Height);
@@ -126,7 +199,7 @@ namespace Zenrovik.UModeler.UI.Data
             return new Rect(rect.X + thickness.Left, rect.Y + thickness.Top, Math.Max(0, rect.Width - thickness.Horizontal), Math.Max(0, rect.Height - thickness.Vertical));
         }
 
-        public static explicit operator UnityEngine.Rect(Rect rect)
+        public static implicit operator UnityEngine.Rect(Rect rect)
         {
             return new UnityEngine.Rect(rect.X, rect.Y, rect.Width, rect.Height);
         }

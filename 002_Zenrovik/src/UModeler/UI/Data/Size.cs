@@ -70,7 +70,7 @@ namespace Zenrovik.UModeler.UI.Data
             return new Size(size.Width / scale, size.Height / scale);
         }
 
-        public static explicit operator Size(UnityEngine.Vector2 vector)
+        public static implicit operator Size(UnityEngine.Vector2 vector)
         {
             return new Size(vector.x, vector.y);
         }

@@ -64,5 +64,28 @@ namespace Zenrovik.UModeler.UI.Data
         {
             return !thickness1.Equals(thickness2);
         }
+
+        public static Thickness operator +(Thickness thickness1, Thickness thickness2)
+        {
+            return new Thickness(thickness1.Left + thickness2.Left, thickness1.Top + thickness2.Top, thickness1.Right + thickness2.Right, thickness1.Bottom + thickness2.Bottom);
+        }
+
+        public static Thickness operator *(Thickness thickness, float scale)
+        {
+            return new Thickness(thickness.Left * scale, thickness.Top * scale, thickness.Right * scale, thickness.Bottom * scale);
+        }
+
+        /// <summary>
+        /// The sides rounded to whole pixels, as a GUIStyle's border, margin and padding take them.
+        /// </summary>
+        public static implicit operator UnityEngine.RectOffset(Thickness thickness)
+        {
+            return new UnityEngine.RectOffset((int)Math.Round(thickness.Left), (int)Math.Round(thickness.Right), (int)Math.Round(thickness.Top), (int)Math.Round(thickness.Bottom));
+        }
+
+        public static implicit operator Thickness(UnityEngine.RectOffset offset)
+        {
+            return new Thickness(offset.left, offset.top, offset.right, offset.bottom);
+        }
     }
 }

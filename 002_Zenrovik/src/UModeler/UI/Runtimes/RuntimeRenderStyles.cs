@@ -23,8 +23,8 @@ namespace Zenrovik.UModeler.UI.Runtimes
         {
             [UI.Control.BorderThicknessProperty] = new Thickness(1),
             [UI.Control.PaddingProperty] = new Thickness(1),
-            [UI.Control.BorderBrushProperty] = ThemeColorBrush.FromThemeColor(UI.Runtimes.RenderColors.Window.Border),
-            [UI.Control.BackgroundProperty] = ThemeColorBrush.FromThemeColor(UI.Runtimes.RenderColors.Window.Background),
+            [UI.Control.BorderBrushProperty] = ThemeColorBrush.FromThemeColor(UI.RenderColors.Window.Border),
+            [UI.Control.BackgroundProperty] = ThemeColorBrush.FromThemeColor(UI.RenderColors.Window.Background),
             [UI.FrameworkElement.MarginProperty] = UI.Data.Thickness.Empty,
             [UI.Controls.ContentControl.ContentTemplateProperty] = WindowContentTemplate.Default,
 
@@ -43,7 +43,7 @@ namespace Zenrovik.UModeler.UI.Runtimes
 
                     Setters =
                     {
-                        { UI.Control.BorderBrushProperty, ThemeColorBrush.FromThemeColor(UI.Runtimes.RenderColors.Window.BorderActive) },
+                        { UI.Control.BorderBrushProperty, ThemeColorBrush.FromThemeColor(UI.RenderColors.Window.BorderActive) },
                     }
                 }
             }
@@ -53,7 +53,7 @@ namespace Zenrovik.UModeler.UI.Runtimes
         /// Based on the shared RenderStyles.ContextMenu style, so everything that style sets is
         /// kept. Only the border thickness is overridden, to one unit on every side.
         /// </summary>
-        public static Style ContextMenu { get; } = new Style(UI.Runtimes.RenderStyles.ContextMenu, typeof(UI.Controls.ContextMenu))
+        public static Style ContextMenu { get; } = new Style(UI.RenderStyles.ContextMenu, typeof(UI.Controls.ContextMenu))
         {
             [UI.Control.BorderThicknessProperty] = new Thickness(1, 1, 1, 1),
         };

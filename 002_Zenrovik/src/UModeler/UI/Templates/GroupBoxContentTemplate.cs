@@ -49,22 +49,22 @@ namespace Zenrovik.UModeler.UI.Templates
                         HorizontalContentAlignment = HorizontalAlignment.Left,
                         Content = new ContentPresenter
                         {
-                            { Grid.ColumnProperty, 1 },
-                            { FontUtility.FontStyleProperty, UnityEngine.FontStyle.Bold },
-                            { FontUtility.FontSizeProperty, 12 },
+                            [Grid.ColumnProperty] = 1,
+                            [FontUtility.FontStyleProperty] = UnityEngine.FontStyle.Bold,
+                            [FontUtility.FontSizeProperty] = 12,
                             Margin = new Thickness(5f, 5f, 0f, 5f),
                             HorizontalAlignment = HorizontalAlignment.Left,
                             Source = nameof(GroupBox.Header)
                         },
-                        { FontUtility.FontStyleProperty, UnityEngine.FontStyle.Bold },
-                        { FontUtility.FontSizeProperty, 12 }
+                        [FontUtility.FontStyleProperty] = UnityEngine.FontStyle.Bold,
+                        [FontUtility.FontSizeProperty] = 12,
                     },
                     new Border
                     {
-                        { Border.BorderThicknessProperty, new Thickness(1) },
-                        { Border.BackgroundProperty, ThemeColorBrush.FromThemeColor(RenderColors.GroupBox.Content.Background) },
-                        { Border.BorderBrushProperty, ThemeColorBrush.FromThemeColor(RenderColors.GroupBox.Content.Border) },
-                        { Grid.RowProperty, 1 },
+                        [Border.BorderThicknessProperty] = new Thickness(1),
+                        [Border.BackgroundProperty] = ThemeColorBrush.FromThemeColor(RenderColors.GroupBox.Content.Background),
+                        [Border.BorderBrushProperty] = ThemeColorBrush.FromThemeColor(RenderColors.GroupBox.Content.Border),
+                        [Grid.RowProperty] = 1,
                         Content = new ContentPresenter()
                     }
                 }
