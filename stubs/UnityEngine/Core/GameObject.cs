@@ -15,18 +15,8 @@ namespace UnityEngine
         private string m_Tag = "Untagged";
         private Transform m_Transform;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name) : this(name, Engine.ActiveScene)
         {
-        }
-
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type type in components)
-                AddComponent(type);
         }
 
         internal GameObject(string name, int scene)
@@ -63,8 +53,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public bool CompareTag(string tag) => m_Tag == tag;
-
         public void SetActive(bool value)
         {
             if (m_ActiveSelf == value)
@@ -82,13 +70,30 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
+        /// <summary>
+        /// A new component. One whose constructors all take parameters is made without running them, as Unity does;
+        /// the constructors of its base classes without parameters still run.
+        /// </summary>
+        internal static Component NewComponent(Type type)
+        {
+            const System.Reflection.BindingFlags all = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic;
+            if (type.GetConstructor(all, null, Type.EmptyTypes, null) != null)
+                return (Component)Activator.CreateInstance(type, true);
+            object component = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+            Type baseType = type.BaseType;
+            while (baseType.GetConstructor(all, null, Type.EmptyTypes, null) == null)
+                baseType = baseType.BaseType;
+            baseType.GetConstructor(all, null, Type.EmptyTypes, null).Invoke(component, null);
+            return (Component)component;
+        }
+
         /// <summary>Adds the component (and those its [RequireComponent] names); on an active object its Awake and OnEnable run at once.</summary>
         public Component AddComponent(Type componentType)
         {
             foreach (RequireComponent required in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 if (required.m_Type0 != null && GetComponent(required.m_Type0) == null)
                     AddComponent(required.m_Type0);
-            Component component = (Component)Activator.CreateInstance(componentType, true);
+            Component component = NewComponent(componentType);
             if (component is Transform transform)
             {
                 // A RectTransform replaces the plain Transform, keeping its place in the hierarchy.
@@ -127,13 +132,12 @@ namespace UnityEngine
             return component != null;
         }
 
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-
-        public T GetComponentInParent<T>(bool includeInactive)
+        /// <summary>The first T on this object or a parent, looking only at active objects.</summary>
+        public T GetComponentInParent<T>()
         {
             for (Transform t = m_Transform; t != null; t = t.parent)
             {
-                if (!includeInactive && !t.gameObject.activeInHierarchy)
+                if (!t.gameObject.activeInHierarchy)
                     continue;
                 T found = t.gameObject.GetComponent<T>();
                 if (found != null)
