@@ -14,6 +14,9 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; internal set; }
 
+        /// <summary>Whether text input goes through an input method editor; kept for the code that sets and restores it.</summary>
+        public static IMECompositionMode imeCompositionMode { get; set; }
+
         public static bool GetKey(string name) { return held.Contains(name.ToLowerInvariant()); }
         public static bool GetKeyDown(string name) { return down.Contains(name.ToLowerInvariant()); }
         public static bool GetKeyUp(string name) { return up.Contains(name.ToLowerInvariant()); }
