@@ -1,8 +1,9 @@
 /*
  * PropertiesObject.SetField: a value is corrected or refused by the property's validation
  * attributes, then the validate, changing and changed methods run in that order before
- * PropertyChanged; dependent properties and methods follow their source property, and a method
- * follows the event of a source field.
+ * PropertyChanged; an index must fall within a list property, and a value may be bound to equal or
+ * differ from another property's; dependent properties and methods follow their source property,
+ * and a method follows the event of a source field.
  */
 using System;
 using System.Collections.Generic;
@@ -22,6 +23,9 @@ namespace Zenrovik.Tests.Models
             private string name = "shape";
             private object tag = new object();
             private string color = "red";
+            private int colorIndex;
+            private string label;
+            private string background;
             public readonly List<string> Calls = new List<string>();
 
             public Shape()
@@ -50,6 +54,15 @@ namespace Zenrovik.Tests.Models
 
             [ValidationPropertySet(nameof(Colors))]
             public string Color { get => color; set => obj.SetField(ref color, value); }
+
+            [ValidationIndex(nameof(Colors))]
+            public int ColorIndex { get => colorIndex; set => obj.SetField(ref colorIndex, value); }
+
+            [ValidationEqualToProperty(nameof(Name))]
+            public string Label { get => label; set => obj.SetField(ref label, value); }
+
+            [ValidationNotEqualToProperty(nameof(Color))]
+            public string Background { get => background; set => obj.SetField(ref background, value); }
 
             [DependencyProperty(nameof(Sides))]
             public int Corners => sides;
@@ -102,6 +115,21 @@ namespace Zenrovik.Tests.Models
             shape.Color = "green";
             Assert.Equal(("shape", "green"), (shape.Name, shape.Color));
             Assert.NotNull(shape.Tag);
+        }
+
+        [Fact]
+        public void IndexAndOtherPropertyRulesRefuseValues()
+        {
+            var shape = new Shape();
+            var index = Assert.Throws<ArgumentException>(() => shape.ColorIndex = 2);
+            Assert.IsType<UMPropertyOutOfRangeException>(index.InnerException);
+            var label = Assert.Throws<ArgumentException>(() => shape.Label = "other");
+            Assert.EndsWith(":Name'.", label.InnerException.Message);
+            Assert.Throws<ArgumentException>(() => shape.Background = "red");
+            shape.ColorIndex = 1;
+            shape.Label = "shape";
+            shape.Background = "white";
+            Assert.Equal((1, "shape", "white"), (shape.ColorIndex, shape.Label, shape.Background));
         }
 
         [Fact]

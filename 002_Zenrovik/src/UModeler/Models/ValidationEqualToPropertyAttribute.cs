@@ -44,11 +44,11 @@ namespace Zenrovik.UModeler.Models {
 			var equal = Equals(value, entity);
 			if (Inverse) {
 				if (equal) {
-					throw new UMPropertyException($"The value of Property '({instance.GetType().FullName}):{propertyInfo.Name}' must be different from the value of Property '({instance.GetType().FullName}):{propertyPaths}'.", propertyInfo.Name);
+					throw new UMPropertyException($"The value of Property '({instance.GetType().FullName}):{propertyInfo.Name}' must be different from the value of Property '({instance.GetType().FullName}):{PropertyPath}'.", propertyInfo.Name);
 				}
 			} else {
 				if (!equal) {
-					throw new UMPropertyException($"The value of Property '({instance.GetType().FullName}):{propertyInfo.Name}' must be the same as the value of Property '({instance.GetType().FullName}):{propertyPaths}'.", propertyInfo.Name);
+					throw new UMPropertyException($"The value of Property '({instance.GetType().FullName}):{propertyInfo.Name}' must be the same as the value of Property '({instance.GetType().FullName}):{PropertyPath}'.", propertyInfo.Name);
 				}
 			}
 
