@@ -1145,6 +1145,29 @@ namespace Zenrovik.CyneZa.Runtime
         }
 
         /// <summary>
+        /// Creates what a new modeller lacks (the source mesh with its EdMesh, the modifier stack)
+        /// and binds the source mesh and the modifiers to this component; RunEnable calls it on
+        /// every enable, paired with the releases in OnDisable.
+        /// </summary>
+        public void Initailize()
+        {
+            if (this.sourceMesh == null)
+            {
+                this.sourceMesh = ScriptableObject.CreateInstance<SourceMesh>();
+            }
+            this.sourceMesh.SetModeler(this);
+            this.sourceMesh.InitailizeEdMesh();
+
+            if (this.modifierStack == null)
+            {
+                this.modifierStack = new UMXModifierCollection();
+            }
+
+            this.sourceMesh.Initialize(this);
+            this.modifierStack.Initialize(this);
+        }
+
+        /// <summary>
         /// Guarantees at least one material slot by adding the default material and selecting it.
         /// </summary>
         void Start()

@@ -2,24 +2,6 @@ using System;
 
 namespace Zenrovik.CyneZa.Runtime
 {
-    [Flags]
-    public enum EdVertexHint : byte
-    {
-        None                    = 0,
-
-        Anchored                = 1 << 1,
-        StaticAnchored          = 1 << 2,
-
-        WMove                   = 1 << 3,
-        WRotate                 = 1 << 4,
-        WScale                  = 1 << 5,
-
-        LocalAnchored           = Anchored | StaticAnchored,
-        WTransform              = WMove | WRotate | WScale,
-        WTAnchored              = Anchored | WTransform,
-        WTStaticAnchored        = StaticAnchored | WTransform
-    }
-
     public static class EdVertexHintExtensions
     {
         /// <summary>

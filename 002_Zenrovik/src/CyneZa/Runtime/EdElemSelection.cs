@@ -956,6 +956,13 @@ namespace Zenrovik.CyneZa.Runtime
             return uvIslandIDs.ToList();
         }
 
+        /// <summary>
+        /// The shared-UV caches as sets, rebuilt first when stale (see UpdateSharedUV).
+        /// </summary>
+        public HashSet<int> SelectedSharedUVIDs { get { UpdateSharedUV(); return sharedUVIDs; } }
+        public HashSet<int> SelectedSharedLoopIDs { get { UpdateSharedUV(); return sharedLoopIDs; } }
+        public HashSet<int> SelectedDuplicateLoopIDs { get { UpdateSharedUV(); return duplicateLoopIDs; } }
+
         public List<int> GetSelectedSharedUVIDs()
         {
             UpdateSharedUV();

@@ -46,6 +46,7 @@ namespace Zenrovik.CyneZa.Runtime
         None = 0x0,
         Positions = 0x1,
         UVs = 0x2,
+        Normals = 0x4,
         Materials = 0x8,
         Weight = 0x10,
         Colors = 0x20,
@@ -53,6 +54,18 @@ namespace Zenrovik.CyneZa.Runtime
         Transform = 0x80,
         MeshAll = EdBuildHint.Positions | EdBuildHint.UVs | EdBuildHint.Weight | EdBuildHint.Colors,
         All = 0xFF,
+
+        // The same bits under the names that other callers use.
+        Nothing = None,
+        Default = None,
+        Move = Positions,
+        Vertices = Positions,
+        ModelerFlag = Positions,
+        VertexBuffer = MeshAll,
+        Topology = Indices,
+        Structure = Indices,
+        ElementCount = Indices,
+        Mask = All,
     }
     
     [Flags, Serializable]
@@ -93,7 +106,13 @@ namespace Zenrovik.CyneZa.Runtime
         Colors = 0x20,
         Indices = 0x40,
         MeshAll = EdLoopHint.Positions | EdLoopHint.UVs | EdLoopHint.BoneWeight | EdLoopHint.Colors,
-        All = 0xFF
+        All = 0xFF,
+
+        // The same bits under the names that other callers use.
+        UV = UVs,
+        UVMapping = UVs,
+        UnwrapChanged = UVs,
+        IndirectChanged = Indices,
     }
 
     [Flags, Serializable]

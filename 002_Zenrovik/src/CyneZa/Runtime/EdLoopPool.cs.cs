@@ -55,6 +55,7 @@ namespace Zenrovik.CyneZa.Runtime
         public const int DefaultUVChannel = 0;
         public const int StartMultiUVChannel = 1;
         public const int MaxUVChannel = 8;
+        public const int MaxMultiUVCount = MaxUVChannel;
         public const byte ChannelChecker = 1;
         //멀티UV를 고려한다.
         public void Clone(EdLoopPool destPool)

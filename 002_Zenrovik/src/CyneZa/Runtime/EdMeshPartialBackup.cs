@@ -579,6 +579,61 @@ namespace Zenrovik.CyneZa.Runtime
             }
         }
 
+        // Each element reads its backed-up copy when one was saved, else the live mesh's.
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        internal EdVertex GetVertex(int vertexID)
+        {
+            int valueID = VertexPartialPool.GetValueID(vertexID);
+            return valueID != -1 ? VertexPartialPool.BackupDatas[valueID] : edMesh.VertexPool.Get(vertexID);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        internal EdEdge GetEdge(int edgeID)
+        {
+            int valueID = EdgePartialPool.GetValueID(edgeID);
+            return valueID != -1 ? EdgePartialPool.BackupDatas[valueID] : edMesh.EdgePool.Get(edgeID);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        internal EdLoop GetLoop(int loopID)
+        {
+            int valueID = LoopPartialPool.GetValueID(loopID);
+            return valueID != -1 ? LoopPartialPool.BackupDatas[valueID] : edMesh.LoopPool.Get(loopID);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        internal EdFace GetFace(int faceID)
+        {
+            int valueID = FacePartialPool.GetValueID(faceID);
+            return valueID != -1 ? FacePartialPool.BackupDatas[valueID] : edMesh.FacePool.Get(faceID);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        internal EdFaceHole GetFaceHole(int faceHoleID)
+        {
+            int valueID = FaceHolePartialPool.GetValueID(faceHoleID);
+            return valueID != -1 ? FaceHolePartialPool.BackupDatas[valueID] : edMesh.FaceHolePool.Get(faceHoleID);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        internal EdUV GetUV(int uvID)
+        {
+            int valueID = UVPartialPool.GetValueID(uvID);
+            return valueID != -1 ? UVPartialPool.BackupDatas[valueID] : edMesh.UVPool.Get(uvID);
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        internal int FaceGetMatID(int faceID)
+        {
+            return GetFace(faceID).matID;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        internal int FaceGetSmoothingMask(int faceID)
+        {
+            return GetFace(faceID).smoothingMask;
+        }
+
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         internal PlaneEx FaceGetPlane(int faceID)
         {

@@ -16,6 +16,11 @@ namespace Zenrovik.CyneZa.Runtime
             uvID = inUVID;
         }
 
+        public EdUV GetUV()
+        {
+            return GetEdMeshBackup().GetUV(GetID());
+        }
+
         public UnityEngine.Vector2 UV
         {
             get { return GetEdMeshBackup().UVGetUV(GetID()); }

@@ -29,7 +29,7 @@ namespace Zenrovik.CyneZa.Runtime
 
         public bool IsBorder()
         {
-            EdgeIter edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
+            var edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
             foreach (var edgeID in edgeIter)
             {
                 EdEdgeHelper edgeHelper = new EdEdgeHelper(GetEdMesh(), edgeID);
@@ -53,7 +53,7 @@ namespace Zenrovik.CyneZa.Runtime
 
         public int FindEdgeID(int anotherVertexID)
         {
-            EdgeIter edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
+            var edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
             foreach (var edgeID in edgeIter)
             {
                 EdEdgeHelper edgeHelper = new EdEdgeHelper(GetEdMesh(), edgeID);
@@ -70,7 +70,7 @@ namespace Zenrovik.CyneZa.Runtime
         {
             outEdgeIDs = new List<int>();
 
-            EdgeIter edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
+            var edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
             foreach (var edgeID in edgeIter)
             {
                 outEdgeIDs.Add(edgeID);
@@ -79,7 +79,7 @@ namespace Zenrovik.CyneZa.Runtime
 
         public void CollectAllEdgeIDs(ref HashSet<int> outEdgeIDs, bool IsEdgeOnly)
         {
-            EdgeIter edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
+            var edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
             foreach (var edgeID in edgeIter)
             {
                 if (!IsEdgeOnly || GetEdMesh().EdgePool.GetLoopID(edgeID) == -1)
@@ -91,7 +91,7 @@ namespace Zenrovik.CyneZa.Runtime
 
         public void CollectAllFaceEdgeIDs(ref HashSet<int> outEdgeIDs)
         {
-            EdgeIter edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
+            var edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
             foreach (var edgeID in edgeIter)
             {
                 if (GetEdMesh().EdgePool.GetLoopID(edgeID) != -1)
@@ -103,7 +103,7 @@ namespace Zenrovik.CyneZa.Runtime
 
         public void CollectAllVertexIDs(ref HashSet<int> refEdgeIDs)
         {
-            EdgeIter edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
+            var edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
             foreach (var edgeID in edgeIter)
             {
                 EdEdgeHelper edgeHelper = new EdEdgeHelper(GetEdMesh(), edgeID);
@@ -119,7 +119,7 @@ namespace Zenrovik.CyneZa.Runtime
 
         public void CollectAllFaceIDs(ref HashSet<int> outFaceIDs)
         {
-            EdgeIter edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
+            var edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
             foreach (var edgeID in edgeIter)
             {
                 FaceIter faceIter = new RadialFaceIter(GetEdMesh(), edgeID);
@@ -135,7 +135,7 @@ namespace Zenrovik.CyneZa.Runtime
 
         public void CollectAllFaceExceptHoleLoopIDs(ref HashSet<int> outFaceIDs)
         {
-            EdgeIter edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
+            var edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
             foreach (var edgeID in edgeIter)
             {
                 LoopIter loopIter = new RadialLoopIter(GetEdMesh(), edgeID);
@@ -150,7 +150,7 @@ namespace Zenrovik.CyneZa.Runtime
 
         public void CollectAllFaceHoleIDs(ref HashSet<int> outFaceHoleIDs)
         {
-            EdgeIter edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
+            var edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
             foreach (var edgeID in edgeIter)
             {
                 LoopIter loopIter = new RadialLoopIter(GetEdMesh(), edgeID);
@@ -216,7 +216,7 @@ namespace Zenrovik.CyneZa.Runtime
         public int CountConnectedEdges()
         {
             int count = 0;
-            EdgeIter edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
+            var edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
             foreach (var edgeID in edgeIter)
             {
                 count++;

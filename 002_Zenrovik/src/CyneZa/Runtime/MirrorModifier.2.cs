@@ -11,5 +11,6 @@ namespace Zenrovik.CyneZa.Runtime
     {
         Local,
         World,
+        LocalObject = Local,
     }
 }

@@ -54,6 +54,21 @@ namespace Zenrovik.CyneZa.Runtime
             this.modeler = modifier.GetModeler();
         }
 
+        /// <summary>
+        /// Picks on the mirror's input mesh: binds it with the modifier's selection and rebuilds the
+        /// editor meshes that picking reads.
+        /// </summary>
+        public void SetEdMesh(UMXModifier modifier, EdMesh inputMesh, EdElemSelection selection)
+        {
+            SetModifier(modifier);
+            mesh = inputMesh;
+            if (mesh != null && selection != null)
+            {
+                selection.SetEdMesh(mesh);
+                editorMeshes.Build(mesh, selection);
+            }
+        }
+
         public void Render(EdElemSelection edElemSelection)
         {
             var edMesh = GetEdMesh();

@@ -354,6 +354,50 @@ namespace Zenrovik.CyneZa.Runtime
             operatedEdMesh = edMesh;
         }
 
+        /// <summary>
+        /// Gives the source mesh its own build-version GUID (made once, kept with the object), so
+        /// that a renderable mesh built from another mesh or from nothing counts as stale.
+        /// </summary>
+        public void InitVersion()
+        {
+            if (string.IsNullOrEmpty(sourceGUID))
+            {
+                sourceGUID = Guid.NewGuid().ToString();
+            }
+
+            if (GetEdMesh() != null && MeshBuildVersion.ModifierGUID != sourceGUID)
+            {
+                MeshBuildVersion.ModifierGUID = sourceGUID;
+            }
+        }
+
+        /// <summary>
+        /// Called on the copy that Instantiate made for a cloned modeller: the copy takes its own
+        /// EdMesh and GUID and binds its selection and rigging to the new owner.
+        /// </summary>
+        internal void OnDuplicate(CyneZaEditableMesh inModeler)
+        {
+            Modeler = inModeler;
+
+            if (edMesh != null)
+            {
+                var clonedMesh = CreateInstance<EdMesh>();
+                edMesh.Clone(clonedMesh, true);
+                edMesh = clonedMesh;
+            }
+
+            sourceGUID = string.Empty;
+            InitVersion();
+
+            elemSelection.SetModeler(inModeler);
+            elemSelection.SetEdMesh(edMesh);
+
+            if (enableRiggingData)
+            {
+                riggingData.OnDuplicate(inModeler.transform);
+            }
+        }
+
         public void SetOperatedBuildVersion()
         {
             InitVersion();

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Transform = UnityEngine.Transform;
 using Zenrovik.UModeler.UI;
 
 namespace Zenrovik.CyneZa.Runtime

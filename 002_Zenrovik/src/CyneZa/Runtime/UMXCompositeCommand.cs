@@ -9,10 +9,6 @@ using System.Collections.Generic;
 
 namespace Zenrovik.CyneZa.Runtime
 {
-    public interface ICommandGroup
-    {
-        IEnumerable<ICommand> Commands { get; }
-    }
     public abstract class UMXCompositeCommand : UMXModelerCommandBase, ICommandGroup
     {
         protected abstract void ExecuteCommandsImpl();

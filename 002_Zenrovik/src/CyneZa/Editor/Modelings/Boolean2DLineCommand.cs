@@ -316,7 +316,7 @@ namespace Zenrovik.CyneZa.Editor.Modelings
                 int prevLoopIndex = AffectFaces[i].Item2[^1];
 
                 EdFaceHelper faceHelper = edMeshShelf.GetBackupFace(AffectFaces[i].Item1);
-                bool uvCreate = (faceHelper.unwrappedChannel & 1) == 1;
+                bool uvCreate = (faceHelper.UnwrappedChannel & 1) == 1;
 
                 for (int j = 0; j < AffectFaces[i].Item2.Count; j++)
                 {
