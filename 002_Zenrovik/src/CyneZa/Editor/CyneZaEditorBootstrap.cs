@@ -3,7 +3,9 @@
  * object wakes up: start the logger on the editor thread, make the editor Application current,
  * start the command service on it, give the runtime its ways to create, parent, destroy and
  * record objects, and tell CyneZaEditableMesh which objects are live modellers (those in a loaded
- * scene, not in a prefab asset). Release undoes it in reverse.
+ * scene, not in a prefab asset). After each command the editor queues a rebuild of the meshes it
+ * touched; Update is the editor's tick that replays undo/redo, runs the queued rebuilds and the
+ * delayed calls. Release undoes the set-up.
  */
 using System;
 using Zenrovik.CyneZa.Runtime;
@@ -43,6 +45,8 @@ namespace Zenrovik.CyneZa.Editor
             GameObjectDelegate.SetTransformParent = (transform, newParent, worldPositionStay, undoName) =>
                 transform.SetParent(newParent, worldPositionStay);
 
+            UMXCommandService.Executed += OnCommandExecuted;
+
             CyneZaEditableMesh.CheckActivateDelegate = IsLiveModeler;
             CyneZaEditableMesh.OnEdMeshModifiedDelegate = (edMesh, modificationType) => Application.SetDirty(edMesh);
 
@@ -56,9 +60,40 @@ namespace Zenrovik.CyneZa.Editor
 
             CyneZaEditableMesh.CheckActivateDelegate = null;
             CyneZaEditableMesh.OnEdMeshModifiedDelegate = null;
+            UMXCommandService.Executed -= OnCommandExecuted;
             UMXCommandService.Release(false);
             Zenrovik.UModeler.UI.Application.Current = null;
             Application = null;
+        }
+
+        /// <summary>
+        /// One editor tick.
+        /// </summary>
+        public static void Update(float deltaTime)
+        {
+            UMXCommandService.Update();
+            UMXLateProcessor.Update();
+            Application.Tick(deltaTime);
+        }
+
+        private static void OnCommandExecuted(object sender, UMXCommandExecutedEventArgs e)
+        {
+            EnqueueBuild(e.Command);
+        }
+
+        private static void EnqueueBuild(ICommand command)
+        {
+            if (command is UMXModelerCommandBase modelerCommand)
+            {
+                modelerCommand.EnqueueLateEdMeshBuilding();
+            }
+            else if (command is ICommandGroup commandGroup)
+            {
+                foreach (var child in commandGroup.Commands)
+                {
+                    EnqueueBuild(child);
+                }
+            }
         }
 
         /// <summary>

@@ -54,7 +54,7 @@ namespace Zenrovik.CyneZa.Runtime
                 {
                     if (!children.Contains(item))
                     {
-                        Runtime.GameObjectDelegate.SetTransformParent(item, newMesh.transform, recordUndo: true, operationName: "Set New Parent");
+                        Runtime.GameObjectDelegate.SetTransformParent(item, newMesh.transform, true, "Set New Parent");
                     }
                 }
             }

@@ -13,11 +13,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Zenrovik.UModeler;
-using Zenrovik.UModeler.IO;
 using Zenrovik.UModeler.Loggings;
 using Zenrovik.UModeler.Models;
-using Zenrovik.UModeler.OBSOLETE.Rigging;
-using Zenrovik.UModeler.Runtime;
 using Zenrovik.UModeler.UI;
 using UnityEngine;
 using UnityEngine.Serialization;
@@ -977,7 +974,7 @@ namespace Zenrovik.CyneZa.Runtime
                     // For data version 4 or lower, the paint data present before loading is kept
                     // aside, so it can replace what LoadObject produces if that turns out
                     // unusable.
-                    if (saveData.DataVersion <= 4)
+                    if (saveData.DataVersion <= UMXObjectData.UMXObjectDataVersion.Version4)
                         backupPaintDatas = this.texturepaintdata.ToArray();
 
                     UMXObjectDataSerializer.LoadObject(this, saveData);
@@ -1061,7 +1058,7 @@ namespace Zenrovik.CyneZa.Runtime
                     // saved list, with null entries replaced by the default material; the old
                     // current index is restored only if it is still in range. Example: index 2
                     // with two saved materials leaves the index at -1.
-                    if (this.saveData.DataVersion <= 4 && this.saveData.Materials != null)
+                    if (this.saveData.DataVersion <= UMXObjectData.UMXObjectDataVersion.Version4 && this.saveData.Materials != null)
                     {
                         if (this.SourceMesh?.Materials != null)
                         {
@@ -1552,7 +1549,7 @@ namespace Zenrovik.CyneZa.Runtime
         public string CurrentEditor
         {
             get { return this.currentEditor; }
-            set { this.obj.SetStringField(ref this.currentEditor, value); }
+            set { this.obj.SetStringField(ref this.currentEditor, value, nameof(CurrentEditor)); }
         }
 
         /// <summary>

@@ -9,7 +9,6 @@
  */
 using System.Collections.Generic;
 using System.Linq;
-using Zenrovik.UModeler.Commands;
 using Zenrovik.CyneZa.Runtime;
 using UnityEngine;
 

@@ -5,7 +5,6 @@
  */
 using System;
 using System.Runtime.CompilerServices;
-using UMX3rdParty.Csharp.Polylabel;
 using UnityEngine;
 
 namespace Zenrovik.CyneZa.Runtime {

@@ -1,5 +1,4 @@
 using MessagePack;
-using Zenrovik.CyneZa.Runtime.Utilities;
 using UnityEngine;
 
 namespace Zenrovik.CyneZa.Runtime

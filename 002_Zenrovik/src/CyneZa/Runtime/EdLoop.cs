@@ -1,6 +1,5 @@
 using System;
 using MessagePack;
-using Zenrovik.CyneZa.Runtime.Adapter;
 using UnityEngine;
 
 // ReSharper disable InconsistentNaming

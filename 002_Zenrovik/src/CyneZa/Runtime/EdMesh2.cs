@@ -529,7 +529,7 @@ namespace Zenrovik.CyneZa.Runtime
             return newVertexID;
         }
 
-        public int CreateUV(Vector2 uv, int id)
+        public int CreateUV(Vector2 uv, int id = -1)
         {
             if (id == -1)
             {
@@ -659,7 +659,7 @@ namespace Zenrovik.CyneZa.Runtime
             return newEdgeID;
         }
 
-        public int CreateFace(int[] vertexIDs, int[] uvIDs)
+        public int CreateFace(int[] vertexIDs, int[] uvIDs = null)
         {
             int[] loopEdgeIDs = new int[vertexIDs.Length];
 
@@ -674,7 +674,7 @@ namespace Zenrovik.CyneZa.Runtime
             return CreateFace(vertexIDs, uvIDs, loopEdgeIDs, -1, null);
         }
 
-        public int CreateFace(List<int> vertexIDs, List<int> uvIDs)
+        public int CreateFace(List<int> vertexIDs, List<int> uvIDs = null)
         {
             createFacesEdgeIDs.Clear();
 

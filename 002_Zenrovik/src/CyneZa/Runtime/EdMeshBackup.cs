@@ -164,7 +164,7 @@ namespace Zenrovik.CyneZa.Runtime
             {
 
                 // Save face's loops
-                foreach (int loopID in new FaceLoopIter(edMesh, inFaceID, bIncludeHoles: false))
+                foreach (int loopID in new FaceLoopIter(edMesh, inFaceID))
                 {
                     SaveLoop(loopID, edMesh);
                 }
@@ -202,7 +202,7 @@ namespace Zenrovik.CyneZa.Runtime
             foreach (int faceID in new RadialFaceIter(edMesh, edgeID))
             {
                 AddFace(faceID, edMesh);
-                foreach (int loopID in new FaceLoopIter(edMesh, faceID, bIncludeHoles: false))
+                foreach (int loopID in new FaceLoopIter(edMesh, faceID))
                 {
                     AddVertex(loopset.GetVertexID(loopID), edMesh);
                     AddEdge(loopset.GetEdgeID(loopID), edMesh);

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zenrovik.CyneZa.Runtime.WorkerThread;
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
 using Zenrovik.UModeler.Loggings;
@@ -386,7 +385,7 @@ namespace Zenrovik.CyneZa.Runtime
             return planes[id];
         }
 
-        public void GetTriangeIndexRange(int id, int index, ref int[] getTriangleIndices, int destIndex)
+        public void GetTriangeIndexRange(int id, int index, ref int[] getTriangleIndices, int destIndex = 0)
         {
             UpdateFaceTriangle(id);
             if (vertexNums[id] <= 4)

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Zenrovik.UModeler.Utilities;
 using Zenrovik.UModeler.Loggings;
 
 namespace Zenrovik.CyneZa.Runtime

@@ -122,7 +122,7 @@ namespace Zenrovik.CyneZa.Runtime
             var edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
             foreach (var edgeID in edgeIter)
             {
-                FaceIter faceIter = new RadialFaceIter(GetEdMesh(), edgeID);
+                var faceIter = new RadialFaceIter(GetEdMesh(), edgeID);
                 foreach (var faceID in faceIter)
                 {
                     if (faceID != -1)
@@ -138,7 +138,7 @@ namespace Zenrovik.CyneZa.Runtime
             var edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
             foreach (var edgeID in edgeIter)
             {
-                LoopIter loopIter = new RadialLoopIter(GetEdMesh(), edgeID);
+                var loopIter = new RadialLoopIter(GetEdMesh(), edgeID);
                 foreach (var loopID in loopIter)
                 {
                     EdLoopHelper loopHelper = new EdLoopHelper(GetEdMesh(), loopID);
@@ -153,7 +153,7 @@ namespace Zenrovik.CyneZa.Runtime
             var edgeIter = new DiskEdgeIter(GetEdMesh(), GetID());
             foreach (var edgeID in edgeIter)
             {
-                LoopIter loopIter = new RadialLoopIter(GetEdMesh(), edgeID);
+                var loopIter = new RadialLoopIter(GetEdMesh(), edgeID);
                 foreach (var loopID in loopIter)
                 {
                     if (loopID != -1)
@@ -240,7 +240,7 @@ namespace Zenrovik.CyneZa.Runtime
 
         public void FindAllUVs(ref HashSet<int> uvIDs, int uvChannel, int matID = -1)
         {
-            LoopIter loopIter = new VertexLoopIter(GetEdMesh(), GetID());
+            var loopIter = new VertexLoopIter(GetEdMesh(), GetID());
             foreach(var loopID in loopIter)
             {
                 EdLoopHelper loopHelper = new EdLoopHelper(GetEdMesh(), loopID);

@@ -5,6 +5,7 @@ namespace Zenrovik.CyneZa.Runtime
     public enum MaterialType
     {
         Material,
+        Regular = Material,
         Preview,
         TextureColor,
         TextureSingleChannel,

@@ -19,6 +19,7 @@ namespace Zenrovik.CyneZa.Runtime
         RB = R | B,
         GB = G | B,
         RGB = R | G | B,
+        All = R | G | B | A,
     }
 
     public enum BlendType

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using UnityEngine;
 using Zenrovik.UModeler.Models;
-using Zenrovik.UModeler.Commands;
 
 namespace Zenrovik.CyneZa.Runtime
 {

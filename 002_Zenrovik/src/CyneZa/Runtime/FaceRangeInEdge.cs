@@ -11,7 +11,6 @@ using Color = UnityEngine.Color;
 using Vector2 = UnityEngine.Vector2;
 using Vector4 = UnityEngine.Vector4;
 using Random = UnityEngine.Random;
-using UModeler.StrokeSelect;
 using Debug = UnityEngine.Debug;
 using Quaternion = UnityEngine.Quaternion;
 using Ray = UnityEngine.Ray;
@@ -19,14 +18,6 @@ using Plane = UnityEngine.Plane;
 using Bounds = UnityEngine.Bounds;
 using BindingFlags = System.Reflection.BindingFlags;
 using Digit = System.UInt16;
-using Zenrovik.UModeler.Runtime;
-using Zenrovik.CyneZa.Attributes;
-using Zenrovik.CyneZa.External;
-using UModeler.Decimater;
-using UModeler.Extensions;
-using UModeler.Lightmap;
-using UModeler.MeshRebuild;
-using UModeler.Utility;
 
 namespace Zenrovik.CyneZa.Runtime
 {

@@ -4,7 +4,7 @@ namespace Zenrovik.CyneZa.Runtime
 	{
 		protected readonly int UVChannel = -1;
 
-		public FaceUVIter(EdMesh inEdMesh, int inFaceID, int uvChannel, bool inReverseIter = false)
+		public FaceUVIter(EdMesh inEdMesh, int inFaceID, int uvChannel = 0, bool inReverseIter = false)
 			:base(inEdMesh, inFaceID, inReverseIter)
 		{
 			UVChannel = uvChannel;

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Reflection;
-using Zenrovik.UModeler.Editors.Attributes;
 using Zenrovik.UModeler.Models;
 using UnityEngine;
 

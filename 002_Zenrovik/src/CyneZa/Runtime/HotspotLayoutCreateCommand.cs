@@ -9,12 +9,11 @@ namespace Zenrovik.CyneZa.Runtime
     {
         [SerializeField]
         private HotspotLayout hotspotLayoutData;
-        [SerializeField]
+        [field: SerializeField]
         public Vector2 Pos0 { get; internal set; }
-        [SerializeField]
+        [field: SerializeField]
         public Vector2 Pos1 { get; internal set; }
 
-        [SerializeField]
         public int NewHostpotLayoutIndex
         {
             get

@@ -8,7 +8,6 @@ using UnityEngine;
 namespace Zenrovik.CyneZa.Runtime
 {
     using Zenrovik.UModeler;
-    using Zenrovik.UModeler.Commands;
 
     public class KillVerticesCommand : UMXCompositeCommand
     {

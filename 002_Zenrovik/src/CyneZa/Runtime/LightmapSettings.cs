@@ -10,12 +10,10 @@ using System.ComponentModel;
 using System;
 using Zenrovik.UModeler.Extensions;
 using Zenrovik.UModeler.Models;
-using Zenrovik.UModeler.Runtime;
 using Zenrovik.CyneZa.Runtime;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using BindingFlags = System.Reflection.BindingFlags;
-using Zenrovik.CyneZa.Attributes;
 
 namespace Zenrovik.CyneZa.Runtime
 {

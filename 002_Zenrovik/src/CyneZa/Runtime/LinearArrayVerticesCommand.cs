@@ -42,7 +42,7 @@ namespace Zenrovik.CyneZa.Runtime
 
                 if (SelectVertices)
                 {
-                    var selectionIDs = new RenderableElemIDs(vertexIDs: this.ArrayVertexIDs);
+                    var selectionIDs = new RenderableElemIDs(this.ArrayVertexIDs);
 
                     var selectionCommand = new ElemSelectionCommand(selectionIDs)
                     {

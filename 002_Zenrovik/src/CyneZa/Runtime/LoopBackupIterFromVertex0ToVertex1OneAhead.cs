@@ -13,25 +13,10 @@ using Object = UnityEngine.Object;
 using Vector3 = UnityEngine.Vector3;
 using Vector2 = UnityEngine.Vector2;
 using Vector4 = UnityEngine.Vector4;
-using UModeler.Models;
-using UModeler.Rebind;
-using UModeler.Runtime;
-using UModeler.Settings;
-using UModeler.StrokeSelect;
-using UModeler.Utility;
 using Plane = UnityEngine.Plane;
-using Zenrovik.UModeler.Runtime;
 using Zenrovik.CyneZa.Runtime;
-using Zenrovik.CyneZa.Utils;
-using UModeler.Decimater;
-using UModeler.Extensions;
-using UModeler.Lightmap;
-using UModeler.MeshRebuild;
-using UModeler.Snap;
-using UModeler.UndoRedo;
 using Random = UnityEngine.Random;
 using Zenrovik.UModeler.Models;
-using Zenrovik.CyneZa.Attributes;
 
 namespace Zenrovik.CyneZa.Runtime
 {

@@ -61,8 +61,8 @@ namespace Zenrovik.CyneZa.Runtime {
             {
                 var edVertexHelper = new EdVertexHelper(this.GetShelf().GetEdMesh(), vertexID);
                 edVertexHelper.CollectAllFaceIDs(ref faceSet);
-                edVertexHelper.CollectAllEdgeIDs(ref killOnlyEdgesSet, forKillOnly:true); // 합치는거에 연관된 모든 에지
-                edVertexHelper.CollectAllEdgeIDs(ref this.KillEdges, forKillOnly: false); // 합치다 미사용되는 에지
+                edVertexHelper.CollectAllEdgeIDs(ref killOnlyEdgesSet, true); // 합치는거에 연관된 모든 에지
+                edVertexHelper.CollectAllEdgeIDs(ref this.KillEdges, false); // 합치다 미사용되는 에지
             }
             foreach(var edgeID in killOnlyEdgesSet)
             {

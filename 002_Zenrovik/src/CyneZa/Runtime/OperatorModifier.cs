@@ -108,6 +108,14 @@ namespace Zenrovik.CyneZa.Runtime
         }
 
         /// <summary>
+        /// Marks the whole output stale, so that the next build runs Operate again.
+        /// </summary>
+        public void SetDirty()
+        {
+            SetDirty(false, EdBuildHint.All);
+        }
+
+        /// <summary>
         /// The modifiers' property setters name no property: the caller's name is used.
         /// </summary>
         protected new void SetField<T>(ref T field, T value, [CallerMemberName] string propertyName = null)

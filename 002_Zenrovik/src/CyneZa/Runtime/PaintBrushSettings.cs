@@ -10,7 +10,7 @@ namespace Zenrovik.CyneZa.Runtime
     [UMPropertyGroup]
     public static class PaintBrushSettings
     {
-        static readonly PropertiesObject obj = new PropertiesObject();
+        static readonly PropertiesObject obj = new PropertiesObject(typeof(PaintBrushSettings));
         [UMProperty(DefaultValue = true, DisplayName = "ScreenSizeBrush", Category = "BrushPaint")]
         public static bool BrushScreenSpace
         {

@@ -3,7 +3,6 @@
  */
 using System;
 using System.Collections.Generic;
-using Zenrovik.CyneZa.Runtime.UMXArray;
 using UnityEngine;
 
 namespace Zenrovik.CyneZa.Runtime

@@ -63,7 +63,7 @@ namespace Zenrovik.CyneZa.Runtime
 
 				if (SelectEdges)
 				{
-					RenderableElemIDs selectIDs = new RenderableElemIDs(edgeIDs: ArrayEdgeIDs);
+					RenderableElemIDs selectIDs = new RenderableElemIDs(null, ArrayEdgeIDs);
 					ExecuteAndAddCommand(new ElemSelectionCommand(selectIDs)
 					{
 						ModelerMesh = GetModeler()

@@ -112,7 +112,7 @@ namespace Zenrovik.CyneZa.Runtime
             }
         }
 
-        [ValidationRange(minValue: 2, maxValue: 1000)]
+        [ValidationRange(2, 1000)]
         [BaseEditor]
         [UMProperty(DefaultValue = 2)]
         public int BatchCount

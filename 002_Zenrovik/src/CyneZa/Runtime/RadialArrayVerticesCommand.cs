@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Zenrovik.UModeler.Commands;
 
 namespace Zenrovik.CyneZa.Runtime
 {

@@ -27,7 +27,7 @@ namespace Zenrovik.CyneZa.Runtime
         {
         }
 
-        public RenderableElemIDs(IEnumerable<int> inVertexIDs, IEnumerable<int> inEdgeIDs, IEnumerable<int> inFaceIDs, IEnumerable<int> inSoftVertexIDs = null, IEnumerable<float> inSoftVertexWeights = null)
+        public RenderableElemIDs(IEnumerable<int> inVertexIDs, IEnumerable<int> inEdgeIDs = null, IEnumerable<int> inFaceIDs = null, IEnumerable<int> inSoftVertexIDs = null, IEnumerable<float> inSoftVertexWeights = null)
         {
             Empty();
 

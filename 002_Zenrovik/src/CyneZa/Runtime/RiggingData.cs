@@ -248,7 +248,7 @@ namespace Zenrovik.CyneZa.Runtime
 
                 UMXTRS defaultRootLocalPose = new UMXTRS();
                 defaultRootLocalPose.GetTransformData(rootBone); // 초기에 리깅 할때 리깅 대상 캐릭터의 tpose 설정이 되어있다.                
-                RiggingBone q;
+                RiggingBoneTree.RiggingBone q;
                 for (int i = 0; i < boneTree.RiggingBones.Count; i++)
                 {
                     q = boneTree.RiggingBones[i];

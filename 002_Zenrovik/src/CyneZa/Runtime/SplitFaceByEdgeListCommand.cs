@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.Contracts;
 using System.Linq;
-using Zenrovik.UModeler.Runtime;
 using UnityEngine;
 using UnityEngine.Rendering;
 

@@ -134,6 +134,93 @@ namespace Zenrovik.CyneZa.Runtime
 			return outEdMesh;
 		}
 
+		/// <summary>
+		/// Subdivides through the native OpenSubdiv library into cache.edMesh. The first call (or
+		/// the first after the cache was destroyed) hands the topology over and builds the output
+		/// faces; later calls only refine the positions and UVs of the same topology.
+		/// </summary>
+		public static EdMesh SubdivideDLL(EdMesh inEdMesh, SubdivideModifierCache cache, int level,
+			UMX3rdParty.OpenSubdiv.OpenSubdiv.VtxBoundaryInterpolation interpolation,
+			UMX3rdParty.OpenSubdiv.OpenSubdiv.FVarLinearInterpolation fVarLinearInterpolation, bool autoSmoothingGroup)
+		{
+			var positions = new List<Vector3>();
+			var vertexIndices = new Dictionary<int, int>();
+			foreach (int vertexID in new VertexIter(inEdMesh))
+			{
+				vertexIndices[vertexID] = positions.Count;
+				positions.Add(inEdMesh.VertexPool.GetPos(vertexID));
+			}
+
+			var uvs = new List<Vector2>();
+			var uvIndices = new Dictionary<int, int>();
+			var faceIDs = new List<int>();
+			var vertsPerFace = new List<int>();
+			var vertFaces = new List<int>();
+			var uvFaces = new List<int>();
+			foreach (int faceID in new FaceIter(inEdMesh))
+			{
+				faceIDs.Add(faceID);
+				int count = 0;
+				foreach (int loopID in new FaceLoopIter(inEdMesh, faceID))
+				{
+					int uvID = inEdMesh.LoopPool.GetUVID(loopID);
+					if (!uvIndices.TryGetValue(uvID, out int uvIndex))
+					{
+						uvIndex = uvs.Count;
+						uvIndices[uvID] = uvIndex;
+						uvs.Add(uvID == -1 ? Vector2.zero : inEdMesh.UVPool.GetUV(uvID));
+					}
+					vertFaces.Add(vertexIndices[inEdMesh.LoopPool.GetVertexID(loopID)]);
+					uvFaces.Add(uvIndex);
+					count++;
+				}
+				vertsPerFace.Add(count);
+			}
+
+			var outMesh = cache.edMesh;
+			if (cache.openSubdivID == -1)
+			{
+				int vertexCount = 0, uvCount = 0, faceCount = 0;
+				cache.openSubdivID = UMX3rdParty.OpenSubdiv.OpenSubdiv.InitSubdivision(level, positions.Count, uvs.Count, faceIDs.Count,
+					vertsPerFace.ToArray(), vertFaces.ToArray(), uvFaces.ToArray(), ref vertexCount, ref uvCount, ref faceCount,
+					UMX3rdParty.OpenSubdiv.OpenSubdiv.SetOption(interpolation, fVarLinearInterpolation));
+				cache.openSubdivVerticesSize = vertexCount;
+				cache.openSubdivUVsSize = uvCount;
+				cache.openSubdivVertices = new Vector3[vertexCount];
+				cache.openSubdivUVs = new Vector2[uvCount];
+				UMX3rdParty.OpenSubdiv.OpenSubdiv.UpdateSubdivisionVertexBuffer(cache.openSubdivID, positions.ToArray(), uvs.ToArray(), cache.openSubdivVertices, cache.openSubdivUVs);
+
+				var outVertIndices = new int[faceCount * 4];
+				var outUVIndices = new int[faceCount * 4];
+				var outParentFaces = new int[faceCount];
+				UMX3rdParty.OpenSubdiv.OpenSubdiv.UpdateSubdivisionIndexBuffer(cache.openSubdivID, outVertIndices, outUVIndices, outParentFaces);
+
+				// The output IDs match the native indices: the mesh is emptied before this build.
+				foreach (var pos in cache.openSubdivVertices)
+					outMesh.CreateVertex(pos);
+				foreach (var uv in cache.openSubdivUVs)
+					outMesh.CreateUV(uv);
+				for (int f = 0; f < faceCount; f++)
+				{
+					int parentFaceID = faceIDs[outParentFaces[f]];
+					int newFaceID = outMesh.CreateFace(
+						new[] { outVertIndices[f * 4], outVertIndices[f * 4 + 1], outVertIndices[f * 4 + 2], outVertIndices[f * 4 + 3] },
+						new[] { outUVIndices[f * 4], outUVIndices[f * 4 + 1], outUVIndices[f * 4 + 2], outUVIndices[f * 4 + 3] });
+					outMesh.FacePool.SetMatID(newFaceID, inEdMesh.FacePool.GetMatID(parentFaceID));
+					outMesh.FacePool.SetSmoothingGroup(newFaceID, autoSmoothingGroup ? 1 : inEdMesh.FacePool.GetSmoothingMask(parentFaceID));
+				}
+			}
+			else
+			{
+				UMX3rdParty.OpenSubdiv.OpenSubdiv.UpdateSubdivisionVertexBuffer(cache.openSubdivID, positions.ToArray(), uvs.ToArray(), cache.openSubdivVertices, cache.openSubdivUVs);
+				for (int i = 0; i < cache.openSubdivVertices.Length; i++)
+					outMesh.VertexPool.SetPos(i, cache.openSubdivVertices[i]);
+				for (int i = 0; i < cache.openSubdivUVs.Length; i++)
+					outMesh.UVPool.SetUV(i, cache.openSubdivUVs[i]);
+			}
+			return outMesh;
+		}
+
 		static Vector3 AveragePos(List<Vector3> positions)
 		{
 			Vector3 pos = Vector3.zero;

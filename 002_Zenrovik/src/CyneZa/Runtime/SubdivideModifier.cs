@@ -1,9 +1,6 @@
 using System;
 using Zenrovik.UModeler.Loggings;
 using Zenrovik.UModeler.Models;
-using Zenrovik.UModeler.TaskManagement.Tasks;
-using Zenrovik.UModeler.Tasks;
-using Zenrovik.CyneZa.UMX3rdParty;
 using UMX3rdParty.OpenSubdiv;
 using UnityEngine;
 using UnityEngine.Assertions;

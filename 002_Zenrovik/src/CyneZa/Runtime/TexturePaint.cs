@@ -93,7 +93,7 @@ namespace Zenrovik.CyneZa.Runtime
 		/// returned. Without it, the shared default instance itself is returned. A name found in
 		/// neither list gives null.
 		/// </summary>
-		public static TexturePaintProperty Find( IList<TexturePaintProperty> properties, string name, bool create )
+		public static TexturePaintProperty Find( IList<TexturePaintProperty> properties, string name, bool create = false )
 		{
 			if (properties == null)
 				return null;

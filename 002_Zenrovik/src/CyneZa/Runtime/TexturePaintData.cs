@@ -821,7 +821,7 @@ namespace Zenrovik.CyneZa.Runtime
                 return "_SmoothnessTex";
             }
             else if (channel == "Normal") {
-                if (MaterialSettings.GetRenderpipeMode() == MaterialSettings.RenderpipeMode.StandardPipe) {
+                if (MaterialSettings.GetRenderpipeMode() == MaterialSettings.UnityRenderpipeMode.BuiltIn) {
                     return "_BumpMap";
                 }
                 else {

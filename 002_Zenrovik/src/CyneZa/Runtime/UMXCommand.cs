@@ -8,7 +8,6 @@
 using System;
 using System.ComponentModel;
 using Zenrovik.UModeler.Models;
-using Zenrovik.CyneZa.Validations;
 using Zenrovik.UModeler.Loggings;
 using UnityEngine;
 

@@ -153,7 +153,7 @@ namespace Zenrovik.CyneZa.Runtime
                 throw new InvalidOperationException(
                     $"'{nameof(UMXCommandService)}' is not available because it is not initialized.");
 
-            if (transaction != null)
+            if (UMXCommandService.transaction != null)
                 throw new InvalidOperationException($"You can't start the transaction again because it's already started.");
 
             if (transactionName == null) throw new ArgumentNullException(nameof(transactionName));
@@ -431,7 +431,7 @@ namespace Zenrovik.CyneZa.Runtime
             var currentItem = CommandList.Current as UMXCommandObject;
 
             var previousIndex = CommandList.CurrentIndex - 1;
-            var previousItem = previousIndex < CommandList.Count && previousIndex > 0
+            var previousItem = previousIndex < CommandList.Count && previousIndex >= 0
                 ? CommandList[previousIndex] as UMXCommandObject
                 : null;
 
@@ -466,7 +466,7 @@ namespace Zenrovik.CyneZa.Runtime
             {
                 IsUndoing = true;
 
-                for (var index = previousIndex; index > 0; index--)
+                for (var index = previousIndex; index >= 0; index--)
                 {
                     var item = CommandList[index];
                     var name = $"{item}";

@@ -4,9 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Assertions;
 using Zenrovik.UModeler.Loggings;
-using Zenrovik.UModeler.TaskManagement;
-using Zenrovik.UModeler.TaskManagement.Tasks;
-using Zenrovik.UModeler.Tasks;
 
 namespace Zenrovik.CyneZa.Runtime
 {

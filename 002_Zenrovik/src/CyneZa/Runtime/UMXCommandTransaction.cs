@@ -7,7 +7,7 @@ namespace Zenrovik.CyneZa.Runtime
 	/// <summary>
 	/// A command that represents a group of commands.
 	/// </summary>
-	internal sealed class UMXCommandTransaction : UMXCommand, ICommandTransaction
+	internal sealed class UMXCommandTransaction : UMXCommand, ICommandTransaction, ICommandGroup
 	{
 		private ObservableCollection<ICommand> commandList;
 		[UnityEngine.SerializeReference]

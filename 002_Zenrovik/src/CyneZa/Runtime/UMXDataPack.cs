@@ -9,7 +9,7 @@ namespace Zenrovik.CyneZa.Runtime {
 		public CyneZaEditableMeshDataPack modelerXEditableMeshDataPack;
 
 		public void Serialize(CyneZaEditableMesh modelerMesh) {
-			this.modelerXEditableMeshDataPack = new CyneZaEditableMeshDataPack();
+			this.modelerXEditableMeshDataPack = new DataPackV1.CyneZaEditableMeshDataPack();
 			this.modelerXEditableMeshDataPack.Serialize(modelerMesh);
 		}
 

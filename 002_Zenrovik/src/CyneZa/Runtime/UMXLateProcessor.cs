@@ -128,7 +128,7 @@ namespace Zenrovik.CyneZa.Runtime
             lateDestoryObjectQueue.Add(obj);
         }
 
-        public static void EnqueueLateEdMeshBuilding(CyneZaEditableMesh modelerMesh, IUMXBuildObject inBuildObject, UMXCommandModificationType inModificationType, EdBuildHint inBuildHint)
+        public static void EnqueueLateEdMeshBuilding(CyneZaEditableMesh modelerMesh, IUMXBuildObject inBuildObject, UMXCommandModificationType inModificationType = UMXCommandModificationType.EdMesh, EdBuildHint inBuildHint = EdBuildHint.None)
         {
             if (lateEdMeshBuildSlots.ContainsKey(modelerMesh)) //need merge
             {

@@ -11,7 +11,6 @@ using System;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using Zenrovik.UModeler;
-using Zenrovik.UModeler.Math.Geometry;
 using Zenrovik.UModeler.Models;
 using UnityEngine;
 

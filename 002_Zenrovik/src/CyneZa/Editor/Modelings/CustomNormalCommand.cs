@@ -1,4 +1,3 @@
-using Zenrovik.Modeling.Selection;
 using Zenrovik.CyneZa.Runtime;
 using UnityEngine;
 

@@ -1,9 +1,7 @@
 using System.Runtime.CompilerServices;
-using Zenrovik.Modeling.Selection;
 using UnityEngine;
 using Zenrovik.UModeler.Loggings;
 using Zenrovik.UModeler.UI;
-using Zenrovik.CyneZa.Editor.SelectionInteractors.Commands;
 using Zenrovik.CyneZa.Runtime;
 
 

@@ -2,7 +2,6 @@ using Zenrovik.CyneZa.Runtime.MessagePack;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zenrovik.CyneZa.Runtime.IO;
 using UMX3rdParty.OpenSubdiv;
 using UnityEngine;
 

@@ -48,6 +48,43 @@ namespace Zenrovik.CyneZa.Runtime.DataPackV1
         // extra pool
         [Key(8)] public EdExtraPoolDataPack[] extraPool;
 
+        /// <summary>
+        /// Packs a copy of the mesh with its dead elements cleared, so every pool is dense, with
+        /// one pack for each extra pool.
+        /// </summary>
+        public void Serialize(EdMesh edMesh)
+        {
+            var cloneMesh = UnityEngine.ScriptableObject.CreateInstance<EdMesh>();
+            edMesh.Clone(cloneMesh, true);
+            cloneMesh.ClearDead();
+
+            vertexPool.Serialize(cloneMesh.VertexPool);
+            edgePool.Serialize(cloneMesh.EdgePool);
+            loopPool.Serialize(cloneMesh.LoopPool);
+            facePool.Serialize(cloneMesh.FacePool);
+            faceHolePool.Serialize(cloneMesh.FaceHolePool);
+            uvPool.Serialize(cloneMesh.UVPool);
+
+            var extraPacks = new System.Collections.Generic.List<EdExtraPoolDataPack>();
+            foreach (var pool in cloneMesh.ExtraPools)
+            {
+                EdExtraPoolDataPack pack =
+                    pool is EdEdgeFlagPool ? new EdEdgeFlagPoolDataPack() :
+                    pool is EdFaceColorPool ? new EdFaceColorPoolDataPack() :
+                    pool is EdCustomNormalPool ? new EdCustomNormalPoolDataPack() :
+                    pool is EdFaceUVParamPool ? new EdFaceUVParamPoolDataPack() :
+                    pool is EdHotspotPool ? (EdExtraPoolDataPack)new EdHotspotPoolDataPack() : null;
+                if (pack != null)
+                {
+                    pack.Serialize(pool);
+                    extraPacks.Add(pack);
+                }
+            }
+            extraPool = extraPacks.ToArray();
+
+            buildVersion = cloneMesh.BuildVersion.ToString();
+        }
+
         // 将Pack里存储的数据反序列化到MeshObject，并做合法性检查
         internal void Deserialize(EdMesh edMesh)
         {
