@@ -11,7 +11,7 @@ namespace UnityEngine
         public bool IsName(string name) { return this.name == name; }
     }
 
-    public class Animator : Behaviour
+    public partial class Animator : Behaviour
     {
         /// <summary>
         /// Stands in for the controller asset: transitions as { from state ("" for any), parameter,

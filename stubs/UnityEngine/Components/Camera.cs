@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Camera : Behaviour
+    public partial class Camera : Behaviour
     {
         static readonly List<Camera> all = new List<Camera>();
 

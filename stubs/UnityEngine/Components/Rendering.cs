@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Material : Object
+    public partial class Material : Object
     {
         public Color color = Color.white;
         public int renderQueue = 2000;
@@ -22,6 +22,8 @@ namespace UnityEngine
             renderQueue = source.renderQueue;
             values = new Dictionary<string, float>(source.values);
             keywords = new HashSet<string>(source.keywords);
+            shader = source.shader;
+            properties = new Dictionary<string, object>(source.properties);
         }
 
         public void SetFloat(string name, float value) { values[name] = value; }
@@ -32,7 +34,7 @@ namespace UnityEngine
         public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
     }
 
-    public class Renderer : Component
+    public partial class Renderer : Component
     {
         public bool enabled = true;
         public Material sharedMaterial;

@@ -5,7 +5,7 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    public class ScriptableObject : Object
+    public partial class ScriptableObject : Object
     {
         [NonSerialized] internal bool m_EnableCalled;
 

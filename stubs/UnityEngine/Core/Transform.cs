@@ -7,7 +7,7 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public partial class Transform : Component, IEnumerable
     {
         [NonSerialized] internal readonly List<Transform> m_Children = new List<Transform>();
         [NonSerialized] private Transform m_Parent;

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
+    public partial struct Scene
     {
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }

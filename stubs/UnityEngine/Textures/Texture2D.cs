@@ -6,7 +6,7 @@ using System;
 
 namespace UnityEngine
 {
-    public class Texture2D : Texture
+    public partial class Texture2D : Texture
     {
         private Color[] pixels;
 

@@ -3,11 +3,14 @@
  * object wakes up: start the logger on the editor thread, make the editor Application current,
  * start the command service on it, give the runtime its ways to create, parent, destroy and
  * record objects, and tell CyneZaEditableMesh which objects are live modellers (those in a loaded
- * scene, not in a prefab asset). After each command the editor queues a rebuild of the meshes it
+ * scene, not in a prefab asset), start the modeller registry, and let data packs link to
+ * assets. After each command the editor queues a rebuild of the meshes it
  * touched; Update is the editor's tick that replays undo/redo, runs the queued rebuilds and the
  * delayed calls. Release undoes the set-up.
  */
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Zenrovik.CyneZa.Runtime;
 using Zenrovik.UModeler.Loggings;
 using UnityEngine;
@@ -34,8 +37,7 @@ namespace Zenrovik.CyneZa.Editor
 
             UMXCommandService.Initialize(Application, new string[0], new string[0]);
 
-            GameObjectDelegate.CreateObject = (unityObject, parent, worldPositionStay, undoName) =>
-                Object.Instantiate(unityObject, parent, worldPositionStay);
+            GameObjectDelegate.CreateObject = CreateObject;
             GameObjectDelegate.AddComponent = (gameObject, type) => gameObject.AddComponent(type);
             GameObjectDelegate.DestroyObject = Object.DestroyImmediate;
             // The editor's own undo records object states; here undo replays commands through
@@ -46,6 +48,12 @@ namespace Zenrovik.CyneZa.Editor
                 transform.SetParent(newParent, worldPositionStay);
 
             UMXCommandService.Executed += OnCommandExecuted;
+
+            // The editor has no prefab stage open here.
+            CyneZaEditableMeshEvents.Initialize(() => false, Application, false);
+
+            UnityObjectLinkDelegate.GetLinkDataFromObject = GetLinkDataFromObject;
+            UnityObjectLinkDelegate.GetObjectFromLinkData = GetObjectFromLinkData;
 
             CyneZaEditableMesh.CheckActivateDelegate = IsLiveModeler;
             CyneZaEditableMesh.OnEdMeshModifiedDelegate = (edMesh, modificationType) => Application.SetDirty(edMesh);
@@ -62,8 +70,51 @@ namespace Zenrovik.CyneZa.Editor
             CyneZaEditableMesh.OnEdMeshModifiedDelegate = null;
             UMXCommandService.Executed -= OnCommandExecuted;
             UMXCommandService.Release(false);
+            CyneZaEditableMeshEvents.Release(false);
+            UnityObjectLinkDelegate.GetLinkDataFromObject = null;
+            UnityObjectLinkDelegate.GetObjectFromLinkData = null;
             Zenrovik.UModeler.UI.Application.Current = null;
             Application = null;
+        }
+
+        /// <summary>
+        /// The assets that data packs link to, by the GUID each got when first linked (the editor
+        /// takes it from the asset database; here assets live as long as the process).
+        /// </summary>
+        private static readonly Dictionary<string, Object> linkedAssets = new Dictionary<string, Object>();
+
+        private static bool GetLinkDataFromObject(Object targetObject, out string unityGUID, out long unityLocalFileID, out string unityPath)
+        {
+            unityGUID = linkedAssets.FirstOrDefault(pair => pair.Value == targetObject).Key;
+            if (unityGUID == null)
+            {
+                unityGUID = Guid.NewGuid().ToString("N");
+                linkedAssets[unityGUID] = targetObject;
+            }
+            unityLocalFileID = 0;
+            unityPath = targetObject.name;
+            return true;
+        }
+
+        /// <summary>
+        /// The asset of that GUID, else the only one of that name, else none (a missing asset).
+        /// </summary>
+        private static Object GetObjectFromLinkData(string unityGUID, long unityLocalFileID, string unityPath)
+        {
+            if (unityGUID != null && linkedAssets.TryGetValue(unityGUID, out var asset) && asset != null)
+                return asset;
+            return linkedAssets.Values.FirstOrDefault(item => item != null && item.name == unityPath);
+        }
+
+        private static Object CreateObject(Object unityObject, Transform parent, bool worldPositionStay, string undoName)
+        {
+            var copy = Object.Instantiate(unityObject);
+            var gameObject = copy as GameObject ?? (copy as Component)?.gameObject;
+            if (parent != null && gameObject != null)
+            {
+                gameObject.transform.SetParent(parent, worldPositionStay);
+            }
+            return copy;
         }
 
         /// <summary>

@@ -17,6 +17,7 @@ namespace Zenrovik.CyneZa.Runtime.DataPackV1
     [MessagePackObject]
     public abstract class UMXModifierDataPack
     {
+        [IgnoreMember]
         public abstract Type ModifierType { get; }
 
         [Key(0)]

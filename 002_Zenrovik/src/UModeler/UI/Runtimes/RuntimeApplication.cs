@@ -401,7 +401,7 @@ namespace Zenrovik.UModeler.UI.Runtimes
         //====================================================================
         // ○ 그리드화된 월드 좌표 구하기
         //====================================================================
-        internal override Vector3 WorldGridPosition(Transform transform, Vector3 localPosition) => localPosition;
+        internal override Vector3 WorldGridPosition(UnityEngine.Transform transform, Vector3 localPosition) => localPosition;
 
         //====================================================================
         // ○ 크기 스냅하기
@@ -518,7 +518,7 @@ namespace Zenrovik.UModeler.UI.Runtimes
 		//====================================================================
 		// ○ Transform 의 수정된 정보를 갱신한다.
 		//====================================================================
-		internal override void ApplyTransformModifiedProperties(Transform transform, Vector3 localPostion, Quaternion localRotation, Vector3 localScale) {
+		internal override void ApplyTransformModifiedProperties(UnityEngine.Transform transform, Vector3 localPostion, Quaternion localRotation, Vector3 localScale) {
 			
 		}
     }
