@@ -1,0 +1,25 @@
+/*
+ * The modeller's start: plays the Unity editor's part. It runs the editor bootstrap, creates a
+ * modeller object, then reads one action a line from standard input and prints plainly:
+ *   <Command class> [Property=value ...]   runs the command on the modeller through UMXCommandService
+ *                                          (vectors as x,y,z; arrays as a,b,c; types by class name)
+ *   undo | redo                            flips the undo mark of the last (next) command, as the
+ *                                          editor's undo does, and lets the service replay it
+ *   save <file> | load <file>              writes or reads the modeller's data pack (version 5)
+ *   print                                  counts, positions, selection, modifiers, built mesh
+ * Empty lines and lines starting with # are skipped. Each line is followed by one editor tick.
+ */
+using System;
+using System.IO;
+
+namespace Zenrovik.Start
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            var editor = new Editor(Console.Out);
+            return editor.Run(Console.In);
+        }
+    }
+}
