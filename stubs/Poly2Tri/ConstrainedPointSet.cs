@@ -1,21 +1,18 @@
-/* The project's name for Poly2Tri's ConstrainedPointSet: points with edges (index pairs) that the triangles must keep. */
+/*
+ * Stand-in for the Poly2Tri constrained point set that the project's Poly2Tri copy lacks: a point
+ * set whose triangulation keeps the edges given as pairs of point indices.
+ */
 using System.Collections.Generic;
 
 namespace UMX3rdParty.Poly2Tri
 {
     public class ConstrainedPointSet : PointSet
     {
-        private readonly int[] edgeIndex;
-
-        public ConstrainedPointSet(List<TriangulationPoint> points, int[] index)
-            : base(points)
+        public ConstrainedPointSet(List<TriangulationPoint> points, int[] edgeIndex) : base(points)
         {
-            edgeIndex = index;
+            EdgeIndex = edgeIndex;
         }
 
-        public override global::Poly2Tri.Triangulatable ToPackage(Dictionary<global::Poly2Tri.TriangulationPoint, TriangulationPoint> map)
-        {
-            return new global::Poly2Tri.ConstrainedPointSet(ToPackagePoints(map), edgeIndex);
-        }
+        public int[] EdgeIndex { get; }
     }
 }

@@ -1,10 +1,12 @@
 /*
- * The project's name for Poly2Tri's DTSweep: hands the prepared input to the package's sweep and
- * maps each output triangle back to the input's own points (their ids), or to new points with id
- * -1. A failed triangulation (the package throws on bad input) reports false.
+ * Stand-in for the Poly2Tri sweep that the project's Poly2Tri copy lacks: hands the context's
+ * input to the constrained Delaunay sweep of the Poly2Tri.NetStandard2 package and puts the
+ * triangles it finds on the input, made of the input's own points. The package throws on some
+ * degenerate input; that run reports false and leaves no triangles.
  */
 using System;
 using System.Collections.Generic;
+using Lib = Poly2Tri;
 
 namespace UMX3rdParty.Poly2Tri
 {
@@ -12,34 +14,63 @@ namespace UMX3rdParty.Poly2Tri
     {
         public static bool Triangulate(DTSweepContext tcx)
         {
-            var input = tcx.Triangulatable;
-            var map = new Dictionary<global::Poly2Tri.TriangulationPoint, TriangulationPoint>();
-            var packageInput = input.ToPackage(map);
+            // Each package point carries the position of its source point in this list.
+            List<TriangulationPoint> sources = new List<TriangulationPoint>();
+            Lib.Triangulatable input = ToLibrary(tcx.Triangulatable, sources);
             try
             {
-                global::Poly2Tri.P2T.Triangulate(global::Poly2Tri.TriangulationAlgorithm.DTSweep, packageInput);
+                Lib.P2T.Triangulate(Lib.TriangulationAlgorithm.DTSweep, input);
             }
             catch (Exception)
             {
-                input.Triangles.Clear();
                 return false;
             }
-
-            foreach (var triangle in packageInput.Triangles)
+            foreach (Lib.DelaunayTriangle triangle in input.Triangles)
             {
-                var points = new TriangulationPoint[3];
-                for (int i = 0; i < 3; i++)
-                {
-                    var point = triangle.Points[i];
-                    if (!map.TryGetValue(point, out points[i]))
-                    {
-                        points[i] = new TriangulationPoint(point.X, point.Y);
-                        map[point] = points[i];
-                    }
-                }
-                input.Triangles.Add(new DelaunayTriangle(points[0], points[1], points[2]));
+                tcx.Triangulatable.Triangles.Add(new DelaunayTriangle(
+                    sources[triangle.Points[0].Index], sources[triangle.Points[1].Index], sources[triangle.Points[2].Index]));
             }
             return true;
+        }
+
+        static Lib.Triangulatable ToLibrary(Triangulatable t, List<TriangulationPoint> sources)
+        {
+            switch (t)
+            {
+                case Polygon polygon:
+                    return ToLibrary(polygon, sources);
+                case ConstrainedPointSet constrained:
+                    return new Lib.ConstrainedPointSet(ToLibrary(constrained.Points, sources), constrained.EdgeIndex);
+                default:
+                    return new Lib.PointSet(ToLibrary(((PointSet)t).Points, sources));
+            }
+        }
+
+        static Lib.Polygon ToLibrary(Polygon polygon, List<TriangulationPoint> sources)
+        {
+            List<Lib.PolygonPoint> points = new List<Lib.PolygonPoint>();
+            foreach (PolygonPoint point in polygon.Points)
+            {
+                points.Add(new Lib.PolygonPoint(point.X, point.Y, sources.Count));
+                sources.Add(point);
+            }
+            Lib.Polygon result = new Lib.Polygon(points);
+            foreach (Polygon hole in polygon.Holes)
+            {
+                result.AddHole(ToLibrary(hole, sources));
+            }
+            return result;
+        }
+
+        static List<Lib.TriangulationPoint> ToLibrary(List<TriangulationPoint> points, List<TriangulationPoint> sources)
+        {
+            List<Lib.TriangulationPoint> result = new List<Lib.TriangulationPoint>();
+            foreach (TriangulationPoint point in points)
+            {
+                result.Add(new Lib.TriangulationPoint(point.X, point.Y, sources.Count));
+                sources.Add(point);
+            }
+            return result;
         }
     }
 }

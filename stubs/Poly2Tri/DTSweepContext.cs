@@ -1,4 +1,7 @@
-/* The project's name for Poly2Tri's DTSweepContext: the context of the sweep-line algorithm. */
+/*
+ * Stand-in for the Poly2Tri sweep context that the project's Poly2Tri copy lacks: the context
+ * that DTSweep runs on.
+ */
 namespace UMX3rdParty.Poly2Tri
 {
     public class DTSweepContext : TriangulationContext

@@ -1,13 +1,16 @@
-/* The project's name for Poly2Tri's DelaunayTriangle: one output triangle as its three points. */
+/*
+ * Stand-in for the Poly2Tri result triangle that the project's Poly2Tri copy lacks: the three
+ * input points of one triangle.
+ */
 namespace UMX3rdParty.Poly2Tri
 {
     public class DelaunayTriangle
     {
-        public DelaunayTriangle(TriangulationPoint p0, TriangulationPoint p1, TriangulationPoint p2)
-        {
-            Points = new[] { p0, p1, p2 };
-        }
+        public readonly TriangulationPoint[] Points;
 
-        public TriangulationPoint[] Points { get; }
+        public DelaunayTriangle(TriangulationPoint a, TriangulationPoint b, TriangulationPoint c)
+        {
+            Points = new[] { a, b, c };
+        }
     }
 }

@@ -1,17 +1,13 @@
-/* The project's name for Poly2Tri's PolygonSet: several polygons triangulated one after the other. */
+/*
+ * Stand-in for the Poly2Tri polygon set that the project's Poly2Tri copy lacks: polygons that
+ * P2T triangulates one after another.
+ */
 using System.Collections.Generic;
 
 namespace UMX3rdParty.Poly2Tri
 {
     public class PolygonSet
     {
-        private readonly List<Polygon> polygons = new List<Polygon>();
-
-        public IEnumerable<Polygon> Polygons => polygons;
-
-        public void Add(Polygon p)
-        {
-            polygons.Add(p);
-        }
+        public List<Polygon> Polygons { get; } = new List<Polygon>();
     }
 }

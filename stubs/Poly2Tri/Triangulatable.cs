@@ -1,6 +1,6 @@
 /*
- * The project's name for Poly2Tri's Triangulatable: an input that the package triangulates
- * (ToPackage) and that keeps the triangles mapped back to its own points.
+ * Stand-in for the Poly2Tri input interface that the project's Poly2Tri copy lacks: an input that
+ * receives its triangles.
  */
 using System.Collections.Generic;
 
@@ -9,7 +9,5 @@ namespace UMX3rdParty.Poly2Tri
     public interface Triangulatable
     {
         IList<DelaunayTriangle> Triangles { get; }
-
-        global::Poly2Tri.Triangulatable ToPackage(Dictionary<global::Poly2Tri.TriangulationPoint, TriangulationPoint> points);
     }
 }

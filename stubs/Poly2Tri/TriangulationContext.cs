@@ -1,4 +1,7 @@
-/* The project's name for Poly2Tri's TriangulationContext: the input being triangulated and the algorithm. */
+/*
+ * Stand-in for the Poly2Tri context base that the project's Poly2Tri copy lacks: holds the input
+ * of one triangulation run.
+ */
 namespace UMX3rdParty.Poly2Tri
 {
     public abstract class TriangulationContext
@@ -7,13 +10,13 @@ namespace UMX3rdParty.Poly2Tri
 
         public Triangulatable Triangulatable { get; private set; }
 
-        public virtual void PrepareTriangulation(Triangulatable t)
+        public void PrepareTriangulation(Triangulatable t)
         {
             Triangulatable = t;
             t.Triangles.Clear();
         }
 
-        public virtual void Clear()
+        public void Clear()
         {
             Triangulatable = null;
         }

@@ -1,6 +1,6 @@
 /*
- * The project's name for Poly2Tri's TriangulationPoint: a 2D point that carries the caller's id
- * (a loop ID), -1 for points the triangulation adds itself.
+ * Stand-in for the Poly2Tri point class that the project's Poly2Tri copy lacks: a 2D position
+ * and the caller's id, which the triangles hand back (Triangulator reads it as a loop ID).
  */
 namespace UMX3rdParty.Poly2Tri
 {
@@ -10,7 +10,7 @@ namespace UMX3rdParty.Poly2Tri
         public double Y;
         public int id;
 
-        public TriangulationPoint(double x, double y, int id = -1)
+        public TriangulationPoint(double x, double y, int id)
         {
             X = x;
             Y = y;
