@@ -34,8 +34,10 @@ namespace Zenrovik.CyneZa.Runtime.DataPackV0
             this.v0DLNextEdge = new int[aliveElemCount];
             this.v1DLPrevEdge = new int[aliveElemCount];
             this.v1DLNextEdge = new int[aliveElemCount];
+            this.renderableFlags = new EEdRenderableFlag[aliveElemCount];
             for (int i = 0; i < aliveElemCount; i++)
             {
+                this.renderableFlags[i] = edgePool.GetRenderableFlags(i);
                 this.v0[i] = edgePool.GetV0ID(i);
                 this.v1[i] = edgePool.GetV1ID(i);
                 this.loop[i] = edgePool.GetLoopID(i);
