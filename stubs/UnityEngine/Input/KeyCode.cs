@@ -1,4 +1,4 @@
-// Stand-in for Unity's KeyCode: the keys that the code names, with Unity's values (letters are their lower-case characters).
+/* Stand-in for Unity's KeyCode: the keys that the code names, with Unity's values (letters are their lower-case characters). */
 namespace UnityEngine
 {
     public enum KeyCode

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rendering.BlendMode: the blend factors the game and the modeller set, with Unity's values.
+/* Stand-in for UnityEngine.Rendering.BlendMode: the blend factors the game and the modeller set, with Unity's values. */
 namespace UnityEngine.Rendering
 {
     public enum BlendMode

@@ -1,5 +1,5 @@
-// Stand-in for Unity's UI package (UnityEngine.UI): the components the game's screens use, keeping
-// their state; nothing is drawn.
+/* Stand-in for Unity's UI package (UnityEngine.UI): the components the game's screens use, keeping their state;
+ * nothing is drawn. */
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
@@ -11,7 +11,6 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
-        public Sprite sprite;
     }
 
     public class Button : MonoBehaviour
