@@ -1,7 +1,7 @@
 /*
- * Replacement of the project's changed copy of Clipper2 (UMX3rdParty.Clipper2Lib): a point of a
- * path in integer coordinates that also carries the mesh vertex and loop it came from (-1 for
- * none), so that they can be found again on the clipped result.
+ * Stand-in for the changed copy of Clipper2 that the project used under UMX3rdParty.Clipper2Lib:
+ * an integer point that also carries the mesh vertex and loop it came from. Clipper hands these
+ * indices back on the points of its results (see Clipper.cs).
  */
 namespace UMX3rdParty.Clipper2Lib
 {
@@ -12,12 +12,17 @@ namespace UMX3rdParty.Clipper2Lib
         public int vertexIndex;
         public int loopIndex;
 
-        public Point64(long x, long y, int vertexIndex = -1, int loopIndex = -1)
+        public Point64(long x, long y, int vertexIndex, int loopIndex)
         {
             X = x;
             Y = y;
             this.vertexIndex = vertexIndex;
             this.loopIndex = loopIndex;
+        }
+
+        public override string ToString()
+        {
+            return string.Format("{0},{1} ({2}, {3})", X, Y, vertexIndex, loopIndex);
         }
     }
 }

@@ -1,8 +1,10 @@
 /*
- * The decimate modifier's work: the input mesh's faces are cut into their triangles (by the mesh
- * cache, with their loops), handed to the mesh simplifier with the modifier's settings, and the
- * triangles that are left become the faces of the output mesh, each with its source face's
- * material and its corners' UVs.
+ * The decimate modifier's work: hands the input mesh's triangles to the mesh simplifier and builds
+ * the simplified triangles into the modifier's output mesh. Each face is cut into the triangles of
+ * the mesh cache; a triangle corner carries its loop's UV in channel 0 and a triangle its face, so
+ * that each output triangle keeps its face's material, smoothing group and (where the face is
+ * unwrapped) UVs. Ratio is the share of triangles kept; the other properties are the simplifier's
+ * options.
  */
 using System.Collections.Generic;
 using UMX3rdParty.UnityMeshSimplifier;
@@ -12,79 +14,89 @@ namespace Zenrovik.CyneZa.Runtime
 {
     public static class DecimateImpl
     {
-        public static EdMesh Decimate(EdMesh inEdMesh, EdMesh outEdMesh, DecimateModifier.Properties properties)
+        public static EdMesh Decimate(EdMesh inputMesh, EdMesh modifierMesh, DecimateModifier.Properties properties)
         {
-            var positions = new List<Vector3>();
             var vertexIndices = new Dictionary<int, int>();
-            foreach (int vertexID in new VertexIter(inEdMesh))
+            var positions = new List<Vector3>();
+            foreach (int vertexID in new VertexIter(inputMesh))
             {
-                vertexIndices[vertexID] = positions.Count;
-                positions.Add(inEdMesh.VertexPool.GetPos(vertexID));
+                vertexIndices.Add(vertexID, positions.Count);
+                positions.Add(inputMesh.VertexPool.GetPos(vertexID));
             }
 
-            var triangles = new List<int[]>();
-            var faceTags = new List<int>();
-            var corners = new List<int[]>();
-            var cache = inEdMesh.MeshCache;
-            cache.UpdateAllTriangles();
-            var loops = new int[0];
-            foreach (int faceID in new FaceIter(inEdMesh))
+            var triangles = new List<int>();
+            var uvs = new List<Vector2>();
+            var faces = new List<int>();
+            int[] triangle = new int[3];
+            inputMesh.MeshCache.SyncFaceCachePool();
+            foreach (int faceID in new FaceIter(inputMesh))
             {
-                int triangleCount = cache.GetTriangleCount(inEdMesh, faceID);
-                if (loops.Length < triangleCount * 3)
-                    loops = new int[triangleCount * 3];
-                cache.GetTriangeIndexRange(faceID, ref loops, 0);
+                int triangleCount = inputMesh.MeshCache.GetTriangleCount(inputMesh, faceID);
                 for (int t = 0; t < triangleCount; t++)
                 {
-                    var triangle = new int[3];
-                    var uvs = new int[3];
-                    for (int k = 0; k < 3; k++)
+                    inputMesh.MeshCache.GetTriangeIndexRange(faceID, t, ref triangle, 0);
+                    foreach (int loopID in triangle)
                     {
-                        int loopID = loops[t * 3 + k];
-                        triangle[k] = vertexIndices[inEdMesh.LoopPool.GetVertexID(loopID)];
-                        uvs[k] = inEdMesh.LoopPool.GetUVID(loopID);
+                        var loopHelper = new EdLoopHelper(inputMesh, loopID);
+                        triangles.Add(vertexIndices[loopHelper.VertexID]);
+                        int uvID = loopHelper.GetUVID(0);
+                        uvs.Add(uvID != -1 ? inputMesh.UVPool.GetUV(uvID) : Vector2.zero);
                     }
-                    triangles.Add(triangle);
-                    faceTags.Add(faceID);
-                    corners.Add(uvs);
+                    faces.Add(faceID);
                 }
             }
 
             var simplifier = new MeshSimplifier
             {
-                PreserveBorderEdges = properties.PreserveBorderEdges,
-                MaxIterationCount = properties.MaxIterationCount,
-                Agressiveness = properties.Agressiveness,
+                SimplificationOptions = new SimplificationOptions
+                {
+                    PreserveBorderEdges = properties.PreserveBorderEdges,
+                    PreserveUVSeamEdges = properties.PreserveUVSeamEdges,
+                    PreserveUVFoldoverEdges = properties.PreserveUVFoldoverEdges,
+                    PreserveSurfaceCurvature = properties.PreserveSurfaceCurvature,
+                    EnableSmartLink = properties.EnableSmartLink,
+                    MaxIterationCount = properties.MaxIterationCount,
+                    Agressiveness = properties.Agressiveness,
+                },
+                Vertices = positions.ToArray(),
+                Triangles = triangles.ToArray(),
+                UVs = uvs.ToArray(),
+                TriangleTags = faces.ToArray(),
             };
-            simplifier.Initialize(positions, triangles, faceTags, corners);
             simplifier.SimplifyMesh(properties.Ratio);
 
-            outEdMesh.Empty();
-            var newVertexIDs = new Dictionary<int, int>();
-            var newUVIDs = new Dictionary<(int, int), int>();
-            for (int t = 0; t < simplifier.Triangles.Count; t++)
+            modifierMesh.Empty();
+            var newVertexIDs = new int[simplifier.Vertices.Length];
+            for (int i = 0; i < newVertexIDs.Length; i++)
             {
-                var vertexIDs = new int[3];
-                var uvIDs = new int[3];
+                newVertexIDs[i] = modifierMesh.CreateVertex(simplifier.Vertices[i]);
+            }
+            // Corners of one vertex with the same UV share one UV, as an unwrapped mesh's loops do.
+            var newUVIDs = new Dictionary<(int, Vector2), int>();
+            for (int t = 0; t < simplifier.TriangleTags.Length; t++)
+            {
+                int faceID = simplifier.TriangleTags[t];
+                int[] vertexIDs = new int[3];
+                int[] uvIDs = inputMesh.FacePool.GetUnwrappedChannel(faceID, 0) ? new int[3] : null;
                 for (int k = 0; k < 3; k++)
                 {
-                    int index = simplifier.Triangles[t][k];
-                    if (!newVertexIDs.TryGetValue(index, out vertexIDs[k]))
+                    int vertex = simplifier.Triangles[t * 3 + k];
+                    vertexIDs[k] = newVertexIDs[vertex];
+                    if (uvIDs != null)
                     {
-                        vertexIDs[k] = outEdMesh.CreateVertex(simplifier.Vertices[index]);
-                        newVertexIDs[index] = vertexIDs[k];
-                    }
-                    int uvID = simplifier.Corners[t][k];
-                    if (!newUVIDs.TryGetValue((uvID, vertexIDs[k]), out uvIDs[k]))
-                    {
-                        uvIDs[k] = outEdMesh.CreateUV(uvID == -1 ? Vector2.zero : inEdMesh.UVPool.GetUV(uvID));
-                        newUVIDs[(uvID, vertexIDs[k])] = uvIDs[k];
+                        Vector2 uv = simplifier.UVs[t * 3 + k];
+                        if (!newUVIDs.TryGetValue((vertex, uv), out uvIDs[k]))
+                        {
+                            uvIDs[k] = modifierMesh.CreateUV(uv);
+                            newUVIDs.Add((vertex, uv), uvIDs[k]);
+                        }
                     }
                 }
-                int newFaceID = outEdMesh.CreateFace(vertexIDs, uvIDs);
-                outEdMesh.FacePool.SetMatID(newFaceID, inEdMesh.FacePool.GetMatID(simplifier.TriangleTags[t]));
+                int newFaceID = modifierMesh.CreateFace(vertexIDs, uvIDs);
+                modifierMesh.FacePool.SetMatID(newFaceID, inputMesh.FacePool.GetMatID(faceID));
+                modifierMesh.FacePool.SetSmoothingGroup(newFaceID, inputMesh.FacePool.GetSmoothingMask(faceID));
             }
-            return outEdMesh;
+            return modifierMesh;
         }
     }
 }

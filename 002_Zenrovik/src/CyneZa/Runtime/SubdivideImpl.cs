@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using UMX3rdParty.OpenSubdiv;
 using UnityEngine;
 
 namespace Zenrovik.CyneZa.Runtime
@@ -135,90 +137,106 @@ namespace Zenrovik.CyneZa.Runtime
 		}
 
 		/// <summary>
-		/// Subdivides through the native OpenSubdiv library into cache.edMesh. The first call (or
-		/// the first after the cache was destroyed) hands the topology over and builds the output
-		/// faces; later calls only refine the positions and UVs of the same topology.
+		/// Subdivides inEdMesh level times through the native OpenSubdiv library (Catmull-Clark) into
+		/// cache.edMesh. The first run, or one after the cache was reset, sends the faces' outer loops
+		/// and UV channel 0 to the library and builds the quads of the finest level, each with its
+		/// base face's material, its UVs where the base face is unwrapped, and its base face's
+		/// smoothing group (group 1 for all when autoSmoothingGroup). Later runs only send the
+		/// positions and UVs again and move the built vertices and UVs. Level 0 gives a copy of the
+		/// input.
 		/// </summary>
-		public static EdMesh SubdivideDLL(EdMesh inEdMesh, SubdivideModifierCache cache, int level,
-			UMX3rdParty.OpenSubdiv.OpenSubdiv.VtxBoundaryInterpolation interpolation,
-			UMX3rdParty.OpenSubdiv.OpenSubdiv.FVarLinearInterpolation fVarLinearInterpolation, bool autoSmoothingGroup)
+		public static EdMesh SubdivideDLL(EdMesh inEdMesh, SubdivideModifierCache cache, int level, OpenSubdiv.VtxBoundaryInterpolation interpolation, OpenSubdiv.FVarLinearInterpolation fVarLinearInterpolation, bool autoSmoothingGroup)
 		{
-			var positions = new List<Vector3>();
+			if (level <= 0)
+			{
+				return inEdMesh.Clone(cache.edMesh);
+			}
+
+			// Base vertices and UVs in the order of their pools; loops of faces that are not unwrapped
+			// point at one extra UV after the others.
 			var vertexIndices = new Dictionary<int, int>();
+			var positions = new List<Vector3>();
 			foreach (int vertexID in new VertexIter(inEdMesh))
 			{
-				vertexIndices[vertexID] = positions.Count;
+				vertexIndices.Add(vertexID, positions.Count);
 				positions.Add(inEdMesh.VertexPool.GetPos(vertexID));
 			}
-
-			var uvs = new List<Vector2>();
 			var uvIndices = new Dictionary<int, int>();
-			var faceIDs = new List<int>();
-			var vertsPerFace = new List<int>();
-			var vertFaces = new List<int>();
-			var uvFaces = new List<int>();
-			foreach (int faceID in new FaceIter(inEdMesh))
+			var uvs = new List<Vector2>();
+			foreach (int uvID in new UVIter(inEdMesh))
 			{
-				faceIDs.Add(faceID);
-				int count = 0;
-				foreach (int loopID in new FaceLoopIter(inEdMesh, faceID))
-				{
-					int uvID = inEdMesh.LoopPool.GetUVID(loopID);
-					if (!uvIndices.TryGetValue(uvID, out int uvIndex))
-					{
-						uvIndex = uvs.Count;
-						uvIndices[uvID] = uvIndex;
-						uvs.Add(uvID == -1 ? Vector2.zero : inEdMesh.UVPool.GetUV(uvID));
-					}
-					vertFaces.Add(vertexIndices[inEdMesh.LoopPool.GetVertexID(loopID)]);
-					uvFaces.Add(uvIndex);
-					count++;
-				}
-				vertsPerFace.Add(count);
+				uvIndices.Add(uvID, uvs.Count);
+				uvs.Add(inEdMesh.UVPool.GetUV(uvID));
 			}
+			uvs.Add(Vector2.zero);
 
-			var outMesh = cache.edMesh;
 			if (cache.openSubdivID == -1)
 			{
-				int vertexCount = 0, uvCount = 0, faceCount = 0;
-				cache.openSubdivID = UMX3rdParty.OpenSubdiv.OpenSubdiv.InitSubdivision(level, positions.Count, uvs.Count, faceIDs.Count,
-					vertsPerFace.ToArray(), vertFaces.ToArray(), uvFaces.ToArray(), ref vertexCount, ref uvCount, ref faceCount,
-					UMX3rdParty.OpenSubdiv.OpenSubdiv.SetOption(interpolation, fVarLinearInterpolation));
-				cache.openSubdivVerticesSize = vertexCount;
+				var faceIDs = new List<int>();
+				var vertsPerFace = new List<int>();
+				var vertFaces = new List<int>();
+				var uvFaces = new List<int>();
+				foreach (int faceID in new FaceIter(inEdMesh))
+				{
+					faceIDs.Add(faceID);
+					int count = 0;
+					foreach (int loopID in new FaceLoopIter(inEdMesh, faceID))
+					{
+						var loopHelper = new EdLoopHelper(inEdMesh, loopID);
+						vertFaces.Add(vertexIndices[loopHelper.VertexID]);
+						uvFaces.Add(uvIndices.TryGetValue(loopHelper.GetUVID(0), out int uvIndex) ? uvIndex : uvs.Count - 1);
+						count++;
+					}
+					vertsPerFace.Add(count);
+				}
+
+				int vertCount = 0, uvCount = 0, faceCount = 0;
+				cache.openSubdivID = OpenSubdiv.InitSubdivision(level, positions.Count, uvs.Count, faceIDs.Count, vertsPerFace.ToArray(), vertFaces.ToArray(), uvFaces.ToArray(),
+					ref vertCount, ref uvCount, ref faceCount, OpenSubdiv.SetOption(interpolation, fVarLinearInterpolation));
+				if (cache.openSubdivID == -1)
+				{
+					return cache.edMesh;
+				}
+				cache.openSubdivVerticesSize = vertCount;
 				cache.openSubdivUVsSize = uvCount;
-				cache.openSubdivVertices = new Vector3[vertexCount];
+				cache.openSubdivVertices = new Vector3[vertCount];
 				cache.openSubdivUVs = new Vector2[uvCount];
-				UMX3rdParty.OpenSubdiv.OpenSubdiv.UpdateSubdivisionVertexBuffer(cache.openSubdivID, positions.ToArray(), uvs.ToArray(), cache.openSubdivVertices, cache.openSubdivUVs);
+				OpenSubdiv.UpdateSubdivisionVertexBuffer(cache.openSubdivID, positions.ToArray(), uvs.ToArray(), cache.openSubdivVertices, cache.openSubdivUVs);
 
 				var outVertIndices = new int[faceCount * 4];
 				var outUVIndices = new int[faceCount * 4];
 				var outParentFaces = new int[faceCount];
-				UMX3rdParty.OpenSubdiv.OpenSubdiv.UpdateSubdivisionIndexBuffer(cache.openSubdivID, outVertIndices, outUVIndices, outParentFaces);
+				OpenSubdiv.UpdateSubdivisionIndexBuffer(cache.openSubdivID, outVertIndices, outUVIndices, outParentFaces);
 
-				// The output IDs match the native indices: the mesh is emptied before this build.
-				foreach (var pos in cache.openSubdivVertices)
-					outMesh.CreateVertex(pos);
-				foreach (var uv in cache.openSubdivUVs)
-					outMesh.CreateUV(uv);
+				EdMesh outEdMesh = cache.edMesh;
+				int[] newVertexIDs = cache.openSubdivVertices.Select(pos => outEdMesh.CreateVertex(pos)).ToArray();
+				int[] newUVIDs = cache.openSubdivUVs.Select(uv => outEdMesh.CreateUV(uv)).ToArray();
 				for (int f = 0; f < faceCount; f++)
 				{
 					int parentFaceID = faceIDs[outParentFaces[f]];
-					int newFaceID = outMesh.CreateFace(
-						new[] { outVertIndices[f * 4], outVertIndices[f * 4 + 1], outVertIndices[f * 4 + 2], outVertIndices[f * 4 + 3] },
-						new[] { outUVIndices[f * 4], outUVIndices[f * 4 + 1], outUVIndices[f * 4 + 2], outUVIndices[f * 4 + 3] });
-					outMesh.FacePool.SetMatID(newFaceID, inEdMesh.FacePool.GetMatID(parentFaceID));
-					outMesh.FacePool.SetSmoothingGroup(newFaceID, autoSmoothingGroup ? 1 : inEdMesh.FacePool.GetSmoothingMask(parentFaceID));
+					bool unwrapped = inEdMesh.FacePool.GetUnwrappedChannel(parentFaceID, 0);
+					int[] quad = Enumerable.Range(f * 4, 4).Select(i => newVertexIDs[outVertIndices[i]]).ToArray();
+					int[] quadUVs = unwrapped ? Enumerable.Range(f * 4, 4).Select(i => newUVIDs[outUVIndices[i]]).ToArray() : null;
+					int newFaceID = outEdMesh.CreateFace(quad, quadUVs);
+					outEdMesh.FacePool.SetMatID(newFaceID, inEdMesh.FacePool.GetMatID(parentFaceID));
+					outEdMesh.FacePool.SetSmoothingGroup(newFaceID, autoSmoothingGroup ? 1 : inEdMesh.FacePool.GetSmoothingMask(parentFaceID));
 				}
 			}
 			else
 			{
-				UMX3rdParty.OpenSubdiv.OpenSubdiv.UpdateSubdivisionVertexBuffer(cache.openSubdivID, positions.ToArray(), uvs.ToArray(), cache.openSubdivVertices, cache.openSubdivUVs);
-				for (int i = 0; i < cache.openSubdivVertices.Length; i++)
-					outMesh.VertexPool.SetPos(i, cache.openSubdivVertices[i]);
-				for (int i = 0; i < cache.openSubdivUVs.Length; i++)
-					outMesh.UVPool.SetUV(i, cache.openSubdivUVs[i]);
+				// Same topology as the run that built cache.edMesh: its vertices and UVs were made in
+				// the library's order, so their IDs are the library's indices.
+				OpenSubdiv.UpdateSubdivisionVertexBuffer(cache.openSubdivID, positions.ToArray(), uvs.ToArray(), cache.openSubdivVertices, cache.openSubdivUVs);
+				for (int i = 0; i < cache.openSubdivVerticesSize; i++)
+				{
+					cache.edMesh.VertexPool.SetPos(i, cache.openSubdivVertices[i]);
+				}
+				for (int i = 0; i < cache.openSubdivUVsSize; i++)
+				{
+					cache.edMesh.UVPool.SetUV(i, cache.openSubdivUVs[i]);
+				}
 			}
-			return outMesh;
+			return cache.edMesh;
 		}
 
 		static Vector3 AveragePos(List<Vector3> positions)
