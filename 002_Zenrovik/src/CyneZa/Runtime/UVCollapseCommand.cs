@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zenrovik.Modeling.Selection;
 using Zenrovik.UModeler.Loggings;
 
 namespace Zenrovik.CyneZa.Runtime
