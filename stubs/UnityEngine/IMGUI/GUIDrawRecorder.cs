@@ -1,11 +1,13 @@
 /*
- * Stand-in helper (no Unity type) that plays the host's part in IMGUI: Begin starts one GUI pass
- * for an event (control ids, groups, matrix and colour reset; a Repaint pass clears the record),
- * and the drawing calls of GUI, GUIStyle and TextEditor add what they were given to Records, with
+ * Stand-in helper (no Unity type) that plays the host's part in IMGUI: OnGUI runs one GUI pass
+ * for an event as Unity does, calling OnGUI on every enabled script of the loaded scenes; Begin
+ * starts the pass (control ids, groups, matrix and colour reset; a Repaint pass clears the
+ * record), and the drawing calls of GUI, GUIStyle and TextEditor add what they were given to Records, with
  * the rectangle moved into screen coordinates by the open groups and GUI.matrix. A drawing that
  * falls wholly outside the open groups is clipped away and not recorded.
  */
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.StandIn
 {
@@ -29,6 +31,29 @@ namespace UnityEngine.StandIn
             if (e.type == EventType.Repaint)
             {
                 Records.Clear();
+            }
+        }
+
+        /// <summary>
+        /// One GUI pass for the event: Begin, then OnGUI of each enabled script in scene order.
+        /// </summary>
+        public static void OnGUI(Event e)
+        {
+            Begin(e);
+            foreach (GameObject go in Engine.SceneGameObjects())
+            {
+                if (!go.activeInHierarchy)
+                {
+                    continue;
+                }
+
+                foreach (Component component in go.m_Components.ToArray())
+                {
+                    if (component is MonoBehaviour && component.m_EnableCalled && !component.m_Destroyed)
+                    {
+                        Lifecycle.Call(component, FindOnGUI(component.GetType()));
+                    }
+                }
             }
         }
 
@@ -80,6 +105,20 @@ namespace UnityEngine.StandIn
             }
 
             Records.Add(new GUIDrawRecord(kind, screenRect, text, style?.name, GUI.color, GUI.enabled));
+        }
+
+        private static MethodInfo FindOnGUI(System.Type type)
+        {
+            for (var t = type; t != null && !Lifecycle.IsEngineBase(t); t = t.BaseType)
+            {
+                var method = t.GetMethod("OnGUI", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, System.Type.EmptyTypes, null);
+                if (method != null)
+                {
+                    return method;
+                }
+            }
+
+            return null;
         }
 
         private static Rect Intersect(Rect a, Rect b)

@@ -510,7 +510,7 @@ namespace Zenrovik.UModeler.UI
 
         internal abstract void SetDirty(Object assetObject);
 
-        internal abstract void ApplyTransformModifiedProperties(Transform transform,
+        internal abstract void ApplyTransformModifiedProperties(UnityEngine.Transform transform,
                                                       Vector3 localPostion,
                                                       Quaternion localRotation,
                                                       Vector3 localScale);
@@ -559,7 +559,7 @@ namespace Zenrovik.UModeler.UI
 
         internal abstract float scale { get; set; }
 
-        internal abstract Vector3 WorldGridPosition(Transform transform, Vector3 localPosition);
+        internal abstract Vector3 WorldGridPosition(UnityEngine.Transform transform, Vector3 localPosition);
 
         internal abstract Vector3 Snap(Vector3 size);
 

@@ -560,6 +560,9 @@ namespace Zenrovik.UModeler.UI {
 			if(ownerType == null)
 				return 0;
 			if(!countByType.ContainsKey(ownerType)) {
+				// .NET runs a type's static initializers only when a static member is first used, so
+				// run them here: the properties they register must be counted before the fields exist.
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(ownerType.TypeHandle);
 				int count = GetPropertyCount(ownerType.BaseType);
 				if(propertiesByType.ContainsKey(ownerType)) {
 					foreach(var property in propertiesByType[ownerType]) {

@@ -15,7 +15,7 @@ namespace Zenrovik.UModeler.UI.RenderDatas
         public ContentControlRenderData(T contentControl, Application application) : base(contentControl, application)
         {
             var horizontalName = contentControl.HorizontalContentAlignment != HorizontalAlignment.Stretch ? $"{contentControl.HorizontalContentAlignment}" : $"{HorizontalAlignment.Center}";
-            var verticalName = contentControl.VerticalContentAlignment == VerticalAlignment.Stretch || contentControl.VerticalContentAlignment == VerticalAlignment.Top ? "Middle" : $"{contentControl.VerticalContentAlignment}";
+            var verticalName = contentControl.VerticalContentAlignment == VerticalAlignment.Bottom ? "Lower" : "Middle";
             var textAnchor = (TextAnchor)System.Enum.Parse(typeof(TextAnchor), verticalName + horizontalName);
             this.Styler.UpdateTextAnchor(textAnchor);
             this.Styler.UpdateFontStyle(FontUtility.GetFontStyle(contentControl));

@@ -83,7 +83,7 @@ namespace Zenrovik.UModeler.UI.RenderDatas
         public void UpdateTextAnchor(HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment)
         {
             var horizontalName = horizontalAlignment != HorizontalAlignment.Stretch ? $"{horizontalAlignment}" : $"{HorizontalAlignment.Center}";
-            var verticalName = verticalAlignment == VerticalAlignment.Stretch || verticalAlignment == VerticalAlignment.Top ? "Middle" : $"{verticalAlignment}";
+            var verticalName = verticalAlignment == VerticalAlignment.Bottom ? "Lower" : "Middle";
             var textAnchor = (UnityEngine.TextAnchor)Enum.Parse(typeof(UnityEngine.TextAnchor), verticalName + horizontalName);
             this.layoutStyle.alignment = textAnchor;
             this.renderStyle.alignment = textAnchor;

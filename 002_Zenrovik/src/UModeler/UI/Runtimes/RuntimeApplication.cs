@@ -91,6 +91,7 @@ namespace Zenrovik.UModeler.UI.Runtimes
 
             current = new RuntimeApplication();
             current.Initialize(false, false);
+            DefaultCurrent = current;
 
             return current;
         }
@@ -109,6 +110,7 @@ namespace Zenrovik.UModeler.UI.Runtimes
 
             this.Release(false);
             current = null;
+            DefaultCurrent = null;
             RuntimeWindowUtility.Reset();
         }
 
@@ -401,7 +403,7 @@ namespace Zenrovik.UModeler.UI.Runtimes
         //====================================================================
         // ○ 그리드화된 월드 좌표 구하기
         //====================================================================
-        internal override Vector3 WorldGridPosition(Transform transform, Vector3 localPosition) => localPosition;
+        internal override Vector3 WorldGridPosition(UnityEngine.Transform transform, Vector3 localPosition) => localPosition;
 
         //====================================================================
         // ○ 크기 스냅하기
@@ -518,7 +520,7 @@ namespace Zenrovik.UModeler.UI.Runtimes
 		//====================================================================
 		// ○ Transform 의 수정된 정보를 갱신한다.
 		//====================================================================
-		internal override void ApplyTransformModifiedProperties(Transform transform, Vector3 localPostion, Quaternion localRotation, Vector3 localScale) {
+		internal override void ApplyTransformModifiedProperties(UnityEngine.Transform transform, Vector3 localPostion, Quaternion localRotation, Vector3 localScale) {
 			
 		}
     }
