@@ -1,6 +1,6 @@
 /*
  * Plays the editor around one modeller object: the bootstrap, the object made through
- * CyneZaEditableMeshUtility.Create, and the actions of the input lines (see Program). Commands are
+ * CyneZaEditableMeshUtility.Create, and the modeller's actions of the input lines (see Program). Commands are
  * found by class name among the modeller's ICommand classes and get their ModelerMesh set to the
  * modeller unless the line sets it.
  */
@@ -40,32 +40,6 @@ namespace Zenrovik.Start
             CyneZaEditorBootstrap.Initialize();
             Modeler = CyneZaEditableMeshUtility.Create(null);
             Tick();
-        }
-
-        public int Run(TextReader input)
-        {
-            int failures = 0;
-            string line;
-            while ((line = input.ReadLine()) != null)
-            {
-                line = line.Trim();
-                if (line.Length == 0 || line.StartsWith("#"))
-                    continue;
-                output.WriteLine("> " + line);
-                try
-                {
-                    Do(line);
-                }
-                catch (Exception e)
-                {
-                    failures++;
-                    var error = e is TargetInvocationException t && t.InnerException != null ? t.InnerException : e;
-                    output.WriteLine($"error: {error.Message}");
-                    Console.Error.WriteLine(error);
-                }
-                Tick();
-            }
-            return failures == 0 ? 0 : 1;
         }
 
         /// <summary>

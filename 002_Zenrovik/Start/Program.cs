@@ -7,10 +7,11 @@
  *                                          editor's undo does, and lets the service replay it
  *   save <file> | load <file>              writes or reads the modeller's data pack (version 5)
  *   print                                  counts, positions, selection, modifiers, built mesh
+ *   ui ...                                 open the UI framework's example window, send it mouse
+ *                                          and key events and print what it drew (see UserInterface)
  * Empty lines and lines starting with # are skipped. Each line is followed by one editor tick.
  */
 using System;
-using System.IO;
 
 namespace Zenrovik.Start
 {
@@ -19,7 +20,33 @@ namespace Zenrovik.Start
         public static int Main(string[] args)
         {
             var editor = new Editor(Console.Out);
-            return editor.Run(Console.In);
+            var userInterface = new UserInterface(Console.Out);
+            int failures = 0;
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0 || line.StartsWith("#"))
+                    continue;
+                Console.WriteLine("> " + line);
+                try
+                {
+                    if (!userInterface.Do(line))
+                    {
+                        editor.Do(line);
+                        editor.Tick();
+                    }
+                }
+                catch (Exception e)
+                {
+                    failures++;
+                    var error = e is System.Reflection.TargetInvocationException t && t.InnerException != null ? t.InnerException : e;
+                    Console.WriteLine($"error: {error.Message}");
+                    Console.Error.WriteLine(error);
+                }
+            }
+            userInterface.Close();
+            return failures == 0 ? 0 : 1;
         }
     }
 }

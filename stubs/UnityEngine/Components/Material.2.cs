@@ -31,6 +31,7 @@ namespace UnityEngine
             set => properties["_MainTex_ST_offset"] = value;
         }
 
+        public float GetFloat(string name) => values.TryGetValue(name, out float value) ? value : 0f;
         public void SetTexture(string name, Texture value) => properties[name] = value;
         public Texture GetTexture(string name) => Get<Texture>(name, null);
         public void SetColor(string name, Color value) => properties[name] = value;

@@ -1,6 +1,6 @@
 /*
- * The rest of the stand-in for Unity's Renderer that the modeller uses: one material a submesh
- * (sharedMaterials, with sharedMaterial the first) and the sorting order.
+ * The rest of the stand-in for Unity's Renderer that the modeller uses: whether it draws, one
+ * material a submesh (sharedMaterials, with sharedMaterial the first) and the sorting order.
  */
 using System;
 
@@ -8,6 +8,7 @@ namespace UnityEngine
 {
     public partial class Renderer
     {
+        public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
 
         public Material[] sharedMaterials

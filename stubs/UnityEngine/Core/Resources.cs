@@ -1,7 +1,9 @@
 /*
- * Stand-in for Unity's Resources. The assets the project loads (materials, compute shaders) are
- * art that is not in the repository: Load hands back a blank placeholder of the asked type, named
- * after the path, the same one for each path.
+ * Stand-in for Unity's Resources. The assets the project loads are art that is not in the
+ * repository: Load hands back a blank placeholder of the asked type, named after the path and the
+ * same one for each path, when the type can be made blank (a material, a compute shader, a
+ * ScriptableObject); for any other type (a texture, which needs its pixels) nothing is found and
+ * Load returns null, as Unity does for a missing resource.
  */
 using System;
 using System.Collections.Generic;
@@ -22,9 +24,12 @@ namespace UnityEngine
             string key = systemTypeInstance.FullName + ":" + path;
             if (!loaded.TryGetValue(key, out var asset) || asset == null)
             {
-                asset = typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance)
-                    ? ScriptableObject.CreateInstance(systemTypeInstance)
-                    : (Object)Activator.CreateInstance(systemTypeInstance, true);
+                if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance))
+                    asset = ScriptableObject.CreateInstance(systemTypeInstance);
+                else if (!systemTypeInstance.IsAbstract && systemTypeInstance != typeof(Object) && systemTypeInstance.GetConstructor(Type.EmptyTypes) != null)
+                    asset = (Object)Activator.CreateInstance(systemTypeInstance);
+                else
+                    return null;
                 asset.name = path.Substring(path.LastIndexOf('/') + 1);
                 loaded[key] = asset;
             }

@@ -16,9 +16,6 @@ using Zenrovik.CyneZa.Editor;
 using Zenrovik.CyneZa.Runtime;
 using Zenrovik.CyneZa.Runtime.Commands;
 
-// The editor's services (command list, logger thread, modeller registry) are process-wide.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Zenrovik.Tests.CyneZa
 {
     public class EditableMeshTests : System.IDisposable

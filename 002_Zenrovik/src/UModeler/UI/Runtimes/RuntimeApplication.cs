@@ -91,6 +91,7 @@ namespace Zenrovik.UModeler.UI.Runtimes
 
             current = new RuntimeApplication();
             current.Initialize(false, false);
+            DefaultCurrent = current;
 
             return current;
         }
@@ -109,6 +110,7 @@ namespace Zenrovik.UModeler.UI.Runtimes
 
             this.Release(false);
             current = null;
+            DefaultCurrent = null;
             RuntimeWindowUtility.Reset();
         }
 
