@@ -21,7 +21,7 @@ namespace UnityEngine
 
         public Vector2 mainTextureScale
         {
-            get => GetTextureScale("_MainTex");
+            get => Get("_MainTex_ST_scale", Vector2.one);
             set => SetTextureScale("_MainTex", value);
         }
 
@@ -37,11 +37,9 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => properties[name] = value;
         public void SetVector(string name, Vector4 value) => properties[name] = value;
         public void SetTextureScale(string name, Vector2 value) => properties[name + "_ST_scale"] = value;
-        public Vector2 GetTextureScale(string name) => Get(name + "_ST_scale", Vector2.one);
         public void SetFloatArray(string name, float[] values) => properties[name] = values.ToArray();
         public void SetColorArray(string name, Color[] values) => properties[name] = values.ToArray();
         public void SetVectorArray(string name, Vector4[] values) => properties[name] = values.ToArray();
-        public void SetVectorArray(string name, List<Vector4> values) => properties[name] = values.ToArray();
 
         public bool HasProperty(string name) => properties.ContainsKey(name) || values.ContainsKey(name);
 

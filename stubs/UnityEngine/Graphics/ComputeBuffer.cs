@@ -17,11 +17,9 @@ namespace UnityEngine
         public ComputeBuffer(int count, int stride, ComputeBufferType type)
         {
             this.count = count;
-            this.stride = stride;
         }
 
         public int count { get; }
-        public int stride { get; }
 
         public void SetData(Array values)
         {

@@ -3,10 +3,6 @@ namespace UnityEngine
 {
     public static class GL
     {
-        public const int LINES = 1;
-        public const int TRIANGLES = 4;
-        public const int QUADS = 7;
-
         public static Matrix4x4 modelview { get; set; } = Matrix4x4.identity;
 
         public static void PushMatrix() { }

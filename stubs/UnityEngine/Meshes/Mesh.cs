@@ -33,7 +33,6 @@ namespace UnityEngine
 
         public IndexFormat indexFormat { get; set; } = IndexFormat.UInt16;
         public int vertexCount => m_Vertices.Length;
-        public bool isReadable => true;
 
         public Vector3[] vertices { get => Copy(m_Vertices); set => m_Vertices = Copy(value); }
         public Vector3[] normals { get => Copy(m_Normals); set => m_Normals = Copy(value); }
@@ -122,10 +121,6 @@ namespace UnityEngine
         {
         }
 
-        public void UploadMeshData(bool markNoLongerReadable)
-        {
-        }
-
         public void SetVertices(List<Vector3> inVertices) => m_Vertices = ToArray(inVertices);
         public void SetVertices(Vector3[] inVertices) => m_Vertices = Copy(inVertices);
         public void SetVertices(List<Vector3> inVertices, int start, int length) => m_Vertices = Slice(inVertices, start, length);
@@ -159,18 +154,6 @@ namespace UnityEngine
         public void SetUVs(int channel, Vector4[] inUVs) => SetUVChannel(channel, Copy(inUVs));
         public void SetUVs(int channel, List<Vector4> inUVs, int start, int length) => SetUVChannel(channel, Slice(inUVs, start, length));
         public void SetUVs(int channel, Vector4[] inUVs, int start, int length) => SetUVChannel(channel, Slice(inUVs, start, length));
-
-        public void GetUVs(int channel, List<Vector2> outUVs)
-        {
-            outUVs.Clear();
-            outUVs.AddRange(GetUV2D(channel));
-        }
-
-        public void GetUVs(int channel, List<Vector4> outUVs)
-        {
-            outUVs.Clear();
-            outUVs.AddRange(m_UVs[channel]);
-        }
 
         public void SetTriangles(int[] inTriangles, int submesh) => SetIndices(inTriangles, MeshTopology.Triangles, submesh);
         public void SetTriangles(List<int> inTriangles, int submesh) => SetIndices(ToArray(inTriangles), MeshTopology.Triangles, submesh);
@@ -213,12 +196,6 @@ namespace UnityEngine
         {
             CheckSubmesh(submesh);
             return Copy(m_Indices[submesh]);
-        }
-
-        public MeshTopology GetTopology(int submesh)
-        {
-            CheckSubmesh(submesh);
-            return m_Topologies[submesh];
         }
 
         public void RecalculateBounds()

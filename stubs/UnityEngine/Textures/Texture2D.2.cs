@@ -33,8 +33,6 @@ namespace UnityEngine
             }
         }
 
-        public Color32[] GetPixels32() => Array.ConvertAll(pixels, c => (Color32)c);
-
         public void SetPixels32(Color32[] colors, int miplevel = 0) => SetPixels(Array.ConvertAll(colors, c => (Color)c));
 
         public byte[] EncodeToPNG()
