@@ -13,6 +13,8 @@ namespace UnityEngine
 
         public static void LogError(object message) => Write("Error: ", message);
 
+        public static void LogError(object message, Object context) => Write("Error: ", message);
+
         public static void LogException(Exception exception) => Write("Exception: ", exception);
 
         /// <summary>Logs an error when the condition fails, as Unity does; it does not throw.</summary>

@@ -19,6 +19,23 @@ namespace UnityEngine
         public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
         public Vector4(float x, float y, float z) { this.x = x; this.y = y; this.z = z; w = 0f; }
 
+        [IgnoreMember]
+        public float this[int index]
+        {
+            get => index == 0 ? x : index == 1 ? y : index == 2 ? z : index == 3 ? w : throw new IndexOutOfRangeException("Invalid Vector4 index!");
+            set
+            {
+                switch (index)
+                {
+                    case 0: x = value; break;
+                    case 1: y = value; break;
+                    case 2: z = value; break;
+                    case 3: w = value; break;
+                    default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
+                }
+            }
+        }
+
         public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
 
         [IgnoreMember] public float sqrMagnitude => x * x + y * y + z * z + w * w;
