@@ -2,7 +2,9 @@
  * Plays the editor around one modeller object: the bootstrap, the object made through
  * CyneZaEditableMeshUtility.Create, and the modeller's actions of the input lines (see Program). Commands are
  * found by class name among the modeller's ICommand classes and get their ModelerMesh set to the
- * modeller unless the line sets it.
+ * modeller unless the line sets it. A settings class (such as PaintBrushSettings) by name with
+ * Property=value pairs sets its static properties, and `paint` lines play the editor's texture paint
+ * tool (see Paint).
  */
 using System;
 using System.Collections;
@@ -15,6 +17,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Zenrovik.CyneZa.Editor;
 using Zenrovik.CyneZa.Runtime;
+using Zenrovik.UModeler.Models;
 
 namespace Zenrovik.Start
 {
@@ -54,6 +57,8 @@ namespace Zenrovik.Start
         public void Do(string line)
         {
             var words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            if (SetSettings(words))
+                return;
             switch (words[0])
             {
                 case "undo":
@@ -70,6 +75,9 @@ namespace Zenrovik.Start
                     break;
                 case "print":
                     Print();
+                    break;
+                case "paint":
+                    Paint(words);
                     break;
                 default:
                     Execute(words);
@@ -125,6 +133,127 @@ namespace Zenrovik.Start
 
             UMXCommandService.Execute(command);
             output.WriteLine($"executed: {command}{Results(command)}");
+        }
+
+        private static (string name, string text) SplitPair(string pair)
+        {
+            int equals = pair.IndexOf('=');
+            if (equals <= 0)
+                throw new ArgumentException($"'{pair}' is not Property=value.");
+            return (pair.Substring(0, equals), pair.Substring(equals + 1));
+        }
+
+        private static void SetProperty(object target, Type type, string name, string text, BindingFlags binding)
+        {
+            var property = type.GetProperty(name, BindingFlags.Public | binding);
+            if (property == null || property.SetMethod == null || !property.SetMethod.IsPublic)
+                throw new ArgumentException($"{type.Name} has no settable property '{name}'.");
+            property.SetValue(target, Parse(text, property.PropertyType));
+        }
+
+        /// <summary>
+        /// A settings class by name with Property=value pairs: sets its static properties, as the
+        /// editor's settings panels do. False when the name is no settings class.
+        /// </summary>
+        private bool SetSettings(string[] words)
+        {
+            var type = typeof(ICommand).Assembly.GetTypes().FirstOrDefault(t => t.Name == words[0] && t.IsDefined(typeof(UMSettingsAttribute), false));
+            if (type == null)
+                return false;
+            foreach (var (name, text) in words.Skip(1).Select(SplitPair))
+            {
+                SetProperty(null, type, name, text, BindingFlags.Static);
+            }
+            output.WriteLine($"set: {type.Name} {string.Join(" ", words.Skip(1))}");
+            return true;
+        }
+
+        /// <summary>
+        /// `paint Member [name=value ...] [&gt; file]` plays the editor's texture paint tool on the paint
+        /// data of the modeller's current material, which is made and initialised on first use. A
+        /// method of TexturePaintData is called with its parameters by name (omitted ones take their
+        /// default); `paint Path=value` sets a property on a path from the paint data (such as
+        /// Layers.CurrentIndex=0, which selects the layer that brushes paint into). A result is
+        /// printed, a PNG as its pixels, and with `&gt; file` written to the file: bytes as they are, a
+        /// writer (TiffWriter) through its Save. Then the paint data's state is printed.
+        /// </summary>
+        private void Paint(string[] words)
+        {
+            var paint = Modeler.PaintingDatas.Current;
+            if (paint == null)
+            {
+                paint = ScriptableObject.CreateInstance<TexturePaintData>();
+                Modeler.PaintingDatas[Modeler.PaintingDatas.CurrentIndex] = paint;
+                paint.Init(Modeler.SourceMesh, null, null);
+            }
+
+            if (words.Length > 1 && words[1].Contains('='))
+            {
+                var (path, text) = SplitPair(words[1]);
+                var names = path.Split('.');
+                object target = paint;
+                foreach (var name in names.Take(names.Length - 1))
+                {
+                    target = target.GetType().GetProperty(name)?.GetValue(target) ?? throw new ArgumentException($"no property '{name}' on the path '{path}'.");
+                }
+                SetProperty(target, target.GetType(), names.Last(), text, BindingFlags.Instance);
+            }
+            else if (words.Length > 1)
+            {
+                CallPaint(paint, words);
+            }
+
+            output.WriteLine($"paint: resolution {paint.Resolution}, channels [{string.Join(",", paint.Channels.Select(c => c.name))}], history {paint.HistoryPos}, selected layer {paint.GetSelectedLayer()?.id ?? 0}");
+            foreach (var layer in paint.Layers)
+            {
+                output.WriteLine($"  layer {layer.id} {layer.name} {layer.type} opacity {layer.opacity}{(layer.visible ? "" : " hidden")} group {layer.Group}: "
+                    + string.Join("; ", layer.Bitmaps.Select(b => b.channel + (b.bitmap_image?.Length > 0 ? " " + Pixels(b.bitmap_image) : ""))));
+            }
+        }
+
+        /// <summary>
+        /// Calls the paint data's method named by the line with its parameters by name, prints the
+        /// result and writes it to the file after '&gt;'.
+        /// </summary>
+        private void CallPaint(TexturePaintData paint, string[] words)
+        {
+            var arguments = words.Skip(2).TakeWhile(w => w != ">").Select(SplitPair).ToList();
+            var method = typeof(TexturePaintData).GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                .Where(m => m.Name == words[1] && arguments.All(a => m.GetParameters().Any(p => p.Name == a.name)))
+                .OrderBy(m => m.GetParameters().Count(p => !p.HasDefaultValue && arguments.All(a => a.name != p.Name)))
+                .FirstOrDefault() ?? throw new ArgumentException($"TexturePaintData has no method '{words[1]}' with the parameters given.");
+            var values = method.GetParameters().Select(p => arguments.Any(a => a.name == p.Name) ? Parse(arguments.First(a => a.name == p.Name).text, p.ParameterType)
+                : p.HasDefaultValue ? p.DefaultValue : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray();
+            var result = method.Invoke(paint, values);
+            if (result != null)
+            {
+                output.WriteLine($"result: {(result is byte[] png ? Pixels(png) : Format(result))}");
+            }
+
+            int redirect = Array.IndexOf(words, ">");
+            if (redirect > 0)
+            {
+                using (var file = File.Create(Argument(words.Skip(redirect).ToArray())))
+                {
+                    if (result is byte[] bytes)
+                        file.Write(bytes, 0, bytes.Length);
+                    else
+                        result.GetType().GetMethod("Save", new[] { typeof(Stream) }).Invoke(result, new object[] { file });
+                    output.WriteLine($"wrote {file.Name} ({file.Length} bytes)");
+                }
+            }
+        }
+
+        /// <summary>
+        /// A PNG's size and its pixels, counted by colour.
+        /// </summary>
+        private static string Pixels(byte[] png)
+        {
+            var texture = new Texture2D(2, 2);
+            if (!texture.LoadImage(png))
+                return $"{png.Length} bytes";
+            var colours = texture.GetPixels().Select(c => (Color32)c).GroupBy(c => (c.r, c.g, c.b, c.a)).Select(g => $"{g.Count()} x {g.Key}");
+            return $"png {texture.width}x{texture.height}: {string.Join(", ", colours)}";
         }
 
         /// <summary>

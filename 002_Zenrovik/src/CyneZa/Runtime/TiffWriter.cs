@@ -4,6 +4,7 @@
  * canvas), and Save writes the little-endian file with one image file directory per page.
  */
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -35,15 +36,15 @@ namespace Zenrovik.CyneZa.Runtime
         }
 
         /// <summary>
-        /// Adds a page from pixels given row by row from the top; with flip the rows are given from
-        /// the bottom, as Unity reads textures.
+        /// Adds a page from pixels given row by row from the bottom, as Unity reads textures; flip
+        /// tells that the caller has already flipped them to run from the top.
         /// </summary>
         public void AddImage(int x, int y, Color32[] pixels, int width, int height, string name, bool flip)
         {
             var rgba = new byte[width * height * 4];
             for (int row = 0; row < height; row++)
             {
-                int sourceRow = flip ? height - 1 - row : row;
+                int sourceRow = flip ? row : height - 1 - row;
                 for (int column = 0; column < width; column++)
                 {
                     var c = pixels[sourceRow * width + column];
@@ -69,9 +70,21 @@ namespace Zenrovik.CyneZa.Runtime
                 // Page data first: the pixels, the name, the bits per sample, the resolutions.
                 uint pixelsOffset = (uint)stream.Position;
                 writer.Write(page.rgba);
+                // A name of up to four bytes with its terminator is held in the entry itself.
                 uint nameOffset = (uint)stream.Position;
                 var name = Encoding.ASCII.GetBytes(page.name + "\0");
-                writer.Write(name);
+                if (name.Length <= 4)
+                {
+                    var inline = new byte[4];
+                    name.CopyTo(inline, 0);
+                    nameOffset = BinaryPrimitives.ReadUInt32LittleEndian(inline);
+                }
+                else
+                {
+                    writer.Write(name);
+                    if (stream.Position % 2 != 0)
+                        writer.Write((byte)0);
+                }
                 uint bitsOffset = (uint)stream.Position;
                 for (int i = 0; i < 4; i++)
                     writer.Write((ushort)8);
@@ -83,8 +96,6 @@ namespace Zenrovik.CyneZa.Runtime
                 writer.Write(72u);
                 writer.Write((uint)page.y);
                 writer.Write(72u);
-                if (stream.Position % 2 != 0)
-                    writer.Write((byte)0);
 
                 uint ifdOffset = (uint)stream.Position;
                 stream.Position = nextIfdOffsetPosition;
