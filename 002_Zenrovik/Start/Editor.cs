@@ -170,7 +170,7 @@ namespace Zenrovik.Start
 
         /// <summary>
         /// `paint Member [name=value ...] [&gt; file]` plays the editor's texture paint tool on the paint
-        /// data of the modeller's current material, which is made and initialised on first use. A
+        /// data of the modeller's current material, which is made (when missing) and initialised on first use. A
         /// method of TexturePaintData is called with its parameters by name (omitted ones take their
         /// default); `paint Path=value` sets a property on a path from the paint data (such as
         /// Layers.CurrentIndex=0, which selects the layer that brushes paint into). A result is
@@ -179,11 +179,16 @@ namespace Zenrovik.Start
         /// </summary>
         private void Paint(string[] words)
         {
-            var paint = Modeler.PaintingDatas.Current;
+            // Read from the modeller's own list, which a load refills.
+            int index = Modeler.PaintingDatas.CurrentIndex;
+            var paint = Modeler.TexturePaintDataArray[index];
             if (paint == null)
             {
                 paint = ScriptableObject.CreateInstance<TexturePaintData>();
-                Modeler.PaintingDatas[Modeler.PaintingDatas.CurrentIndex] = paint;
+                Modeler.PaintingDatas[index] = paint;
+            }
+            if (!paint.IsActivate)
+            {
                 paint.Init(Modeler.SourceMesh, null, null);
             }
 
