@@ -38,6 +38,8 @@ namespace Zenrovik.Start
                 CyneZaEditorBootstrap.Release();
             }
             CyneZaEditorBootstrap.Initialize();
+            // The hotspot layout open in the editor, which the Hotspot* commands work on.
+            CyneZaEditableMeshEvents.ActiveHotspot = ScriptableObject.CreateInstance<CyneZaHotspot>();
             Modeler = CyneZaEditableMeshUtility.Create(null);
             Tick();
         }
@@ -70,6 +72,12 @@ namespace Zenrovik.Start
                     break;
                 case "print":
                     Print();
+                    break;
+                case "hotspot":
+                    AutoHotspot(byte.Parse(Argument(words), CultureInfo.InvariantCulture));
+                    break;
+                case "classic":
+                    Classic(Argument(words));
                     break;
                 default:
                     Execute(words);
@@ -112,10 +120,7 @@ namespace Zenrovik.Start
                 if (equals <= 0)
                     throw new ArgumentException($"'{pair}' is not Property=value.");
                 string name = pair.Substring(0, equals);
-                var property = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
-                if (property == null || property.SetMethod == null || !property.SetMethod.IsPublic)
-                    throw new ArgumentException($"{type.Name} has no settable property '{name}'.");
-                property.SetValue(command, Parse(pair.Substring(equals + 1), property.PropertyType));
+                SetMember(command, name, pair.Substring(equals + 1));
                 modelerSet |= name == nameof(UMXModelerCommandBase.ModelerMesh);
             }
             if (!modelerSet && command is UMXModelerCommandBase modelerCommand)
@@ -125,6 +130,31 @@ namespace Zenrovik.Start
 
             UMXCommandService.Execute(command);
             output.WriteLine($"executed: {command}{Results(command)}");
+        }
+
+        /// <summary>
+        /// Sets a public field or a property with a public or internal setter (the editor's own
+        /// code sets those); a dotted name sets a member of that member's object (UpdateRule.YPlus).
+        /// </summary>
+        private static void SetMember(object target, string name, string text)
+        {
+            int dot = name.IndexOf('.');
+            string first = dot < 0 ? name : name.Substring(0, dot);
+            var type = target.GetType();
+            var property = type.GetProperty(first, BindingFlags.Public | BindingFlags.Instance);
+            var field = property == null ? type.GetField(first, BindingFlags.Public | BindingFlags.Instance) : null;
+            var setter = property?.SetMethod;
+            if (field == null && (property == null || dot < 0 && (setter == null || !(setter.IsPublic || setter.IsAssembly))))
+                throw new ArgumentException($"{type.Name} has no settable property '{first}'.");
+            if (dot >= 0)
+            {
+                SetMember(property != null ? property.GetValue(target) : field.GetValue(target), name.Substring(dot + 1), text);
+                return;
+            }
+            if (property != null)
+                property.SetValue(target, Parse(text, property.PropertyType));
+            else
+                field.SetValue(target, Parse(text, field.FieldType));
         }
 
         /// <summary>
@@ -183,6 +213,11 @@ namespace Zenrovik.Start
                 }
                 return list;
             }
+            if (type.IsClass)
+            {
+                var named = typeof(ICommand).Assembly.GetTypes().FirstOrDefault(t => t.Name == text && type.IsAssignableFrom(t) && !t.IsAbstract);
+                return Activator.CreateInstance(named ?? throw new ArgumentException($"no {type.Name} named '{text}'."));
+            }
             return Convert.ChangeType(text, type, invariant);
         }
 
@@ -209,6 +244,31 @@ namespace Zenrovik.Start
             UMXObjectDataSerializer.LoadObject(Modeler, objectData);
             Modeler.Build(true);
             output.WriteLine($"loaded {file}");
+        }
+
+        /// <summary>
+        /// What the modeller's inspector does when the open hotspot layout is picked for automatic
+        /// hotspot UVs on the UV channels of the mask: set the options and the hotspot object and
+        /// hand them on to the EdMesh, as loading the data pack does.
+        /// </summary>
+        public void AutoHotspot(byte channelMask)
+        {
+            Modeler.localOptions.AutoHotspotChannel = channelMask;
+            Modeler.HotspotObject = CyneZaEditableMeshEvents.ActiveHotspot;
+            Modeler.GetEdMesh().autoHotspotUVChannel = channelMask;
+            Modeler.GetEdMesh().autoHotspot = Modeler.HotspotObject;
+            output.WriteLine($"auto hotspot on channel mask {channelMask}");
+        }
+
+        /// <summary>
+        /// Makes a classic modeller object from its JSON in the file and migrates it into the
+        /// modeller, as the editor's conversion does.
+        /// </summary>
+        public void Classic(string file)
+        {
+            var classic = new GameObject("UModeler").AddComponent<zenrovik.UModeler.UModeler>();
+            JsonUtility.FromJsonOverwrite(File.ReadAllText(file), classic);
+            output.WriteLine(UModelerClassicMigration.Migrate(classic, Modeler) ? $"migrated {file}" : "not migrated: no classic library");
         }
 
         public void Print()
@@ -244,6 +304,8 @@ namespace Zenrovik.Start
                 output.WriteLine($"after modifiers: vertices {new VertexIter(operated).Count()}, faces {new FaceIter(operated).Count()}");
             }
 
+            PrintHotspot();
+
             var mesh = Modeler.GetRenderableMesh().SharedMesh;
             if (mesh == null)
             {
@@ -251,6 +313,30 @@ namespace Zenrovik.Start
                 return;
             }
             output.WriteLine($"built mesh: vertices {mesh.vertexCount}, triangles {mesh.triangles.Length / 3}, submeshes {mesh.subMeshCount}, normals {mesh.normals.Length}, bounds {Format(mesh.bounds.center)} size {Format(mesh.bounds.size)}");
+            if (Modeler.HotspotObject != null)
+            {
+                output.WriteLine($"built uv: {string.Join(" ", mesh.uv.Select(uv => Format((Vector3)uv)))}");
+            }
+        }
+
+        /// <summary>
+        /// The open hotspot layout, when it has any: its settings, each layout's rectangle and
+        /// rules, and the faces of the UV overlay that the UV editor draws of it.
+        /// </summary>
+        private void PrintHotspot()
+        {
+            var hotspot = CyneZaEditableMeshEvents.ActiveHotspot;
+            if (hotspot == null || hotspot.hotspotLayouts.Count == 0)
+                return;
+            var overlay = new CyneZaHotspotMesh();
+            overlay.Build(hotspot);
+            int overlayTriangles = overlay.EditorMeshes.GetEditorMesh(EditorMeshes.EditorMeshIndex.UVFace).editorMesh.triangles.Length / 3;
+            output.WriteLine($"hotspot: magnification {Format(hotspot.DefaultMagnification)}, selected {hotspot.SelectedHotspotLayout}, overlay triangles {overlayTriangles}");
+            foreach (var layout in hotspot.hotspotLayouts)
+            {
+                var rect = layout.GetRectangle();
+                output.WriteLine($"  layout {layout.LayoutIndex} {Format(rect.Min)}-{Format(rect.Max)} rules [{string.Join(",", layout.limitRules.Select(r => r.GetType().Name))}]");
+            }
         }
 
         private static string Format(object value)

@@ -2,11 +2,19 @@
  * The modeller's start: plays the Unity editor's part. It runs the editor bootstrap, creates a
  * modeller object, then reads one action a line from standard input and prints plainly:
  *   <Command class> [Property=value ...]   runs the command on the modeller through UMXCommandService
- *                                          (vectors as x,y,z; arrays as a,b,c; types by class name)
+ *                                          (vectors as x,y,z; arrays as a,b,c; types and objects by
+ *                                          class name; fields too; Rule.Field=value sets a field of
+ *                                          the object set before); Hotspot* commands work on the
+ *                                          editor's open hotspot layout
  *   undo | redo                            flips the undo mark of the last (next) command, as the
  *                                          editor's undo does, and lets the service replay it
  *   save <file> | load <file>              writes or reads the modeller's data pack (version 5)
- *   print                                  counts, positions, selection, modifiers, built mesh
+ *   print                                  counts, positions, selection, modifiers, the hotspot
+ *                                          layout, built mesh (and its UVs under auto hotspot)
+ *   hotspot <channel mask>                 the modeller takes the open hotspot layout for
+ *                                          automatic hotspot UVs, as its inspector does
+ *   classic <file>                         makes a classic UModeler object from its JSON in the
+ *                                          file and migrates it into the modeller
  *   ui ...                                 open the UI framework's example window, send it mouse
  *                                          and key events and print what it drew (see UserInterface)
  * Empty lines and lines starting with # are skipped. Each line is followed by one editor tick.

@@ -23,7 +23,7 @@ public class CyneZaHotspotMesh
     {
         if (edMesh == null)
         {
-            edMesh = new EdMesh();
+            edMesh = ScriptableObject.CreateInstance<EdMesh>();
         }
 
         if (editorMeshes == null)

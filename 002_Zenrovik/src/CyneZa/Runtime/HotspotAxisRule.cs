@@ -80,7 +80,9 @@ namespace Zenrovik.CyneZa.Runtime
                 minAngle = Mathf.Min(minAngle, minAmt);
             }
 
-            priorty -= (180 - minAngle) / 180;
+            // A near miss still adds how close it came (under the 1 of a match), so the nearest
+            // layout wins when none matches.
+            priorty += (180 - minAngle) / 180;
             return false;
         }
 

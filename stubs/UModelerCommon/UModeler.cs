@@ -1,0 +1,24 @@
+/*
+ * Stands in for the classic UModeler library's modeller component: the polygons it holds (each
+ * with its corners' positions and UVs and its material index) and its materials.
+ */
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace zenrovik.UModeler
+{
+    public class UModeler : MonoBehaviour
+    {
+        public List<Polygon> polygons = new List<Polygon>();
+        public Material[] materials = new Material[0];
+    }
+
+    [Serializable]
+    public class Polygon
+    {
+        public Vector3[] positions = new Vector3[0];
+        public Vector2[] uvs = new Vector2[0];
+        public int materialID;
+    }
+}
