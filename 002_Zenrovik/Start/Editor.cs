@@ -76,6 +76,9 @@ namespace Zenrovik.Start
                 case "hotspot":
                     AutoHotspot(byte.Parse(Argument(words), CultureInfo.InvariantCulture));
                     break;
+                case "drag":
+                    Drag((Vector2)Parse(Argument(words), typeof(Vector2)));
+                    break;
                 case "classic":
                     Classic(Argument(words));
                     break;
@@ -213,7 +216,7 @@ namespace Zenrovik.Start
                 }
                 return list;
             }
-            if (type.IsClass)
+            if (type.IsClass && type != typeof(object))
             {
                 var named = typeof(ICommand).Assembly.GetTypes().FirstOrDefault(t => t.Name == text && type.IsAssignableFrom(t) && !t.IsAbstract);
                 return Activator.CreateInstance(named ?? throw new ArgumentException($"no {type.Name} named '{text}'."));
@@ -258,6 +261,21 @@ namespace Zenrovik.Start
             Modeler.GetEdMesh().autoHotspotUVChannel = channelMask;
             Modeler.GetEdMesh().autoHotspot = Modeler.HotspotObject;
             output.WriteLine($"auto hotspot on channel mask {channelMask}");
+        }
+
+        /// <summary>
+        /// The UV editor's drag of a hotspot layout: moves the layout that the last command, a
+        /// HotspotLayoutTranslateCommand, took, and has the command record where it went.
+        /// </summary>
+        public void Drag(Vector2 delta)
+        {
+            var commands = UMXCommandService.Commands;
+            var command = commands.CurrentIndex > 0 ? UMXCommandService.GetCommand(commands[commands.CurrentIndex - 1]) as HotspotLayoutTranslateCommand : null;
+            if (command == null)
+                throw new InvalidOperationException("'drag' follows a HotspotLayoutTranslateCommand.");
+            command.GetModifyHotspotLayout().MoveDelta(delta);
+            command.UpdateHotspotData();
+            output.WriteLine($"dragged layout {command.SelectedHotspotIndexing} by {Format((Vector3)delta)}");
         }
 
         /// <summary>

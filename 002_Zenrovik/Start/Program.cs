@@ -13,6 +13,8 @@
  *                                          layout, built mesh (and its UVs under auto hotspot)
  *   hotspot <channel mask>                 the modeller takes the open hotspot layout for
  *                                          automatic hotspot UVs, as its inspector does
+ *   drag <dx,dy>                           the UV editor's drag of the layout that the last
+ *                                          HotspotLayoutTranslateCommand took
  *   classic <file>                         makes a classic UModeler object from its JSON in the
  *                                          file and migrates it into the modeller
  *   ui ...                                 open the UI framework's example window, send it mouse

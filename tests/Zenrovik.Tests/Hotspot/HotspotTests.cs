@@ -115,6 +115,23 @@ namespace Zenrovik.Tests.Hotspot
         }
 
         [Fact]
+        public void DraggedLayoutGoesBackOnUndoAndMovesAgainOnRedo()
+        {
+            CreateLayout(Vector2.zero, new Vector2(0.5f, 0.25f), null);
+            var translate = new HotspotLayoutTranslateCommand();
+            Run(translate);
+            // The UV editor's drag moves the layout and has the command record it.
+            translate.GetModifyHotspotLayout().MoveDelta(new Vector2(0.25f, 0.5f));
+            translate.UpdateHotspotData();
+
+            Undo();
+            Assert.Equal(Vector3.zero, hotspot.FindHotspotByIndex(0).GetRectangle().Min);
+            ((ICommand)translate).IsUndo = false;
+            Tick();
+            Assert.Equal(new Vector3(0.25f, 0.5f, 0f), hotspot.FindHotspotByIndex(0).GetRectangle().Min);
+        }
+
+        [Fact]
         public void LoadedModellerMapsItsFacesIntoTheMatchingLayout()
         {
             CreateLayout(Vector2.zero, new Vector2(0.25f, 0.25f), new HotspotAxisRule { AxisType = HotspotAxisRule.HotspotAxis.TopBottom, LimitAngle = 1f });
