@@ -17,7 +17,7 @@ namespace Zenrovik.CyneZa.Runtime
         [ValidationNotNull]
         public CyneZaHotspot Hotspot
         {
-            get => hotspot != null ? hotspot : CyneZaEditableMeshEvents.ActiveHotspot;
+            get => hotspot != null ? hotspot : hotspot = CyneZaEditableMeshEvents.ActiveHotspot;
             set => hotspot = value;
         }
 
