@@ -2,7 +2,11 @@
  * The modeller's start: plays the Unity editor's part. It runs the editor bootstrap, creates a
  * modeller object, then reads one action a line from standard input and prints plainly:
  *   <Command class> [Property=value ...]   runs the command on the modeller through UMXCommandService
- *                                          (vectors as x,y,z; arrays as a,b,c; types by class name)
+ *                                          (vectors as x,y,z; arrays as a,b,c; types by class name;
+ *                                          objects and matrices by their path under the modeller,
+ *                                          empty for the modeller; a PlaneEx as nx,ny,nz,d)
+ *   bone <name> <x,y,z> [parent path]      puts a bone under the modeller (or the bone at the path)
+ *                                          at a world position, making it when it isn't there
  *   undo | redo                            flips the undo mark of the last (next) command, as the
  *                                          editor's undo does, and lets the service replay it
  *   save <file> | load <file>              writes or reads the modeller's data pack (version 5)

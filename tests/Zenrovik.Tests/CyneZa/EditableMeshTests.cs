@@ -22,7 +22,7 @@ namespace Zenrovik.Tests.CyneZa
     {
         private static readonly Vector3[] QuadCorners = { new Vector3(-1, 0, 0), new Vector3(0, 0, 0), new Vector3(0, 1, 0), new Vector3(-1, 1, 0) };
 
-        private readonly CyneZaEditableMesh modeler;
+        internal readonly CyneZaEditableMesh modeler;
 
         public EditableMeshTests()
         {
@@ -40,14 +40,14 @@ namespace Zenrovik.Tests.CyneZa
             CyneZaEditorBootstrap.Release();
         }
 
-        private static CyneZaEditableMesh NewModeler()
+        internal static CyneZaEditableMesh NewModeler()
         {
             var newModeler = CyneZaEditableMeshUtility.Create(null);
             Tick();
             return newModeler;
         }
 
-        private static void Tick()
+        internal static void Tick()
         {
             Engine.Frame(0.05f);
             CyneZaEditorBootstrap.Update(0.05f);
@@ -59,7 +59,7 @@ namespace Zenrovik.Tests.CyneZa
             UMXCommandService.Execute(command);
         }
 
-        private void Run(UMXModelerCommandBase command)
+        internal void Run(UMXModelerCommandBase command)
         {
             Execute(command);
             Tick();

@@ -108,13 +108,12 @@ namespace Zenrovik.CyneZa.Editor
 
         private static Object CreateObject(Object unityObject, Transform parent, bool worldPositionStay, string undoName)
         {
-            var copy = Object.Instantiate(unityObject);
-            var gameObject = copy as GameObject ?? (copy as Component)?.gameObject;
+            var gameObject = unityObject as GameObject ?? (unityObject as Component)?.gameObject;
             if (parent != null && gameObject != null)
             {
                 gameObject.transform.SetParent(parent, worldPositionStay);
             }
-            return copy;
+            return unityObject;
         }
 
         /// <summary>

@@ -398,9 +398,9 @@ namespace Zenrovik.CyneZa.Runtime
                 this.transRiggingData = GetModeler().SourceMesh.RiggingData.Clone();
 
                 this.transBoneWeights = new UnityEngine.BoneWeight[this.GetEdMesh().VertexPool.BoneWeights.Length];
-                Array.Copy(this.GetEdMesh().VertexPool.BoneWeights, this.transBoneWeights, this.transBoneWeights.Length);
-
                 this.ApplyAutoWeight(this.BlendWidth, this.NormalBias);
+
+                Array.Copy(this.GetEdMesh().VertexPool.BoneWeights, this.transBoneWeights, this.transBoneWeights.Length);
             }
             else
             {

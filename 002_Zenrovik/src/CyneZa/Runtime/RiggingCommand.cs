@@ -20,6 +20,7 @@ namespace Zenrovik.CyneZa.Runtime
         {
             base.OnPostUndo();
             this.GetModeler().SourceMesh.RiggingData.RestoreRiggingData(this.prevRiggingData);
+            this.GetEdMesh().MeshCache.MarkAllHints(EdBuildHint.Weight);
         }
 
         protected override void OnExecute(UMXCommandContext commandContext)
