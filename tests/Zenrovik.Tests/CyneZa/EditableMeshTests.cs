@@ -59,7 +59,7 @@ namespace Zenrovik.Tests.CyneZa
             UMXCommandService.Execute(command);
         }
 
-        internal void Run(UMXModelerCommandBase command)
+        private void Run(UMXModelerCommandBase command)
         {
             Execute(command);
             Tick();

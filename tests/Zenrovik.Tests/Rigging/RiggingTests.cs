@@ -33,12 +33,7 @@ namespace Zenrovik.Tests.Rigging
 
         private void Run(UMXModelerCommandBase command, CyneZaEditableMesh target = null)
         {
-            if (target == null)
-            {
-                editor.Run(command);
-                return;
-            }
-            command.ModelerMesh = target;
+            command.ModelerMesh = target ?? modeler;
             UMXCommandService.Execute(command);
             EditableMeshTests.Tick();
         }
@@ -56,10 +51,15 @@ namespace Zenrovik.Tests.Rigging
                 Run(new CreateVertexCommand(corner), target);
             }
             Run(new CreateFaceCommand(new System.Collections.Generic.List<int> { 0, 1, 2, 3 }), target);
+            AddBones(target);
+            Run(new ActivateRiggingCommand(true), target);
+        }
+
+        private static void AddBones(CyneZaEditableMesh target)
+        {
             var hips = BoneUndoExecutor.CreateObject(target.transform, "Hips", Vector3.zero, Quaternion.identity, Vector3.one, true);
             BoneUndoExecutor.CreateObject(hips, "LeftArm", new Vector3(-1, 1, 0), Quaternion.identity, Vector3.one, true);
             BoneUndoExecutor.CreateObject(hips, "RightArm", new Vector3(1, 1, 0), Quaternion.identity, Vector3.one, true);
-            Run(new ActivateRiggingCommand(true), target);
         }
 
         private RiggingData Rigging => modeler.SourceMesh.RiggingData;
@@ -232,9 +232,7 @@ namespace Zenrovik.Tests.Rigging
             Assert.True(UMXObjectDataSerializer.SaveObjectModifierStack(modeler, saved));
 
             var loaded = EditableMeshTests.NewModeler();
-            var hips = BoneUndoExecutor.CreateObject(loaded.transform, "Hips", Vector3.zero, Quaternion.identity, Vector3.one, true);
-            BoneUndoExecutor.CreateObject(hips, "LeftArm", new Vector3(-1, 1, 0), Quaternion.identity, Vector3.one, true);
-            BoneUndoExecutor.CreateObject(hips, "RightArm", new Vector3(1, 1, 0), Quaternion.identity, Vector3.one, true);
+            AddBones(loaded);
             UMXObjectDataSerializer.LoadObject(loaded, saved);
             loaded.Build(true);
 
