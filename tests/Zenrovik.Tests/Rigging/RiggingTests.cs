@@ -194,6 +194,7 @@ namespace Zenrovik.Tests.Rigging
 
             Assert.Equal(new[] { "Hips", "LeftArm", "RightArm" }, Rigging.AllBonesTransform.Select(b => b.name));
             Assert.Equal(1f, modeler.GetEdMesh().VertexPool.GetBoneWeight(0, 1));
+            Assert.Equal(new[] { "LeftArm*1", "Hips*1" }, BuiltWeights().Take(2));
         }
 
         [Fact]

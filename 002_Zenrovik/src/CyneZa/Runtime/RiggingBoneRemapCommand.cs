@@ -82,6 +82,7 @@ namespace Zenrovik.CyneZa.Runtime
             }
 
             GetEdMesh().VertexPool.ValidateBoneWeight();
+            GetEdMesh().MeshCache.MarkAllHints(EdBuildHint.Weight);
             GetModeler().SourceMesh.RiggingData.Copy(newRiggingData);
             GetModeler().SourceMesh.RiggingData.LoadRiggingData(GetModeler().transform);
 
@@ -108,6 +109,7 @@ namespace Zenrovik.CyneZa.Runtime
         public override void RestoreData()
         {
             Array.Copy(this.BackupBoneWeights, this.GetEdMesh().VertexPool.BoneWeights, this.BackupBoneWeights.Length);
+            this.GetEdMesh().MeshCache.MarkAllHints(EdBuildHint.Weight);
         }
 
         public override EdBuildHint BuildHint
