@@ -256,9 +256,8 @@ namespace Zenrovik.Start
                 }
                 return array;
             }
-            if (type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(List<>) || type.GetGenericTypeDefinition() == typeof(IEnumerable<>)))
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
-                type = typeof(List<>).MakeGenericType(type.GetGenericArguments()[0]);
                 var list = (IList)Activator.CreateInstance(type);
                 foreach (var item in text.Length == 0 ? new string[0] : text.Split(','))
                 {
