@@ -4,8 +4,12 @@
  *   <Command class> [Property=value ...]   runs the command on the modeller through UMXCommandService
  *                                          (vectors as x,y,z; arrays as a,b,c; types and objects by
  *                                          class name; fields too; Rule.Field=value sets a field of
- *                                          the object set before); Hotspot* commands work on the
- *                                          editor's open hotspot layout
+ *                                          the object set before; components and matrices by their
+ *                                          path under the modeller, empty for the modeller; a PlaneEx
+ *                                          as nx,ny,nz,d); Hotspot* commands work on the editor's
+ *                                          open hotspot layout
+ *   bone <name> <x,y,z> [parent path]      puts a bone under the modeller (or the bone at the path)
+ *                                          at a world position, making it when it isn't there
  *   undo | redo                            flips the undo mark of the last (next) command, as the
  *                                          editor's undo does, and lets the service replay it
  *   save <file> | load <file>              writes or reads the modeller's data pack (version 5)
@@ -15,7 +19,7 @@
  *                                          automatic hotspot UVs, as its inspector does
  *   drag <dx,dy>                           the UV editor's drag of the layout that the last
  *                                          HotspotLayoutTranslateCommand took
- *   classic <file>                         makes a classic UModeler object from its JSON in the
+ *   classic <file>                         makes a classic modeller object from its JSON in the
  *                                          file and migrates it into the modeller
  *   ui ...                                 open the UI framework's example window, send it mouse
  *                                          and key events and print what it drew (see UserInterface)
