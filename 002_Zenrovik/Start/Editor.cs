@@ -104,18 +104,31 @@ namespace Zenrovik.Start
         public void Execute(string[] words)
         {
             var type = FindCommandType(words[0]);
-            var command = (ICommand)Activator.CreateInstance(type, true);
-            bool modelerSet = false;
+            var pairs = new Dictionary<string, string>();
             foreach (var pair in words.Skip(1))
             {
                 int equals = pair.IndexOf('=');
                 if (equals <= 0)
                     throw new ArgumentException($"'{pair}' is not Property=value.");
-                string name = pair.Substring(0, equals);
-                var property = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
-                if (property == null || property.SetMethod == null || !property.SetMethod.IsPublic)
+                pairs[pair.Substring(0, equals)] = pair.Substring(equals + 1);
+            }
+            var command = (ICommand)Create(type, pairs);
+            bool modelerSet = false;
+            var calls = new List<KeyValuePair<MethodInfo, string>>();
+            foreach (var pair in pairs)
+            {
+                string name = pair.Key;
+                var property = type.GetProperty(name.Split('.')[0], BindingFlags.Public | BindingFlags.Instance);
+                var field = type.GetField(name.Split('.')[0], BindingFlags.Public | BindingFlags.Instance);
+                var method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(m => m.Name == name && m.DeclaringType != typeof(object));
+                if (property != null && property.SetMethod != null && property.SetMethod.IsPublic)
+                    property.SetValue(command, SetPart(property.GetValue(command), property.PropertyType, name, pair.Value));
+                else if (field != null && !field.IsInitOnly)
+                    field.SetValue(command, SetPart(field.GetValue(command), field.FieldType, name, pair.Value));
+                else if (method != null)
+                    calls.Add(new KeyValuePair<MethodInfo, string>(method, pair.Value));
+                else if (!used.Contains(name))
                     throw new ArgumentException($"{type.Name} has no settable property '{name}'.");
-                property.SetValue(command, Parse(pair.Substring(equals + 1), property.PropertyType));
                 modelerSet |= name == nameof(UMXModelerCommandBase.ModelerMesh);
             }
             if (!modelerSet && command is UMXModelerCommandBase modelerCommand)
@@ -124,7 +137,57 @@ namespace Zenrovik.Start
             }
 
             UMXCommandService.Execute(command);
+            // What the editor's tool does with the executed command while the mouse drags, such as
+            // UpdatePosition=x,y,z;rx,ry,rz;sx,sy,sz (arguments apart by ';').
+            foreach (var call in calls)
+            {
+                var parameters = call.Key.GetParameters();
+                var texts = call.Value.Length == 0 ? new string[0] : call.Value.Split(';');
+                call.Key.Invoke(command, parameters.Select((p, i) => i < texts.Length ? Parse(texts[i], p.ParameterType) : p.DefaultValue).ToArray());
+            }
             output.WriteLine($"executed: {command}{Results(command)}");
+        }
+
+        private readonly HashSet<string> used = new HashSet<string>();
+
+        /// <summary>
+        /// The command is made as the editor's tool makes it, by the constructor that takes the
+        /// most of the line's values by name (inVertexIDs from VertexIDs=...); the modeller goes to
+        /// its mesh arguments and an empty collection to the other arguments.
+        /// </summary>
+        private object Create(Type type, Dictionary<string, string> pairs)
+        {
+            used.Clear();
+            string Named(ParameterInfo p) => pairs.Keys.FirstOrDefault(k => string.Equals(k, p.Name, StringComparison.OrdinalIgnoreCase) || string.Equals("in" + k, p.Name, StringComparison.OrdinalIgnoreCase));
+            bool Given(ParameterInfo p) => p.ParameterType == typeof(EdMesh) || p.ParameterType == typeof(CyneZaEditableMesh) || Named(p) != null || p.HasDefaultValue || p.ParameterType.IsGenericType;
+            var constructor = type.GetConstructors(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+                .Where(c => (c.IsPublic || c.GetParameters().Length == 0) && c.GetParameters().All(Given))
+                .OrderByDescending(c => c.GetParameters().Count(p => Named(p) != null)).ThenBy(c => c.GetParameters().Length).First();
+            var arguments = constructor.GetParameters().Select(p =>
+            {
+                string name = Named(p);
+                used.Add(name ?? string.Empty);
+                if (p.ParameterType == typeof(EdMesh)) return Modeler.GetEdMesh();
+                if (p.ParameterType == typeof(CyneZaEditableMesh)) return Modeler;
+                if (name != null) return Parse(pairs[name], p.ParameterType);
+                if (p.HasDefaultValue) return p.DefaultValue;
+                var collection = p.ParameterType.IsInterface ? typeof(List<>).MakeGenericType(p.ParameterType.GetGenericArguments()) : p.ParameterType;
+                return Activator.CreateInstance(collection);
+            });
+            return constructor.Invoke(arguments.ToArray());
+        }
+
+        /// <summary>
+        /// The value, or for Name.field=value that field of the struct value.
+        /// </summary>
+        private static object SetPart(object value, Type type, string name, string text)
+        {
+            int dot = name.IndexOf('.');
+            if (dot < 0)
+                return Parse(text, type);
+            var field = type.GetField(name.Substring(dot + 1), BindingFlags.Public | BindingFlags.Instance);
+            field.SetValue(value, Parse(text, field.FieldType));
+            return value;
         }
 
         /// <summary>
@@ -164,9 +227,16 @@ namespace Zenrovik.Start
                 if (type == typeof(Quaternion)) return Quaternion.Euler(f[0], f[1], f[2]);
                 return new Color(f[0], f[1], f[2], f.Length > 3 ? f[3] : 1f);
             }
+            if (type == typeof(Color32))
+                return (Color32)(Color)Parse(text, typeof(Color));
+            if (typeof(Component).IsAssignableFrom(type))
+                return GameObject.Find(Uri.UnescapeDataString(text))?.GetComponent(type) ?? throw new ArgumentException($"no object '{text}'.");
+            // Vectors in an array or list stand apart by ';'.
+            var element = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : type;
+            char separator = element.IsValueType && !element.IsPrimitive && !element.IsEnum ? ';' : ',';
             if (type.IsArray)
             {
-                var items = text.Length == 0 ? new string[0] : text.Split(',');
+                var items = text.Length == 0 ? new string[0] : text.Split(separator);
                 var array = Array.CreateInstance(type.GetElementType(), items.Length);
                 for (int i = 0; i < items.Length; i++)
                 {
@@ -177,7 +247,7 @@ namespace Zenrovik.Start
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
                 var list = (IList)Activator.CreateInstance(type);
-                foreach (var item in text.Length == 0 ? new string[0] : text.Split(','))
+                foreach (var item in text.Length == 0 ? new string[0] : text.Split(separator))
                 {
                     list.Add(Parse(item, type.GetGenericArguments()[0]));
                 }
@@ -231,8 +301,11 @@ namespace Zenrovik.Start
                 output.WriteLine($"  f{f} {string.Join(" ", new FaceVertexIter(edMesh, f).Select(v => "v" + v))}");
             }
 
+            var transform = Modeler.transform;
+            output.WriteLine($"transform: position {Format(transform.localPosition)} rotation {Format(transform.localRotation.eulerAngles)} scale {Format(transform.localScale)}");
+
             var selection = Modeler.SourceMesh.ElemSelection;
-            output.WriteLine($"selection: vertices [{string.Join(",", selection.GetSelectedVertexIDs())}] edges [{string.Join(",", selection.GetSelectedEdgeIDs())}] faces [{string.Join(",", selection.GetSelectedFaceIDs())}]");
+            output.WriteLine($"selection: vertices [{string.Join(",", selection.GetSelectedVertexIDs())}] edges [{string.Join(",", selection.GetSelectedEdgeIDs())}] faces [{string.Join(",", selection.GetSelectedFaceIDs())}] loops [{string.Join(",", selection.GetSelectedLoopIDs())}] uvs [{string.Join(",", selection.GetSelectedUVIDs())}]");
 
             var modifiers = Modeler.Modifiers;
             output.WriteLine($"modifiers: {modifiers.Count}" + string.Concat(Enumerable.Range(0, modifiers.Count)
