@@ -122,13 +122,16 @@ namespace Zenrovik.Tests.Commands
         [Fact]
         public void RotationTurnsAboutThePivotAndMoveIndividualFollowsTheNormal()
         {
+            // The turn is in the world: the object's scale stretches it in the mesh, on redo too.
+            modeler.Mesh.transform.localScale = new Vector3(1, 3, 1);
             var rotation = modeler.Run(new RotationCommand(modeler.EdMesh, modeler.Mesh, new List<int> { 6, 7, 8 }, new Vector3(0, 0, 1)));
             rotation.UpdateFromToRotation(Vector3.forward, Vector3.up);
-            Near(new Vector3(2, 1, 1), modeler.Pos(8));
+            Near(new Vector3(2, 1 / 3f, 1), modeler.Pos(8));
             modeler.Undo();
             Near(new Vector3(2, 0, 2), modeler.Pos(8));
             modeler.Undo(false);
-            Near(new Vector3(2, 1, 1), modeler.Pos(8));
+            Near(new Vector3(2, 1 / 3f, 1), modeler.Pos(8));
+            modeler.Mesh.transform.localScale = Vector3.one;
 
             // The grid winds clockwise seen from above, so its faces look down.
             modeler.Run(new MoveIndividualCommand(modeler.Mesh, new List<int> { 0, 1, 3, 4 }, new List<int> { 0 }, MoveIndividualCommand.Option.AverageNormal) { Distance = 2 });

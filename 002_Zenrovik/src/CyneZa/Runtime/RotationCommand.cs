@@ -94,7 +94,8 @@ namespace Zenrovik.CyneZa.Runtime
             if (commandContext.IsRedoing)
             {
                 EdMesh edMesh = GetEdMesh();
-                Matrix4x4 tm = Matrix4x4.TRS(worldToLocalMat.MultiplyVector(Position), Rotation, Scale);
+                Matrix4x4 invScaleMat = Matrix4x4.Scale(GetModeler().transform.lossyScale);
+                Matrix4x4 tm = invScaleMat.inverse * Matrix4x4.TRS(worldToLocalMat.MultiplyVector(Position), Rotation, Scale) * invScaleMat;
 
                 UMXParallel.ForEach(Partitioner.Create(0, VertexIDs.Length), (range, loopState) =>
                 {
