@@ -2,7 +2,12 @@
  * The modeller's start: plays the Unity editor's part. It runs the editor bootstrap, creates a
  * modeller object, then reads one action a line from standard input and prints plainly:
  *   <Command class> [Property=value ...]   runs the command on the modeller through UMXCommandService
- *                                          (vectors as x,y,z; arrays as a,b,c; types by class name)
+ *                                          (vectors as x,y,z; arrays as a,b,c, of vectors as a;b;
+ *                                          types and objects by name, %20 for a space; Name.field=v
+ *                                          for a struct's field); the command is made by the
+ *                                          constructor taking the most values by name, and
+ *                                          Method=a;b calls the command's method after it ran, as
+ *                                          the editor's tool does while it drags
  *   undo | redo                            flips the undo mark of the last (next) command, as the
  *                                          editor's undo does, and lets the service replay it
  *   save <file> | load <file>              writes or reads the modeller's data pack (version 5)
