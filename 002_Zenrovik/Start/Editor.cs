@@ -130,9 +130,17 @@ namespace Zenrovik.Start
             var pairs = words.Skip(1).Select(SplitPair).ToList();
             var command = Create(type, pairs);
             bool modelerSet = false;
+            // Method=a;b is what the editor's tool does with the executed command while the mouse
+            // drags, such as UpdatePosition=x,y,z;rx,ry,rz;sx,sy,sz.
+            var calls = new List<(MethodInfo Method, string Text)>();
             foreach (var (name, text) in pairs)
             {
-                SetMember(command, name, text);
+                var method = type.GetProperty(name.Split('.')[0]) == null && type.GetField(name.Split('.')[0]) == null
+                    ? type.GetMethods(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(m => m.Name == name && m.DeclaringType != typeof(object)) : null;
+                if (method != null)
+                    calls.Add((method, text));
+                else
+                    SetMember(command, name, text);
                 modelerSet |= name == nameof(UMXModelerCommandBase.ModelerMesh);
             }
             if (!modelerSet && command is UMXModelerCommandBase modelerCommand)
@@ -141,6 +149,12 @@ namespace Zenrovik.Start
             }
 
             UMXCommandService.Execute(command);
+            foreach (var (method, text) in calls)
+            {
+                var parameters = method.GetParameters();
+                var texts = text.Length == 0 ? new string[0] : text.Split(';');
+                method.Invoke(command, parameters.Select((p, i) => i < texts.Length ? Parse(texts[i], p.ParameterType) : p.DefaultValue).ToArray());
+            }
             // The editor's weight brush hands its dab to the command's shelf after the command runs.
             if (command is BoneWeightBrushCommand brush)
             {
@@ -285,7 +299,16 @@ namespace Zenrovik.Start
                 throw new ArgumentException($"{type.Name} has no settable property '{first}'.");
             if (dot >= 0)
             {
-                SetMember(property != null ? property.GetValue(target) : field.GetValue(target), name.Substring(dot + 1), text);
+                var part = property != null ? property.GetValue(target) : field.GetValue(target);
+                SetMember(part, name.Substring(dot + 1), text);
+                // A struct's copy goes back (UVParam.uvScale=2,2).
+                if (part.GetType().IsValueType)
+                {
+                    if (property != null)
+                        property.SetValue(target, part);
+                    else
+                        field.SetValue(target, part);
+                }
                 return;
             }
             if (property != null)
@@ -295,32 +318,39 @@ namespace Zenrovik.Start
         }
 
         /// <summary>
-        /// A command is made through its parameterless constructor, unless it has none or has one
-        /// that takes the modeller or its rigging data (as the editor makes the rigging commands):
-        /// then through the longest such constructor whose other parameters the line names (an
-        /// "in" prefix and case aside). The pairs given to the constructor are taken off the list.
+        /// A command is made as the editor's tools make it: by the constructor that takes the most of
+        /// the line's values by name (inVertexIDs from VertexIDs=..., case aside), then the most of the
+        /// modeller's own values (the modeller, its EdMesh, its rigging data), then the fewest
+        /// parameters; other arguments take their default or an empty collection. The pairs given to
+        /// the constructor are taken off the list.
         /// </summary>
         private ICommand Create(Type type, List<(string Name, string Text)> pairs)
         {
-            var modelerValues = new Dictionary<Type, object> { [typeof(CyneZaEditableMesh)] = Modeler, [typeof(RiggingData)] = Modeler.SourceMesh.RiggingData };
-            bool hasDefault = type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null) != null;
-            string Named(ParameterInfo p) => pairs.Select(q => q.Name).FirstOrDefault(n => string.Equals(n, p.Name.StartsWith("in") && p.Name.Length > 2 && char.IsUpper(p.Name[2]) ? p.Name.Substring(2) : p.Name, StringComparison.OrdinalIgnoreCase));
-            var constructor = type.GetConstructors()
-                .Where(c => c.GetParameters().Length > 0 && (!hasDefault || c.GetParameters().Any(p => modelerValues.ContainsKey(p.ParameterType))))
-                .Where(c => c.GetParameters().All(p => modelerValues.ContainsKey(p.ParameterType) || Named(p) != null))
-                .OrderByDescending(c => c.GetParameters().Length)
-                .FirstOrDefault();
-            if (constructor == null)
-                return (ICommand)Activator.CreateInstance(type, true);
+            var modelerValues = new Dictionary<Type, object> { [typeof(CyneZaEditableMesh)] = Modeler, [typeof(EdMesh)] = Modeler.GetEdMesh(), [typeof(RiggingData)] = Modeler.SourceMesh.RiggingData };
+            string Named(ParameterInfo p) => pairs.Select(q => q.Name).FirstOrDefault(n => string.Equals(n, p.Name, StringComparison.OrdinalIgnoreCase) || string.Equals("in" + n, p.Name, StringComparison.OrdinalIgnoreCase));
+            bool Given(ParameterInfo p) => modelerValues.ContainsKey(p.ParameterType) || Named(p) != null || p.HasDefaultValue || p.ParameterType.IsGenericType;
+            var constructor = type.GetConstructors(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
+                .Where(c => (c.IsPublic || c.GetParameters().Length == 0) && c.GetParameters().All(Given))
+                .OrderByDescending(c => c.GetParameters().Count(p => Named(p) != null))
+                .ThenByDescending(c => c.GetParameters().Count(p => modelerValues.ContainsKey(p.ParameterType)))
+                .ThenBy(c => c.GetParameters().Length)
+                .FirstOrDefault() ?? throw new ArgumentException($"{type.Name} has no constructor that the line's values fill.");
 
             var arguments = constructor.GetParameters().Select(p =>
             {
                 string name = Named(p);
-                if (name == null)
-                    return modelerValues[p.ParameterType];
-                var pair = pairs.First(q => q.Name == name);
-                pairs.Remove(pair);
-                return Parse(pair.Text, p.ParameterType);
+                if (name != null)
+                {
+                    var pair = pairs.First(q => q.Name == name);
+                    pairs.Remove(pair);
+                    return Parse(pair.Text, p.ParameterType);
+                }
+                if (modelerValues.TryGetValue(p.ParameterType, out var value))
+                    return value;
+                if (p.HasDefaultValue)
+                    return p.DefaultValue;
+                var collection = p.ParameterType.IsInterface ? typeof(List<>).MakeGenericType(p.ParameterType.GetGenericArguments()) : p.ParameterType;
+                return Activator.CreateInstance(collection);
             }).ToArray();
             return (ICommand)constructor.Invoke(arguments);
         }
@@ -368,7 +398,8 @@ namespace Zenrovik.Start
             if (typeof(Component).IsAssignableFrom(type) || type == typeof(Matrix4x4))
             {
                 // An object by its path under the modeller (the modeller itself when empty), else by
-                // name; a matrix is the object's local-to-world matrix.
+                // name (%20 for a space); a matrix is the object's local-to-world matrix.
+                text = Uri.UnescapeDataString(text);
                 var transform = text.Length == 0 ? Modeler.transform : Modeler.transform.Find(text) ?? GameObject.Find(text)?.transform;
                 if (transform == null)
                     throw new ArgumentException($"no object '{text}'.");
@@ -395,9 +426,14 @@ namespace Zenrovik.Start
                 if (type == typeof(Quaternion)) return Quaternion.Euler(f[0], f[1], f[2]);
                 return new Color(f[0], f[1], f[2], f.Length > 3 ? f[3] : 1f);
             }
+            if (type == typeof(Color32))
+                return (Color32)(Color)Parse(text, typeof(Color));
+            // Vectors in an array or list stand apart by ';'.
+            var element = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : type;
+            char separator = element.IsValueType && !element.IsPrimitive && !element.IsEnum ? ';' : ',';
             if (type.IsArray)
             {
-                var items = text.Length == 0 ? new string[0] : text.Split(',');
+                var items = text.Length == 0 ? new string[0] : text.Split(separator);
                 var array = Array.CreateInstance(type.GetElementType(), items.Length);
                 for (int i = 0; i < items.Length; i++)
                 {
@@ -408,7 +444,7 @@ namespace Zenrovik.Start
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
                 var list = (IList)Activator.CreateInstance(type);
-                foreach (var item in text.Length == 0 ? new string[0] : text.Split(','))
+                foreach (var item in text.Length == 0 ? new string[0] : text.Split(separator))
                 {
                     list.Add(Parse(item, type.GetGenericArguments()[0]));
                 }
@@ -507,8 +543,11 @@ namespace Zenrovik.Start
                 output.WriteLine($"  f{f} {string.Join(" ", new FaceVertexIter(edMesh, f).Select(v => "v" + v))}");
             }
 
+            var transform = Modeler.transform;
+            output.WriteLine($"transform: position {Format(transform.localPosition)} rotation {Format(transform.localRotation.eulerAngles)} scale {Format(transform.localScale)}");
+
             var selection = Modeler.SourceMesh.ElemSelection;
-            output.WriteLine($"selection: vertices [{string.Join(",", selection.GetSelectedVertexIDs())}] edges [{string.Join(",", selection.GetSelectedEdgeIDs())}] faces [{string.Join(",", selection.GetSelectedFaceIDs())}]");
+            output.WriteLine($"selection: vertices [{string.Join(",", selection.GetSelectedVertexIDs())}] edges [{string.Join(",", selection.GetSelectedEdgeIDs())}] faces [{string.Join(",", selection.GetSelectedFaceIDs())}] loops [{string.Join(",", selection.GetSelectedLoopIDs())}] uvs [{string.Join(",", selection.GetSelectedUVIDs())}]");
 
             var modifiers = Modeler.Modifiers;
             output.WriteLine($"modifiers: {modifiers.Count}" + string.Concat(Enumerable.Range(0, modifiers.Count)

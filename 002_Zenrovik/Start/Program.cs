@@ -2,12 +2,16 @@
  * The modeller's start: plays the Unity editor's part. It runs the editor bootstrap, creates a
  * modeller object, then reads one action a line from standard input and prints plainly:
  *   <Command class> [Property=value ...]   runs the command on the modeller through UMXCommandService
- *                                          (vectors as x,y,z; arrays as a,b,c; types and objects by
- *                                          class name; fields too; Rule.Field=value sets a field of
- *                                          the object set before; components and matrices by their
- *                                          path under the modeller, empty for the modeller; a PlaneEx
- *                                          as nx,ny,nz,d); Hotspot* commands work on the editor's
- *                                          open hotspot layout
+ *                                          (vectors as x,y,z; arrays as a,b,c, of vectors as a;b;
+ *                                          types and objects by class name; fields too; Rule.Field=v
+ *                                          sets a field of the object or struct set before;
+ *                                          components and matrices by their path under the modeller,
+ *                                          empty for the modeller, %20 for a space; a PlaneEx as
+ *                                          nx,ny,nz,d); the command is made by the constructor taking
+ *                                          the most values by name (see Editor.Create), and Method=a;b
+ *                                          calls the command's method after it ran, as the editor's
+ *                                          tool does while it drags. Hotspot* commands work on the
+ *                                          editor's open hotspot layout
  *   bone <name> <x,y,z> [parent path]      puts a bone under the modeller (or the bone at the path)
  *                                          at a world position, making it when it isn't there
  *   undo | redo                            flips the undo mark of the last (next) command, as the
