@@ -2,7 +2,13 @@
  * Plays the editor around one modeller object: the bootstrap, the object made through
  * CyneZaEditableMeshUtility.Create, and the modeller's actions of the input lines (see Program). Commands are
  * found by class name among the modeller's ICommand classes and get their ModelerMesh set to the
- * modeller unless the line sets it.
+ * modeller unless the line sets it. A shelf command's shelf is updated after it runs and after each
+ * `.Method args` line that calls a public method of the last command (a brush's Assign), as the
+ * editor's tools do (a method the command lacks is looked up on the modeller's mesh). `modeller <name>` makes the named modeller object (created if missing) the one
+ * the lines work on; `boolean Union|Intersection|Difference <name>` replaces its mesh with the
+ * boolean of it and the named object through ReplaceEdMeshCommand; `combine <name>` joins the two
+ * into a new modeller object. A modifier is named by its Name in the modeller's stack, and a
+ * property command's NewValue is read as the type of the property it sets.
  */
 using System;
 using System.Collections;
@@ -22,6 +28,7 @@ namespace Zenrovik.Start
     {
         private const float FrameTime = 0.05f;
         private readonly TextWriter output;
+        private ICommand lastCommand;
 
         public CyneZaEditableMesh Modeler { get; private set; }
 
@@ -71,8 +78,22 @@ namespace Zenrovik.Start
                 case "print":
                     Print();
                     break;
+                case "modeller":
+                    Modeler = FindModeler(Rest(words, 1)) ?? CyneZaEditableMeshUtility.Create(null, Rest(words, 1));
+                    output.WriteLine($"modeller: {Modeler.name}");
+                    break;
+                case "boolean":
+                    Boolean(words);
+                    break;
+                case "combine":
+                    Modeler = CombineCyneZaEditableMeshUndoExecutor.CombineCyneZaEditableMesh(new[] { Modeler, OtherModeler(Rest(words, 1)) });
+                    output.WriteLine($"modeller: {Modeler.name}");
+                    break;
                 default:
-                    Execute(words);
+                    if (words[0].StartsWith("."))
+                        Call(words);
+                    else
+                        Execute(words);
                     break;
             }
         }
@@ -82,6 +103,48 @@ namespace Zenrovik.Start
             if (words.Length < 2)
                 throw new ArgumentException($"'{words[0]}' needs a file name.");
             return words[1];
+        }
+
+        private static string Rest(string[] words, int start)
+        {
+            if (words.Length <= start)
+                throw new ArgumentException($"'{words[0]}' needs a modeller object name.");
+            return string.Join(" ", words.Skip(start));
+        }
+
+        private static CyneZaEditableMesh FindModeler(string name)
+        {
+            return GameObject.Find(name)?.GetComponent<CyneZaEditableMesh>();
+        }
+
+        private static CyneZaEditableMesh OtherModeler(string name)
+        {
+            return FindModeler(name) ?? throw new ArgumentException($"no modeller object '{name}'.");
+        }
+
+        /// <summary>
+        /// The editor's boolean tool: the result of the two solids, in the modeller's space, replaces
+        /// the modeller's mesh as one undoable command.
+        /// </summary>
+        private void Boolean(string[] words)
+        {
+            var other = OtherModeler(Rest(words, 2));
+            EdMesh result;
+            switch (words[1])
+            {
+                case "Union":
+                    result = EdMeshBooleanImpl.Union(Modeler, other, out _);
+                    break;
+                case "Intersection":
+                    result = EdMeshBooleanImpl.Intersection(Modeler, other, out _);
+                    break;
+                case "Difference":
+                    result = EdMeshBooleanImpl.Difference(Modeler, other, out _);
+                    break;
+                default:
+                    throw new ArgumentException($"'{words[1]}' is not Union, Intersection or Difference.");
+            }
+            Run(new ReplaceEdMeshCommand(result) { ModelerMesh = Modeler });
         }
 
         /// <summary>
@@ -106,6 +169,7 @@ namespace Zenrovik.Start
             var type = FindCommandType(words[0]);
             var command = (ICommand)Activator.CreateInstance(type, true);
             bool modelerSet = false;
+            var untyped = new List<(PropertyInfo property, string text)>();
             foreach (var pair in words.Skip(1))
             {
                 int equals = pair.IndexOf('=');
@@ -115,16 +179,80 @@ namespace Zenrovik.Start
                 var property = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
                 if (property == null || property.SetMethod == null || !property.SetMethod.IsPublic)
                     throw new ArgumentException($"{type.Name} has no settable property '{name}'.");
-                property.SetValue(command, Parse(pair.Substring(equals + 1), property.PropertyType));
+                if (property.PropertyType == typeof(object))
+                    untyped.Add((property, pair.Substring(equals + 1)));
+                else
+                    property.SetValue(command, Parse(pair.Substring(equals + 1), property.PropertyType));
                 modelerSet |= name == nameof(UMXModelerCommandBase.ModelerMesh);
+            }
+            // A property command's value takes the type of the property that it sets on its target.
+            var propertyCommand = command as PropertyCommand;
+            if (propertyCommand != null && propertyCommand.PropertyType == null)
+            {
+                var target = type.GetProperty("Target")?.GetValue(command);
+                propertyCommand.PropertyType = target?.GetType().GetProperty(propertyCommand.PropertyName ?? "")?.PropertyType;
+            }
+            foreach (var (property, text) in untyped)
+            {
+                property.SetValue(command, Parse(text, propertyCommand?.PropertyType ?? typeof(string)));
             }
             if (!modelerSet && command is UMXModelerCommandBase modelerCommand)
             {
                 modelerCommand.ModelerMesh = Modeler;
             }
+            Run(command);
+        }
 
+        private void Run(ICommand command)
+        {
             UMXCommandService.Execute(command);
+            lastCommand = command;
+            UpdateShelf(command);
             output.WriteLine($"executed: {command}{Results(command)}");
+        }
+
+        /// <summary>
+        /// The editor's tools update a shelf command's shelf after it runs and after each change of
+        /// its input (a brush's dab), and queue the modeller's rebuild.
+        /// </summary>
+        private static void UpdateShelf(ICommand command)
+        {
+            if (command is EdMeshShelfCommand shelfCommand)
+            {
+                shelfCommand.UpdateMesh();
+                shelfCommand.EnqueueLateEdMeshBuilding();
+            }
+        }
+
+        /// <summary>
+        /// `.Method args`: the public method of that name whose parameters the words parse to, of the
+        /// last command, else of the modeller's mesh (EnableColors, as the vertex-paint mode does).
+        /// </summary>
+        private void Call(string[] words)
+        {
+            string name = words[0].Substring(1);
+            var arguments = words.Skip(1).ToArray();
+            var methods = new object[] { lastCommand, Modeler.GetEdMesh() }.Where(target => target != null)
+                .SelectMany(target => target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                    .Where(m => m.Name == name && m.GetParameters().Length == arguments.Length)
+                    .Select(m => (target, method: m)));
+            foreach (var (target, method) in methods)
+            {
+                object[] values;
+                try
+                {
+                    values = method.GetParameters().Select((p, i) => Parse(arguments[i], p.ParameterType)).ToArray();
+                }
+                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is InvalidCastException || e is ArgumentException)
+                {
+                    continue;
+                }
+                method.Invoke(target, values);
+                UpdateShelf(lastCommand);
+                output.WriteLine($"called: {target}.{name}");
+                return;
+            }
+            throw new ArgumentException($"no public method '{name}' taking {arguments.Length} such values.");
         }
 
         /// <summary>
@@ -145,11 +273,14 @@ namespace Zenrovik.Start
             return type ?? throw new ArgumentException($"unknown command or action '{name}'.");
         }
 
-        private static object Parse(string text, Type type)
+        private object Parse(string text, Type type)
         {
             var invariant = CultureInfo.InvariantCulture;
             if (type == typeof(string))
                 return text;
+            if (typeof(UMXModifier).IsAssignableFrom(type))
+                return Enumerable.Range(0, Modeler.Modifiers.Count).Select(i => Modeler.Modifiers[i]).FirstOrDefault(m => m.Name == text)
+                    ?? throw new ArgumentException($"no modifier named '{text}'.");
             if (type.IsEnum)
                 return Enum.Parse(type, text, true);
             if (type == typeof(Type))
@@ -164,6 +295,8 @@ namespace Zenrovik.Start
                 if (type == typeof(Quaternion)) return Quaternion.Euler(f[0], f[1], f[2]);
                 return new Color(f[0], f[1], f[2], f.Length > 3 ? f[3] : 1f);
             }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>))
+                return Parse(text, type.GetGenericArguments()[0].MakeArrayType());
             if (type.IsArray)
             {
                 var items = text.Length == 0 ? new string[0] : text.Split(',');
@@ -220,7 +353,7 @@ namespace Zenrovik.Start
             output.WriteLine($"vertices {vertices.Count}, edges {edges.Count}, faces {faces.Count}");
             foreach (int v in vertices)
             {
-                output.WriteLine($"  v{v} {Format(edMesh.VertexPool.GetPos(v))}");
+                output.WriteLine($"  v{v} {Format(edMesh.VertexPool.GetPos(v))}" + (edMesh.IsColorsEnabled() ? $" colour {edMesh.VertexPool.GetColor(v)}" : ""));
             }
             foreach (int e in edges)
             {

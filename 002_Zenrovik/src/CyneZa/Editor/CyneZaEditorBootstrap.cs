@@ -106,15 +106,18 @@ namespace Zenrovik.CyneZa.Editor
             return linkedAssets.Values.FirstOrDefault(item => item != null && item.name == unityPath);
         }
 
+        /// <summary>
+        /// The editor registers the object that the runtime has just made (no copy) and puts it
+        /// under the parent.
+        /// </summary>
         private static Object CreateObject(Object unityObject, Transform parent, bool worldPositionStay, string undoName)
         {
-            var copy = Object.Instantiate(unityObject);
-            var gameObject = copy as GameObject ?? (copy as Component)?.gameObject;
+            var gameObject = unityObject as GameObject ?? (unityObject as Component)?.gameObject;
             if (parent != null && gameObject != null)
             {
                 gameObject.transform.SetParent(parent, worldPositionStay);
             }
-            return copy;
+            return unityObject;
         }
 
         /// <summary>

@@ -12,6 +12,8 @@ namespace Zenrovik.CyneZa.Runtime.DataPackV1
         [Key(6)] public int batchCount;
         [Key(7)] public float offset;
         [Key(8)] public float angle;
+        [Key(9)] public bool flip;
+        [Key(10)] public bool rotationConstraints;
         public override void Serialize(OperatorModifier operatorModifier)
         {
             base.Serialize(operatorModifier);
@@ -21,6 +23,8 @@ namespace Zenrovik.CyneZa.Runtime.DataPackV1
             this.batchCount = modifier.BatchCount;
             this.offset = modifier.Offset;
             this.angle = modifier.Angle;
+            this.flip = modifier.Flip;
+            this.rotationConstraints = modifier.RotationConstraints;
         }
 
         [IgnoreMember]
@@ -36,6 +40,8 @@ namespace Zenrovik.CyneZa.Runtime.DataPackV1
             radialArrayModifier.properties.batchCount = this.batchCount;
             radialArrayModifier.properties.offset = this.offset;
             radialArrayModifier.properties.angle = this.angle;
+            radialArrayModifier.properties.flip = this.flip;
+            radialArrayModifier.properties.rotationConstraints = this.rotationConstraints;
         }
     }
 }

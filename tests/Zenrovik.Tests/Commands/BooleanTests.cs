@@ -1,0 +1,192 @@
+/*
+ * Boolean of two modeller objects as the modeller's start runs it: EdMeshBooleanImpl clips each
+ * box by the other's BSP tree in world space, and ReplaceEdMeshCommand puts the result into the
+ * first modeller through UMXCommandService, undone and redone. Combining joins both meshes into a
+ * new modeller object in place of the two. The fixture below sets up the editor as the start does
+ * and is shared by the boolean, modifier, triangulator and shelf tests.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using Xunit;
+using Zenrovik.CyneZa.Editor;
+using Zenrovik.CyneZa.Runtime;
+
+namespace Zenrovik.Tests.Commands
+{
+    public class BooleanTests : ModelerStartFixture
+    {
+        private readonly CyneZaEditableMesh other;
+
+        public BooleanTests()
+        {
+            // Both boxes are 0..1 in their own space; the transforms put B on A's far corner.
+            Modeler.transform.position = new Vector3(10, 0, 0);
+            BuildBox(Modeler);
+            other = NewModeler("B");
+            other.transform.position = new Vector3(10.5f, 0.5f, 0.5f);
+            BuildBox(other);
+        }
+
+        [Fact]
+        public void DifferenceCutsTheCornerInTheModellersSpaceAndUndoes()
+        {
+            Run(new ReplaceEdMeshCommand(EdMeshBooleanImpl.Difference(Modeler, other, out _)));
+
+            var edMesh = Modeler.GetEdMesh();
+            var positions = Positions(edMesh);
+            Assert.Equal(14, positions.Length);
+            Assert.Equal(9, new FaceIter(edMesh).Count());
+            Assert.DoesNotContain(Vector3.one, positions);
+            Assert.Contains(new Vector3(0.5f, 0.5f, 0.5f), positions);
+            // The notched box is closed: every edge lies between two faces.
+            Assert.All(new EdgeIter(edMesh), edge => Assert.Equal(2, new RadialFaceIter(edMesh, edge).Count()));
+
+            Undo();
+            Assert.Equal(8, new VertexIter(Modeler.GetEdMesh()).Count());
+            Redo();
+            Assert.Equal(14, new VertexIter(Modeler.GetEdMesh()).Count());
+            Assert.Equal(new Vector3(0.5f, 0.5f, 0.5f), Modeler.GetRenderableMesh().SharedMesh.bounds.center);
+        }
+
+        [Theory]
+        [InlineData("Union", 12, 0f, 1.5f)]
+        [InlineData("Intersection", 6, 0.5f, 1f)]
+        public void UnionAndIntersectionKeepTheirParts(string operation, int faces, float min, float max)
+        {
+            var result = operation == "Union"
+                ? EdMeshBooleanImpl.Union(Modeler, other, out _)
+                : EdMeshBooleanImpl.Intersection(Modeler, other, out _);
+            Run(new ReplaceEdMeshCommand(result));
+
+            var edMesh = Modeler.GetEdMesh();
+            Assert.Equal(faces, new FaceIter(edMesh).Count());
+            var positions = Positions(edMesh);
+            Assert.Equal(Vector3.one * min, positions.Aggregate(Vector3.Min));
+            Assert.Equal(Vector3.one * max, positions.Aggregate(Vector3.Max));
+        }
+
+        [Fact]
+        public void CombineJoinsBothInWorldSpaceIntoOneNewObject()
+        {
+            var combined = CombineCyneZaEditableMeshUndoExecutor.CombineCyneZaEditableMesh(new[] { Modeler, other });
+            Tick();
+
+            var positions = Positions(combined.GetEdMesh());
+            Assert.Equal(16, positions.Length);
+            Assert.Contains(new Vector3(11.5f, 1.5f, 1.5f), positions);
+            Assert.Equal(12, new FaceIter(combined.GetEdMesh()).Count());
+            // The two operands are gone and the result is not doubled.
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<CyneZaEditableMesh>());
+        }
+    }
+
+    /// <summary>
+    /// The editor as the modeller's start sets it up, with its way of running a command: through
+    /// UMXCommandService, a shelf command's shelf updated and its rebuild queued, then one tick.
+    /// </summary>
+    public abstract class ModelerStartFixture : IDisposable
+    {
+        protected CyneZaEditableMesh Modeler { get; }
+
+        protected ModelerStartFixture()
+        {
+            Engine.Reset();
+            Scenes.Register(0, "Untitled", () => { });
+            SceneManager.LoadScene(0);
+            Engine.Frame(0.05f);
+            CyneZaEditorBootstrap.Release();
+            CyneZaEditorBootstrap.Initialize();
+            Modeler = NewModeler("A");
+        }
+
+        public void Dispose()
+        {
+            CyneZaEditorBootstrap.Release();
+        }
+
+        protected static CyneZaEditableMesh NewModeler(string name)
+        {
+            var modeler = CyneZaEditableMeshUtility.Create(null, name);
+            Tick();
+            return modeler;
+        }
+
+        protected static void Tick()
+        {
+            Engine.Frame(0.05f);
+            CyneZaEditorBootstrap.Update(0.05f);
+        }
+
+        protected void Run(ICommand command, CyneZaEditableMesh modeler = null)
+        {
+            if (command is UMXModelerCommandBase modelerCommand)
+            {
+                modelerCommand.ModelerMesh = modeler ?? Modeler;
+            }
+            UMXCommandService.Execute(command);
+            UpdateShelf(command);
+            Tick();
+        }
+
+        /// <summary>
+        /// What the editor's tools do after a shelf command runs or its input changes (a dab).
+        /// </summary>
+        protected static void UpdateShelf(ICommand command)
+        {
+            if (command is EdMeshShelfCommand shelfCommand)
+            {
+                shelfCommand.UpdateMesh();
+                shelfCommand.EnqueueLateEdMeshBuilding();
+            }
+        }
+
+        /// <summary>
+        /// The editor's undo and redo flip the last (next) command's undo mark.
+        /// </summary>
+        protected static void Undo()
+        {
+            UMXCommandService.GetCommand(UMXCommandService.Commands[UMXCommandService.Commands.CurrentIndex - 1]).IsUndo = true;
+            Tick();
+        }
+
+        protected static void Redo()
+        {
+            UMXCommandService.GetCommand(UMXCommandService.Commands[UMXCommandService.Commands.CurrentIndex]).IsUndo = false;
+            Tick();
+        }
+
+        protected void BuildFace(CyneZaEditableMesh modeler, params Vector3[] corners)
+        {
+            int first = new VertexIter(modeler.GetEdMesh()).Count();
+            foreach (var corner in corners)
+            {
+                Run(new CreateVertexCommand(corner), modeler);
+            }
+            Run(new CreateFaceCommand(Enumerable.Range(first, corners.Length).ToList()), modeler);
+        }
+
+        /// <summary>
+        /// A closed 0..1 box of six quads facing out.
+        /// </summary>
+        protected void BuildBox(CyneZaEditableMesh modeler)
+        {
+            for (int i = 0; i < 8; i++)
+            {
+                Run(new CreateVertexCommand(new Vector3((i + 1) / 2 % 2, i / 2 % 2, i / 4)), modeler);
+            }
+            foreach (var face in new[] { new[] { 0, 3, 2, 1 }, new[] { 4, 5, 6, 7 }, new[] { 0, 1, 5, 4 }, new[] { 2, 3, 7, 6 }, new[] { 1, 2, 6, 5 }, new[] { 0, 4, 7, 3 } })
+            {
+                Run(new CreateFaceCommand(new List<int>(face)), modeler);
+            }
+        }
+
+        protected static Vector3[] Positions(EdMesh edMesh)
+        {
+            return new VertexIter(edMesh).Select(v => edMesh.VertexPool.GetPos(v)).ToArray();
+        }
+    }
+}
