@@ -130,20 +130,23 @@ namespace Zenrovik.Start
         {
             var other = OtherModeler(Rest(words, 2));
             EdMesh result;
+            List<Material> materials;
             switch (words[1])
             {
                 case "Union":
-                    result = EdMeshBooleanImpl.Union(Modeler, other, out _);
+                    result = EdMeshBooleanImpl.Union(Modeler, other, out materials);
                     break;
                 case "Intersection":
-                    result = EdMeshBooleanImpl.Intersection(Modeler, other, out _);
+                    result = EdMeshBooleanImpl.Intersection(Modeler, other, out materials);
                     break;
                 case "Difference":
-                    result = EdMeshBooleanImpl.Difference(Modeler, other, out _);
+                    result = EdMeshBooleanImpl.Difference(Modeler, other, out materials);
                     break;
                 default:
                     throw new ArgumentException($"'{words[1]}' is not Union, Intersection or Difference.");
             }
+            // The other object's materials that the modeller lacks come along with its faces.
+            Modeler.SourceMesh.JoinMaterial(materials);
             Run(new ReplaceEdMeshCommand(result) { ModelerMesh = Modeler });
         }
 

@@ -3,7 +3,8 @@
  * through UMXModifierPropertyCommand, changes the built Unity mesh and undoing both gives the box
  * back; an FFD follows a dragged cage point and lets go of it on undo; the stack's move, select,
  * remove and collapse undo and redo; and every modifier's settings come back from a saved data
- * pack (a radial array's rotation constraint and flip were not saved).
+ * pack (a radial array's rotation constraint and flip were not saved, a linear array's length
+ * type not loaded).
  */
 using System;
 using System.Collections.Generic;
@@ -133,7 +134,7 @@ namespace Zenrovik.Tests.Commands
             {
                 (typeof(MirrorModifier), "Distance", 0.25f), (typeof(BendModifier), "Angle", 30f),
                 (typeof(PushModifier), "PushSize", 0.2f), (typeof(ShellModifier), "OuterSize", 0.5f),
-                (typeof(LinearArrayModifier), "BatchCount", 3), (typeof(RadialArrayModifier), "BatchCount", 4),
+                (typeof(LinearArrayModifier), "LengthType", LengthType.Interval), (typeof(RadialArrayModifier), "BatchCount", 4),
                 (typeof(FFD2x2x2Modifier), null, null), (typeof(FFD3x3x3Modifier), null, null), (typeof(FFD4x4x4Modifier), null, null),
             };
             foreach (var (type, property, value) in settings)

@@ -40,7 +40,7 @@ namespace Zenrovik.CyneZa.Runtime.DataPackV1
 			var modifierReal = modifier as LinearArrayModifier;
 			UnityEngine.Debug.Assert(modifierReal != null);
 
-			modifierReal.properties.length     = length;
+			modifierReal.properties.lengthType = lengthType;
 			modifierReal.properties.batchCount = batchCount;
 			modifierReal.properties.direction  = direction;
 			modifierReal.properties.length     = length;
