@@ -4,8 +4,9 @@
  * found by class name among the modeller's ICommand classes and get their ModelerMesh set to the
  * modeller unless the line sets it. A shelf command's shelf is updated after it runs and after each
  * `.Method args` line that calls a public method of the last command (a brush's Assign), as the
- * editor's tools do (a method the command lacks is looked up on the modeller's mesh). `modeller <name>` makes the named modeller object (created if missing) the one
- * the lines work on; `boolean Union|Intersection|Difference <name>` replaces its mesh with the
+ * editor's tools do (a method the command lacks is looked up on the modeller's mesh).
+ * `modeller <name>` makes the named modeller object (created if missing) the one the lines work
+ * on; `boolean Union|Intersection|Difference <name>` replaces its mesh with the
  * boolean of it and the named object through ReplaceEdMeshCommand; `combine <name>` joins the two
  * into a new modeller object. A modifier is named by its Name in the modeller's stack, and a
  * property command's NewValue is read as the type of the property it sets.

@@ -1,7 +1,8 @@
 /*
  * Stand-in for the Poly2Tri sweep that the project's Poly2Tri copy lacks: hands the context's
  * input to the constrained Delaunay sweep of the Poly2Tri.NetStandard2 package and puts the
- * triangles it finds on the input, made of the input's own points. The package throws on some
+ * triangles it finds on the input, made of the input's own points; a point that the sweep made
+ * itself comes back with id -1, which the project's Triangulator drops. The package throws on some
  * degenerate input; that run reports false and leaves no triangles.
  */
 using System;
@@ -28,9 +29,14 @@ namespace UMX3rdParty.Poly2Tri
             foreach (Lib.DelaunayTriangle triangle in input.Triangles)
             {
                 tcx.Triangulatable.Triangles.Add(new DelaunayTriangle(
-                    sources[triangle.Points[0].Index], sources[triangle.Points[1].Index], sources[triangle.Points[2].Index]));
+                    Source(triangle.Points[0], sources), Source(triangle.Points[1], sources), Source(triangle.Points[2], sources)));
             }
             return true;
+        }
+
+        static TriangulationPoint Source(Lib.TriangulationPoint point, List<TriangulationPoint> sources)
+        {
+            return point.Index >= 0 && point.Index < sources.Count ? sources[point.Index] : new TriangulationPoint(point.X, point.Y, -1);
         }
 
         static Lib.Triangulatable ToLibrary(Triangulatable t, List<TriangulationPoint> sources)

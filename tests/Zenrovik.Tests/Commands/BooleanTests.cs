@@ -1,9 +1,10 @@
 /*
  * Boolean of two modeller objects as the modeller's start runs it: EdMeshBooleanImpl clips each
  * box by the other's BSP tree in world space, and ReplaceEdMeshCommand puts the result into the
- * first modeller through UMXCommandService, undone and redone. Combining joins both meshes into a
- * new modeller object in place of the two. The fixture below sets up the editor as the start does
- * and is shared by the boolean, modifier, triangulator and shelf tests.
+ * first modeller through UMXCommandService, undone and redone, and still builds when a modifier
+ * bends its n-gons out of their plane. Combining joins both meshes into a new modeller object in
+ * place of the two. The fixture below sets up the editor as the start does and is shared by the
+ * boolean, modifier, triangulator and shelf tests.
  */
 using System;
 using System.Collections.Generic;
@@ -14,6 +15,7 @@ using UnityEngine.StandIn;
 using Xunit;
 using Zenrovik.CyneZa.Editor;
 using Zenrovik.CyneZa.Runtime;
+using Zenrovik.CyneZa.Runtime.Commands;
 
 namespace Zenrovik.Tests.Commands
 {
@@ -67,6 +69,18 @@ namespace Zenrovik.Tests.Commands
             var positions = Positions(edMesh);
             Assert.Equal(Vector3.one * min, positions.Aggregate(Vector3.Min));
             Assert.Equal(Vector3.one * max, positions.Aggregate(Vector3.Max));
+        }
+
+        [Fact]
+        public void BentDifferenceStillBuilds()
+        {
+            Run(new ReplaceEdMeshCommand(EdMeshBooleanImpl.Difference(Modeler, other, out _)));
+            Run(new InsertModifierCommand { ModifierType = typeof(BendModifier), ModifierName = "Bend" });
+            // The bent L-shaped faces are no longer flat; Poly2Tri's own points in their triangles
+            // are dropped, not looked up as loops.
+            Run(new UMXModifierPropertyCommand { Target = Modeler.Modifiers[0], PropertyName = "Angle", PropertyType = typeof(float), NewValue = 90f });
+
+            Assert.InRange(Modeler.GetRenderableMesh().SharedMesh.triangles.Length / 3, 20, 24);
         }
 
         [Fact]
