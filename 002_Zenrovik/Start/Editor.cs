@@ -6,6 +6,14 @@
  * Property=value pairs sets its static properties, and `paint` lines play the editor's texture paint
  * tool (see Paint). Commands that the editor makes with the modeller or its rigging data are
  * made through that constructor (see Create). Bones are GameObjects under the modeller.
+ * A shelf command's shelf is updated after it runs and after each
+ * `.Method args` line that calls a public method of the last command (a brush's Assign), as the
+ * editor's tools do (a method the command lacks is looked up on the modeller's mesh).
+ * `modeller <name>` makes the named modeller object (created if missing) the one the lines work
+ * on; `boolean Union|Intersection|Difference <name>` replaces its mesh with the
+ * boolean of it and the named object through ReplaceEdMeshCommand; `combine <name>` joins the two
+ * into a new modeller object. A modifier is named by its Name in the modeller's stack, and a
+ * property command's NewValue is read as the type of the property it sets.
  */
 using System;
 using System.Collections;
@@ -26,6 +34,7 @@ namespace Zenrovik.Start
     {
         private const float FrameTime = 0.05f;
         private readonly TextWriter output;
+        private ICommand lastCommand;
 
         public CyneZaEditableMesh Modeler { get; private set; }
 
@@ -94,8 +103,22 @@ namespace Zenrovik.Start
                 case "bone":
                     AddBone(words);
                     break;
+                case "modeller":
+                    Modeler = FindModeler(Rest(words, 1)) ?? CyneZaEditableMeshUtility.Create(null, Rest(words, 1));
+                    output.WriteLine($"modeller: {Modeler.name}");
+                    break;
+                case "boolean":
+                    Boolean(words);
+                    break;
+                case "combine":
+                    Modeler = CombineCyneZaEditableMeshUndoExecutor.CombineCyneZaEditableMesh(new[] { Modeler, OtherModeler(Rest(words, 1)) });
+                    output.WriteLine($"modeller: {Modeler.name}");
+                    break;
                 default:
-                    Execute(words);
+                    if (words[0].StartsWith("."))
+                        Call(words);
+                    else
+                        Execute(words);
                     break;
             }
         }
@@ -105,6 +128,51 @@ namespace Zenrovik.Start
             if (words.Length < 2)
                 throw new ArgumentException($"'{words[0]}' needs a file name.");
             return words[1];
+        }
+
+        private static string Rest(string[] words, int start)
+        {
+            if (words.Length <= start)
+                throw new ArgumentException($"'{words[0]}' needs a modeller object name.");
+            return string.Join(" ", words.Skip(start));
+        }
+
+        private static CyneZaEditableMesh FindModeler(string name)
+        {
+            return GameObject.Find(name)?.GetComponent<CyneZaEditableMesh>();
+        }
+
+        private static CyneZaEditableMesh OtherModeler(string name)
+        {
+            return FindModeler(name) ?? throw new ArgumentException($"no modeller object '{name}'.");
+        }
+
+        /// <summary>
+        /// The editor's boolean tool: the result of the two solids, in the modeller's space, replaces
+        /// the modeller's mesh as one undoable command.
+        /// </summary>
+        private void Boolean(string[] words)
+        {
+            var other = OtherModeler(Rest(words, 2));
+            EdMesh result;
+            List<Material> materials;
+            switch (words[1])
+            {
+                case "Union":
+                    result = EdMeshBooleanImpl.Union(Modeler, other, out materials);
+                    break;
+                case "Intersection":
+                    result = EdMeshBooleanImpl.Intersection(Modeler, other, out materials);
+                    break;
+                case "Difference":
+                    result = EdMeshBooleanImpl.Difference(Modeler, other, out materials);
+                    break;
+                default:
+                    throw new ArgumentException($"'{words[1]}' is not Union, Intersection or Difference.");
+            }
+            // The other object's materials that the modeller lacks come along with its faces.
+            Modeler.SourceMesh.JoinMaterial(materials);
+            Run(new ReplaceEdMeshCommand(result) { ModelerMesh = Modeler });
         }
 
         /// <summary>
@@ -130,36 +198,40 @@ namespace Zenrovik.Start
             var pairs = words.Skip(1).Select(SplitPair).ToList();
             var command = Create(type, pairs);
             bool modelerSet = false;
-            // Method=a;b is what the editor's tool does with the executed command while the mouse
-            // drags, such as UpdatePosition=x,y,z;rx,ry,rz;sx,sy,sz.
-            var calls = new List<(MethodInfo Method, string Text)>();
+            // A property command's value (an object) is read once its target's property is known.
+            var untyped = new List<(PropertyInfo property, string text)>();
             foreach (var (name, text) in pairs)
             {
-                var method = type.GetProperty(name.Split('.')[0]) == null && type.GetField(name.Split('.')[0]) == null
-                    ? type.GetMethods(BindingFlags.Public | BindingFlags.Instance).FirstOrDefault(m => m.Name == name && m.DeclaringType != typeof(object)) : null;
-                if (method != null)
-                    calls.Add((method, text));
+                var property = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
+                if (property != null && property.PropertyType == typeof(object))
+                    untyped.Add((property, text));
                 else
                     SetMember(command, name, text);
                 modelerSet |= name == nameof(UMXModelerCommandBase.ModelerMesh);
+            }
+            // A property command's value takes the type of the property that it sets on its target.
+            var propertyCommand = command as PropertyCommand;
+            if (propertyCommand != null && propertyCommand.PropertyType == null)
+            {
+                var target = type.GetProperty("Target")?.GetValue(command);
+                propertyCommand.PropertyType = target?.GetType().GetProperty(propertyCommand.PropertyName ?? "")?.PropertyType;
+            }
+            foreach (var (property, text) in untyped)
+            {
+                property.SetValue(command, Parse(text, propertyCommand?.PropertyType ?? typeof(string)));
             }
             if (!modelerSet && command is UMXModelerCommandBase modelerCommand)
             {
                 modelerCommand.ModelerMesh = Modeler;
             }
+            Run(command);
+        }
 
+        private void Run(ICommand command)
+        {
             UMXCommandService.Execute(command);
-            foreach (var (method, text) in calls)
-            {
-                var parameters = method.GetParameters();
-                var texts = text.Length == 0 ? new string[0] : text.Split(';');
-                method.Invoke(command, parameters.Select((p, i) => i < texts.Length ? Parse(texts[i], p.ParameterType) : p.DefaultValue).ToArray());
-            }
-            // The editor's weight brush hands its dab to the command's shelf after the command runs.
-            if (command is BoneWeightBrushCommand brush)
-            {
-                brush.UpdateMesh();
-            }
+            lastCommand = command;
+            UpdateShelf(command);
             output.WriteLine($"executed: {command}{Results(command)}");
         }
 
@@ -373,6 +445,50 @@ namespace Zenrovik.Start
         }
 
         /// <summary>
+        /// The editor's tools update a shelf command's shelf after it runs and after each change of
+        /// its input (a brush's dab), and queue the modeller's rebuild.
+        /// </summary>
+        private static void UpdateShelf(ICommand command)
+        {
+            if (command is EdMeshShelfCommand shelfCommand)
+            {
+                shelfCommand.UpdateMesh();
+                shelfCommand.EnqueueLateEdMeshBuilding();
+            }
+        }
+
+        /// <summary>
+        /// `.Method args`: the public method of that name whose parameters the words parse to, of the
+        /// last command, else of the modeller's mesh (EnableColors, as the vertex-paint mode does).
+        /// </summary>
+        private void Call(string[] words)
+        {
+            string name = words[0].Substring(1);
+            var arguments = words.Skip(1).ToArray();
+            var methods = new object[] { lastCommand, Modeler.GetEdMesh() }.Where(target => target != null)
+                .SelectMany(target => target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+                    .Where(m => m.Name == name && m.GetParameters().Length >= arguments.Length && m.GetParameters().Skip(arguments.Length).All(p => p.HasDefaultValue))
+                    .Select(m => (target, method: m)));
+            foreach (var (target, method) in methods)
+            {
+                object[] values;
+                try
+                {
+                    values = method.GetParameters().Select((p, i) => i < arguments.Length ? Parse(arguments[i], p.ParameterType) : p.DefaultValue).ToArray();
+                }
+                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is InvalidCastException || e is ArgumentException)
+                {
+                    continue;
+                }
+                method.Invoke(target, values);
+                UpdateShelf(lastCommand);
+                output.WriteLine($"called: {target}.{name}");
+                return;
+            }
+            throw new ArgumentException($"no public method '{name}' taking {arguments.Length} such values.");
+        }
+
+        /// <summary>
         /// The command's public read-only results (such as NewVertexID), as name=value.
         /// </summary>
         private static string Results(ICommand command)
@@ -412,6 +528,9 @@ namespace Zenrovik.Start
                 var p = Floats(text);
                 return new PlaneEx(new Vector3(p[0], p[1], p[2]), p[3]);
             }
+            if (typeof(UMXModifier).IsAssignableFrom(type))
+                return Enumerable.Range(0, Modeler.Modifiers.Count).Select(i => Modeler.Modifiers[i]).FirstOrDefault(m => m.Name == text)
+                    ?? throw new ArgumentException($"no modifier named '{text}'.");
             if (type.IsEnum)
                 return Enum.Parse(type, text, true);
             if (type == typeof(Type))
@@ -431,6 +550,8 @@ namespace Zenrovik.Start
             // Vectors in an array or list stand apart by ';'.
             var element = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : type;
             char separator = element.IsValueType && !element.IsPrimitive && !element.IsEnum ? ';' : ',';
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>))
+                return Parse(text, type.GetGenericArguments()[0].MakeArrayType());
             if (type.IsArray)
             {
                 var items = text.Length == 0 ? new string[0] : text.Split(separator);
@@ -532,7 +653,7 @@ namespace Zenrovik.Start
             output.WriteLine($"vertices {vertices.Count}, edges {edges.Count}, faces {faces.Count}");
             foreach (int v in vertices)
             {
-                output.WriteLine($"  v{v} {Format(edMesh.VertexPool.GetPos(v))}");
+                output.WriteLine($"  v{v} {Format(edMesh.VertexPool.GetPos(v))}" + (edMesh.IsColorsEnabled() ? $" colour {edMesh.VertexPool.GetColor(v)}" : ""));
             }
             foreach (int e in edges)
             {
