@@ -104,18 +104,26 @@ namespace Zenrovik.Start
         public void Execute(string[] words)
         {
             var type = FindCommandType(words[0]);
-            var command = (ICommand)Activator.CreateInstance(type, true);
+            var pairs = words.Skip(1).Select(SplitPair).ToList();
+            var command = Create(type, pairs);
+            // A public method of one parameter (the move brush's Translation) is the tool's call
+            // after executing the command.
+            var calls = new List<(MethodInfo method, object value)>();
             bool modelerSet = false;
-            foreach (var pair in words.Skip(1))
+            foreach (var (name, text) in pairs)
             {
-                int equals = pair.IndexOf('=');
-                if (equals <= 0)
-                    throw new ArgumentException($"'{pair}' is not Property=value.");
-                string name = pair.Substring(0, equals);
                 var property = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
-                if (property == null || property.SetMethod == null || !property.SetMethod.IsPublic)
+                // A public field (the 2D booleans' FaceIDs and BooleanPlane) is set as a property is.
+                var field = property == null ? type.GetField(name, BindingFlags.Public | BindingFlags.Instance) : null;
+                var method = property == null && field == null ? type.GetMethods().FirstOrDefault(m => m.Name == name && m.GetParameters().Length == 1) : null;
+                if (field != null)
+                    field.SetValue(command, Parse(text, field.FieldType));
+                else if (method != null)
+                    calls.Add((method, Parse(text, method.GetParameters()[0].ParameterType)));
+                else if (property == null || property.SetMethod == null || !property.SetMethod.IsPublic)
                     throw new ArgumentException($"{type.Name} has no settable property '{name}'.");
-                property.SetValue(command, Parse(pair.Substring(equals + 1), property.PropertyType));
+                else
+                    property.SetValue(command, Parse(text, property.PropertyType));
                 modelerSet |= name == nameof(UMXModelerCommandBase.ModelerMesh);
             }
             if (!modelerSet && command is UMXModelerCommandBase modelerCommand)
@@ -124,7 +132,39 @@ namespace Zenrovik.Start
             }
 
             UMXCommandService.Execute(command);
+            foreach (var (method, value) in calls)
+            {
+                method.Invoke(command, new[] { value });
+            }
+            // A shelf command's tool applies it after executing it, as after each Assign.
+            if (command is EdMeshShelfCommand shelfCommand && shelfCommand.GetShelfStageClear() != EdMeshShelf.ShelfStage.Done)
+            {
+                shelfCommand.UpdateMesh();
+            }
             output.WriteLine($"executed: {command}{Results(command)}");
+        }
+
+        private static (string name, string text) SplitPair(string pair)
+        {
+            int equals = pair.IndexOf('=');
+            if (equals <= 0)
+                throw new ArgumentException($"'{pair}' is not Property=value.");
+            return (pair.Substring(0, equals), pair.Substring(equals + 1));
+        }
+
+        /// <summary>
+        /// A command without a parameterless constructor (the standard brush's intensity) is made
+        /// by the constructor whose parameters the line names; those pairs are used up.
+        /// </summary>
+        private static ICommand Create(Type type, List<(string name, string text)> pairs)
+        {
+            if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                return (ICommand)Activator.CreateInstance(type, true);
+            var constructor = type.GetConstructors().FirstOrDefault(c => c.GetParameters().All(p => pairs.Any(pair => pair.name == p.Name)))
+                ?? throw new ArgumentException($"{type.Name} needs its constructor's parameters: {string.Join(" or ", type.GetConstructors().Select(c => string.Join(",", c.GetParameters().Select(p => p.Name))))}.");
+            var arguments = constructor.GetParameters().Select(p => Parse(pairs.First(pair => pair.name == p.Name).text, p.ParameterType)).ToArray();
+            pairs.RemoveAll(pair => constructor.GetParameters().Any(p => p.Name == pair.name));
+            return (ICommand)constructor.Invoke(arguments);
         }
 
         /// <summary>
@@ -183,7 +223,29 @@ namespace Zenrovik.Start
                 }
                 return list;
             }
+            if (text.Contains(';'))
+                return Construct(text.Split(';'), type);
             return Convert.ChangeType(text, type, invariant);
+        }
+
+        /// <summary>
+        /// A value given as its constructor's arguments separated by ';' (a plane as normal;point):
+        /// the first public constructor of that many parameters whose arguments parse.
+        /// </summary>
+        private static object Construct(string[] arguments, Type type)
+        {
+            foreach (var constructor in type.GetConstructors().Where(c => c.GetParameters().Length == arguments.Length))
+            {
+                try
+                {
+                    var parameters = constructor.GetParameters();
+                    return constructor.Invoke(arguments.Select((a, i) => Parse(a, parameters[i].ParameterType)).ToArray());
+                }
+                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is InvalidCastException)
+                {
+                }
+            }
+            throw new ArgumentException($"no constructor of {type.Name} takes '{string.Join(";", arguments)}'.");
         }
 
         private static float[] Floats(string text)

@@ -439,6 +439,17 @@ namespace Zenrovik.CyneZa.Runtime
             return false;
         }
 
+        /// <summary>
+        /// Rayhit that also gives the hit position on the ray and the face's normal.
+        /// </summary>
+        public bool Rayhit(Ray localRay, out Vector3 outHitPos, out Vector3 outHitNormal, out float outT)
+        {
+            bool hit = Rayhit(localRay, out outT);
+            outHitPos = localRay.origin + localRay.direction * outT;
+            outHitNormal = Plane.Normal;
+            return hit;
+        }
+
         public Vector3 ClosestPointOnFace(Vector3 pos)
         {
             int triCount = GetEdMesh().MeshCache.GetTriangleCount(GetEdMesh(), GetID());

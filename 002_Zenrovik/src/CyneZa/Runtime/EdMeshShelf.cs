@@ -423,7 +423,7 @@ namespace Zenrovik.CyneZa.Runtime
 		}
 
 
-		public int CreateHoleInFace(int inFaceID, IEnumerable<int> inVertexIDs, IEnumerable<int> inUVIDs, int reservedFaceHoleID = -1)
+		public int CreateHoleInFace(int inFaceID, IEnumerable<int> inVertexIDs, IEnumerable<int> inUVIDs = null, int reservedFaceHoleID = -1)
 		{
 			Debug.Assert(inFaceID != -1);
 			// Face 정보 얻기

@@ -110,13 +110,13 @@ namespace Zenrovik.CyneZa.Runtime {
 
 					switch (AlignmentType) {
 						case UVAlignmentType.Min:
-							diffUV = baseUV - floodingUVAABB.Min;
+							diffUV = baseUV - (Vector2)floodingUVAABB.Min;
 							break;
 						case UVAlignmentType.Center:
-							diffUV = baseUV - floodingUVAABB.GetCenter();
+							diffUV = baseUV - (Vector2)floodingUVAABB.GetCenter();
 							break;
 						case UVAlignmentType.Max:
-							diffUV = baseUV - floodingUVAABB.Max;
+							diffUV = baseUV - (Vector2)floodingUVAABB.Max;
 							break;
 						default:
 							break;

@@ -102,13 +102,13 @@ namespace Zenrovik.CyneZa.Runtime
                         switch (AlignmentType)
                         {
                             case UVAlignmentCommand.UVAlignmentType.Min:
-                                delta = selectionAlignmentPoint - uvAABB.Min;
+                                delta = selectionAlignmentPoint - (Vector2)uvAABB.Min;
                                 break;
                             case UVAlignmentCommand.UVAlignmentType.Center:
-                                delta = selectionAlignmentPoint - uvAABB.GetCenter();
+                                delta = selectionAlignmentPoint - (Vector2)uvAABB.GetCenter();
                                 break;
                             case UVAlignmentCommand.UVAlignmentType.Max:
-                                delta = selectionAlignmentPoint - uvAABB.Max;
+                                delta = selectionAlignmentPoint - (Vector2)uvAABB.Max;
                                 break;
                         }
 

@@ -153,7 +153,7 @@ namespace Zenrovik.CyneZa.Editor.Modelings
         {
             var distances = new Dictionary<int, int>();
             var previous = new Dictionary<int, int>();
-            var queue = new SortedSet<(int vertex, int distance)>(Comparer<(int, int)>.Create((a, b) =>
+            var queue = new SortedSet<(int vertex, int distance)>(Comparer<(int vertex, int distance)>.Create((a, b) =>
             {
                 int cmp = a.distance.CompareTo(b.distance);
                 if (cmp == 0) cmp = a.vertex.CompareTo(b.vertex);
@@ -315,8 +315,8 @@ namespace Zenrovik.CyneZa.Editor.Modelings
                 List<int> newUvIndex = new();
                 int prevLoopIndex = AffectFaces[i].Item2[^1];
 
-                EdFaceHelper faceHelper = edMeshShelf.GetBackupFace(AffectFaces[i].Item1);
-                bool uvCreate = (faceHelper.UnwrappedChannel & 1) == 1;
+                EdFace faceHelper = edMeshShelf.GetBackupFace(AffectFaces[i].Item1);
+                bool uvCreate = (faceHelper.unwrappedChannel & 1) == 1;
 
                 for (int j = 0; j < AffectFaces[i].Item2.Count; j++)
                 {
