@@ -153,16 +153,19 @@ namespace Zenrovik.Start
         }
 
         /// <summary>
-        /// A command without a parameterless constructor (the standard brush's intensity) is made
-        /// by the constructor whose parameters the line names; those pairs are used up.
+        /// A command is made by the public constructor that takes the most of the line's names (the
+        /// modeller and left-out optional ones filled in; those pairs are used up), else by its
+        /// parameterless one.
         /// </summary>
-        private static ICommand Create(Type type, List<(string name, string text)> pairs)
+        private ICommand Create(Type type, List<(string name, string text)> pairs)
         {
-            if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+            var constructor = type.GetConstructors().OrderByDescending(c => c.GetParameters().Count(p => pairs.Any(pair => pair.name == p.Name)))
+                .FirstOrDefault(c => c.GetParameters().Any(p => pairs.Any(pair => pair.name == p.Name))
+                && c.GetParameters().All(p => p.ParameterType == typeof(CyneZaEditableMesh) || p.HasDefaultValue || pairs.Any(pair => pair.name == p.Name)));
+            if (constructor == null)
                 return (ICommand)Activator.CreateInstance(type, true);
-            var constructor = type.GetConstructors().FirstOrDefault(c => c.GetParameters().All(p => pairs.Any(pair => pair.name == p.Name)))
-                ?? throw new ArgumentException($"{type.Name} needs its constructor's parameters: {string.Join(" or ", type.GetConstructors().Select(c => string.Join(",", c.GetParameters().Select(p => p.Name))))}.");
-            var arguments = constructor.GetParameters().Select(p => Parse(pairs.First(pair => pair.name == p.Name).text, p.ParameterType)).ToArray();
+            var arguments = constructor.GetParameters().Select(p => p.ParameterType == typeof(CyneZaEditableMesh) ? Modeler
+                : pairs.Any(pair => pair.name == p.Name) ? Parse(pairs.First(pair => pair.name == p.Name).text, p.ParameterType) : p.DefaultValue).ToArray();
             pairs.RemoveAll(pair => constructor.GetParameters().Any(p => p.Name == pair.name));
             return (ICommand)constructor.Invoke(arguments);
         }
@@ -185,7 +188,7 @@ namespace Zenrovik.Start
             return type ?? throw new ArgumentException($"unknown command or action '{name}'.");
         }
 
-        private static object Parse(string text, Type type)
+        private object Parse(string text, Type type)
         {
             var invariant = CultureInfo.InvariantCulture;
             if (type == typeof(string))
@@ -194,7 +197,15 @@ namespace Zenrovik.Start
                 return Enum.Parse(type, text, true);
             if (type == typeof(Type))
                 return typeof(ICommand).Assembly.GetTypes().FirstOrDefault(t => t.Name == text || t.FullName == text)
-                    ?? throw new ArgumentException($"unknown type '{text}'.");
+                    ?? Type.GetType("System." + text) ?? throw new ArgumentException($"unknown type '{text}'.");
+            // A modifier by its index in the modeller's stack; a value typed object (a property
+            // command's NewValue) as a whole number, a number, a truth value or else text.
+            if (typeof(UMXModifier).IsAssignableFrom(type))
+                return Modeler.Modifiers[int.Parse(text, invariant)];
+            if (type == typeof(object))
+                return int.TryParse(text, NumberStyles.Integer, invariant, out int whole) ? whole
+                    : float.TryParse(text, NumberStyles.Float, invariant, out float number) ? number
+                    : bool.TryParse(text, out bool truth) ? (object)truth : text;
             if (type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Vector4) || type == typeof(Quaternion) || type == typeof(Color))
             {
                 var f = Floats(text);
@@ -214,6 +225,8 @@ namespace Zenrovik.Start
                 }
                 return array;
             }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>))
+                return Parse(text, type.GetGenericArguments()[0].MakeArrayType());
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
                 var list = (IList)Activator.CreateInstance(type);
@@ -232,7 +245,7 @@ namespace Zenrovik.Start
         /// A value given as its constructor's arguments separated by ';' (a plane as normal;point):
         /// the first public constructor of that many parameters whose arguments parse.
         /// </summary>
-        private static object Construct(string[] arguments, Type type)
+        private object Construct(string[] arguments, Type type)
         {
             foreach (var constructor in type.GetConstructors().Where(c => c.GetParameters().Length == arguments.Length))
             {
@@ -244,6 +257,17 @@ namespace Zenrovik.Start
                 catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is InvalidCastException)
                 {
                 }
+            }
+            // A plain struct (a face's UV parameters) takes the values in the order of its fields.
+            var fields = type.GetFields(BindingFlags.Public | BindingFlags.Instance);
+            if (type.IsValueType && fields.Length == arguments.Length)
+            {
+                object value = Activator.CreateInstance(type);
+                for (int i = 0; i < fields.Length; i++)
+                {
+                    fields[i].SetValue(value, Parse(arguments[i], fields[i].FieldType));
+                }
+                return value;
             }
             throw new ArgumentException($"no constructor of {type.Name} takes '{string.Join(";", arguments)}'.");
         }
@@ -291,6 +315,11 @@ namespace Zenrovik.Start
             foreach (int f in faces)
             {
                 output.WriteLine($"  f{f} {string.Join(" ", new FaceVertexIter(edMesh, f).Select(v => "v" + v))}");
+                // The UV of each loop in the first channel, where the face is unwrapped.
+                if (new EdFaceHelper(edMesh, f).GetUnwrappedChannel(0))
+                {
+                    output.WriteLine($"    uv {string.Join(" ", new FaceLoopIter(edMesh, f).Select(l => new EdLoopHelper(edMesh, l)).Select(l => $"uv{l.GetUVID(0)} {Format((Vector2)l.GetUV(0))}"))}");
+                }
             }
 
             var selection = Modeler.SourceMesh.ElemSelection;
@@ -317,6 +346,8 @@ namespace Zenrovik.Start
 
         private static string Format(object value)
         {
+            if (value is Vector2 uv)
+                return string.Format(CultureInfo.InvariantCulture, "({0:0.###}, {1:0.###})", uv.x, uv.y);
             if (value is Vector3 v)
                 return string.Format(CultureInfo.InvariantCulture, "({0:0.###}, {1:0.###}, {2:0.###})", v.x, v.y, v.z);
             if (value is IEnumerable items && !(value is string))

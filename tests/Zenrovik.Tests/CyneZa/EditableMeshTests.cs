@@ -22,7 +22,7 @@ namespace Zenrovik.Tests.CyneZa
     {
         private static readonly Vector3[] QuadCorners = { new Vector3(-1, 0, 0), new Vector3(0, 0, 0), new Vector3(0, 1, 0), new Vector3(-1, 1, 0) };
 
-        private readonly CyneZaEditableMesh modeler;
+        internal readonly CyneZaEditableMesh modeler;
 
         public EditableMeshTests()
         {
@@ -40,32 +40,32 @@ namespace Zenrovik.Tests.CyneZa
             CyneZaEditorBootstrap.Release();
         }
 
-        private static CyneZaEditableMesh NewModeler()
+        internal static CyneZaEditableMesh NewModeler()
         {
             var newModeler = CyneZaEditableMeshUtility.Create(null);
             Tick();
             return newModeler;
         }
 
-        private static void Tick()
+        internal static void Tick()
         {
             Engine.Frame(0.05f);
             CyneZaEditorBootstrap.Update(0.05f);
         }
 
-        private void Execute(UMXModelerCommandBase command)
+        internal void Execute(UMXModelerCommandBase command)
         {
             command.ModelerMesh = modeler;
             UMXCommandService.Execute(command);
         }
 
-        private void Run(UMXModelerCommandBase command)
+        internal void Run(UMXModelerCommandBase command)
         {
             Execute(command);
             Tick();
         }
 
-        private void BuildQuad()
+        internal void BuildQuad()
         {
             foreach (var corner in QuadCorners)
             {
@@ -74,7 +74,7 @@ namespace Zenrovik.Tests.CyneZa
             Run(new CreateFaceCommand(new List<int> { 0, 1, 2, 3 }));
         }
 
-        private static Vector3[] Positions(EdMesh edMesh)
+        internal static Vector3[] Positions(EdMesh edMesh)
         {
             return new VertexIter(edMesh).Select(v => edMesh.VertexPool.GetPos(v)).ToArray();
         }

@@ -1,0 +1,83 @@
+/*
+ * The 2D booleans as their tools drive them (execute, Assign, UpdateMesh), with the clipping done
+ * by the Clipper2 package behind the project's Clipper names: a line drawn across a quad cuts it
+ * in two along the line, and a quad glued over part of another cuts the overlap out of it, with
+ * new vertices where their edges cross.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+using Zenrovik.CyneZa.Editor.Modelings;
+using Zenrovik.CyneZa.Runtime;
+using Zenrovik.Tests.CyneZa;
+
+namespace Zenrovik.Tests.Libraries
+{
+    public class Boolean2DTests : IDisposable
+    {
+        private static readonly Vector3[] Squares =
+        {
+            new Vector3(0, 0, 0), new Vector3(2, 0, 0), new Vector3(2, 2, 0), new Vector3(0, 2, 0),
+            new Vector3(1, 1, 0), new Vector3(3, 1, 0), new Vector3(3, 3, 0), new Vector3(1, 3, 0),
+        };
+
+        private readonly EditableMeshTests editor = new EditableMeshTests();
+
+        public void Dispose()
+        {
+            editor.Dispose();
+        }
+
+        private void Apply(EdMeshShelfCommand command, Action assign)
+        {
+            editor.Execute(command);
+            assign();
+            command.UpdateMesh();
+            EditableMeshTests.Tick();
+        }
+
+        /// <summary>
+        /// Each face as the positions of its vertices, from the lowest one on, so that the ends of
+        /// the list don't depend on where a face's loop starts.
+        /// </summary>
+        private string[] Faces()
+        {
+            var edMesh = editor.modeler.GetEdMesh();
+            return new FaceIter(edMesh).Select(f =>
+            {
+                var corners = new FaceVertexIter(edMesh, f).Select(v => edMesh.VertexPool.GetPos(v)).Select(p => $"({p.x:0.#},{p.y:0.#})").ToList();
+                int first = corners.IndexOf(corners.Min());
+                return string.Join(" ", corners.Skip(first).Concat(corners.Take(first)));
+            }).OrderBy(f => f).ToArray();
+        }
+
+        [Fact]
+        public void LineAcrossAQuadCutsItInTwo()
+        {
+            editor.Build(Squares.Take(4).ToArray(), new[] { 0, 1, 2, 3 });
+            editor.Run(new CreateEdgeCommand(0, 2));
+
+            var line = new Boolean2DLineCommand();
+            Apply(line, () => line.Assign(true, 4, new PlaneEx(Vector3.forward, Vector3.zero)));
+
+            Assert.Equal(new[] { "(0,0) (2,0) (2,2)", "(0,0) (2,2) (0,2)" }, Faces());
+            Assert.Equal(4, new VertexIter(editor.modeler.GetEdMesh()).Count());
+        }
+
+        [Fact]
+        public void GluedQuadCutsTheOverlapOutOfTheQuadBelow()
+        {
+            editor.Build(Squares, new[] { 0, 1, 2, 3 }, new[] { 4, 5, 6, 7 });
+
+            var glue = new Boolean2DCommand();
+            Apply(glue, () => glue.Assign(true, new[] { 1 }));
+
+            // The quad below without the overlap, the overlap, and the glued quad's rest, joined at
+            // the crossings (2,1) and (1,2).
+            Assert.Equal(new[] { "(0,0) (2,0) (2,1) (1,1) (1,2) (0,2)", "(1,1) (2,1) (2,2) (1,2)", "(1,2) (2,2) (2,1) (3,1) (3,3) (1,3)" }, Faces());
+            Assert.Equal(10, new VertexIter(editor.modeler.GetEdMesh()).Count());
+        }
+    }
+}
