@@ -2,7 +2,13 @@
  * The modeller's start: plays the Unity editor's part. It runs the editor bootstrap, creates a
  * modeller object, then reads one action a line from standard input and prints plainly:
  *   <Command class> [Property=value ...]   runs the command on the modeller through UMXCommandService
- *                                          (vectors as x,y,z; arrays as a,b,c; types by class name)
+ *                                          (vectors as x,y,z; arrays as a,b,c; types by class name;
+ *                                          a modifier by its index; other values as their
+ *                                          constructor's arguments a;b or a struct's fields a;b).
+ *                                          Public fields are set too; constructor parameters by
+ *                                          their names make the command by that constructor; a
+ *                                          one-argument method is called after executing, and a
+ *                                          shelf command is then applied, as their tools do
  *   undo | redo                            flips the undo mark of the last (next) command, as the
  *                                          editor's undo does, and lets the service replay it
  *   save <file> | load <file>              writes or reads the modeller's data pack (version 5)
