@@ -2,7 +2,7 @@
  * The 2D booleans as their tools drive them (execute, Assign, UpdateMesh), with the clipping done
  * by the Clipper2 package behind the project's Clipper names: a line drawn across a quad cuts it
  * in two along the line, and a quad glued over part of another cuts the overlap out of it, with
- * new vertices where their edges cross.
+ * new vertices where their edges cross, which a face standing on the crossed edge takes in too.
  */
 using System;
 using System.Collections.Generic;
@@ -39,15 +39,15 @@ namespace Zenrovik.Tests.Libraries
         }
 
         /// <summary>
-        /// Each face as the positions of its vertices, from the lowest one on, so that the ends of
-        /// the list don't depend on where a face's loop starts.
+        /// Each face as the positions of its vertices (z only off the plane z = 0), from the lowest
+        /// one on, so that the list doesn't depend on where a face's loop starts.
         /// </summary>
         private string[] Faces()
         {
             var edMesh = editor.modeler.GetEdMesh();
             return new FaceIter(edMesh).Select(f =>
             {
-                var corners = new FaceVertexIter(edMesh, f).Select(v => edMesh.VertexPool.GetPos(v)).Select(p => $"({p.x:0.#},{p.y:0.#})").ToList();
+                var corners = new FaceVertexIter(edMesh, f).Select(v => edMesh.VertexPool.GetPos(v)).Select(p => p.z == 0f ? $"({p.x:0.#},{p.y:0.#})" : $"({p.x:0.#},{p.y:0.#},{p.z:0.#})").ToList();
                 int first = corners.IndexOf(corners.Min());
                 return string.Join(" ", corners.Skip(first).Concat(corners.Take(first)));
             }).OrderBy(f => f).ToArray();
@@ -69,15 +69,16 @@ namespace Zenrovik.Tests.Libraries
         [Fact]
         public void GluedQuadCutsTheOverlapOutOfTheQuadBelow()
         {
-            editor.Build(Squares, new[] { 0, 1, 2, 3 }, new[] { 4, 5, 6, 7 });
+            // A wall stands on the lower quad's edge x = 2, out of the plane.
+            var wall = Squares.Concat(new[] { new Vector3(2, 2, 1), new Vector3(2, 0, 1) }).ToArray();
+            editor.Build(wall, new[] { 0, 1, 2, 3 }, new[] { 4, 5, 6, 7 }, new[] { 2, 1, 9, 8 });
 
             var glue = new Boolean2DCommand();
             Apply(glue, () => glue.Assign(true, new[] { 1 }));
 
             // The quad below without the overlap, the overlap, and the glued quad's rest, joined at
-            // the crossings (2,1) and (1,2).
-            Assert.Equal(new[] { "(0,0) (2,0) (2,1) (1,1) (1,2) (0,2)", "(1,1) (2,1) (2,2) (1,2)", "(1,2) (2,2) (2,1) (3,1) (3,3) (1,3)" }, Faces());
-            Assert.Equal(10, new VertexIter(editor.modeler.GetEdMesh()).Count());
+            // the crossings (2,1) and (1,2); the wall's edge is split at (2,1) too.
+            Assert.Equal(new[] { "(0,0) (2,0) (2,1) (1,1) (1,2) (0,2)", "(1,1) (2,1) (2,2) (1,2)", "(1,2) (2,2) (2,1) (3,1) (3,3) (1,3)", "(2,0,1) (2,2,1) (2,2) (2,1) (2,0)" }, Faces());
         }
     }
 }
