@@ -107,15 +107,15 @@ namespace Zenrovik.Tests.Libraries
             // Space: evenly between the outer two along u.
             editor.Run(new UVSpaceCommand(modeler, new List<int> { UVID(0, 3), UVID(0, 4), UVID(1, 2) }, UVSpaceCommand.UVSpaceAxis.X));
             Near(new Vector2(0.75f, 1f), UV(0, 4));
-            // Fit: the whole layout, 0..1.5 by 0..2, scaled into the unit square.
+            // Fit: the whole layout, 0..2 both ways, halved into the unit square.
             editor.Run(new UVFitBoundaryCommand(modeler, new AABB(Vector3.zero, Vector3.one), AllFaces, 0));
             Near(new Vector2(0.5f, 1f), UV(3, 8));
 
-            var fitted = new UVIter(edMesh).Select(uv => edMesh.UVPool.GetUV(uv)).ToArray();
+            // Undo of the fit puts back the UVs it moved.
             var command = UMXCommandService.GetCommand(UMXCommandService.Commands[UMXCommandService.Commands.Count - 1]);
             command.IsUndo = true;
             EditableMeshTests.Tick();
-            Assert.NotEqual(fitted, new UVIter(edMesh).Select(uv => edMesh.UVPool.GetUV(uv)).ToArray());
+            Near(new Vector2(1f, 2f), UV(3, 8));
         }
 
         private int Loop(int faceID, int vertexID)
