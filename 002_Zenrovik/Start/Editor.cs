@@ -562,6 +562,8 @@ namespace Zenrovik.Start
                 }
                 return array;
             }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>))
+                return Parse(text, type.GetGenericArguments()[0].MakeArrayType());
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
                 var list = (IList)Activator.CreateInstance(type);
@@ -571,12 +573,45 @@ namespace Zenrovik.Start
                 }
                 return list;
             }
+            if (text.Contains(';'))
+                return Construct(text.Split(';'), type);
             if (type.IsClass && type != typeof(object))
             {
                 var named = typeof(ICommand).Assembly.GetTypes().FirstOrDefault(t => t.Name == text && type.IsAssignableFrom(t) && !t.IsAbstract);
                 return Activator.CreateInstance(named ?? throw new ArgumentException($"no {type.Name} named '{text}'."));
             }
             return Convert.ChangeType(text, type, invariant);
+        }
+
+        /// <summary>
+        /// A value given as its constructor's arguments separated by ';' (a plane as normal;point):
+        /// the first public constructor of that many parameters whose arguments parse.
+        /// </summary>
+        private object Construct(string[] arguments, Type type)
+        {
+            foreach (var constructor in type.GetConstructors().Where(c => c.GetParameters().Length == arguments.Length))
+            {
+                try
+                {
+                    var parameters = constructor.GetParameters();
+                    return constructor.Invoke(arguments.Select((a, i) => Parse(a, parameters[i].ParameterType)).ToArray());
+                }
+                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is InvalidCastException)
+                {
+                }
+            }
+            // A plain struct (a face's UV parameters) takes the values in the order of its fields.
+            var fields = type.GetFields(BindingFlags.Public | BindingFlags.Instance);
+            if (type.IsValueType && fields.Length == arguments.Length)
+            {
+                object value = Activator.CreateInstance(type);
+                for (int i = 0; i < fields.Length; i++)
+                {
+                    fields[i].SetValue(value, Parse(arguments[i], fields[i].FieldType));
+                }
+                return value;
+            }
+            throw new ArgumentException($"no constructor of {type.Name} takes '{string.Join(";", arguments)}'.");
         }
 
         private static float[] Floats(string text)
@@ -662,6 +697,11 @@ namespace Zenrovik.Start
             foreach (int f in faces)
             {
                 output.WriteLine($"  f{f} {string.Join(" ", new FaceVertexIter(edMesh, f).Select(v => "v" + v))}");
+                // The UV of each loop in the first channel, where the face is unwrapped.
+                if (new EdFaceHelper(edMesh, f).GetUnwrappedChannel(0))
+                {
+                    output.WriteLine($"    uv {string.Join(" ", new FaceLoopIter(edMesh, f).Select(l => new EdLoopHelper(edMesh, l)).Select(l => $"uv{l.GetUVID(0)} {Format((Vector2)l.GetUV(0))}"))}");
+                }
             }
 
             var transform = Modeler.transform;
@@ -753,6 +793,8 @@ namespace Zenrovik.Start
             if (value is BoneWeight w)
                 return string.Join("+", new[] { (w.boneIndex0, w.weight0), (w.boneIndex1, w.weight1), (w.boneIndex2, w.weight2), (w.boneIndex3, w.weight3) }
                     .Where(b => b.Item2 > 0f).Select(b => string.Format(CultureInfo.InvariantCulture, "{0}*{1:0.###}", b.Item1, b.Item2)));
+            if (value is Vector2 uv)
+                return string.Format(CultureInfo.InvariantCulture, "({0:0.###}, {1:0.###})", uv.x, uv.y);
             if (value is Vector3 v)
                 return string.Format(CultureInfo.InvariantCulture, "({0:0.###}, {1:0.###}, {2:0.###})", v.x, v.y, v.z);
             if (value is IEnumerable items && !(value is string))

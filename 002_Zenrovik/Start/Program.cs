@@ -7,11 +7,15 @@
  *                                          sets a field of the object or struct set before;
  *                                          components and matrices by their path under the modeller,
  *                                          empty for the modeller, %20 for a space; a PlaneEx as
- *                                          nx,ny,nz,d); the command is made by the constructor taking
- *                                          the most values by name (see Editor.Create), and Method=a;b
- *                                          calls the command's method after it ran, as the editor's
- *                                          tool does while it drags. Hotspot* commands work on the
+ *                                          nx,ny,nz,d; other values as their constructor's arguments
+ *                                          a;b or a struct's fields a;b; a modifier by its name); the
+ *                                          command is made by the constructor taking the most values
+ *                                          by name (see Editor.Create), and a shelf command's shelf is
+ *                                          updated after it runs. Hotspot* commands work on the
  *                                          editor's open hotspot layout
+ *   .Method [arg ...]                      calls a public method of the last command (else of the
+ *                                          modeller's mesh) as the editor's tool does while it drags
+ *                                          or dabs (.UpdatePosition 0,1,0 0,0,0 1,1,1, .Assign ...)
  *   bone <name> <x,y,z> [parent path]      puts a bone under the modeller (or the bone at the path)
  *                                          at a world position, making it when it isn't there
  *   undo | redo                            flips the undo mark of the last (next) command, as the

@@ -53,19 +53,19 @@ namespace Zenrovik.Tests.CyneZa
             CyneZaEditorBootstrap.Update(0.05f);
         }
 
-        private void Execute(UMXModelerCommandBase command)
+        internal void Execute(UMXModelerCommandBase command)
         {
             command.ModelerMesh = modeler;
             UMXCommandService.Execute(command);
         }
 
-        private void Run(UMXModelerCommandBase command)
+        internal void Run(UMXModelerCommandBase command)
         {
             Execute(command);
             Tick();
         }
 
-        private void BuildQuad()
+        internal void BuildQuad()
         {
             foreach (var corner in QuadCorners)
             {
@@ -74,7 +74,7 @@ namespace Zenrovik.Tests.CyneZa
             Run(new CreateFaceCommand(new List<int> { 0, 1, 2, 3 }));
         }
 
-        private static Vector3[] Positions(EdMesh edMesh)
+        internal static Vector3[] Positions(EdMesh edMesh)
         {
             return new VertexIter(edMesh).Select(v => edMesh.VertexPool.GetPos(v)).ToArray();
         }
