@@ -104,18 +104,34 @@ namespace Zenrovik.Start
         public void Execute(string[] words)
         {
             var type = FindCommandType(words[0]);
-            var command = (ICommand)Activator.CreateInstance(type, true);
-            bool modelerSet = false;
+            var values = new Dictionary<string, string>();
             foreach (var pair in words.Skip(1))
             {
                 int equals = pair.IndexOf('=');
                 if (equals <= 0)
                     throw new ArgumentException($"'{pair}' is not Property=value.");
-                string name = pair.Substring(0, equals);
+                values[pair.Substring(0, equals)] = pair.Substring(equals + 1);
+            }
+            var command = (ICommand)Construct(type, values);
+            // A shelf command takes the tool's settings through Assign, once its shelf is set up.
+            var assign = type.GetMethods().FirstOrDefault(m => m.Name == "Assign" && m.GetParameters().All(p => Key(values, p) != null || p.IsOptional));
+            var assignArguments = assign?.GetParameters().Select(p => Key(values, p) != null ? Parse(values[Key(values, p)], p.ParameterType) : p.DefaultValue).ToArray();
+            foreach (var p in assign?.GetParameters() ?? new ParameterInfo[0])
+            {
+                values.Remove(Key(values, p) ?? "");
+            }
+            bool modelerSet = false;
+            foreach (var pair in values)
+            {
+                string name = pair.Key;
                 var property = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
-                if (property == null || property.SetMethod == null || !property.SetMethod.IsPublic)
+                var field = type.GetField(name, BindingFlags.Public | BindingFlags.Instance);
+                if (property != null && property.SetMethod != null && property.SetMethod.IsPublic)
+                    property.SetValue(command, Parse(pair.Value, property.PropertyType));
+                else if (field != null && !field.IsInitOnly)
+                    field.SetValue(command, Parse(pair.Value, field.FieldType));
+                else
                     throw new ArgumentException($"{type.Name} has no settable property '{name}'.");
-                property.SetValue(command, Parse(pair.Substring(equals + 1), property.PropertyType));
                 modelerSet |= name == nameof(UMXModelerCommandBase.ModelerMesh);
             }
             if (!modelerSet && command is UMXModelerCommandBase modelerCommand)
@@ -124,7 +140,53 @@ namespace Zenrovik.Start
             }
 
             UMXCommandService.Execute(command);
+            // A shelf command only sets up its shelf when executed; the editor's tool then runs it.
+            if (command is EdMeshShelfCommand shelfCommand)
+            {
+                assign?.Invoke(command, assignArguments);
+                shelfCommand.UpdateMesh();
+            }
             output.WriteLine($"executed: {command}{Results(command)}");
+        }
+
+        /// <summary>
+        /// The command made with its parameterless constructor, or else with the constructor whose
+        /// parameters the line names (a parameter inName is named Name) or leaves to their defaults;
+        /// the values a constructor takes are removed from the line's values.
+        /// </summary>
+        /// <summary>
+        /// The line's name for a parameter: its own name, or Name for inName and bInName.
+        /// </summary>
+        private static string Key(Dictionary<string, string> values, ParameterInfo p)
+        {
+            return values.Keys.FirstOrDefault(k => string.Equals(k, p.Name, StringComparison.OrdinalIgnoreCase)
+                || string.Equals("in" + k, p.Name, StringComparison.OrdinalIgnoreCase) || string.Equals("bIn" + k, p.Name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        private static object Construct(Type type, Dictionary<string, string> values)
+        {
+            bool settable(string name) =>
+                type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance)?.SetMethod?.IsPublic == true
+                || type.GetField(name, BindingFlags.Public | BindingFlags.Instance) != null
+                || type.GetMethods().Any(m => m.Name == "Assign" && m.GetParameters().Any(p => Key(new Dictionary<string, string> { [name] = "" }, p) != null));
+            var plain = type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null);
+            if (plain != null && values.Keys.All(settable))
+                return plain.Invoke(null);
+
+            string key(ParameterInfo p) => Key(values, p);
+            var constructor = type.GetConstructors()
+                .Where(c => c.GetParameters().All(p => key(p) != null || p.IsOptional)
+                    && values.Keys.All(k => settable(k) || c.GetParameters().Any(p => key(p) == k)))
+                .OrderByDescending(c => c.GetParameters().Count(p => key(p) != null))
+                .FirstOrDefault()
+                ?? throw new ArgumentException($"{type.Name} has no constructor for '{string.Join(" ", values.Keys)}'.");
+            var parameters = constructor.GetParameters();
+            var arguments = parameters.Select(p => key(p) != null ? Parse(values[key(p)], p.ParameterType) : p.DefaultValue).ToArray();
+            foreach (var p in parameters.Where(p => key(p) != null).ToList())
+            {
+                values.Remove(key(p));
+            }
+            return constructor.Invoke(arguments);
         }
 
         /// <summary>
@@ -166,7 +228,7 @@ namespace Zenrovik.Start
             }
             if (type.IsArray)
             {
-                var items = text.Length == 0 ? new string[0] : text.Split(',');
+                var items = Items(text, type.GetElementType());
                 var array = Array.CreateInstance(type.GetElementType(), items.Length);
                 for (int i = 0; i < items.Length; i++)
                 {
@@ -174,16 +236,28 @@ namespace Zenrovik.Start
                 }
                 return array;
             }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>))
+                return Parse(text, type.GetGenericArguments()[0].MakeArrayType());
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
             {
                 var list = (IList)Activator.CreateInstance(type);
-                foreach (var item in text.Length == 0 ? new string[0] : text.Split(','))
+                foreach (var item in Items(text, type.GetGenericArguments()[0]))
                 {
                     list.Add(Parse(item, type.GetGenericArguments()[0]));
                 }
                 return list;
             }
             return Convert.ChangeType(text, type, invariant);
+        }
+
+        /// <summary>
+        /// A list's items, split by ';' where the items hold commas themselves (vectors, lists),
+        /// else by ','.
+        /// </summary>
+        private static string[] Items(string text, Type elementType)
+        {
+            bool composite = elementType.IsArray || elementType.IsGenericType || (elementType.IsValueType && !elementType.IsPrimitive && !elementType.IsEnum);
+            return text.Length == 0 ? new string[0] : text.Split(composite ? ';' : ',');
         }
 
         private static float[] Floats(string text)

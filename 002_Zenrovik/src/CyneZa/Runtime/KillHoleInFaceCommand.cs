@@ -28,6 +28,7 @@ namespace Zenrovik.CyneZa.Runtime {
     protected override void OnExecute(UMXCommandContext commandContext)
     {
       int holeID = FaceHoleID;
+      int faceID = GetEdMesh().FaceHolePool.GetFaceID(holeID);
 
       // The loops are removed before the hole because the iterator reaches them through the hole.
       foreach (int loopID in new FaceHoleLoopIter(GetEdMesh(), holeID))
@@ -36,6 +37,8 @@ namespace Zenrovik.CyneZa.Runtime {
       }
 
       GetEdMesh().KillFaceHole(holeID);
+      // The face is triangulated again without the hole.
+      GetEdMesh().MeshCache.MarkHintFace(faceID, EdFaceHint.All);
     }
 
     protected override void OnUndo(UMXCommandContext commandContext)

@@ -119,7 +119,7 @@ namespace Zenrovik.CyneZa.Runtime
 					}
 					if (faceIDs.Count > 0)
 					{
-						UMXCompositeCommand tempCmd = new SetSmoothingGroupCommand(
+						UMXModelerCommandBase tempCmd = new SetSmoothingGroupCommand(
 							new RenderableElemIDs(null, null, faceIDs, null, null), 0);
 						tempCmd.ModelerMesh = this.GetModeler();
 						this.ExecuteAndAddCommand(tempCmd);

@@ -44,6 +44,11 @@ namespace Zenrovik.CyneZa.Runtime
             commandList.Add(command);
         }
 
+        protected void ExecuteAndAddCommand<T>(T command) where T : ICommand
+        {
+            ExecuteAndAddCommand((ICommand)command);
+        }
+
         protected override void OnExecute(UMXCommandContext commandContext)
         {
             if (commandContext.IsRedoing)
