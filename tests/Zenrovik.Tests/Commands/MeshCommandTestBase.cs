@@ -88,12 +88,30 @@ namespace Zenrovik.Tests.Commands
             return Mesh.FindEdgeID(v0, v1);
         }
 
+        protected int VertexAt(Vector3 pos)
+        {
+            return new VertexIter(Mesh).Single(v => Mesh.VertexPool.GetPos(v) == pos);
+        }
+
         /// <summary>
         /// Each face as its vertex positions in loop order, faces in ID order.
         /// </summary>
         protected Vector3[][] Faces()
         {
-            return new FaceIter(Mesh).Select(f => new FaceVertexIter(Mesh, f).Select(v => Mesh.VertexPool.GetPos(v)).ToArray()).ToArray();
+            return new FaceIter(Mesh).Select(f => Positions(new FaceVertexIter(Mesh, f))).ToArray();
+        }
+
+        /// <summary>
+        /// The vertices' positions, rounded to 1e-4 so that sums of float steps compare equal.
+        /// </summary>
+        protected Vector3[] Positions(IEnumerable<int> vertexIDs)
+        {
+            return vertexIDs.Select(v => Mesh.VertexPool.GetPos(v)).Select(p => new Vector3(Round(p.x), Round(p.y), Round(p.z))).ToArray();
+        }
+
+        private static float Round(float value)
+        {
+            return (float)Math.Round(value, 4);
         }
 
         protected int[] Counts()
