@@ -2,7 +2,11 @@
  * Plays the editor around one modeller object: the bootstrap, the object made through
  * CyneZaEditableMeshUtility.Create, and the modeller's actions of the input lines (see Program). Commands are
  * found by class name among the modeller's ICommand classes and get their ModelerMesh set to the
- * modeller unless the line sets it.
+ * modeller unless the line sets it. A command without a parameterless constructor, or named with
+ * values that are no property or public field of it, is made by the constructor whose parameters
+ * the values name (VertexIDs= for inVertexIDs). A shelf command's values that name the parameters of
+ * its Assign are handed to Assign after it executes, and its shelf is then run (UpdateMesh), as the
+ * editor's tools do.
  */
 using System;
 using System.Collections;
@@ -150,25 +154,30 @@ namespace Zenrovik.Start
         }
 
         /// <summary>
-        /// The command made with its parameterless constructor, or else with the constructor whose
-        /// parameters the line names (a parameter inName is named Name) or leaves to their defaults;
-        /// the values a constructor takes are removed from the line's values.
-        /// </summary>
-        /// <summary>
         /// The line's name for a parameter: its own name, or Name for inName and bInName.
         /// </summary>
-        private static string Key(Dictionary<string, string> values, ParameterInfo p)
+        private static bool Names(string name, ParameterInfo p)
         {
-            return values.Keys.FirstOrDefault(k => string.Equals(k, p.Name, StringComparison.OrdinalIgnoreCase)
-                || string.Equals("in" + k, p.Name, StringComparison.OrdinalIgnoreCase) || string.Equals("bIn" + k, p.Name, StringComparison.OrdinalIgnoreCase));
+            return string.Equals(name, p.Name, StringComparison.OrdinalIgnoreCase)
+                || string.Equals("in" + name, p.Name, StringComparison.OrdinalIgnoreCase) || string.Equals("bIn" + name, p.Name, StringComparison.OrdinalIgnoreCase);
         }
 
+        private static string Key(Dictionary<string, string> values, ParameterInfo p)
+        {
+            return values.Keys.FirstOrDefault(k => Names(k, p));
+        }
+
+        /// <summary>
+        /// The command made with its parameterless constructor, or else with the constructor whose
+        /// parameters the line names or leaves to their defaults; the values a constructor takes
+        /// are removed from the line's values.
+        /// </summary>
         private static object Construct(Type type, Dictionary<string, string> values)
         {
             bool settable(string name) =>
                 type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance)?.SetMethod?.IsPublic == true
                 || type.GetField(name, BindingFlags.Public | BindingFlags.Instance) != null
-                || type.GetMethods().Any(m => m.Name == "Assign" && m.GetParameters().Any(p => Key(new Dictionary<string, string> { [name] = "" }, p) != null));
+                || type.GetMethods().Any(m => m.Name == "Assign" && m.GetParameters().Any(p => Names(name, p)));
             var plain = type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null);
             if (plain != null && values.Keys.All(settable))
                 return plain.Invoke(null);

@@ -2,7 +2,9 @@
  * The modeller's start: plays the Unity editor's part. It runs the editor bootstrap, creates a
  * modeller object, then reads one action a line from standard input and prints plainly:
  *   <Command class> [Property=value ...]   runs the command on the modeller through UMXCommandService
- *                                          (vectors as x,y,z; arrays as a,b,c; types by class name)
+ *                                          (vectors as x,y,z; arrays as a,b,c, or a;b;c when the
+ *                                          items are vectors or lists; types by class name; values
+ *                                          may also name constructor or Assign parameters)
  *   undo | redo                            flips the undo mark of the last (next) command, as the
  *                                          editor's undo does, and lets the service replay it
  *   save <file> | load <file>              writes or reads the modeller's data pack (version 5)

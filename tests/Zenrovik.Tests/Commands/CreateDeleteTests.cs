@@ -48,17 +48,24 @@ namespace Zenrovik.Tests.Commands
         }
 
         [Fact]
-        public void KilledHoleLeavesTheFaceWholeInTheBuiltMesh()
+        public void KilledHoleLeavesItsFaceAndTheFacesOtherHoles()
         {
             BuildQuadWithHole();
+            var corners = new[] { new Vector3(0.1f, 0.8f, 0), new Vector3(0.2f, 0.8f, 0), new Vector3(0.15f, 0.9f, 0) };
+            int second = Run(new CreateFaceHoleCommand(0, corners.Select(c => Run(new CreateVertexCommand(c)).NewVertexID).ToList())).NewFaceHoleID;
 
             Run(new KillHoleInFaceCommand(0));
-
+            Assert.Equal(new[] { second }, new FaceHoleInFaceIter(Mesh, 0));
+            Assert.Equal(7, BuiltTriangles());
+            Run(new KillHoleInFaceCommand(second));
+            Assert.Empty(new FaceHoleInFaceIter(Mesh, 0));
             Assert.Equal(new[] { 4, 4, 1 }, Counts());
             Assert.Equal(2, BuiltTriangles());
+
             Undo();
-            Assert.Equal(new[] { 7, 7, 1 }, Counts());
-            Assert.Equal(7, BuiltTriangles());
+            Undo();
+            Assert.Equal(new[] { 0, second }, new FaceHoleInFaceIter(Mesh, 0));
+            Assert.Equal(new[] { 10, 10, 1 }, Counts());
         }
 
         [Fact]

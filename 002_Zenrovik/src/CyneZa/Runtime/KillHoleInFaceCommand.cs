@@ -1,7 +1,7 @@
 /*
- * An undoable command that deletes one hole from a face by killing every loop around the hole and
- * then the hole itself. Verify requires the hole to be alive, and BackupData saves the hole
- * beforehand. OnUndo does nothing itself; after undo, each restored loop is marked for a full
+ * An undoable command that deletes one hole from a face by killing every loop around the hole,
+ * taking the hole out of the face's chain of holes and killing it. Verify requires the hole to be
+ * alive, and BackupData saves the face's holes beforehand. OnUndo does nothing itself; after undo, each restored loop is marked for a full
  * cache rebuild.
  */
 using UnityEngine;
@@ -36,6 +36,15 @@ namespace Zenrovik.CyneZa.Runtime {
         EdMeshUtility.KillLoop(GetEdMesh(), loopID);
       }
 
+      // The hole leaves its face's chain of holes, or the face would still reach it.
+      var hole = new EdFaceHoleHelper(GetEdMesh(), holeID);
+      if (hole.GetPrevHoleID() != -1)
+        new EdFaceHoleHelper(GetEdMesh(), hole.GetPrevHoleID()).SetNextHoleID(hole.GetNextHoleID());
+      else
+        GetEdMesh().FacePool.SetEntryHoleID(faceID, hole.GetNextHoleID());
+      if (hole.GetNextHoleID() != -1)
+        new EdFaceHoleHelper(GetEdMesh(), hole.GetNextHoleID()).SetPrevHoleID(hole.GetPrevHoleID());
+
       GetEdMesh().KillFaceHole(holeID);
       // The face is triangulated again without the hole.
       GetEdMesh().MeshCache.MarkHintFace(faceID, EdFaceHint.All);
@@ -63,7 +72,9 @@ namespace Zenrovik.CyneZa.Runtime {
 
     public override void BackupData()
     {
-      EdMeshBackup.SaveFaceHole(FaceHoleID, GetEdMesh());
+      // The face's other holes too, whose links to this one change.
+      foreach (int holeID in new FaceHoleInFaceIter(GetEdMesh(), GetEdMesh().FaceHolePool.GetFaceID(FaceHoleID)))
+        EdMeshBackup.SaveFaceHole(holeID, GetEdMesh());
     }
   }
 }
