@@ -134,6 +134,8 @@ namespace Zenrovik.Tests.Commands
 
             var merge = Run(new MergeVertexCommand(new List<int> { VertexAt(Vector3.zero), VertexAt(Vector3.up) }, new Vector3(0, 0.5f, 0)));
             Assert.Equal(new Vector3(0, 0.5f, 0), Mesh.VertexPool.GetPos(merge.CreatedVertexID));
+            // Faces without UVs give the merged vertex none.
+            Assert.Empty(new UVIter(Mesh));
             AssertUndoRedo(new[] { 6, 7, 2 }, new[] { 5, 6, 2 });
             Assert.Equal(3, BuiltTriangles());
         }

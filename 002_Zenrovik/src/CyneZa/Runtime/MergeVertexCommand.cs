@@ -138,6 +138,9 @@ namespace Zenrovik.CyneZa.Runtime {
 
             foreach (var uvidSet in groupingUVFaceSetList)
             {
+                // A face without UVs gives an empty group, which makes no UV.
+                if (uvidSet.Count == 0)
+                    continue;
                 var newUV = Vector2.zero;
                 foreach(var uvID in uvidSet)
                 {
