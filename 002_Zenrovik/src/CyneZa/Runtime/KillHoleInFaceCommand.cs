@@ -1,8 +1,8 @@
 /*
  * An undoable command that deletes one hole from a face by killing every loop around the hole,
  * taking the hole out of the face's chain of holes and killing it. Verify requires the hole to be
- * alive, and BackupData saves the face's holes beforehand. OnUndo does nothing itself; after undo, each restored loop is marked for a full
- * cache rebuild.
+ * alive, and BackupData saves the face's holes beforehand. OnUndo does nothing itself; after undo,
+ * each restored loop is marked for a full cache rebuild.
  */
 using UnityEngine;
 
