@@ -14,6 +14,8 @@
  * boolean of it and the named object through ReplaceEdMeshCommand; `combine <name>` joins the two
  * into a new modeller object. A modifier is named by its Name in the modeller's stack, and a
  * property command's NewValue is read as the type of the property it sets.
+ * A shelf command's values that name the parameters of its Assign are handed to Assign after it
+ * executes, before its shelf is updated, as the editor's tools do.
  */
 using System;
 using System.Collections;
@@ -197,6 +199,10 @@ namespace Zenrovik.Start
             var type = FindCommandType(words[0]);
             var pairs = words.Skip(1).Select(SplitPair).ToList();
             var command = Create(type, pairs);
+            // A shelf command takes the tool's settings through Assign, once its shelf is set up.
+            var assign = typeof(EdMeshShelfCommand).IsAssignableFrom(type)
+                ? type.GetMethods().FirstOrDefault(m => m.Name == "Assign" && m.GetParameters().All(p => Named(pairs, p) != null || p.IsOptional)) : null;
+            var assignArguments = assign?.GetParameters().Select(p => Take(pairs, p) ?? p.DefaultValue).ToArray();
             bool modelerSet = false;
             // A property command's value (an object) is read once its target's property is known.
             var untyped = new List<(PropertyInfo property, string text)>();
@@ -224,12 +230,13 @@ namespace Zenrovik.Start
             {
                 modelerCommand.ModelerMesh = Modeler;
             }
-            Run(command);
+            Run(command, () => assign?.Invoke(command, assignArguments));
         }
 
-        private void Run(ICommand command)
+        private void Run(ICommand command, Action executed = null)
         {
             UMXCommandService.Execute(command);
+            executed?.Invoke();
             lastCommand = command;
             UpdateShelf(command);
             output.WriteLine($"executed: {command}{Results(command)}");
@@ -399,7 +406,7 @@ namespace Zenrovik.Start
         private ICommand Create(Type type, List<(string Name, string Text)> pairs)
         {
             var modelerValues = new Dictionary<Type, object> { [typeof(CyneZaEditableMesh)] = Modeler, [typeof(EdMesh)] = Modeler.GetEdMesh(), [typeof(RiggingData)] = Modeler.SourceMesh.RiggingData };
-            string Named(ParameterInfo p) => pairs.Select(q => q.Name).FirstOrDefault(n => string.Equals(n, p.Name, StringComparison.OrdinalIgnoreCase) || string.Equals("in" + n, p.Name, StringComparison.OrdinalIgnoreCase));
+            string Named(ParameterInfo p) => Editor.Named(pairs, p);
             bool Given(ParameterInfo p) => modelerValues.ContainsKey(p.ParameterType) || Named(p) != null || p.HasDefaultValue || p.ParameterType.IsGenericType;
             var constructor = type.GetConstructors(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
                 .Where(c => (c.IsPublic || c.GetParameters().Length == 0) && c.GetParameters().All(Given))
@@ -410,13 +417,8 @@ namespace Zenrovik.Start
 
             var arguments = constructor.GetParameters().Select(p =>
             {
-                string name = Named(p);
-                if (name != null)
-                {
-                    var pair = pairs.First(q => q.Name == name);
-                    pairs.Remove(pair);
-                    return Parse(pair.Text, p.ParameterType);
-                }
+                if (Named(p) != null)
+                    return Take(pairs, p);
                 if (modelerValues.TryGetValue(p.ParameterType, out var value))
                     return value;
                 if (p.HasDefaultValue)
@@ -425,6 +427,28 @@ namespace Zenrovik.Start
                 return Activator.CreateInstance(collection);
             }).ToArray();
             return (ICommand)constructor.Invoke(arguments);
+        }
+
+        /// <summary>
+        /// The line's name for a parameter: its own name, or Name for inName and bInName (case aside).
+        /// </summary>
+        private static string Named(List<(string Name, string Text)> pairs, ParameterInfo p)
+        {
+            return pairs.Select(q => q.Name).FirstOrDefault(n => string.Equals(n, p.Name, StringComparison.OrdinalIgnoreCase)
+                || string.Equals("in" + n, p.Name, StringComparison.OrdinalIgnoreCase) || string.Equals("bIn" + n, p.Name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// The value that the line gives for a parameter, taken off the list; null when none.
+        /// </summary>
+        private object Take(List<(string Name, string Text)> pairs, ParameterInfo p)
+        {
+            string name = Named(pairs, p);
+            if (name == null)
+                return null;
+            var pair = pairs.First(q => q.Name == name);
+            pairs.Remove(pair);
+            return Parse(pair.Text, p.ParameterType);
         }
 
         /// <summary>
@@ -547,9 +571,9 @@ namespace Zenrovik.Start
             }
             if (type == typeof(Color32))
                 return (Color32)(Color)Parse(text, typeof(Color));
-            // Vectors in an array or list stand apart by ';'.
+            // Vectors and lists in an array or list stand apart by ';'.
             var element = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : type;
-            char separator = element.IsValueType && !element.IsPrimitive && !element.IsEnum ? ';' : ',';
+            char separator = element.IsArray || element.IsGenericType || element.IsValueType && !element.IsPrimitive && !element.IsEnum ? ';' : ',';
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>))
                 return Parse(text, type.GetGenericArguments()[0].MakeArrayType());
             if (type.IsArray)

@@ -10,8 +10,9 @@
  *                                          nx,ny,nz,d; other values as their constructor's arguments
  *                                          a;b or a struct's fields a;b; a modifier by its name); the
  *                                          command is made by the constructor taking the most values
- *                                          by name (see Editor.Create), and a shelf command's shelf is
- *                                          updated after it runs. Hotspot* commands work on the
+ *                                          by name (see Editor.Create); values may also name the
+ *                                          parameters of a shelf command's Assign, which is called
+ *                                          after it runs, and its shelf is then updated. Hotspot* commands work on the
  *                                          editor's open hotspot layout
  *   .Method [arg ...]                      calls a public method of the last command (else of the
  *                                          modeller's mesh) as the editor's tool does while it drags
