@@ -29,12 +29,17 @@ namespace Zenrovik.Start
     {
         private const float FrameTime = 0.05f;
         private readonly TextWriter output;
+        private readonly Func<Zenrovik.UModeler.UI.Window> createWindow;
         private GameObject host;
         private Vector2 mousePosition;
 
-        public UserInterface(TextWriter output)
+        /// <summary>
+        /// createWindow makes the window that `ui open` shows; the example window when it is null.
+        /// </summary>
+        public UserInterface(TextWriter output, Func<Zenrovik.UModeler.UI.Window> createWindow = null)
         {
             this.output = output;
+            this.createWindow = createWindow ?? (() => new ExampleWindow());
         }
 
         /// <summary>
@@ -100,7 +105,7 @@ namespace Zenrovik.Start
             typeof(UMLogger).GetMethod("Initialize", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             host = new GameObject("UI");
             host.SetActive(false);
-            host.AddComponent<RuntimeWindowComponent>().CreateWindow = () => new ExampleWindow();
+            host.AddComponent<RuntimeWindowComponent>().CreateWindow = createWindow;
             host.SetActive(true);
             Engine.Frame(FrameTime);
             output.WriteLine("opened the example window");
@@ -158,6 +163,9 @@ namespace Zenrovik.Start
             var modifiers = EventModifiers.None;
             for (var i = 3; i < words.Length; i++)
                 modifiers |= (EventModifiers)Enum.Parse(typeof(EventModifiers), words[i], true);
+            // Unity marks the arrows, Home, End, Backspace and Delete as function keys.
+            if (keyCode == KeyCode.Backspace || keyCode == KeyCode.Delete || (keyCode >= KeyCode.UpArrow && keyCode <= KeyCode.End))
+                modifiers |= EventModifiers.FunctionKey;
             Send(new Event { type = EventType.KeyDown, keyCode = keyCode, modifiers = modifiers });
             Send(new Event { type = EventType.KeyUp, keyCode = keyCode, modifiers = modifiers });
         }

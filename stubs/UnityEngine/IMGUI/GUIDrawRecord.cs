@@ -5,8 +5,9 @@ namespace UnityEngine.StandIn
 {
     public sealed class GUIDrawRecord
     {
-        public GUIDrawRecord(string kind, Rect rect, string text, string styleName, Color color, bool enabled)
+        public GUIDrawRecord(string kind, Rect rect, string text, string styleName, Color color, bool enabled, Texture2D background = null)
         {
+            this.Background = background;
             this.Kind = kind;
             this.Rect = rect;
             this.Text = text ?? string.Empty;
@@ -32,6 +33,11 @@ namespace UnityEngine.StandIn
         public Color Color { get; }
 
         public bool Enabled { get; }
+
+        /// <summary>
+        /// The style's normal background texture at the time of the call, or null.
+        /// </summary>
+        public Texture2D Background { get; }
 
         public override string ToString()
         {

@@ -104,7 +104,7 @@ namespace UnityEngine.StandIn
                 return;
             }
 
-            Records.Add(new GUIDrawRecord(kind, screenRect, text, style?.name, GUI.color, GUI.enabled));
+            Records.Add(new GUIDrawRecord(kind, screenRect, text, style?.name, GUI.color, GUI.enabled, style?.normal.background));
         }
 
         private static MethodInfo FindOnGUI(System.Type type)

@@ -42,7 +42,7 @@ namespace Zenrovik.UModeler.UI.Data
 
             if (this.frameworkElement != null)
             {
-                if (this.sourceType == SourceType.Self && this.source == null)
+                if ((this.sourceType == SourceType.Self || this.sourceType == SourceType.Instance) && this.source == null)
                 {
                     this.frameworkElement.DataContextChanged += FrameworkElement_DataContextChanged;
                     dataContext = this.frameworkElement.DataContext;
@@ -287,7 +287,7 @@ namespace Zenrovik.UModeler.UI.Data
 
             if (frameworkElement != null)
             {
-                if (this.sourceType == SourceType.Self && this.source == null)
+                if ((this.sourceType == SourceType.Self || this.sourceType == SourceType.Instance) && this.source == null)
                 {
                     this.frameworkElement.DataContextChanged -= FrameworkElement_DataContextChanged;
                     dataContext = null;

@@ -97,10 +97,19 @@ namespace Zenrovik.UModeler.UI.Data
         }
 
         /// <summary>
-        /// The smallest rectangle that covers both.
+        /// The smallest rectangle that covers both. An inverted rectangle, such as
+        /// FromLTRB(+inf, +inf, -inf, -inf), covers nothing: the union is the other one.
         /// </summary>
         public Rect Union(Rect rect)
         {
+            if (!(this.Width >= 0 && this.Height >= 0))
+            {
+                return rect;
+            }
+            if (!(rect.Width >= 0 && rect.Height >= 0))
+            {
+                return this;
+            }
             return FromLTRB(Math.Min(this.Left, rect.Left), Math.Min(this.Top, rect.Top), Math.Max(this.Right, rect.Right), Math.Max(this.Bottom, rect.Bottom));
         }
 

@@ -110,7 +110,8 @@ namespace Zenrovik.UModeler.UI.Runtimes
 
             this.Release(false);
             current = null;
-            DefaultCurrent = null;
+            // The render scopes leave the application they restored as Current: clear it too.
+            UI.Application.Current = DefaultCurrent = null;
             RuntimeWindowUtility.Reset();
         }
 

@@ -1,0 +1,84 @@
+/*
+ * Keys and text through the `ui` lines: editing a text box, the window's keyboard container
+ * moving focus on Tab and pressing its default and cancel buttons on Return and Escape; and the
+ * application services that the application finds by reflection when it starts.
+ */
+using Xunit;
+using Zenrovik.UModeler.UI;
+using Zenrovik.UModeler.UI.Controls;
+using Zenrovik.UModeler.UI.Input;
+using Zenrovik.UModeler.UI.Runtimes;
+
+namespace Zenrovik.Tests.UI
+{
+    public class InputTests : UITestBase
+    {
+        private void ClickOn(FrameworkElement element)
+        {
+            var rect = RenderContext.GetActualRect(element);
+            Ui($"ui click {rect.X + 3} {rect.Y + 3}");
+        }
+
+        [Fact]
+        public void TextBoxEditsAtTheCaret()
+        {
+            var window = Open(new Window());
+            var name = new TextBox();
+            window.Content = new StackPanel { Items = { name } };
+            Ui("ui wait 0.1");
+
+            ClickOn(name);
+            Ui("ui type hllo", "ui key Home", "ui key RightArrow", "ui type e",
+               "ui key End", "ui type !!", "ui key Backspace", "ui key Return");
+            Assert.Equal("hello!", name.Text);
+        }
+
+        [Fact]
+        public void KeyboardContainerMovesFocusAndPressesDefaultAndCancel()
+        {
+            int ok = 0, cancel = 0;
+            var first = new CheckBox { Content = "first" };
+            var second = new CheckBox { Content = "second" };
+            Open(new Window
+            {
+                Content = new StackPanel
+                {
+                    Items =
+                    {
+                        first,
+                        second,
+                        new Button { Content = "OK", IsDefault = true, Action = new RelayAction(p => ok++) },
+                        new Button { Content = "Cancel", IsCancel = true, Action = new RelayAction(p => cancel++) },
+                    },
+                },
+            });
+
+            ClickOn(first);
+            Ui("ui key Tab");
+            Assert.True(second.IsKeyboardFocused);
+            Ui("ui key Return", "ui key Escape");
+            Assert.Equal((1, 1), (ok, cancel));
+        }
+
+        public interface IClock
+        {
+        }
+
+        [ApplicationService(typeof(IClock), Scope = typeof(RuntimeApplication))]
+        public sealed class ClockService : IApplicationService, IClock
+        {
+            public object Create(Application application) => this;
+        }
+
+        [Fact]
+        public void ApplicationFindsItsServicesByReflection()
+        {
+            Open(new Window());
+            var application = RuntimeApplication.Current;
+
+            Assert.IsAssignableFrom<ITextureProvider>(application.GetService(typeof(ITextureProvider)));
+            Assert.IsType<ClockService>(application.GetService(typeof(IClock)));
+            Assert.Null(application.GetService(typeof(IObjectHierarchyService)));
+        }
+    }
+}

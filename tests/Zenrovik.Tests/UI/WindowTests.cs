@@ -1,0 +1,104 @@
+/*
+ * What the runtime application shows: windows and a modal dialog opened and closed, a popup and a
+ * context menu over the window (a menu item's action run by a click), and a modeless view found
+ * from its view model by a ViewSelector.
+ */
+using System.Linq;
+using Xunit;
+using Zenrovik.UModeler.UI;
+using Zenrovik.UModeler.UI.Controls;
+using Zenrovik.UModeler.UI.Data;
+using Zenrovik.UModeler.UI.Input;
+using Zenrovik.UModeler.UI.Runtimes;
+using Zenrovik.UModeler.UI.ViewModels;
+using Zenrovik.UModeler.UI.Views;
+
+namespace Zenrovik.Tests.UI
+{
+    public class WindowTests : UITestBase
+    {
+        [Fact]
+        public void WindowsAndModalDialogsOpenAndClose()
+        {
+            var main = Open(new Window { Content = new Label { Text = "main" } });
+            var dialog = new Window { Content = new Label { Text = "dialog" } };
+            var closed = 0;
+            dialog.Closed += (sender, e) => closed++;
+
+            dialog.ShowDialog(RuntimeApplication.Current);
+            Ui("ui wait 0.1");
+            Assert.Equal(new[] { "main", "dialog" }, Drawn());
+            Assert.Same(dialog, RuntimeApplication.Current.Windows.Last());
+
+            dialog.Close();
+            Ui("ui wait 0.1");
+            Assert.Equal(new[] { "main" }, Drawn());
+            Assert.Equal(1, closed);
+            Assert.Throws<System.InvalidOperationException>(() => dialog.Close());
+            Assert.Contains(main, RuntimeApplication.Current.Windows);
+        }
+
+        [Fact]
+        public void PopupAndContextMenuShowOverTheWindow()
+        {
+            var copied = 0;
+            var target = new Label { Text = "target" };
+            var popup = new Popup { Target = target, Content = new Label { Text = "tip" } };
+            var menu = new ContextMenu
+            {
+                Target = target,
+                ContainerStyle = new Style(RenderStyles.MenuItem, typeof(MenuItem)) { [MenuItem.HeaderProperty] = new Binding("Name"), [MenuItem.ActionProperty] = new Binding("Action") },
+                Items = { new { Name = "Copy", Action = new RelayAction(p => copied++) } },
+            };
+            Open(new Window { Content = new StackPanel { Items = { target } } });
+
+            Ui("ui click 10 30");
+            menu.IsOpen = true;
+            Ui("ui wait 0.1");
+            Assert.Equal(new[] { "target", "Copy" }, Drawn());
+            var rect = RenderContext.GetActualRect(menu);
+            Ui($"ui click {rect.X + rect.Width / 2} {rect.Y + rect.Height / 2}");
+            Assert.Equal(1, copied);
+            Assert.False(menu.IsOpen);
+
+            popup.IsOpen = true;
+            Ui("ui wait 0.1");
+            Assert.Equal(new[] { "target", "tip" }, Drawn());
+            popup.IsOpen = false;
+            Ui("ui wait 0.1");
+            Assert.Equal(new[] { "target" }, Drawn());
+        }
+
+        public sealed class NotesViewModel : ModelessViewModelBase
+        {
+            public string DisplayText => "notes";
+        }
+
+        public sealed class NotesView : ModelessViewBase
+        {
+            public NotesView()
+            {
+                Content = new Label { [Label.TextProperty] = new Binding("DisplayText") };
+            }
+        }
+
+        [Fact]
+        public void ModelessViewIsFoundFromItsViewModel()
+        {
+            Open(new Window { Content = new Label { Text = "main" } });
+            var notes = new NotesViewModel();
+
+            notes.Show(RuntimeApplication.Current);
+            Ui("ui wait 0.1");
+            var window = RuntimeApplication.Current.Windows.Last();
+            Assert.IsType<NotesView>(window.Content);
+            Assert.True(notes.IsVisible);
+            Assert.Contains("notes", Drawn());
+
+            notes.Close();
+            Ui("ui wait 0.1");
+            Assert.False(notes.IsVisible);
+            Assert.Equal(new[] { "main" }, Drawn());
+        }
+    }
+}
