@@ -39,7 +39,7 @@ namespace Zenrovik.Start
         public UserInterface(TextWriter output, Func<Zenrovik.UModeler.UI.Window> createWindow = null)
         {
             this.output = output;
-            this.createWindow = createWindow ?? (() => new ExampleWindow());
+            this.createWindow = createWindow ?? ExampleWindow.Create;
         }
 
         /// <summary>

@@ -1,7 +1,7 @@
 /*
- * What the runtime application shows: windows and a modal dialog opened and closed, a popup and a
- * context menu over the window (a menu item's action run by a click), and a modeless view found
- * from its view model by a ViewSelector.
+ * What the runtime application shows: windows and a modal dialog opened and closed (the last by
+ * its title bar's close button), a popup and a context menu over the window (a menu item's action
+ * run by a click), and a modeless view found from its view model by a ViewSelector.
  */
 using System.Linq;
 using Xunit;
@@ -36,6 +36,8 @@ namespace Zenrovik.Tests.UI
             Assert.Equal(1, closed);
             Assert.Throws<System.InvalidOperationException>(() => dialog.Close());
             Assert.Contains(main, RuntimeApplication.Current.Windows);
+            Ui("ui click 12 13");
+            Assert.Empty(RuntimeApplication.Current.Windows);
         }
 
         [Fact]

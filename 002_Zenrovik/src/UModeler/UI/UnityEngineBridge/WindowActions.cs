@@ -9,11 +9,11 @@ namespace Zenrovik.UModeler.UI.UnityEngineBridge
 {
     public static class WindowActions
     {
-        public static IAction CloseAction { get; } = new RelayAction(p => GetWindow(p).Close(), p => GetWindow(p) != null) { Name = "Close" };
+        public static IAction CloseAction { get; } = new RelayAction(p => GetWindow(p).Close()) { Name = "Close" };
 
-        public static IAction MaximizeAction { get; } = new RelayAction(p => GetWindow(p).WindowState = WindowState.Maximized, p => GetWindow(p) != null) { Name = "Maximize" };
+        public static IAction MaximizeAction { get; } = new RelayAction(p => GetWindow(p).WindowState = WindowState.Maximized) { Name = "Maximize" };
 
-        public static IAction RestoreAction { get; } = new RelayAction(p => GetWindow(p).WindowState = WindowState.Normal, p => GetWindow(p) != null) { Name = "Restore" };
+        public static IAction RestoreAction { get; } = new RelayAction(p => GetWindow(p).WindowState = WindowState.Normal) { Name = "Restore" };
 
         private static Window GetWindow(object parameter)
         {
