@@ -29,7 +29,7 @@ namespace Zenrovik.Tests.UI
         {
             Changes.Clear();
             var gauge = new Gauge { Name = "gauge" };
-            var panel = new StackPanel { Items = { gauge } };
+            var panel = new StackPanel { Name = "panel", Items = { gauge } };
 
             gauge.SetValue(Gauge.LevelProperty, 3);
             panel.SetValue(Gauge.NoteProperty, "attached");
@@ -37,7 +37,7 @@ namespace Zenrovik.Tests.UI
             panel.IsEnabled = false;
             gauge.ResetValue(Gauge.LevelProperty);
 
-            Assert.Equal(new[] { "Level 0->3", " Note attached", "Level 3->0" }, Changes);
+            Assert.Equal(new[] { "Level 0->3", "panel Note attached", "Level 3->0" }, Changes);
             Assert.Equal("attached", panel.GetValue(Gauge.NoteProperty));
             Assert.Null(gauge.GetValue(Gauge.NoteProperty));
             Assert.Equal("model", gauge.DataContext);
