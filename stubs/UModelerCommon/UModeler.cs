@@ -1,5 +1,5 @@
 /*
- * Stands in for the classic UModeler library's modeller component: the polygons it holds (each
+ * Stands in for the classic modeller library's modeller component: the polygons it holds (each
  * with its corners' positions and UVs and its material index) and its materials.
  */
 using System;

@@ -1,5 +1,5 @@
 /*
- * Stands in for the classic UModeler library's migration data: the shapes that its migrator
+ * Stands in for the classic modeller library's migration data: the shapes that its migrator
  * returns, field for field as the new modeller reads them from JSON.
  */
 using System;

@@ -1,5 +1,5 @@
 /*
- * Stands in for the classic UModeler library's migrator: turns a classic modeller into the
+ * Stands in for the classic modeller library's migrator: turns a classic modeller into the
  * migration data the new modeller reads as JSON. Corners at the same position share a vertex,
  * corners of a vertex with the same UV share a UV, and each polygon becomes one face with its
  * outline, no holes and a fan triangulation.

@@ -1,5 +1,5 @@
 /*
- * Classic migration as the editor runs it: a classic UModeler object (made from the JSON in
+ * Classic migration as the editor runs it: a classic modeller object (made from the JSON in
  * classic.json, as the start's `classic` line makes it) is migrated into a modeller through the
  * classic library's migrator, as one undoable command; an object that is not a classic one is
  * left alone; and the classic mesh's packed polygon stream is decoded after deserialization.

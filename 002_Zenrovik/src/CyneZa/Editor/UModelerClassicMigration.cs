@@ -1,5 +1,5 @@
 /*
- * What the editor does to bring a classic UModeler object into a modeller: the classic library's
+ * What the editor does to bring a classic modeller object into a modeller: the classic library's
  * migrator gives the object's mesh as migration data (read through UModelerClassicAccessor as
  * JSON), which is built into a new EdMesh - the vertices, the UVs bound to their vertices, one
  * face for each classic face with its holes, material ID and unwrap flag - and put in place of
