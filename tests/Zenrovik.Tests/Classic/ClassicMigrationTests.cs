@@ -7,42 +7,16 @@
 using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.StandIn;
 using Xunit;
 using Zenrovik.CyneZa.Editor;
 using Zenrovik.CyneZa.Runtime;
 using Zenrovik.CyneZa.UModelerClassic;
+using Zenrovik.Tests.CyneZa;
 
 namespace Zenrovik.Tests.Classic
 {
-    public class ClassicMigrationTests : System.IDisposable
+    public class ClassicMigrationTests : ModelerEditor
     {
-        private readonly CyneZaEditableMesh modeler;
-
-        public ClassicMigrationTests()
-        {
-            Engine.Reset();
-            Scenes.Register(0, "Untitled", () => { });
-            SceneManager.LoadScene(0);
-            Engine.Frame(0.05f);
-            CyneZaEditorBootstrap.Release();
-            CyneZaEditorBootstrap.Initialize();
-            modeler = CyneZaEditableMeshUtility.Create(null);
-            Tick();
-        }
-
-        public void Dispose()
-        {
-            CyneZaEditorBootstrap.Release();
-        }
-
-        private static void Tick()
-        {
-            Engine.Frame(0.05f);
-            CyneZaEditorBootstrap.Update(0.05f);
-        }
-
         [Fact]
         public void ClassicObjectBecomesTheModellersMeshInOneUndoableStep()
         {

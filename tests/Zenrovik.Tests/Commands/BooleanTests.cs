@@ -3,19 +3,18 @@
  * box by the other's BSP tree in world space, and ReplaceEdMeshCommand puts the result into the
  * first modeller through UMXCommandService, undone and redone, and still builds when a modifier
  * bends its n-gons out of their plane. Combining joins both meshes into a new modeller object in
- * place of the two. The fixture below sets up the editor as the start does and is shared by the
- * boolean, modifier, triangulator and shelf tests.
+ * place of the two. The face and box builders below are shared by the boolean, modifier,
+ * triangulator and shelf tests.
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.StandIn;
 using Xunit;
 using Zenrovik.CyneZa.Editor;
 using Zenrovik.CyneZa.Runtime;
 using Zenrovik.CyneZa.Runtime.Commands;
+using Zenrovik.Tests.CyneZa;
 
 namespace Zenrovik.Tests.Commands
 {
@@ -26,8 +25,8 @@ namespace Zenrovik.Tests.Commands
         public BooleanTests()
         {
             // Both boxes are 0..1 in their own space; the transforms put B on A's far corner.
-            Modeler.transform.position = new Vector3(10, 0, 0);
-            BuildBox(Modeler);
+            modeler.transform.position = new Vector3(10, 0, 0);
+            BuildBox(modeler);
             other = NewModeler("B");
             other.transform.position = new Vector3(10.5f, 0.5f, 0.5f);
             BuildBox(other);
@@ -36,9 +35,9 @@ namespace Zenrovik.Tests.Commands
         [Fact]
         public void DifferenceCutsTheCornerInTheModellersSpaceAndUndoes()
         {
-            Run(new ReplaceEdMeshCommand(EdMeshBooleanImpl.Difference(Modeler, other, out _)));
+            Run(new ReplaceEdMeshCommand(EdMeshBooleanImpl.Difference(modeler, other, out _)));
 
-            var edMesh = Modeler.GetEdMesh();
+            var edMesh = modeler.GetEdMesh();
             var positions = Positions(edMesh);
             Assert.Equal(14, positions.Length);
             Assert.Equal(9, new FaceIter(edMesh).Count());
@@ -48,10 +47,10 @@ namespace Zenrovik.Tests.Commands
             Assert.All(new EdgeIter(edMesh), edge => Assert.Equal(2, new RadialFaceIter(edMesh, edge).Count()));
 
             Undo();
-            Assert.Equal(8, new VertexIter(Modeler.GetEdMesh()).Count());
+            Assert.Equal(8, new VertexIter(modeler.GetEdMesh()).Count());
             Redo();
-            Assert.Equal(14, new VertexIter(Modeler.GetEdMesh()).Count());
-            Assert.Equal(new Vector3(0.5f, 0.5f, 0.5f), Modeler.GetRenderableMesh().SharedMesh.bounds.center);
+            Assert.Equal(14, new VertexIter(modeler.GetEdMesh()).Count());
+            Assert.Equal(new Vector3(0.5f, 0.5f, 0.5f), modeler.GetRenderableMesh().SharedMesh.bounds.center);
         }
 
         [Theory]
@@ -60,11 +59,11 @@ namespace Zenrovik.Tests.Commands
         public void UnionAndIntersectionKeepTheirParts(string operation, int faces, float min, float max)
         {
             var result = operation == "Union"
-                ? EdMeshBooleanImpl.Union(Modeler, other, out _)
-                : EdMeshBooleanImpl.Intersection(Modeler, other, out _);
+                ? EdMeshBooleanImpl.Union(modeler, other, out _)
+                : EdMeshBooleanImpl.Intersection(modeler, other, out _);
             Run(new ReplaceEdMeshCommand(result));
 
-            var edMesh = Modeler.GetEdMesh();
+            var edMesh = modeler.GetEdMesh();
             Assert.Equal(faces, new FaceIter(edMesh).Count());
             var positions = Positions(edMesh);
             Assert.Equal(Vector3.one * min, positions.Aggregate(Vector3.Min));
@@ -74,19 +73,19 @@ namespace Zenrovik.Tests.Commands
         [Fact]
         public void BentDifferenceStillBuilds()
         {
-            Run(new ReplaceEdMeshCommand(EdMeshBooleanImpl.Difference(Modeler, other, out _)));
+            Run(new ReplaceEdMeshCommand(EdMeshBooleanImpl.Difference(modeler, other, out _)));
             Run(new InsertModifierCommand { ModifierType = typeof(BendModifier), ModifierName = "Bend" });
             // The bent L-shaped faces are no longer flat; Poly2Tri's own points in their triangles
             // are dropped, not looked up as loops.
-            Run(new UMXModifierPropertyCommand { Target = Modeler.Modifiers[0], PropertyName = "Angle", PropertyType = typeof(float), NewValue = 90f });
+            Run(new UMXModifierPropertyCommand { Target = modeler.Modifiers[0], PropertyName = "Angle", PropertyType = typeof(float), NewValue = 90f });
 
-            Assert.InRange(Modeler.GetRenderableMesh().SharedMesh.triangles.Length / 3, 20, 24);
+            Assert.InRange(modeler.GetRenderableMesh().SharedMesh.triangles.Length / 3, 20, 24);
         }
 
         [Fact]
         public void CombineJoinsBothInWorldSpaceIntoOneNewObject()
         {
-            var combined = CombineCyneZaEditableMeshUndoExecutor.CombineCyneZaEditableMesh(new[] { Modeler, other });
+            var combined = CombineCyneZaEditableMeshUndoExecutor.CombineCyneZaEditableMesh(new[] { modeler, other });
             Tick();
 
             var positions = Positions(combined.GetEdMesh());
@@ -99,80 +98,11 @@ namespace Zenrovik.Tests.Commands
     }
 
     /// <summary>
-    /// The editor as the modeller's start sets it up, with its way of running a command: through
-    /// UMXCommandService, a shelf command's shelf updated and its rebuild queued, then one tick.
+    /// The faces and boxes that the boolean, modifier, triangulator and shelf tests build on the
+    /// editor of ModelerEditor.
     /// </summary>
-    public abstract class ModelerStartFixture : IDisposable
+    public abstract class ModelerStartFixture : ModelerEditor
     {
-        protected CyneZaEditableMesh Modeler { get; }
-
-        protected ModelerStartFixture()
-        {
-            Engine.Reset();
-            Scenes.Register(0, "Untitled", () => { });
-            SceneManager.LoadScene(0);
-            Engine.Frame(0.05f);
-            CyneZaEditorBootstrap.Release();
-            CyneZaEditorBootstrap.Initialize();
-            Modeler = NewModeler("A");
-        }
-
-        public void Dispose()
-        {
-            CyneZaEditorBootstrap.Release();
-        }
-
-        protected static CyneZaEditableMesh NewModeler(string name)
-        {
-            var modeler = CyneZaEditableMeshUtility.Create(null, name);
-            Tick();
-            return modeler;
-        }
-
-        protected static void Tick()
-        {
-            Engine.Frame(0.05f);
-            CyneZaEditorBootstrap.Update(0.05f);
-        }
-
-        protected void Run(ICommand command, CyneZaEditableMesh modeler = null)
-        {
-            if (command is UMXModelerCommandBase modelerCommand)
-            {
-                modelerCommand.ModelerMesh = modeler ?? Modeler;
-            }
-            UMXCommandService.Execute(command);
-            UpdateShelf(command);
-            Tick();
-        }
-
-        /// <summary>
-        /// What the editor's tools do after a shelf command runs or its input changes (a dab).
-        /// </summary>
-        protected static void UpdateShelf(ICommand command)
-        {
-            if (command is EdMeshShelfCommand shelfCommand)
-            {
-                shelfCommand.UpdateMesh();
-                shelfCommand.EnqueueLateEdMeshBuilding();
-            }
-        }
-
-        /// <summary>
-        /// The editor's undo and redo flip the last (next) command's undo mark.
-        /// </summary>
-        protected static void Undo()
-        {
-            UMXCommandService.GetCommand(UMXCommandService.Commands[UMXCommandService.Commands.CurrentIndex - 1]).IsUndo = true;
-            Tick();
-        }
-
-        protected static void Redo()
-        {
-            UMXCommandService.GetCommand(UMXCommandService.Commands[UMXCommandService.Commands.CurrentIndex]).IsUndo = false;
-            Tick();
-        }
-
         protected void BuildFace(CyneZaEditableMesh modeler, params Vector3[] corners)
         {
             int first = new VertexIter(modeler.GetEdMesh()).Count();
@@ -196,11 +126,6 @@ namespace Zenrovik.Tests.Commands
             {
                 Run(new CreateFaceCommand(new List<int>(face)), modeler);
             }
-        }
-
-        protected static Vector3[] Positions(EdMesh edMesh)
-        {
-            return new VertexIter(edMesh).Select(v => edMesh.VertexPool.GetPos(v)).ToArray();
         }
     }
 }

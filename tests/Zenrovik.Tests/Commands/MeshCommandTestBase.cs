@@ -1,74 +1,20 @@
 /*
- * The set-up that the create/delete, topology and duplicate/array command tests share: the editor
- * bootstrap with one modeller object, as EditableMeshTests makes it, commands run through
- * UMXCommandService with one editor tick after each, a shelf command's shelf run as the editor's
- * tool runs it (its Assign, then UpdateMesh), undo and redo as the editor flips them, and the
- * vertices, faces and built Unity mesh read back.
+ * What the create/delete, topology and duplicate/array command tests share on the editor of
+ * ModelerEditor: two quads built through commands, and the vertices, faces and built Unity mesh
+ * read back.
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.StandIn;
-using Zenrovik.CyneZa.Editor;
 using Zenrovik.CyneZa.Runtime;
+using Zenrovik.Tests.CyneZa;
 
 namespace Zenrovik.Tests.Commands
 {
-    public abstract class MeshCommandTestBase : IDisposable
+    public abstract class MeshCommandTestBase : ModelerEditor
     {
-        protected readonly CyneZaEditableMesh modeler;
-
-        protected MeshCommandTestBase()
-        {
-            Engine.Reset();
-            Scenes.Register(0, "Untitled", () => { });
-            SceneManager.LoadScene(0);
-            Engine.Frame(0.05f);
-            CyneZaEditorBootstrap.Release();
-            CyneZaEditorBootstrap.Initialize();
-            modeler = CyneZaEditableMeshUtility.Create(null);
-            Tick();
-        }
-
-        public void Dispose()
-        {
-            CyneZaEditorBootstrap.Release();
-        }
-
         protected EdMesh Mesh => modeler.GetEdMesh();
-
-        protected static void Tick()
-        {
-            Engine.Frame(0.05f);
-            CyneZaEditorBootstrap.Update(0.05f);
-        }
-
-        protected T Run<T>(T command, Action<T> assign = null) where T : UMXModelerCommandBase
-        {
-            command.ModelerMesh = modeler;
-            UMXCommandService.Execute(command);
-            if (command is EdMeshShelfCommand shelfCommand)
-            {
-                assign?.Invoke(command);
-                shelfCommand.UpdateMesh();
-            }
-            Tick();
-            return command;
-        }
-
-        protected static void Undo()
-        {
-            UMXCommandService.GetCommand(UMXCommandService.Commands[UMXCommandService.Commands.CurrentIndex - 1]).IsUndo = true;
-            Tick();
-        }
-
-        protected static void Redo()
-        {
-            UMXCommandService.GetCommand(UMXCommandService.Commands[UMXCommandService.Commands.CurrentIndex]).IsUndo = false;
-            Tick();
-        }
 
         /// <summary>
         /// Vertices 0..5 and two unit quads side by side on z = 0: face 0 (0,1,2,3) and face 1

@@ -20,7 +20,7 @@ namespace Zenrovik.Tests.Commands
     {
         public ModifierTests()
         {
-            BuildBox(Modeler);
+            BuildBox(modeler);
         }
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace Zenrovik.Tests.Commands
         /// </summary>
         private SortedSet<(int, int, int)> BuiltVertices(CyneZaEditableMesh modeler = null)
         {
-            var mesh = (modeler ?? Modeler).GetRenderableMesh().SharedMesh;
+            var mesh = (modeler ?? this.modeler).GetRenderableMesh().SharedMesh;
             var vertices = mesh.vertices;
             return new SortedSet<(int, int, int)>(mesh.triangles.Select(i => Key(vertices[i])));
         }
@@ -42,7 +42,7 @@ namespace Zenrovik.Tests.Commands
         private UMXModifier Insert(Type type)
         {
             Run(new InsertModifierCommand { ModifierType = type, ModifierName = type.Name });
-            return Modeler.Modifiers.Single(m => m.GetType() == type);
+            return modeler.Modifiers.Single(m => m.GetType() == type);
         }
 
         private void Set(UMXModifier modifier, string property, object value)
@@ -62,15 +62,15 @@ namespace Zenrovik.Tests.Commands
             var box = BuiltVertices();
 
             Set(Insert(type), property, value);
-            Assert.Equal(value, type.GetProperty(property).GetValue(Modeler.Modifiers[0]));
+            Assert.Equal(value, type.GetProperty(property).GetValue(modeler.Modifiers[0]));
             var modified = BuiltVertices();
             Assert.NotEqual(box, modified);
             // The source mesh stays the box.
-            Assert.Equal(8, new VertexIter(Modeler.GetEdMesh()).Count());
+            Assert.Equal(8, new VertexIter(modeler.GetEdMesh()).Count());
 
             Undo();
             Undo();
-            Assert.Empty(Modeler.Modifiers);
+            Assert.Empty(modeler.Modifiers);
             Assert.Equal(box, BuiltVertices());
             Redo();
             Redo();
@@ -86,7 +86,7 @@ namespace Zenrovik.Tests.Commands
             var cage = ((FFDModifier)Insert(type)).CageMesh.GetEdMesh();
             int corner = new VertexIter(cage).Single(v => cage.VertexPool.GetPos(v) == Vector3.one);
             // A drag of the cage point: the command runs, then follows the handle before the tick.
-            var move = new TranslateElementCommand(cage, Modeler, new List<int> { corner }, new Dictionary<int, float>(), Vector3.one);
+            var move = new TranslateElementCommand(cage, modeler, new List<int> { corner }, new Dictionary<int, float>(), Vector3.one);
             UMXCommandService.Execute(move);
             move.UpdatePosition(Vector3.one, Quaternion.identity, Vector3.one);
             Tick();
@@ -104,27 +104,27 @@ namespace Zenrovik.Tests.Commands
         {
             var push = Insert(typeof(PushModifier));
             var array = Insert(typeof(LinearArrayModifier));
-            Assert.Equal(new[] { array, push }, Modeler.Modifiers.ToArray());
+            Assert.Equal(new[] { array, push }, modeler.Modifiers.ToArray());
 
             Run(new MoveModifierCommand { Modifier = array, NewIndex = 1 });
-            Assert.Equal(new[] { push, array }, Modeler.Modifiers.ToArray());
+            Assert.Equal(new[] { push, array }, modeler.Modifiers.ToArray());
             Run(new SelectModifierCommand { NewModifier = array });
-            Assert.Same(array, Modeler.Modifiers.CurrentItem);
+            Assert.Same(array, modeler.Modifiers.CurrentItem);
             Run(new RemoveModifierCommand { Modifier = push });
-            Assert.Equal(new[] { array }, Modeler.Modifiers.ToArray());
+            Assert.Equal(new[] { array }, modeler.Modifiers.ToArray());
             Undo();
-            Assert.Equal(new[] { push, array }, Modeler.Modifiers.ToArray());
+            Assert.Equal(new[] { push, array }, modeler.Modifiers.ToArray());
             Redo();
 
             // Collapsing bakes the array into the source mesh.
             var built = BuiltVertices();
             Run(new CollapseModifiersCommand { Modifier = array });
-            Assert.Empty(Modeler.Modifiers);
-            Assert.Equal(16, new VertexIter(Modeler.GetEdMesh()).Count());
+            Assert.Empty(modeler.Modifiers);
+            Assert.Equal(16, new VertexIter(modeler.GetEdMesh()).Count());
             Assert.Equal(built, BuiltVertices());
             Undo();
-            Assert.Equal(8, new VertexIter(Modeler.GetEdMesh()).Count());
-            Assert.Same(array, Modeler.Modifiers.Single());
+            Assert.Equal(8, new VertexIter(modeler.GetEdMesh()).Count());
+            Assert.Same(array, modeler.Modifiers.Single());
         }
 
         [Fact]
@@ -146,13 +146,13 @@ namespace Zenrovik.Tests.Commands
             }
             Tick();
             var saved = ScriptableObject.CreateInstance<UMXObjectData>();
-            Assert.True(UMXObjectDataSerializer.SaveObjectModifierStack(Modeler, saved));
+            Assert.True(UMXObjectDataSerializer.SaveObjectModifierStack(modeler, saved));
 
             var loaded = NewModeler("loaded");
             UMXObjectDataSerializer.LoadObject(loaded, saved);
             loaded.Build(true);
 
-            Assert.Equal(Modeler.Modifiers.Select(m => m.GetType()), loaded.Modifiers.Select(m => m.GetType()));
+            Assert.Equal(modeler.Modifiers.Select(m => m.GetType()), loaded.Modifiers.Select(m => m.GetType()));
             foreach (var (type, property, value) in settings.Where(s => s.property != null))
             {
                 var modifier = loaded.Modifiers.Single(m => m.GetType() == type);

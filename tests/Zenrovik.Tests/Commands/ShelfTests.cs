@@ -16,19 +16,19 @@ namespace Zenrovik.Tests.Commands
     {
         public ShelfTests()
         {
-            BuildFace(Modeler, new Vector3(-1, 0, 0), new Vector3(0, 0, 0), new Vector3(0, 1, 0), new Vector3(-1, 1, 0));
+            BuildFace(modeler, new Vector3(-1, 0, 0), new Vector3(0, 0, 0), new Vector3(0, 1, 0), new Vector3(-1, 1, 0));
         }
 
         private Color[] Colours()
         {
-            var edMesh = Modeler.GetEdMesh();
+            var edMesh = modeler.GetEdMesh();
             return new VertexIter(edMesh).Select(v => edMesh.VertexPool.GetColor(v)).ToArray();
         }
 
         [Fact]
         public void ColourBrushStrokeUndoesToBeforeItsFirstDab()
         {
-            Modeler.GetEdMesh().EnableColors();
+            modeler.GetEdMesh().EnableColors();
             var before = Colours();
             var brush = new ColorBrushCommand();
             Run(brush);
@@ -41,7 +41,7 @@ namespace Zenrovik.Tests.Commands
 
             var stroke = new[] { Color.red, Color.green, Color.green, before[3] };
             Assert.Equal(stroke, Colours());
-            Assert.Contains(Color.green, Modeler.GetRenderableMesh().SharedMesh.colors);
+            Assert.Contains(Color.green, modeler.GetRenderableMesh().SharedMesh.colors);
             Undo();
             Assert.Equal(before, Colours());
             Redo();
@@ -51,7 +51,7 @@ namespace Zenrovik.Tests.Commands
         [Fact]
         public void RunAgainFromTheFirstStageReplacesWhatTheShelfCreated()
         {
-            var edMesh = Modeler.GetEdMesh();
+            var edMesh = modeler.GetEdMesh();
             int edge = edMesh.FindEdgeID(0, 1);
             var split = new SplitEdgeCommand(edge, new Vector3(-0.5f, 0, 0));
             Run(split);

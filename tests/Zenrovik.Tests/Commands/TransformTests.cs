@@ -1,17 +1,16 @@
 /*
  * The transform commands as the editor's tools drive them: made on a 2 x 2 grid of quads in the
  * modeller, executed through UMXCommandService, then moved as a gizmo drag moves them, undone and
- * redone. TransformTests.Modeler is the setup that this folder's selection and flag tests share:
- * the editor bootstrap and one modeller object, as EditableMeshTests and the start make them.
+ * redone. TransformTests.Modeler, the editor of ModelerEditor with the grid built, is shared by
+ * this folder's selection and flag tests.
  */
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.StandIn;
 using Xunit;
 using Zenrovik.CyneZa.Editor;
 using Zenrovik.CyneZa.Runtime;
+using Zenrovik.Tests.CyneZa;
 
 namespace Zenrovik.Tests.Commands
 {
@@ -21,20 +20,10 @@ namespace Zenrovik.Tests.Commands
         /// The editor bootstrap with one modeller object holding a 2 x 2 grid of quads in the xz
         /// plane: vertex r * 3 + c at (c, 0, r) with a UV (c, r), face r * 2 + c.
         /// </summary>
-        internal sealed class Modeler : System.IDisposable
+        internal sealed class Modeler : ModelerEditor
         {
-            public readonly CyneZaEditableMesh Mesh;
-
             public Modeler()
             {
-                Engine.Reset();
-                Scenes.Register(0, "Untitled", () => { });
-                SceneManager.LoadScene(0);
-                Engine.Frame(0.05f);
-                CyneZaEditorBootstrap.Release();
-                CyneZaEditorBootstrap.Initialize();
-                Mesh = CyneZaEditableMeshUtility.Create(null);
-                Tick();
                 for (int i = 0; i < 9; i++)
                 {
                     Run(new CreateVertexCommand(new Vector3(i % 3, 0, i / 3)));
@@ -48,47 +37,11 @@ namespace Zenrovik.Tests.Commands
                 }
             }
 
-            public EdMesh EdMesh => Mesh.GetEdMesh();
+            public CyneZaEditableMesh Mesh => modeler;
 
-            public void Tick()
-            {
-                Engine.Frame(0.05f);
-                CyneZaEditorBootstrap.Update(0.05f);
-            }
-
-            /// <summary>
-            /// Executes the command; a tool's drag on it goes before the next Tick.
-            /// </summary>
-            public T Execute<T>(T command) where T : UMXModelerCommandBase
-            {
-                command.ModelerMesh = Mesh;
-                UMXCommandService.Execute(command);
-                return command;
-            }
-
-            public T Run<T>(T command) where T : UMXModelerCommandBase
-            {
-                Execute(command);
-                Tick();
-                return command;
-            }
-
-            /// <summary>
-            /// The editor's undo (or redo) of the last (next) command, replayed on the next tick.
-            /// </summary>
-            public void Undo(bool isUndo = true)
-            {
-                int index = UMXCommandService.Commands.CurrentIndex - (isUndo ? 1 : 0);
-                UMXCommandService.GetCommand(UMXCommandService.Commands[index]).IsUndo = isUndo;
-                Tick();
-            }
+            public EdMesh EdMesh => modeler.GetEdMesh();
 
             public Vector3 Pos(int vertexID) => EdMesh.VertexPool.GetPos(vertexID);
-
-            public void Dispose()
-            {
-                CyneZaEditorBootstrap.Release();
-            }
         }
 
         private readonly Modeler modeler = new Modeler();

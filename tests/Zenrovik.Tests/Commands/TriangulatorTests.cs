@@ -19,7 +19,7 @@ namespace Zenrovik.Tests.Commands
         /// </summary>
         private (int count, float area) BuiltTriangles()
         {
-            var mesh = Modeler.GetRenderableMesh().SharedMesh;
+            var mesh = modeler.GetRenderableMesh().SharedMesh;
             var vertices = mesh.vertices;
             var triangles = mesh.triangles;
             float area = 0;
@@ -44,7 +44,7 @@ namespace Zenrovik.Tests.Commands
         [MemberData(nameof(Faces))]
         public void FaceIsBuiltAsTrianglesCoveringIt(Vector2[] corners, int count, float area)
         {
-            BuildFace(Modeler, corners.Select(c => (Vector3)c).ToArray());
+            BuildFace(modeler, corners.Select(c => (Vector3)c).ToArray());
 
             var built = BuiltTriangles();
             Assert.Equal(count, built.count);
@@ -54,7 +54,7 @@ namespace Zenrovik.Tests.Commands
         [Fact]
         public void HoleIsLeftOutAndComesBackOnUndo()
         {
-            BuildFace(Modeler, new Vector3(0, 0), new Vector3(4, 0), new Vector3(4, 4), new Vector3(0, 4));
+            BuildFace(modeler, new Vector3(0, 0), new Vector3(4, 0), new Vector3(4, 4), new Vector3(0, 4));
             foreach (var corner in new[] { new Vector3(1, 1), new Vector3(1, 3), new Vector3(3, 3), new Vector3(3, 1) })
             {
                 Run(new CreateVertexCommand(corner));

@@ -9,8 +9,6 @@ using System.Collections.Generic;
 using System.Linq;
 using MessagePack;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.StandIn;
 using Xunit;
 using Zenrovik.CyneZa.Editor;
 using Zenrovik.CyneZa.Runtime;
@@ -18,52 +16,9 @@ using Zenrovik.CyneZa.Runtime.Commands;
 
 namespace Zenrovik.Tests.CyneZa
 {
-    public class EditableMeshTests : System.IDisposable
+    public class EditableMeshTests : ModelerEditor
     {
         private static readonly Vector3[] QuadCorners = { new Vector3(-1, 0, 0), new Vector3(0, 0, 0), new Vector3(0, 1, 0), new Vector3(-1, 1, 0) };
-
-        internal readonly CyneZaEditableMesh modeler;
-
-        public EditableMeshTests()
-        {
-            Engine.Reset();
-            Scenes.Register(0, "Untitled", () => { });
-            SceneManager.LoadScene(0);
-            Engine.Frame(0.05f);
-            CyneZaEditorBootstrap.Release();
-            CyneZaEditorBootstrap.Initialize();
-            modeler = NewModeler();
-        }
-
-        public void Dispose()
-        {
-            CyneZaEditorBootstrap.Release();
-        }
-
-        internal static CyneZaEditableMesh NewModeler()
-        {
-            var newModeler = CyneZaEditableMeshUtility.Create(null);
-            Tick();
-            return newModeler;
-        }
-
-        internal static void Tick()
-        {
-            Engine.Frame(0.05f);
-            CyneZaEditorBootstrap.Update(0.05f);
-        }
-
-        internal void Execute(UMXModelerCommandBase command)
-        {
-            command.ModelerMesh = modeler;
-            UMXCommandService.Execute(command);
-        }
-
-        internal void Run(UMXModelerCommandBase command)
-        {
-            Execute(command);
-            Tick();
-        }
 
         internal void BuildQuad()
         {
@@ -72,11 +27,6 @@ namespace Zenrovik.Tests.CyneZa
                 Run(new CreateVertexCommand(corner));
             }
             Run(new CreateFaceCommand(new List<int> { 0, 1, 2, 3 }));
-        }
-
-        internal static Vector3[] Positions(EdMesh edMesh)
-        {
-            return new VertexIter(edMesh).Select(v => edMesh.VertexPool.GetPos(v)).ToArray();
         }
 
         [Fact]

@@ -7,60 +7,25 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.StandIn;
 using Xunit;
 using Zenrovik.CyneZa.Editor;
 using Zenrovik.CyneZa.Runtime;
+using Zenrovik.Tests.CyneZa;
 using Rotation = Zenrovik.CyneZa.Runtime.IHotspotFilterRule.Rotation;
 
 namespace Zenrovik.Tests.Hotspot
 {
-    public class HotspotTests : System.IDisposable
+    public class HotspotTests : ModelerEditor
     {
         private static readonly PlaneEx Side = new PlaneEx(Vector3.forward, 0f);
         private static readonly PlaneEx Top = new PlaneEx(Vector3.up, 0f);
 
         private readonly CyneZaHotspot hotspot;
-        private readonly CyneZaEditableMesh modeler;
 
         public HotspotTests()
         {
-            Engine.Reset();
-            Scenes.Register(0, "Untitled", () => { });
-            SceneManager.LoadScene(0);
-            Engine.Frame(0.05f);
-            CyneZaEditorBootstrap.Release();
-            CyneZaEditorBootstrap.Initialize();
             hotspot = ScriptableObject.CreateInstance<CyneZaHotspot>();
             CyneZaEditableMeshEvents.ActiveHotspot = hotspot;
-            modeler = CyneZaEditableMeshUtility.Create(null);
-            Tick();
-        }
-
-        public void Dispose()
-        {
-            CyneZaEditorBootstrap.Release();
-        }
-
-        private static void Tick()
-        {
-            Engine.Frame(0.05f);
-            CyneZaEditorBootstrap.Update(0.05f);
-        }
-
-        private void Run(ICommand command)
-        {
-            if (command is UMXModelerCommandBase modelerCommand)
-                modelerCommand.ModelerMesh = modeler;
-            UMXCommandService.Execute(command);
-            Tick();
-        }
-
-        private static void Undo()
-        {
-            UMXCommandService.GetCommand(UMXCommandService.Commands[UMXCommandService.Commands.CurrentIndex - 1]).IsUndo = true;
-            Tick();
         }
 
         /// <summary>

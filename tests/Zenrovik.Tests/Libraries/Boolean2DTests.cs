@@ -23,7 +23,7 @@ namespace Zenrovik.Tests.Libraries
             new Vector3(1, 1, 0), new Vector3(3, 1, 0), new Vector3(3, 3, 0), new Vector3(1, 3, 0),
         };
 
-        private readonly EditableMeshTests editor = new EditableMeshTests();
+        private readonly ModelerEditor editor = new ModelerEditor();
 
         public void Dispose()
         {
@@ -32,10 +32,7 @@ namespace Zenrovik.Tests.Libraries
 
         private void Apply(EdMeshShelfCommand command, Action assign)
         {
-            editor.Execute(command);
-            assign();
-            command.UpdateMesh();
-            EditableMeshTests.Tick();
+            editor.Run(command, c => assign());
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace Zenrovik.Tests.Libraries
 {
     public class BrushTests : IDisposable
     {
-        private readonly EditableMeshTests editor = new EditableMeshTests();
+        private readonly ModelerEditor editor = new ModelerEditor();
 
         public void Dispose()
         {
@@ -31,7 +31,7 @@ namespace Zenrovik.Tests.Libraries
         {
             editor.Build(LibraryMeshes.Grid(new Vector3(1.5f, 1f, 0f)), LibraryMeshes.GridFaces);
             var edMesh = editor.modeler.GetEdMesh();
-            var others = EditableMeshTests.Positions(edMesh).Where((p, i) => i != 4).ToArray();
+            var others = ModelerEditor.Positions(edMesh).Where((p, i) => i != 4).ToArray();
             int[] centre = { 4 };
             var plane = new Plane(Vector3.forward, Vector3.zero);
 
@@ -51,7 +51,7 @@ namespace Zenrovik.Tests.Libraries
             editor.Execute(move);
             move.Translation(new Vector3(0f, 0f, 2f));
             move.UpdateMesh();
-            EditableMeshTests.Tick();
+            editor.Tick();
             Near(raised + Vector3.forward, edMesh.VertexPool.GetPos(4));
             // Pinch: an eighth of the way to the plane; flatten: the strength's share of the way.
             editor.Run(new PinchBrushCommand { Plane = plane, VertexIDs = centre, Strengths = new[] { 1f } });
@@ -59,7 +59,7 @@ namespace Zenrovik.Tests.Libraries
             editor.Run(new FlattenBrushCommand { Plane = plane, VertexIDs = centre, Strengths = new[] { 0.5f } });
             Near(new Vector3(1.125f, 1f, (raised.z + 1f) * 0.4375f), edMesh.VertexPool.GetPos(4));
 
-            Assert.Equal(others, EditableMeshTests.Positions(edMesh).Where((p, i) => i != 4).ToArray());
+            Assert.Equal(others, ModelerEditor.Positions(edMesh).Where((p, i) => i != 4).ToArray());
         }
     }
 }

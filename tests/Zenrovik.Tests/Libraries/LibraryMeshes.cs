@@ -29,7 +29,7 @@ namespace Zenrovik.Tests.Libraries
         /// <summary>
         /// Creates the vertices, then the faces, one command each.
         /// </summary>
-        public static void Build(this EditableMeshTests editor, Vector3[] vertices, params int[][] faces)
+        public static void Build(this ModelerEditor editor, Vector3[] vertices, params int[][] faces)
         {
             foreach (var vertex in vertices)
             {

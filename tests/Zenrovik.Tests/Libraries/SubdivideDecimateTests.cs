@@ -16,7 +16,7 @@ namespace Zenrovik.Tests.Libraries
 {
     public class SubdivideDecimateTests : IDisposable
     {
-        private readonly EditableMeshTests editor = new EditableMeshTests();
+        private readonly ModelerEditor editor = new ModelerEditor();
 
         public void Dispose()
         {
@@ -26,7 +26,7 @@ namespace Zenrovik.Tests.Libraries
         private void Set(int modifier, string property, object value)
         {
             UMXCommandService.Execute(new UMXModifierPropertyCommand { Target = editor.modeler.Modifiers[modifier], PropertyName = property, PropertyType = value.GetType(), NewValue = value });
-            EditableMeshTests.Tick();
+            editor.Tick();
         }
 
         [Fact]
@@ -42,7 +42,7 @@ namespace Zenrovik.Tests.Libraries
             Assert.Equal((26, 24), (new VertexIter(subdivided).Count(), new FaceIter(subdivided).Count()));
             Assert.Equal(48, mesh.triangles.Length / 3);
             // Rounded: the corners pulled in to 5/9, the face centres kept.
-            var positions = EditableMeshTests.Positions(subdivided);
+            var positions = ModelerEditor.Positions(subdivided);
             Assert.Equal(5f / 9f, positions.Max(p => Mathf.Min(Mathf.Abs(p.x), Mathf.Min(Mathf.Abs(p.y), Mathf.Abs(p.z)))), 3);
             Assert.Equal(2f, mesh.bounds.size.x, 3);
 

@@ -19,7 +19,7 @@ namespace Zenrovik.Tests.Libraries
     {
         private static readonly int[] AllFaces = { 0, 1, 2, 3 };
 
-        private readonly EditableMeshTests editor = new EditableMeshTests();
+        private readonly ModelerEditor editor = new ModelerEditor();
         private readonly CyneZaEditableMesh modeler;
         private readonly EdMesh edMesh;
 
@@ -114,7 +114,7 @@ namespace Zenrovik.Tests.Libraries
             // Undo of the fit puts back the UVs it moved.
             var command = UMXCommandService.GetCommand(UMXCommandService.Commands[UMXCommandService.Commands.Count - 1]);
             command.IsUndo = true;
-            EditableMeshTests.Tick();
+            editor.Tick();
             Near(new Vector2(1f, 2f), UV(3, 8));
         }
 

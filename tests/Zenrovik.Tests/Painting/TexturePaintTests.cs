@@ -12,15 +12,14 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.StandIn;
 using Xunit;
 using Zenrovik.CyneZa.Editor;
 using Zenrovik.CyneZa.Runtime;
+using Zenrovik.Tests.CyneZa;
 
 namespace Zenrovik.Tests.Painting
 {
-    public class TexturePaintTests : IDisposable
+    public class TexturePaintTests : ModelerEditor
     {
         private const int Resolution = 4;
 
@@ -28,16 +27,6 @@ namespace Zenrovik.Tests.Painting
 
         public TexturePaintTests()
         {
-            Engine.Reset();
-            Scenes.Register(0, "Untitled", () => { });
-            SceneManager.LoadScene(0);
-            Engine.Frame(0.05f);
-            CyneZaEditorBootstrap.Release();
-            CyneZaEditorBootstrap.Initialize();
-            var modeler = CyneZaEditableMeshUtility.Create(null);
-            Engine.Frame(0.05f);
-            CyneZaEditorBootstrap.Update(0.05f);
-
             paint = ScriptableObject.CreateInstance<TexturePaintData>();
             modeler.PaintingDatas[modeler.PaintingDatas.CurrentIndex] = paint;
             paint.Init(modeler.SourceMesh, null, null);
@@ -46,11 +35,6 @@ namespace Zenrovik.Tests.Painting
             PaintBrushSettings.Opacity = 100;
             PaintBrushSettings.SelectedChannel = "Albedo";
             PaintBrushSettings.LayerFilter = "Albedo";
-        }
-
-        public void Dispose()
-        {
-            CyneZaEditorBootstrap.Release();
         }
 
         private void Stroke(Vector3 position, bool combinable)

@@ -17,7 +17,7 @@ namespace Zenrovik.Tests.Rigging
         // Bone indices of the rigging data: the modeller itself is the root bone 0.
         private const int Hips = 1, LeftArm = 2, RightArm = 3;
 
-        private readonly EditableMeshTests editor = new EditableMeshTests();
+        private readonly ModelerEditor editor = new ModelerEditor();
         private readonly CyneZaEditableMesh modeler;
 
         public RiggingTests()
@@ -31,28 +31,21 @@ namespace Zenrovik.Tests.Rigging
             editor.Dispose();
         }
 
-        private void Run(UMXModelerCommandBase command, CyneZaEditableMesh target = null)
-        {
-            command.ModelerMesh = target ?? modeler;
-            UMXCommandService.Execute(command);
-            EditableMeshTests.Tick();
-        }
-
-        private static void SetUndo(int fromEnd, bool isUndo)
+        private void SetUndo(int fromEnd, bool isUndo)
         {
             UMXCommandService.GetCommand(UMXCommandService.Commands[UMXCommandService.Commands.Count - fromEnd]).IsUndo = isUndo;
-            EditableMeshTests.Tick();
+            editor.Tick();
         }
 
         private void Rig(CyneZaEditableMesh target)
         {
             foreach (var corner in new[] { new Vector3(-1, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 2, 0), new Vector3(-1, 2, 0) })
             {
-                Run(new CreateVertexCommand(corner), target);
+                editor.Run(new CreateVertexCommand(corner), target);
             }
-            Run(new CreateFaceCommand(new System.Collections.Generic.List<int> { 0, 1, 2, 3 }), target);
+            editor.Run(new CreateFaceCommand(new System.Collections.Generic.List<int> { 0, 1, 2, 3 }), target);
             AddBones(target);
-            Run(new ActivateRiggingCommand(true), target);
+            editor.Run(new ActivateRiggingCommand(true), target);
         }
 
         private static void AddBones(CyneZaEditableMesh target)
@@ -90,7 +83,7 @@ namespace Zenrovik.Tests.Rigging
             Assert.Equal(new[] { -1, 0, 1, 1 }, Rigging.BoneTree.RiggingBones.Select(b => b.parentIndex));
             Assert.Equal(Enumerable.Repeat(modeler.name + "*1", 4), BuiltWeights());
 
-            Run(new ActivateRiggingCommand(false));
+            editor.Run(new ActivateRiggingCommand(false));
             Assert.Empty(modeler.GetRenderableMesh().SharedMesh.boneWeights);
         }
 
@@ -98,7 +91,7 @@ namespace Zenrovik.Tests.Rigging
         public void AutoWeightBindsVerticesToTheNearestBonesWithTheirBindPoses()
         {
             modeler.SourceMesh.SetBoneExcludeWeight(RightArm, true);
-            Run(new AutoWeightCommand(modeler.transform.localToWorldMatrix, 0f, 0f));
+            editor.Run(new AutoWeightCommand(modeler.transform.localToWorldMatrix, 0f, 0f));
 
             // With RightArm left out, all but the upper left corner lie nearest the Hips end of the
             // Hips-LeftArm line.
@@ -122,14 +115,14 @@ namespace Zenrovik.Tests.Rigging
         public void WeightScaleAndBrushChangeOneBonesShare()
         {
             var pool = modeler.GetEdMesh().VertexPool;
-            Run(new BoneWeightCommand(new[] { 0, 1 }, LeftArm, 1f));
-            Run(new BoneWeightScaleCommand(new[] { 0 }, LeftArm, 0.25f));
+            editor.Run(new BoneWeightCommand(new[] { 0, 1 }, LeftArm, 1f));
+            editor.Run(new BoneWeightScaleCommand(new[] { 0 }, LeftArm, 0.25f));
             var brush = new BoneWeightBrushCommand(BoneWeightBrushCommand.WeightBrushType.Mix, RightArm) { VertexIDs = { 1 }, VertexWeights = { 0.75f } };
             // The editor's brush hands its dab to the shelf once the command has run.
             brush.ModelerMesh = modeler;
             UMXCommandService.Execute(brush);
             brush.UpdateMesh();
-            EditableMeshTests.Tick();
+            editor.Tick();
 
             Assert.Equal(0.25f, pool.GetBoneWeight(0, LeftArm));
             Assert.Equal(0.75f, pool.GetBoneWeight(1, RightArm));
@@ -139,8 +132,8 @@ namespace Zenrovik.Tests.Rigging
         [Fact]
         public void WeightMirrorCopiesTheLeftWeightsOntoTheMirroredBones()
         {
-            Run(new BoneWeightCommand(new[] { 0, 3 }, LeftArm, 1f));
-            Run(new WeightMirrorCommand(new PlaneEx(Vector3.right, 0f)));
+            editor.Run(new BoneWeightCommand(new[] { 0, 3 }, LeftArm, 1f));
+            editor.Run(new WeightMirrorCommand(new PlaneEx(Vector3.right, 0f)));
 
             Assert.Equal(new[] { LeftArm, RightArm, RightArm, LeftArm }, MainBones(modeler));
             SetUndo(1, true);
@@ -150,12 +143,12 @@ namespace Zenrovik.Tests.Rigging
         [Fact]
         public void MeshWeightTransferSamplesAnotherSkinnedMeshByBoneName()
         {
-            var source = EditableMeshTests.NewModeler();
+            var source = editor.NewModeler();
             Rig(source);
-            Run(new BoneWeightCommand(new[] { 0, 3 }, LeftArm, 1f), source);
-            Run(new BoneWeightCommand(new[] { 1, 2 }, RightArm, 1f), source);
+            editor.Run(new BoneWeightCommand(new[] { 0, 3 }, LeftArm, 1f), source);
+            editor.Run(new BoneWeightCommand(new[] { 1, 2 }, RightArm, 1f), source);
 
-            Run(new MeshWeightTransferCommand(source.GetComponent<SkinnedMeshRenderer>(), modeler.transform.localToWorldMatrix, 1f, false, 0f));
+            editor.Run(new MeshWeightTransferCommand(source.GetComponent<SkinnedMeshRenderer>(), modeler.transform.localToWorldMatrix, 1f, false, 0f));
 
             Assert.Equal(new[] { LeftArm, RightArm, RightArm, LeftArm }, MainBones(modeler));
         }
@@ -164,19 +157,19 @@ namespace Zenrovik.Tests.Rigging
         public void PosesAreWrittenReadResetAndRebound()
         {
             var arm = Bone(LeftArm);
-            Run(new WritePoseCommand(Rigging, 1));
+            editor.Run(new WritePoseCommand(Rigging, 1));
             arm.position = new Vector3(-2, 1, 0);
-            Run(new WritePoseCommand(Rigging, 2));
+            editor.Run(new WritePoseCommand(Rigging, 2));
 
-            Run(new ResetPosesCommand());
+            editor.Run(new ResetPosesCommand());
             Assert.Equal(new Vector3(-1, 1, 0), arm.position);
-            Run(new ReadPoseCommand(Rigging, 2));
+            editor.Run(new ReadPoseCommand(Rigging, 2));
             Assert.Equal(new Vector3(-2, 1, 0), arm.position);
             SetUndo(1, true);
             Assert.Equal(new Vector3(-1, 1, 0), arm.position);
 
             arm.position = new Vector3(-3, 1, 0);
-            Run(new RebindPosesCommand());
+            editor.Run(new RebindPosesCommand());
             Assert.Equal(arm.worldToLocalMatrix * modeler.transform.localToWorldMatrix, Rigging.AllBonesPoseTRS[LeftArm].GetLocalToWorldMatrix());
         }
 
@@ -184,13 +177,13 @@ namespace Zenrovik.Tests.Rigging
         public void RootChangeAndRemapFollowTheNewRoot()
         {
             var hips = Bone(Hips);
-            Run(new RiggingRootChangeCommand(modeler.transform, hips));
+            editor.Run(new RiggingRootChangeCommand(modeler.transform, hips));
             Assert.Equal(hips, Rigging.RootBone);
             SetUndo(1, true);
             Assert.Equal(modeler.transform, Rigging.RootBone);
 
-            Run(new BoneWeightCommand(new[] { 0 }, LeftArm, 1f));
-            Run(new RiggingBoneRemapCommand(modeler, hips));
+            editor.Run(new BoneWeightCommand(new[] { 0 }, LeftArm, 1f));
+            editor.Run(new RiggingBoneRemapCommand(modeler, hips));
 
             Assert.Equal(new[] { "Hips", "LeftArm", "RightArm" }, Rigging.AllBonesTransform.Select(b => b.name));
             Assert.Equal(1f, modeler.GetEdMesh().VertexPool.GetBoneWeight(0, 1));
@@ -200,12 +193,12 @@ namespace Zenrovik.Tests.Rigging
         [Fact]
         public void EnvelopeIsMadeFromTheBoneAndResetAway()
         {
-            Run(new TranslateEnvelopeCommand(modeler, LeftArm) { RadiusStart = 0.3f });
+            editor.Run(new TranslateEnvelopeCommand(modeler, LeftArm) { RadiusStart = 0.3f });
             var envelope = Rigging.RiggingExtraDataCollection[LeftArm].GetExtraData<EnvelopeBoneExtraData>();
             Assert.Equal(new Vector3(-1, 1, 0), envelope.startPosition);
             Assert.Equal(0.3f, envelope.StartRadius);
 
-            Run(new ResetEnvelopeCommand(modeler, LeftArm));
+            editor.Run(new ResetEnvelopeCommand(modeler, LeftArm));
             Assert.Null(Rigging.RiggingExtraDataCollection[LeftArm].GetExtraData<EnvelopeBoneExtraData>());
             SetUndo(1, true);
             Assert.Same(envelope, Rigging.RiggingExtraDataCollection[LeftArm].GetExtraData<EnvelopeBoneExtraData>());
@@ -214,7 +207,7 @@ namespace Zenrovik.Tests.Rigging
         [Fact]
         public void AvatarHumanBoneMapsABoneIntoTheHumanDescription()
         {
-            Run(new AvatarHumanBoneCommand(modeler, LeftArm, (int)HumanBodyBones.LeftUpperArm));
+            editor.Run(new AvatarHumanBoneCommand(modeler, LeftArm, (int)HumanBodyBones.LeftUpperArm));
 
             var description = Rigging.GetHumanDescription().Value;
             Assert.Equal(new[] { "Hips=Hips", "LeftUpperArm=LeftArm" }, description.human.Select(h => $"{h.humanName}={h.boneName}"));
@@ -224,15 +217,15 @@ namespace Zenrovik.Tests.Rigging
         [Fact]
         public void DataPackKeepsRiggingWeightsAndBoneExtraData()
         {
-            Run(new BoneWeightCommand(new[] { 0 }, LeftArm, 1f));
-            Run(new TranslateEnvelopeCommand(modeler, LeftArm) { RadiusStart = 0.3f });
-            Run(new WritePoseCommand(Rigging, 1));
-            Run(new AvatarHumanBoneCommand(modeler, LeftArm, (int)HumanBodyBones.LeftUpperArm));
+            editor.Run(new BoneWeightCommand(new[] { 0 }, LeftArm, 1f));
+            editor.Run(new TranslateEnvelopeCommand(modeler, LeftArm) { RadiusStart = 0.3f });
+            editor.Run(new WritePoseCommand(Rigging, 1));
+            editor.Run(new AvatarHumanBoneCommand(modeler, LeftArm, (int)HumanBodyBones.LeftUpperArm));
             modeler.SourceMesh.SetBoneExcludeWeight(RightArm, true);
             var saved = ScriptableObject.CreateInstance<UMXObjectData>();
             Assert.True(UMXObjectDataSerializer.SaveObjectModifierStack(modeler, saved));
 
-            var loaded = EditableMeshTests.NewModeler();
+            var loaded = editor.NewModeler();
             AddBones(loaded);
             UMXObjectDataSerializer.LoadObject(loaded, saved);
             loaded.Build(true);
