@@ -5,12 +5,10 @@
  * a data pack (the current version and the version-0 pack), undone and redone, and a transaction
  * is rolled back.
  */
-using System.Collections.Generic;
 using System.Linq;
 using MessagePack;
 using UnityEngine;
 using Xunit;
-using Zenrovik.CyneZa.Editor;
 using Zenrovik.CyneZa.Runtime;
 using Zenrovik.CyneZa.Runtime.Commands;
 
@@ -20,13 +18,9 @@ namespace Zenrovik.Tests.CyneZa
     {
         private static readonly Vector3[] QuadCorners = { new Vector3(-1, 0, 0), new Vector3(0, 0, 0), new Vector3(0, 1, 0), new Vector3(-1, 1, 0) };
 
-        internal void BuildQuad()
+        private void BuildQuad()
         {
-            foreach (var corner in QuadCorners)
-            {
-                Run(new CreateVertexCommand(corner));
-            }
-            Run(new CreateFaceCommand(new List<int> { 0, 1, 2, 3 }));
+            Build(QuadCorners, new[] { 0, 1, 2, 3 });
         }
 
         [Fact]

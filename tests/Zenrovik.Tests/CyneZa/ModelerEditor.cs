@@ -6,6 +6,7 @@
  * editor does. Test classes derive from it or hold one.
  */
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -81,6 +82,21 @@ namespace Zenrovik.Tests.CyneZa
             UpdateShelf(command);
             Tick();
             return command;
+        }
+
+        /// <summary>
+        /// Creates the vertices, then the faces, one command each.
+        /// </summary>
+        internal void Build(Vector3[] vertices, params int[][] faces)
+        {
+            foreach (var vertex in vertices)
+            {
+                Run(new CreateVertexCommand(vertex));
+            }
+            foreach (var face in faces)
+            {
+                Run(new CreateFaceCommand(new List<int>(face)));
+            }
         }
 
         /// <summary>

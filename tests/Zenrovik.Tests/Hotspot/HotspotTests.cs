@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Zenrovik.CyneZa.Editor;
 using Zenrovik.CyneZa.Runtime;
 using Zenrovik.Tests.CyneZa;
 using Rotation = Zenrovik.CyneZa.Runtime.IHotspotFilterRule.Rotation;

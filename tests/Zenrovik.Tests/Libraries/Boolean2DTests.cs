@@ -15,7 +15,7 @@ using Zenrovik.Tests.CyneZa;
 
 namespace Zenrovik.Tests.Libraries
 {
-    public class Boolean2DTests : IDisposable
+    public class Boolean2DTests : ModelerEditor
     {
         private static readonly Vector3[] Squares =
         {
@@ -23,16 +23,10 @@ namespace Zenrovik.Tests.Libraries
             new Vector3(1, 1, 0), new Vector3(3, 1, 0), new Vector3(3, 3, 0), new Vector3(1, 3, 0),
         };
 
-        private readonly ModelerEditor editor = new ModelerEditor();
-
-        public void Dispose()
-        {
-            editor.Dispose();
-        }
 
         private void Apply(EdMeshShelfCommand command, Action assign)
         {
-            editor.Run(command, c => assign());
+            Run(command, c => assign());
         }
 
         /// <summary>
@@ -41,7 +35,7 @@ namespace Zenrovik.Tests.Libraries
         /// </summary>
         private string[] Faces()
         {
-            var edMesh = editor.modeler.GetEdMesh();
+            var edMesh = modeler.GetEdMesh();
             return new FaceIter(edMesh).Select(f =>
             {
                 var corners = new FaceVertexIter(edMesh, f).Select(v => edMesh.VertexPool.GetPos(v)).Select(p => p.z == 0f ? $"({p.x:0.#},{p.y:0.#})" : $"({p.x:0.#},{p.y:0.#},{p.z:0.#})").ToList();
@@ -53,14 +47,14 @@ namespace Zenrovik.Tests.Libraries
         [Fact]
         public void LineAcrossAQuadCutsItInTwo()
         {
-            editor.Build(Squares.Take(4).ToArray(), new[] { 0, 1, 2, 3 });
-            editor.Run(new CreateEdgeCommand(0, 2));
+            Build(Squares.Take(4).ToArray(), new[] { 0, 1, 2, 3 });
+            Run(new CreateEdgeCommand(0, 2));
 
             var line = new Boolean2DLineCommand();
             Apply(line, () => line.Assign(true, 4, new PlaneEx(Vector3.forward, Vector3.zero)));
 
             Assert.Equal(new[] { "(0,0) (2,0) (2,2)", "(0,0) (2,2) (0,2)" }, Faces());
-            Assert.Equal(4, new VertexIter(editor.modeler.GetEdMesh()).Count());
+            Assert.Equal(4, new VertexIter(modeler.GetEdMesh()).Count());
         }
 
         [Fact]
@@ -68,7 +62,7 @@ namespace Zenrovik.Tests.Libraries
         {
             // A wall stands on the lower quad's edge x = 2, out of the plane.
             var wall = Squares.Concat(new[] { new Vector3(2, 2, 1), new Vector3(2, 0, 1) }).ToArray();
-            editor.Build(wall, new[] { 0, 1, 2, 3 }, new[] { 4, 5, 6, 7 }, new[] { 2, 1, 9, 8 });
+            Build(wall, new[] { 0, 1, 2, 3 }, new[] { 4, 5, 6, 7 }, new[] { 2, 1, 9, 8 });
 
             var glue = new Boolean2DCommand();
             Apply(glue, () => glue.Assign(true, new[] { 1 }));

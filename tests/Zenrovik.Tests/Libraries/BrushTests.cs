@@ -12,14 +12,8 @@ using Zenrovik.Tests.CyneZa;
 
 namespace Zenrovik.Tests.Libraries
 {
-    public class BrushTests : IDisposable
+    public class BrushTests : ModelerEditor
     {
-        private readonly ModelerEditor editor = new ModelerEditor();
-
-        public void Dispose()
-        {
-            editor.Dispose();
-        }
 
         private static void Near(Vector3 expected, Vector3 actual)
         {
@@ -29,37 +23,37 @@ namespace Zenrovik.Tests.Libraries
         [Fact]
         public void EachBrushMovesTheBrushedVertexByItsRule()
         {
-            editor.Build(LibraryMeshes.Grid(new Vector3(1.5f, 1f, 0f)), LibraryMeshes.GridFaces);
-            var edMesh = editor.modeler.GetEdMesh();
-            var others = ModelerEditor.Positions(edMesh).Where((p, i) => i != 4).ToArray();
+            Build(LibraryMeshes.Grid(new Vector3(1.5f, 1f, 0f)), LibraryMeshes.GridFaces);
+            var edMesh = modeler.GetEdMesh();
+            var others = Positions(edMesh).Where((p, i) => i != 4).ToArray();
             int[] centre = { 4 };
             var plane = new Plane(Vector3.forward, Vector3.zero);
 
             // Relax: halfway to the neighbours' centroid on the surface; the border vertex 1 stays.
-            editor.Run(new RelaxCommand { VertexIDs = new[] { 4, 1 }, Strengths = new[] { 0.5f, 1f } });
+            Run(new RelaxCommand { VertexIDs = new[] { 4, 1 }, Strengths = new[] { 0.5f, 1f } });
             Near(new Vector3(1.25f, 1f, 0f), edMesh.VertexPool.GetPos(4));
             // Smooth: half the mean offset to the neighbours.
-            editor.Run(new SmoothCommand { VertexIDs = centre, Strengths = new[] { 1f } });
+            Run(new SmoothCommand { VertexIDs = centre, Strengths = new[] { 1f } });
             Near(new Vector3(1.125f, 1f, 0f), edMesh.VertexPool.GetPos(4));
             // Standard: along the vertex normal of the flat grid.
-            editor.Run(new StandardBrushCommand(0.5f) { VertexIDs = centre, Strengths = new[] { 1f } });
+            Run(new StandardBrushCommand(0.5f) { VertexIDs = centre, Strengths = new[] { 1f } });
             var raised = edMesh.VertexPool.GetPos(4);
             Assert.NotEqual(0f, raised.z);
             Near(new Vector3(1.125f, 1f, raised.z), raised);
             // Move: grabbed by executing, then translated by the strength's share.
             var move = new MoveBrushCommand { VertexIDs = centre, Strengths = new[] { 0.5f } };
-            editor.Execute(move);
+            Execute(move);
             move.Translation(new Vector3(0f, 0f, 2f));
             move.UpdateMesh();
-            editor.Tick();
+            Tick();
             Near(raised + Vector3.forward, edMesh.VertexPool.GetPos(4));
             // Pinch: an eighth of the way to the plane; flatten: the strength's share of the way.
-            editor.Run(new PinchBrushCommand { Plane = plane, VertexIDs = centre, Strengths = new[] { 1f } });
+            Run(new PinchBrushCommand { Plane = plane, VertexIDs = centre, Strengths = new[] { 1f } });
             Near(new Vector3(1.125f, 1f, (raised.z + 1f) * 0.875f), edMesh.VertexPool.GetPos(4));
-            editor.Run(new FlattenBrushCommand { Plane = plane, VertexIDs = centre, Strengths = new[] { 0.5f } });
+            Run(new FlattenBrushCommand { Plane = plane, VertexIDs = centre, Strengths = new[] { 0.5f } });
             Near(new Vector3(1.125f, 1f, (raised.z + 1f) * 0.4375f), edMesh.VertexPool.GetPos(4));
 
-            Assert.Equal(others, ModelerEditor.Positions(edMesh).Where((p, i) => i != 4).ToArray());
+            Assert.Equal(others, Positions(edMesh).Where((p, i) => i != 4).ToArray());
         }
     }
 }

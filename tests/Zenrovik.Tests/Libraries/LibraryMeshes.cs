@@ -1,8 +1,5 @@
-/* Meshes the library tests build through the modeller's commands: a 3x3 grid of quads in z = 0. */
-using System.Collections.Generic;
+/* The mesh that the library tests build through ModelerEditor.Build: a 3x3 grid of quads in z = 0. */
 using UnityEngine;
-using Zenrovik.CyneZa.Runtime;
-using Zenrovik.Tests.CyneZa;
 
 namespace Zenrovik.Tests.Libraries
 {
@@ -24,21 +21,6 @@ namespace Zenrovik.Tests.Libraries
                 vertices[i] = i == 4 ? centre : new Vector3(i % 3, i / 3, 0f);
             }
             return vertices;
-        }
-
-        /// <summary>
-        /// Creates the vertices, then the faces, one command each.
-        /// </summary>
-        public static void Build(this ModelerEditor editor, Vector3[] vertices, params int[][] faces)
-        {
-            foreach (var vertex in vertices)
-            {
-                editor.Run(new CreateVertexCommand(vertex));
-            }
-            foreach (var face in faces)
-            {
-                editor.Run(new CreateFaceCommand(new List<int>(face)));
-            }
         }
     }
 }

@@ -15,24 +15,16 @@ using Zenrovik.Tests.CyneZa;
 
 namespace Zenrovik.Tests.Libraries
 {
-    public class UVToolTests : IDisposable
+    public class UVToolTests : ModelerEditor
     {
         private static readonly int[] AllFaces = { 0, 1, 2, 3 };
 
-        private readonly ModelerEditor editor = new ModelerEditor();
-        private readonly CyneZaEditableMesh modeler;
         private readonly EdMesh edMesh;
 
         public UVToolTests()
         {
-            modeler = editor.modeler;
-            editor.Build(LibraryMeshes.Grid(new Vector3(1f, 1f, 0f)), LibraryMeshes.GridFaces);
+            Build(LibraryMeshes.Grid(new Vector3(1f, 1f, 0f)), LibraryMeshes.GridFaces);
             edMesh = modeler.GetEdMesh();
-        }
-
-        public void Dispose()
-        {
-            editor.Dispose();
         }
 
         /// <summary>
@@ -59,27 +51,27 @@ namespace Zenrovik.Tests.Libraries
         /// </summary>
         private void UnwrapOnPlane()
         {
-            editor.Run(new UVUnwrapCommand(modeler, AllFaces, 0, false));
-            editor.Run(new UVPlaneUnwrapCommand(modeler, Matrix4x4.identity, AllFaces, 0, UVPlaneUnwrapCommand.ProjectionAxis.Z, false));
+            Run(new UVUnwrapCommand(modeler, AllFaces, 0, false));
+            Run(new UVPlaneUnwrapCommand(modeler, Matrix4x4.identity, AllFaces, 0, UVPlaneUnwrapCommand.ProjectionAxis.Z, false));
         }
 
         [Fact]
         public void ProjectionsLayTheFacesOutInTheirPlane()
         {
-            editor.Run(new UVUnwrapCommand(modeler, AllFaces, 0, false));
+            Run(new UVUnwrapCommand(modeler, AllFaces, 0, false));
             Assert.Equal(9, new UVIter(edMesh).Count());
             Assert.All(AllFaces, f => Assert.True(new EdFaceHelper(edMesh, f).GetUnwrappedChannel(0)));
 
-            editor.Run(new UVPlaneUnwrapCommand(modeler, Matrix4x4.identity, AllFaces, 0, UVPlaneUnwrapCommand.ProjectionAxis.Z, false));
+            Run(new UVPlaneUnwrapCommand(modeler, Matrix4x4.identity, AllFaces, 0, UVPlaneUnwrapCommand.ProjectionAxis.Z, false));
             Near(new Vector2(2f, 2f), UV(3, 8));
             Near(new Vector2(1f, 1f), UV(0, 4));
 
             var uvIDs = new UVIter(edMesh).ToArray();
-            editor.Run(new UVCubeUnwrapCommand(modeler, UVCubeUnwrapCommand.ProjectionAxis.X, false) { SelectedFaceIDs = AllFaces, UVIDs = uvIDs, UVChannel = 0 });
+            Run(new UVCubeUnwrapCommand(modeler, UVCubeUnwrapCommand.ProjectionAxis.X, false) { SelectedFaceIDs = AllFaces, UVIDs = uvIDs, UVChannel = 0 });
             Near(new Vector2(2f, 2f), UV(3, 8));
 
             // The LSCM stand-in flattens without stretching: UV distances are the edges' lengths.
-            editor.Run(new UVLSCMUnwrapCommand(modeler, AllFaces, 0));
+            Run(new UVLSCMUnwrapCommand(modeler, AllFaces, 0));
             Assert.Equal(2f, (UV(0, 0) - UV(1, 2)).magnitude, 3);
             Assert.Equal(Mathf.Sqrt(8f), (UV(0, 0) - UV(3, 8)).magnitude, 3);
         }
@@ -89,32 +81,32 @@ namespace Zenrovik.Tests.Libraries
         {
             UnwrapOnPlane();
 
-            editor.Run(new UVTransformCommand(modeler, new[] { UVID(3, 8) }, 0) { Pos = new Vector2(0.5f, 0.25f), Scale = Vector2.one });
+            Run(new UVTransformCommand(modeler, new[] { UVID(3, 8) }, 0) { Pos = new Vector2(0.5f, 0.25f), Scale = Vector2.one });
             Near(new Vector2(2.5f, 2.25f), UV(3, 8));
             // Follow quad: the quads beyond the anchor face follow its square again.
-            editor.Run(new UVAlignmentFollowQuadCommand(modeler, 0, AllFaces));
+            Run(new UVAlignmentFollowQuadCommand(modeler, 0, AllFaces));
             Near(new Vector2(2f, 2f), UV(3, 8));
             // Alignment: both to the larger u of the two.
-            editor.Run(new UVAlignmentCommand(modeler, false, UVAlignmentCommand.UVAlignmentAxis.X, UVAlignmentCommand.UVAlignmentType.Max) { UVIDs = new[] { UVID(0, 0), UVID(0, 4) } });
+            Run(new UVAlignmentCommand(modeler, false, UVAlignmentCommand.UVAlignmentAxis.X, UVAlignmentCommand.UVAlignmentType.Max) { UVIDs = new[] { UVID(0, 0), UVID(0, 4) } });
             Near(new Vector2(1f, 0f), UV(0, 0));
             // Auto alignment: the chosen UVs span more in v, so they meet at their centre in u.
-            editor.Run(new UVAutoAlignmentCommand(modeler, 0, false, false, UVAlignmentCommand.UVAlignmentAxis.Auto, UVAlignmentCommand.UVAlignmentType.Center) { UVIDs = new[] { UVID(1, 2), UVID(3, 7) } });
+            Run(new UVAutoAlignmentCommand(modeler, 0, false, false, UVAlignmentCommand.UVAlignmentAxis.Auto, UVAlignmentCommand.UVAlignmentType.Center) { UVIDs = new[] { UVID(1, 2), UVID(3, 7) } });
             Near(new Vector2(1.5f, 0f), UV(1, 2));
             Near(new Vector2(1.5f, 2f), UV(3, 7));
-            editor.Run(new UVMoveToCommand(modeler, new[] { UVID(2, 6), UVID(3, 8) }, UVMoveToCommand.UVMoveTarget.Center));
+            Run(new UVMoveToCommand(modeler, new[] { UVID(2, 6), UVID(3, 8) }, UVMoveToCommand.UVMoveTarget.Center));
             Near(new Vector2(1f, 2f), UV(3, 8));
             Near(UV(3, 8), UV(2, 6));
             // Space: evenly between the outer two along u.
-            editor.Run(new UVSpaceCommand(modeler, new List<int> { UVID(0, 3), UVID(0, 4), UVID(1, 2) }, UVSpaceCommand.UVSpaceAxis.X));
+            Run(new UVSpaceCommand(modeler, new List<int> { UVID(0, 3), UVID(0, 4), UVID(1, 2) }, UVSpaceCommand.UVSpaceAxis.X));
             Near(new Vector2(0.75f, 1f), UV(0, 4));
             // Fit: the whole layout, 0..2 both ways, halved into the unit square.
-            editor.Run(new UVFitBoundaryCommand(modeler, new AABB(Vector3.zero, Vector3.one), AllFaces, 0));
+            Run(new UVFitBoundaryCommand(modeler, new AABB(Vector3.zero, Vector3.one), AllFaces, 0));
             Near(new Vector2(0.5f, 1f), UV(3, 8));
 
             // Undo of the fit puts back the UVs it moved.
             var command = UMXCommandService.GetCommand(UMXCommandService.Commands[UMXCommandService.Commands.Count - 1]);
             command.IsUndo = true;
-            editor.Tick();
+            Tick();
             Near(new Vector2(1f, 2f), UV(3, 8));
         }
 
@@ -126,24 +118,24 @@ namespace Zenrovik.Tests.Libraries
         [Fact]
         public void JoinAndSplitToolsReassignTheLoopsUVs()
         {
-            editor.Run(new UVUnwrapCommand(modeler, AllFaces, 0, true));
+            Run(new UVUnwrapCommand(modeler, AllFaces, 0, true));
             Assert.Equal(16, new UVIter(edMesh).Count());
 
-            editor.Run(new MergeUVCommand(new[] { UVID(2, 4), UVID(3, 4) }));
+            Run(new MergeUVCommand(new[] { UVID(2, 4), UVID(3, 4) }));
             Assert.Equal(UVID(2, 4), UVID(3, 4));
             Assert.Equal(15, new UVIter(edMesh).Count());
             // Sew face 1 onto face 0 along their shared edge: both corners take face 0's UVs.
-            editor.Run(new UVMoveSewCommand(new[] { Loop(1, 1), Loop(1, 2) }, new[] { Loop(0, 1), Loop(0, 4) }, 0));
+            Run(new UVMoveSewCommand(new[] { Loop(1, 1), Loop(1, 2) }, new[] { Loop(0, 1), Loop(0, 4) }, 0));
             Assert.Equal((UVID(0, 1), UVID(0, 4)), (UVID(1, 1), UVID(1, 4)));
-            editor.Run(new UVDetachCommand(modeler, new FaceLoopIter(edMesh, 1).ToArray()));
+            Run(new UVDetachCommand(modeler, new FaceLoopIter(edMesh, 1).ToArray()));
             Assert.NotEqual(UVID(0, 1), UVID(1, 1));
             Assert.NotEqual(UVID(0, 4), UVID(1, 4));
 
-            editor.Run(new UVCollapseCommand(modeler, new List<int> { UVID(0, 0), UVID(0, 1) }, UVMoveToCommand.UVMoveTarget.Center));
+            Run(new UVCollapseCommand(modeler, new List<int> { UVID(0, 0), UVID(0, 1) }, UVMoveToCommand.UVMoveTarget.Center));
             Assert.Equal(UV(0, 0), UV(0, 1));
-            editor.Run(new SetLoopUVIDCommand(0, new[] { Loop(0, 0) }, UVID(0, 3)));
+            Run(new SetLoopUVIDCommand(0, new[] { Loop(0, 0) }, UVID(0, 3)));
             Assert.Equal(UVID(0, 3), UVID(0, 0));
-            editor.Run(new UVUnwrapCancelCommand(modeler, new[] { 3 }, 0));
+            Run(new UVUnwrapCancelCommand(modeler, new[] { 3 }, 0));
             Assert.False(new EdFaceHelper(edMesh, 3).GetUnwrappedChannel(0));
             Assert.True(new EdFaceHelper(edMesh, 2).GetUnwrappedChannel(0));
         }
@@ -151,20 +143,20 @@ namespace Zenrovik.Tests.Libraries
         [Fact]
         public void AutolayoutChannelsAndUVParameters()
         {
-            editor.Run(new SetEnableMultiChannelUVCommand { UVChannel = 1, ChannelEnable = true });
+            Run(new SetEnableMultiChannelUVCommand { UVChannel = 1, ChannelEnable = true });
             Assert.True(edMesh.LoopPool.GetMultiUVEnabled(1));
 
             // Each face unwrapped on its own plane and placed beside the others.
-            editor.Run(new UVAutolayoutUnwrapCommand(modeler, AllFaces.ToList(), new List<int>(), 0));
+            Run(new UVAutolayoutUnwrapCommand(modeler, AllFaces.ToList(), new List<int>(), 0));
             Assert.All(AllFaces, f => Assert.True(new EdFaceHelper(edMesh, f).GetUnwrappedChannel(0)));
             var centres = AllFaces.Select(f => new FaceLoopIter(edMesh, f).Aggregate(Vector2.zero, (c, l) => c + (Vector2)new EdLoopHelper(edMesh, l).GetUV(0) / 4f)).ToArray();
             Assert.Equal(4, centres.Distinct().Count());
 
             var pool = edMesh.GetExtraPool<EdFaceUVParamPool>();
             var param = new FaceUVParam { uvParamType = FaceUVParam.FaceUVParamType.Planar, uvScale = new Vector2(2f, 2f) };
-            editor.Run(new SetUVParamCommand { FaceIDs = new[] { 0 }, UVParam = param });
+            Run(new SetUVParamCommand { FaceIDs = new[] { 0 }, UVParam = param });
             Assert.Equal(param.uvScale, pool.GetUVParam(pool.GetExtraID(0), 0)?.uvScale);
-            editor.Run(new RemoveUVParamCommand { FaceIDs = new[] { 0 } });
+            Run(new RemoveUVParamCommand { FaceIDs = new[] { 0 } });
             Assert.Equal(-1, pool.GetExtraID(0));
         }
     }

@@ -13,7 +13,6 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using Xunit;
-using Zenrovik.CyneZa.Editor;
 using Zenrovik.CyneZa.Runtime;
 using Zenrovik.Tests.CyneZa;
 

@@ -1,5 +1,5 @@
 /*
- * Rigging as the editor drives it, on the editable-mesh tests' editor: a 2 x 2 quad across x = 0
+ * Rigging as the editor drives it, on the editor of ModelerEditor: a 2 x 2 quad across x = 0
  * with the bones Hips, LeftArm and RightArm under the modeller (made as the editor's Add Bone makes
  * them), rigging switched on, then the weight, pose, root, envelope and avatar commands through
  * UMXCommandService, the skinned Unity mesh they build and the data pack that keeps them.
@@ -12,40 +12,32 @@ using Zenrovik.Tests.CyneZa;
 
 namespace Zenrovik.Tests.Rigging
 {
-    public class RiggingTests : System.IDisposable
+    public class RiggingTests : ModelerEditor
     {
         // Bone indices of the rigging data: the modeller itself is the root bone 0.
         private const int Hips = 1, LeftArm = 2, RightArm = 3;
 
-        private readonly ModelerEditor editor = new ModelerEditor();
-        private readonly CyneZaEditableMesh modeler;
 
         public RiggingTests()
         {
-            modeler = editor.modeler;
             Rig(modeler);
-        }
-
-        public void Dispose()
-        {
-            editor.Dispose();
         }
 
         private void SetUndo(int fromEnd, bool isUndo)
         {
             UMXCommandService.GetCommand(UMXCommandService.Commands[UMXCommandService.Commands.Count - fromEnd]).IsUndo = isUndo;
-            editor.Tick();
+            Tick();
         }
 
         private void Rig(CyneZaEditableMesh target)
         {
             foreach (var corner in new[] { new Vector3(-1, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 2, 0), new Vector3(-1, 2, 0) })
             {
-                editor.Run(new CreateVertexCommand(corner), target);
+                Run(new CreateVertexCommand(corner), target);
             }
-            editor.Run(new CreateFaceCommand(new System.Collections.Generic.List<int> { 0, 1, 2, 3 }), target);
+            Run(new CreateFaceCommand(new System.Collections.Generic.List<int> { 0, 1, 2, 3 }), target);
             AddBones(target);
-            editor.Run(new ActivateRiggingCommand(true), target);
+            Run(new ActivateRiggingCommand(true), target);
         }
 
         private static void AddBones(CyneZaEditableMesh target)
@@ -83,7 +75,7 @@ namespace Zenrovik.Tests.Rigging
             Assert.Equal(new[] { -1, 0, 1, 1 }, Rigging.BoneTree.RiggingBones.Select(b => b.parentIndex));
             Assert.Equal(Enumerable.Repeat(modeler.name + "*1", 4), BuiltWeights());
 
-            editor.Run(new ActivateRiggingCommand(false));
+            Run(new ActivateRiggingCommand(false));
             Assert.Empty(modeler.GetRenderableMesh().SharedMesh.boneWeights);
         }
 
@@ -91,7 +83,7 @@ namespace Zenrovik.Tests.Rigging
         public void AutoWeightBindsVerticesToTheNearestBonesWithTheirBindPoses()
         {
             modeler.SourceMesh.SetBoneExcludeWeight(RightArm, true);
-            editor.Run(new AutoWeightCommand(modeler.transform.localToWorldMatrix, 0f, 0f));
+            Run(new AutoWeightCommand(modeler.transform.localToWorldMatrix, 0f, 0f));
 
             // With RightArm left out, all but the upper left corner lie nearest the Hips end of the
             // Hips-LeftArm line.
@@ -115,14 +107,14 @@ namespace Zenrovik.Tests.Rigging
         public void WeightScaleAndBrushChangeOneBonesShare()
         {
             var pool = modeler.GetEdMesh().VertexPool;
-            editor.Run(new BoneWeightCommand(new[] { 0, 1 }, LeftArm, 1f));
-            editor.Run(new BoneWeightScaleCommand(new[] { 0 }, LeftArm, 0.25f));
+            Run(new BoneWeightCommand(new[] { 0, 1 }, LeftArm, 1f));
+            Run(new BoneWeightScaleCommand(new[] { 0 }, LeftArm, 0.25f));
             var brush = new BoneWeightBrushCommand(BoneWeightBrushCommand.WeightBrushType.Mix, RightArm) { VertexIDs = { 1 }, VertexWeights = { 0.75f } };
             // The editor's brush hands its dab to the shelf once the command has run.
             brush.ModelerMesh = modeler;
             UMXCommandService.Execute(brush);
             brush.UpdateMesh();
-            editor.Tick();
+            Tick();
 
             Assert.Equal(0.25f, pool.GetBoneWeight(0, LeftArm));
             Assert.Equal(0.75f, pool.GetBoneWeight(1, RightArm));
@@ -132,8 +124,8 @@ namespace Zenrovik.Tests.Rigging
         [Fact]
         public void WeightMirrorCopiesTheLeftWeightsOntoTheMirroredBones()
         {
-            editor.Run(new BoneWeightCommand(new[] { 0, 3 }, LeftArm, 1f));
-            editor.Run(new WeightMirrorCommand(new PlaneEx(Vector3.right, 0f)));
+            Run(new BoneWeightCommand(new[] { 0, 3 }, LeftArm, 1f));
+            Run(new WeightMirrorCommand(new PlaneEx(Vector3.right, 0f)));
 
             Assert.Equal(new[] { LeftArm, RightArm, RightArm, LeftArm }, MainBones(modeler));
             SetUndo(1, true);
@@ -143,12 +135,12 @@ namespace Zenrovik.Tests.Rigging
         [Fact]
         public void MeshWeightTransferSamplesAnotherSkinnedMeshByBoneName()
         {
-            var source = editor.NewModeler();
+            var source = NewModeler();
             Rig(source);
-            editor.Run(new BoneWeightCommand(new[] { 0, 3 }, LeftArm, 1f), source);
-            editor.Run(new BoneWeightCommand(new[] { 1, 2 }, RightArm, 1f), source);
+            Run(new BoneWeightCommand(new[] { 0, 3 }, LeftArm, 1f), source);
+            Run(new BoneWeightCommand(new[] { 1, 2 }, RightArm, 1f), source);
 
-            editor.Run(new MeshWeightTransferCommand(source.GetComponent<SkinnedMeshRenderer>(), modeler.transform.localToWorldMatrix, 1f, false, 0f));
+            Run(new MeshWeightTransferCommand(source.GetComponent<SkinnedMeshRenderer>(), modeler.transform.localToWorldMatrix, 1f, false, 0f));
 
             Assert.Equal(new[] { LeftArm, RightArm, RightArm, LeftArm }, MainBones(modeler));
         }
@@ -157,19 +149,19 @@ namespace Zenrovik.Tests.Rigging
         public void PosesAreWrittenReadResetAndRebound()
         {
             var arm = Bone(LeftArm);
-            editor.Run(new WritePoseCommand(Rigging, 1));
+            Run(new WritePoseCommand(Rigging, 1));
             arm.position = new Vector3(-2, 1, 0);
-            editor.Run(new WritePoseCommand(Rigging, 2));
+            Run(new WritePoseCommand(Rigging, 2));
 
-            editor.Run(new ResetPosesCommand());
+            Run(new ResetPosesCommand());
             Assert.Equal(new Vector3(-1, 1, 0), arm.position);
-            editor.Run(new ReadPoseCommand(Rigging, 2));
+            Run(new ReadPoseCommand(Rigging, 2));
             Assert.Equal(new Vector3(-2, 1, 0), arm.position);
             SetUndo(1, true);
             Assert.Equal(new Vector3(-1, 1, 0), arm.position);
 
             arm.position = new Vector3(-3, 1, 0);
-            editor.Run(new RebindPosesCommand());
+            Run(new RebindPosesCommand());
             Assert.Equal(arm.worldToLocalMatrix * modeler.transform.localToWorldMatrix, Rigging.AllBonesPoseTRS[LeftArm].GetLocalToWorldMatrix());
         }
 
@@ -177,13 +169,13 @@ namespace Zenrovik.Tests.Rigging
         public void RootChangeAndRemapFollowTheNewRoot()
         {
             var hips = Bone(Hips);
-            editor.Run(new RiggingRootChangeCommand(modeler.transform, hips));
+            Run(new RiggingRootChangeCommand(modeler.transform, hips));
             Assert.Equal(hips, Rigging.RootBone);
             SetUndo(1, true);
             Assert.Equal(modeler.transform, Rigging.RootBone);
 
-            editor.Run(new BoneWeightCommand(new[] { 0 }, LeftArm, 1f));
-            editor.Run(new RiggingBoneRemapCommand(modeler, hips));
+            Run(new BoneWeightCommand(new[] { 0 }, LeftArm, 1f));
+            Run(new RiggingBoneRemapCommand(modeler, hips));
 
             Assert.Equal(new[] { "Hips", "LeftArm", "RightArm" }, Rigging.AllBonesTransform.Select(b => b.name));
             Assert.Equal(1f, modeler.GetEdMesh().VertexPool.GetBoneWeight(0, 1));
@@ -193,12 +185,12 @@ namespace Zenrovik.Tests.Rigging
         [Fact]
         public void EnvelopeIsMadeFromTheBoneAndResetAway()
         {
-            editor.Run(new TranslateEnvelopeCommand(modeler, LeftArm) { RadiusStart = 0.3f });
+            Run(new TranslateEnvelopeCommand(modeler, LeftArm) { RadiusStart = 0.3f });
             var envelope = Rigging.RiggingExtraDataCollection[LeftArm].GetExtraData<EnvelopeBoneExtraData>();
             Assert.Equal(new Vector3(-1, 1, 0), envelope.startPosition);
             Assert.Equal(0.3f, envelope.StartRadius);
 
-            editor.Run(new ResetEnvelopeCommand(modeler, LeftArm));
+            Run(new ResetEnvelopeCommand(modeler, LeftArm));
             Assert.Null(Rigging.RiggingExtraDataCollection[LeftArm].GetExtraData<EnvelopeBoneExtraData>());
             SetUndo(1, true);
             Assert.Same(envelope, Rigging.RiggingExtraDataCollection[LeftArm].GetExtraData<EnvelopeBoneExtraData>());
@@ -207,7 +199,7 @@ namespace Zenrovik.Tests.Rigging
         [Fact]
         public void AvatarHumanBoneMapsABoneIntoTheHumanDescription()
         {
-            editor.Run(new AvatarHumanBoneCommand(modeler, LeftArm, (int)HumanBodyBones.LeftUpperArm));
+            Run(new AvatarHumanBoneCommand(modeler, LeftArm, (int)HumanBodyBones.LeftUpperArm));
 
             var description = Rigging.GetHumanDescription().Value;
             Assert.Equal(new[] { "Hips=Hips", "LeftUpperArm=LeftArm" }, description.human.Select(h => $"{h.humanName}={h.boneName}"));
@@ -217,15 +209,15 @@ namespace Zenrovik.Tests.Rigging
         [Fact]
         public void DataPackKeepsRiggingWeightsAndBoneExtraData()
         {
-            editor.Run(new BoneWeightCommand(new[] { 0 }, LeftArm, 1f));
-            editor.Run(new TranslateEnvelopeCommand(modeler, LeftArm) { RadiusStart = 0.3f });
-            editor.Run(new WritePoseCommand(Rigging, 1));
-            editor.Run(new AvatarHumanBoneCommand(modeler, LeftArm, (int)HumanBodyBones.LeftUpperArm));
+            Run(new BoneWeightCommand(new[] { 0 }, LeftArm, 1f));
+            Run(new TranslateEnvelopeCommand(modeler, LeftArm) { RadiusStart = 0.3f });
+            Run(new WritePoseCommand(Rigging, 1));
+            Run(new AvatarHumanBoneCommand(modeler, LeftArm, (int)HumanBodyBones.LeftUpperArm));
             modeler.SourceMesh.SetBoneExcludeWeight(RightArm, true);
             var saved = ScriptableObject.CreateInstance<UMXObjectData>();
             Assert.True(UMXObjectDataSerializer.SaveObjectModifierStack(modeler, saved));
 
-            var loaded = editor.NewModeler();
+            var loaded = NewModeler();
             AddBones(loaded);
             UMXObjectDataSerializer.LoadObject(loaded, saved);
             loaded.Build(true);
