@@ -23,7 +23,6 @@ namespace Zenrovik.Tests.Libraries
             new Vector3(1, 1, 0), new Vector3(3, 1, 0), new Vector3(3, 3, 0), new Vector3(1, 3, 0),
         };
 
-
         private void Apply(EdMeshShelfCommand command, Action assign)
         {
             Run(command, c => assign());

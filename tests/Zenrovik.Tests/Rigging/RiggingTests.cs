@@ -17,7 +17,6 @@ namespace Zenrovik.Tests.Rigging
         // Bone indices of the rigging data: the modeller itself is the root bone 0.
         private const int Hips = 1, LeftArm = 2, RightArm = 3;
 
-
         public RiggingTests()
         {
             Rig(modeler);
