@@ -328,8 +328,8 @@ namespace Zenrovik.Start
                 .Where(m => m.Name == words[1] && arguments.All(a => m.GetParameters().Any(p => p.Name == a.name)))
                 .OrderBy(m => m.GetParameters().Count(p => !p.HasDefaultValue && arguments.All(a => a.name != p.Name)))
                 .FirstOrDefault() ?? throw new ArgumentException($"TexturePaintData has no method '{words[1]}' with the parameters given.");
-            var values = method.GetParameters().Select(p => arguments.Any(a => a.name == p.Name) ? Parse(arguments.First(a => a.name == p.Name).text, p.ParameterType)
-                : p.HasDefaultValue ? p.DefaultValue : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray();
+            var values = method.GetParameters().Select(p => Take(arguments, p)
+                ?? (p.HasDefaultValue ? p.DefaultValue : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null)).ToArray();
             var result = method.Invoke(paint, values);
             if (result != null)
             {
@@ -586,17 +586,8 @@ namespace Zenrovik.Start
                 }
                 return array;
             }
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>))
-                return Parse(text, type.GetGenericArguments()[0].MakeArrayType());
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
-            {
-                var list = (IList)Activator.CreateInstance(type);
-                foreach (var item in text.Length == 0 ? new string[0] : text.Split(separator))
-                {
-                    list.Add(Parse(item, type.GetGenericArguments()[0]));
-                }
-                return list;
-            }
+                return Activator.CreateInstance(type, Parse(text, element.MakeArrayType()));
             if (text.Contains(';'))
                 return Construct(text.Split(';'), type);
             if (type.IsClass && type != typeof(object))
