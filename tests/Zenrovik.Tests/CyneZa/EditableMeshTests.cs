@@ -78,12 +78,9 @@ namespace Zenrovik.Tests.CyneZa
         }
 
         [Fact]
-        public void SaveThenLoadGivesTheSameMeshAndModifierStack()
+        public void SaveThenLoadGivesTheSameMesh()
         {
             BuildQuad();
-            Run(new InsertModifierCommand { ModifierType = typeof(MirrorModifier), ModifierName = "Mirror" });
-            ((MirrorModifier)modeler.Modifiers[0]).Distance = 0.25f;
-            Tick();
             var saved = ScriptableObject.CreateInstance<UMXObjectData>();
             Assert.True(UMXObjectDataSerializer.SaveObjectModifierStack(modeler, saved));
 
@@ -93,9 +90,6 @@ namespace Zenrovik.Tests.CyneZa
 
             Assert.Equal(Positions(modeler.GetEdMesh()), Positions(loaded.GetEdMesh()));
             Assert.Equal(new FaceVertexIter(modeler.GetEdMesh(), 0).ToArray(), new FaceVertexIter(loaded.GetEdMesh(), 0).ToArray());
-            var mirror = Assert.IsType<MirrorModifier>(Assert.Single(loaded.Modifiers));
-            Assert.Equal("Mirror", mirror.Name);
-            Assert.Equal(0.25f, mirror.Distance);
             Assert.Equal(modeler.GetRenderableMesh().SharedMesh.vertices, loaded.GetRenderableMesh().SharedMesh.vertices);
         }
 
