@@ -29,13 +29,16 @@ public class InterfaceManager : MonoBehaviour
 	public bool isPaused;
     /// <summary>
     /// The first instance claims this slot. Any later copy, such as one in a newly loaded scene,
-    /// destroys its own GameObject in Awake.
+    /// destroys its own GameObject in Awake, and the kept one shows the front end's main menu again.
     /// </summary>
     private static InterfaceManager instance;   //keep alive between climates
     void Awake()
     {
         if (instance != null && instance != this)
         {
+            instance.FrontPanel.SetActive(true);
+            instance.Loading.SetActive(false);
+            instance.ShowMenu(instance.MainMenuScreen.GetComponent<UIMenu>());
             Destroy(this.gameObject);
             return;
         }

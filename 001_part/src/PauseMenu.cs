@@ -31,6 +31,7 @@ public class PauseMenu : MonoBehaviour
 
     public void LoadFrontEnd()
     {
+        Time.timeScale = 1f;
         SceneManager.LoadScene(0);
     }
 

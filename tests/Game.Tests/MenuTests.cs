@@ -36,6 +36,10 @@ public class MenuTests : GameTest
         p.Do("click Btn_Testquit");
         Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
         Assert.Single(Object.FindObjectsOfType<GameManager>());
+        Assert.True(Find("FrontPanel").activeSelf);
+        Assert.False(Find("Loading").activeSelf);
+        Assert.True(Get<Animator>("MainMenuScreen").GetBool("IsOpen"));
+        Assert.False(Get<Animator>("PracticeScreen").GetBool("IsOpen"));
     }
 
     [Fact]
@@ -60,6 +64,7 @@ public class MenuTests : GameTest
         p.Do("click Btn_PauseToggle");
         p.Do("click Btn_FrontEnd");
         Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]
