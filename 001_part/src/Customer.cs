@@ -71,6 +71,7 @@ public class Customer : MonoBehaviour
             {
                 GM.INV.AddStock(item, -1);
                 GM.funds += itemPrice;
+                PlayerPrefs.SetInt("funds", GM.funds);
                 GM.SN.saleNumb++;
             }
         }

@@ -145,6 +145,7 @@ public class Simulation : MonoBehaviour
 
 
         yield return new WaitForSeconds(destroyDelay);
+        Destroy(objToDest);
         GM.SN.ParseTargetButtons();
         GM.SN.PopTargetInfo();
     }
@@ -154,7 +155,7 @@ public class Simulation : MonoBehaviour
     public void SpawnTimeCustomers()
     {
         spawnInterval = UnityEngine.Random.Range(15f, 45f);
-        Timers.TimersManager.SetTimer(this, spawnInterval, SpawnCustomers);
+        Timers.TimersManager.SetTimer(GM.SN, spawnInterval, SpawnCustomers);
     }
     public void SpawnCustomers()
     {
@@ -221,7 +222,14 @@ public class Simulation : MonoBehaviour
 
         foreach (BoxData data in wrapper.boxDataList)
         {
-            GameObject box = Instantiate(boxPrefab, data.position, data.rotation);
+            // A saved box of the shop's own layout is that box, moved to where it was saved.
+            GameObject box = GameObject.Find(data.bname);
+            if (!box)
+            {
+                box = Instantiate(boxPrefab);
+            }
+            box.transform.position = data.position;
+            box.transform.rotation = data.rotation;
             box.name = data.bname;
             box.transform.localScale = data.scale;
             boxes.Add(box);

@@ -2,7 +2,8 @@
  * Keeps the placed track layout as an ordered list of pieces and persists it to PlayerPrefs as
  * JSON. AddtrackItem appends pieces and RemovetrackItem takes them off, and each call re-saves the
  * whole list. LoadTrackInventory restores the list and the closed-track flag and restages the UI
- * buttons. DeleteTrackInventory wipes the save, the list and the spawned objects.
+ * buttons. DeleteTrackInventory wipes the save, the list and the spawned objects, and reopens the
+ * track.
  */
 using System;
 using System.Collections.Generic;
@@ -195,6 +196,8 @@ public class TrackInventory: MonoBehaviour
         {
             PlayerPrefs.DeleteKey("SavedTrackInventory");
             titems.Clear(); // Clear the local inventory list
+            endTrack = 0; // reopen the track, as Remove does
+            PlayerPrefs.SetInt("endTrack", endTrack);
 
             childGameObjects.Clear();
 
