@@ -59,6 +59,13 @@ public class ShopTests : GameTest
         p.Do("click Btn_Place");
         Assert.Null(Find("Box 1").transform.parent);
         Assert.Contains("Box 1", PlayerPrefs.GetString("BoxData"));
+
+        // The next visit moves the layout's own box to its saved place rather than adding a copy.
+        Vector3 placed = Find("Box 1").transform.position;
+        p = new Player(System.IO.TextWriter.Null);
+        Play(1);
+        Assert.Single(Object.FindObjectsOfType<Target>(), t => t.name == "Box 1");
+        Assert.Equal(placed, Find("Box 1").transform.position);
     }
 
     [Fact]
@@ -176,6 +183,10 @@ public class ShopTests : GameTest
         Assert.Equal(5, GM.INV.Stock("Tires"));
         Assert.True(Find("Tires 4").activeSelf);
         Assert.False(GM.SN.unpacking);
+
+        p.Wait(0.5f);
+        Assert.Null(Find("Box 1"));
+        Assert.True(Get<Peep>("Worker").ho == null);
     }
 
     [Fact]
@@ -192,8 +203,20 @@ public class ShopTests : GameTest
         Assert.Equal(Customer.CusState.Exit, customer.cusState);
         Assert.StartsWith("Sold ", Text("scn_msg"));
         Assert.Equal(1000 + 150 * (stock - items.Sum(GM.INV.Stock)), GM.funds);
+        Assert.Equal(GM.funds, PlayerPrefs.GetInt("funds"));
         p.Wait(10);
         Assert.True(customer == null);
+    }
+
+    [Fact]
+    public void LeavingTheShopEndsItsCustomerSpawns()
+    {
+        p.Wait(30);
+        p.Do("click Btn_Exit");
+        Play(1);
+        // The first visit's spawn was due 38 s in, during this visit; this visit's own comes 15 s in at the earliest.
+        p.Wait(14);
+        Assert.DoesNotContain(Object.FindObjectsOfType<Peep>(), peep => peep.name == "Customer");
     }
 
     [Fact]

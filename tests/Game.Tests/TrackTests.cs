@@ -66,6 +66,18 @@ public class TrackTests : GameTest
     }
 
     [Fact]
+    public void ClearReopensAClosedTrack()
+    {
+        Loop();
+        p.Do("click Btn_ClearTrack");
+        Assert.Equal(0, GM.TINV.endTrack);
+        Assert.Equal(0, PlayerPrefs.GetInt("endTrack"));
+        p.Do("click Btn_TrackStart");
+        p.Do("click Btn_TrackPlace");
+        Assert.Equal(2, GM.TINV.titems.Count);
+    }
+
+    [Fact]
     public void CustomerDrivesOnTheClosedTrackThenLeaves()
     {
         Loop();
