@@ -2,9 +2,12 @@
  * Plays the Unity player's part: loads the front end, runs frames of frameTime seconds and turns
  * input lines into devices, clicks and waits, one action a line:
  *   key P | hold W 0.5 | click <button object> | mouse <x> <y> | mouse <object> [left|right|middle]
- *   [double] | scroll <amount> | over <UI object>|none | put <object> <x> <y> <z> | wait <seconds>
- *   | show <object> | seed <n> (makes the run repeatable)
- * "mouse <object>" aims the pointer at the object through the main camera, following it as it moves.
+ *   [double] | drag <x> <y> left|right|middle [seconds] | scroll <amount> | over <UI object>|none
+ *   | put <object> <x> <y> <z> | wait <seconds> | show <object> | seed <n> (makes the run repeatable)
+ * "mouse <object>" aims the pointer at the object through the main camera, following it as it moves;
+ * "drag" holds the button while the pointer moves from where it is to x y (over one frame or the
+ * seconds). A click reaches only a button that a player could click, and an exception that a
+ * handler throws is logged, as Unity's event system does.
  */
 using System;
 using System.Globalization;
@@ -20,6 +23,7 @@ public class Player
 {
     public float frameTime = 0.05f;
     readonly TextWriter output;
+    static readonly string[] buttons = { "left", "right", "middle" };
 
     /// <summary>
     /// Starts the game afresh: an empty world, the scenes registered, the front end loaded.
@@ -83,6 +87,9 @@ public class Player
             case "mouse":
                 Mouse(w.Skip(1).ToArray());
                 break;
+            case "drag":
+                Drag(Num(w[1]), Num(w[2]), Array.IndexOf(buttons, w[3]), w.Length > 4 ? Num(w[4]) : frameTime);
+                break;
             case "scroll":
                 Devices.Scroll(Num(w[1]));
                 Frame();
@@ -115,9 +122,16 @@ public class Player
     {
         GameObject go = GameObject.Find(name);
         Button button = go ? go.GetComponent<Button>() : null;
-        if (button && button.enabled && button.interactable)
+        if (button && button.enabled && button.interactable && Interactable(go.transform))
         {
-            button.onClick.Invoke();
+            try
+            {
+                button.onClick.Invoke();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
         else
         {
@@ -127,12 +141,46 @@ public class Player
     }
 
     /// <summary>
+    /// Whether no canvas group above the object (such as a closed menu's) stops its input.
+    /// </summary>
+    static bool Interactable(Transform t)
+    {
+        for (; t; t = t.parent)
+        {
+            CanvasGroup group = t.GetComponent<CanvasGroup>();
+            if (group && !group.interactable)
+            {
+                return false;
+            }
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Holds the mouse button while the pointer moves in even steps from where it is to x y, one
+    /// step a frame, then lets go.
+    /// </summary>
+    void Drag(float x, float y, int b, float seconds)
+    {
+        Vector3 from = Input.mousePosition;
+        int steps = Math.Max(1, (int)Math.Round(seconds / frameTime));
+        Devices.PressMouse(b);
+        Frame();
+        for (int i = 1; i <= steps; i++)
+        {
+            Devices.MoveMouse(from.x + (x - from.x) * i / steps, from.y + (y - from.y) * i / steps);
+            Frame();
+        }
+        Devices.ReleaseMouse(b);
+        Frame();
+    }
+
+    /// <summary>
     /// Moves the pointer, lets the game see it, then presses and releases the button once or twice
     /// and waits long enough that the next click counts as a new one.
     /// </summary>
     void Mouse(string[] w)
     {
-        string[] buttons = { "left", "right", "middle" };
         int n = w.TakeWhile(t => !buttons.Contains(t) && t != "double").Count();
         float x = 0f, y = 0f;
         bool atPoint = n == 2 && float.TryParse(w[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
