@@ -470,15 +470,12 @@ namespace Zenrovik.Start
 
         /// <summary>
         /// The editor's tools update a shelf command's shelf after it runs and after each change of
-        /// its input (a brush's dab), and queue the modeller's rebuild.
+        /// its input (a brush's dab, a drag step), and queue the modeller's rebuild.
         /// </summary>
         private static void UpdateShelf(ICommand command)
         {
-            if (command is EdMeshShelfCommand shelfCommand)
-            {
-                shelfCommand.UpdateMesh();
-                shelfCommand.EnqueueLateEdMeshBuilding();
-            }
+            (command as EdMeshShelfCommand)?.UpdateMesh();
+            (command as UMXModelerCommandBase)?.EnqueueLateEdMeshBuilding();
         }
 
         /// <summary>

@@ -16,7 +16,8 @@
  *                                          editor's open hotspot layout
  *   .Method [arg ...]                      calls a public method of the last command (else of the
  *                                          modeller's mesh) as the editor's tool does while it drags
- *                                          or dabs (.UpdatePosition 0,1,0 0,0,0 1,1,1, .Assign ...)
+ *                                          or dabs (.UpdatePosition 0,1,0 0,0,0 1,1,1, .Assign ...),
+ *                                          then queues the modeller's rebuild as the tool does
  *   bone <name> <x,y,z> [parent path]      puts a bone under the modeller (or the bone at the path)
  *                                          at a world position, making it when it isn't there
  *   undo | redo                            flips the undo mark of the last (next) command, as the
