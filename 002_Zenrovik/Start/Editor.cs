@@ -230,6 +230,14 @@ namespace Zenrovik.Start
             {
                 modelerCommand.ModelerMesh = Modeler;
             }
+            // The tool runs the command's own Check of the Assign values first and drops a refused one.
+            var check = assign == null ? null : type.GetMethod("Check");
+            if (check != null && !(bool)check.Invoke(command, check.GetParameters().Select(p => p.ParameterType == typeof(EdMesh)
+                ? Modeler.GetEdMesh() : assignArguments[Array.FindIndex(assign.GetParameters(), a => a.Name == p.Name)]).ToArray()))
+            {
+                output.WriteLine($"refused: {type.Name}.Check({string.Join(" ", assignArguments.Select(Format))})");
+                return;
+            }
             Run(command, () => assign?.Invoke(command, assignArguments));
         }
 

@@ -12,7 +12,8 @@
  *                                          command is made by the constructor taking the most values
  *                                          by name (see Editor.Create); values may also name the
  *                                          parameters of a shelf command's Assign, which is called
- *                                          after it runs, and its shelf is then updated. Hotspot* commands work on the
+ *                                          after it runs, and its shelf is then updated (a command with a Check of
+ *                                          those values runs it first and prints "refused"). Hotspot* commands work on the
  *                                          editor's open hotspot layout
  *   .Method [arg ...]                      calls a public method of the last command (else of the
  *                                          modeller's mesh) as the editor's tool does while it drags

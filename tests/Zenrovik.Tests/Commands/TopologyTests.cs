@@ -101,6 +101,10 @@ namespace Zenrovik.Tests.Commands
         [Fact]
         public void SplitFaceCutsAlongTheDiagonalOrAPath()
         {
+            // The tool's check refuses a cut to a vertex off the face (4) and takes the diagonal.
+            Assert.False(new SplitFaceCommand().Check(Mesh, 0, 0, 4));
+            Assert.False(SplitFaceByEdgeListCommand.Check(Mesh, 0, 0, 4, new List<int> { 0, 4 }));
+            Assert.True(new SplitFaceCommand().Check(Mesh, 0, 0, 2));
             Run(new SplitFaceCommand(), c => c.Assign(0, 0, 2));
             Assert.NotEqual(-1, EdgeBetween(0, 2));
             AssertUndoRedo(new[] { 6, 7, 2 }, new[] { 6, 8, 3 });
