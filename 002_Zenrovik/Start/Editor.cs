@@ -85,7 +85,7 @@ namespace Zenrovik.Start
                     Save(Argument(words));
                     break;
                 case "load":
-                    Load(Argument(words));
+                    Load(Argument(words), words.Length > 2 ? (UMXObjectData.UMXObjectDataVersion)int.Parse(words[2], CultureInfo.InvariantCulture) : UMXObjectData.UMXObjectDataVersion.Version5);
                     break;
                 case "print":
                     Print();
@@ -648,15 +648,19 @@ namespace Zenrovik.Start
             output.WriteLine($"saved {file} ({objectData.DataStream.Length} bytes, version {(int)objectData.DataVersion})");
         }
 
-        public void Load(string file)
+        /// <summary>
+        /// Reads the data pack in the file as the UMXObjectData asset holds it: the stream with its
+        /// version beside it, which picks the loader (an older pack's by OldDataPack).
+        /// </summary>
+        public void Load(string file, UMXObjectData.UMXObjectDataVersion version)
         {
             var objectData = ScriptableObject.CreateInstance<UMXObjectData>();
             objectData.DataType = UMXObjectData.UMXObjectDataType.UMXModifierStackList;
-            objectData.DataVersion = UMXObjectData.UMXObjectDataVersion.Version5;
+            objectData.DataVersion = version;
             objectData.DataStream = File.ReadAllBytes(file);
             UMXObjectDataSerializer.LoadObject(Modeler, objectData);
             Modeler.Build(true);
-            output.WriteLine($"loaded {file}");
+            output.WriteLine($"loaded {file} (version {(int)version})");
         }
 
         /// <summary>

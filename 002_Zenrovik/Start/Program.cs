@@ -23,7 +23,8 @@
  *                                          at a world position, making it when it isn't there
  *   undo | redo                            flips the undo mark of the last (next) command, as the
  *                                          editor's undo does, and lets the service replay it
- *   save <file> | load <file>              writes or reads the modeller's data pack (version 5)
+ *   save <file> | load <file> [version]    writes (version 5) or reads the modeller's data pack, of
+ *                                          the version given (1-4 by OldDataPack's loaders; else 5)
  *   print                                  counts, positions, selection, modifiers, the hotspot
  *                                          layout, built mesh (and its UVs under auto hotspot)
  *   hotspot <channel mask>                 the modeller takes the open hotspot layout for
