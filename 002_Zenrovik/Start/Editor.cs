@@ -102,6 +102,9 @@ namespace Zenrovik.Start
                 case "classic":
                     Classic(Argument(words));
                     break;
+                case "material":
+                    AddMaterial(Rest(words, 1));
+                    break;
                 case "bone":
                     AddBone(words);
                     break;
@@ -690,6 +693,17 @@ namespace Zenrovik.Start
             command.GetModifyHotspotLayout().MoveDelta(delta);
             command.UpdateHotspotData();
             output.WriteLine($"dragged layout {command.SelectedHotspotIndexing} by {Format((Vector3)delta)}");
+        }
+
+        /// <summary>
+        /// The modeller's inspector adding a material slot: a copy of the default material by the
+        /// name given goes into the modeller's materials, and the modeller is rebuilt with it.
+        /// </summary>
+        public void AddMaterial(string name)
+        {
+            Modeler.Materials.Add(new Material(EditorMaterials.DefaultMaterial) { name = name });
+            UMXLateProcessor.EnqueueLateEdMeshBuilding(Modeler, Modeler.SourceMesh);
+            output.WriteLine($"materials: {string.Join(", ", Modeler.Materials.Select((m, i) => $"[{i}] {m.name}"))}");
         }
 
         /// <summary>

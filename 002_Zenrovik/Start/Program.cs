@@ -31,6 +31,8 @@
  *                                          automatic hotspot UVs, as its inspector does
  *   drag <dx,dy>                           the UV editor's drag of the layout that the last
  *                                          HotspotLayoutTranslateCommand took
+ *   material <name>                        adds a material slot (the default material so named), as
+ *                                          the modeller's inspector does, and rebuilds
  *   classic <file>                         makes a classic modeller object from its JSON in the
  *                                          file and migrates it into the modeller
  *   ui ...                                 open the UI framework's example window, send it mouse

@@ -109,6 +109,8 @@ namespace Zenrovik.Tests.Commands
             Assert.Equal(6, modeler.Mesh.GetRenderableMesh().SharedMesh.GetTriangles(1).Length);
             modeler.Undo();
             Assert.Equal(0, modeler.EdMesh.FacePool.GetMatID(3));
+            modeler.Run(new AssignMatIDCommand { FaceIDs = new[] { 3 }, MatID = 2 });
+            Assert.Equal(0, modeler.EdMesh.FacePool.GetMatID(3));
         }
     }
 }
