@@ -241,7 +241,11 @@ namespace Zenrovik.Start
                 output.WriteLine($"refused: {type.Name}.Check({string.Join(" ", assignArguments.Select(Format))})");
                 return;
             }
-            Run(command, () => assign?.Invoke(command, assignArguments));
+            Run(command, () =>
+            {
+                StartModify(command, assignArguments);
+                assign?.Invoke(command, assignArguments);
+            });
         }
 
         private void Run(ICommand command, Action executed = null)
@@ -490,6 +494,21 @@ namespace Zenrovik.Start
         }
 
         /// <summary>
+        /// The weight-paint tool starts each vertex that a dab reaches for the first time before
+        /// the brush's Assign takes the dab's vertices.
+        /// </summary>
+        private static void StartModify(object command, object[] arguments)
+        {
+            if (command is BoneWeightBrushCommand brush && arguments?.FirstOrDefault() is Dictionary<int, float> vertices)
+            {
+                foreach (int vertexID in vertices.Keys.Where(v => !brush.startValue.ContainsKey(v)))
+                {
+                    brush.StartModify(vertexID);
+                }
+            }
+        }
+
+        /// <summary>
         /// `.Method args`: the public method of that name whose parameters the words parse to, of the
         /// last command, else of the modeller's mesh (EnableColors, as the vertex-paint mode does).
         /// </summary>
@@ -512,6 +531,7 @@ namespace Zenrovik.Start
                 {
                     continue;
                 }
+                StartModify(target, values);
                 method.Invoke(target, values);
                 UpdateShelf(lastCommand);
                 output.WriteLine($"called: {target}.{name}");
@@ -579,6 +599,19 @@ namespace Zenrovik.Start
             }
             if (type == typeof(Color32))
                 return (Color32)(Color)Parse(text, typeof(Color));
+            // A curve's keys as time:value, a dictionary's entries as key:value, apart by ','.
+            var entries = text.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(entry => entry.Split(':'));
+            if (type == typeof(AnimationCurve))
+                return new AnimationCurve(entries.Select(k => new Keyframe(float.Parse(k[0], invariant), float.Parse(k[1], invariant))).ToArray());
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>))
+            {
+                var dictionary = (IDictionary)Activator.CreateInstance(type);
+                foreach (var entry in entries)
+                {
+                    dictionary.Add(Parse(entry[0], type.GetGenericArguments()[0]), Parse(entry[1], type.GetGenericArguments()[1]));
+                }
+                return dictionary;
+            }
             // Vectors and lists in an array or list stand apart by ';'.
             var element = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : type;
             char separator = element.IsArray || element.IsGenericType || element.IsValueType && !element.IsPrimitive && !element.IsEnum ? ';' : ',';

@@ -7,7 +7,8 @@
  *                                          sets a field of the object or struct set before;
  *                                          components and matrices by their path under the modeller,
  *                                          empty for the modeller, %20 for a space; a PlaneEx as
- *                                          nx,ny,nz,d; other values as their constructor's arguments
+ *                                          nx,ny,nz,d; an AnimationCurve as time:value,...; a
+ *                                          Dictionary as key:value,...; other values as their constructor's arguments
  *                                          a;b or a struct's fields a;b; a modifier by its name); the
  *                                          command is made by the constructor taking the most values
  *                                          by name (see Editor.Create); values may also name the
@@ -18,7 +19,9 @@
  *   .Method [arg ...]                      calls a public method of the last command (else of the
  *                                          modeller's mesh) as the editor's tool does while it drags
  *                                          or dabs (.UpdatePosition 0,1,0 0,0,0 1,1,1, .Assign ...),
- *                                          then queues the modeller's rebuild as the tool does
+ *                                          then queues the modeller's rebuild as the tool does;
+ *                                          a weight brush's Assign first starts each new vertex
+ *                                          (StartModify), as the weight-paint tool does
  *   bone <name> <x,y,z> [parent path]      puts a bone under the modeller (or the bone at the path)
  *                                          at a world position, making it when it isn't there
  *   undo | redo                            flips the undo mark of the last (next) command, as the

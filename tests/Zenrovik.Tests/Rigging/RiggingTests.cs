@@ -121,6 +121,25 @@ namespace Zenrovik.Tests.Rigging
         }
 
         [Fact]
+        public void WeightBrushDabsMixFromTheWeightAtTheStrokesStart()
+        {
+            var pool = modeler.GetEdMesh().VertexPool;
+            var brush = Execute(new BoneWeightBrushCommand(BoneWeightBrushCommand.WeightBrushType.Mix, RightArm));
+            // The weight-paint tool starts each vertex that the stroke reaches before its dab.
+            brush.StartModify(2);
+            brush.StartModify(3);
+            brush.Assign(new System.Collections.Generic.Dictionary<int, float> { [2] = 1f, [3] = 0.5f }, 1f, RightArm);
+            UpdateShelf(brush);
+            brush.Assign(new System.Collections.Generic.Dictionary<int, float> { [2] = 1f }, 0.5f, RightArm);
+            UpdateShelf(brush);
+            Tick();
+
+            Assert.Equal(0.5f, pool.GetBoneWeight(2, RightArm));
+            Assert.Equal(0.5f, pool.GetBoneWeight(3, RightArm));
+            Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => brush.Assign(new System.Collections.Generic.Dictionary<int, float> { [0] = 1f }, 1f, RightArm));
+        }
+
+        [Fact]
         public void WeightMirrorCopiesTheLeftWeightsOntoTheMirroredBones()
         {
             Run(new BoneWeightCommand(new[] { 0, 3 }, LeftArm, 1f));
