@@ -580,6 +580,10 @@ namespace Zenrovik.Start
                 var p = Floats(text);
                 return new PlaneEx(new Vector3(p[0], p[1], p[2]), p[3]);
             }
+            // An EdMesh by a modifier's name is that FFD's cage (whose points the FFD tool drags).
+            if (type == typeof(EdMesh))
+                return text.Length == 0 ? Modeler.GetEdMesh() : (Parse(text, typeof(UMXModifier)) as FFDModifier)?.CageMesh.GetEdMesh()
+                    ?? throw new ArgumentException($"modifier '{text}' has no cage.");
             if (typeof(UMXModifier).IsAssignableFrom(type))
                 return Enumerable.Range(0, Modeler.Modifiers.Count).Select(i => Modeler.Modifiers[i]).FirstOrDefault(m => m.Name == text)
                     ?? throw new ArgumentException($"no modifier named '{text}'.");
@@ -784,6 +788,11 @@ namespace Zenrovik.Start
             var modifiers = Modeler.Modifiers;
             output.WriteLine($"modifiers: {modifiers.Count}" + string.Concat(Enumerable.Range(0, modifiers.Count)
                 .Select(i => $" [{i}] {modifiers[i].GetType().Name}{(modifiers[i].IsEnabled ? "" : " (disabled)")}")));
+            foreach (var ffd in Enumerable.Range(0, modifiers.Count).Select(i => modifiers[i]).OfType<FFDModifier>())
+            {
+                var cage = ffd.CageMesh.GetEdMesh();
+                output.WriteLine($"  cage of {ffd.Name}: {string.Join(" ", new VertexIter(cage).Select(v => $"v{v} {Format(cage.VertexPool.GetPos(v))}"))}");
+            }
 
             var operated = Modeler.SourceMesh.GetOperatedEdMesh();
             if (operated != null && operated != edMesh)

@@ -6,7 +6,8 @@
  *                                          types and objects by class name; fields too; Rule.Field=v
  *                                          sets a field of the object or struct set before;
  *                                          components and matrices by their path under the modeller,
- *                                          empty for the modeller, %20 for a space; a PlaneEx as
+ *                                          empty for the modeller, %20 for a space; an EdMesh by
+ *                                          an FFD modifier's name is its cage; a PlaneEx as
  *                                          nx,ny,nz,d; an AnimationCurve as time:value,...; a
  *                                          Dictionary as key:value,...; other values as their constructor's arguments
  *                                          a;b or a struct's fields a;b; a modifier by its name); the
