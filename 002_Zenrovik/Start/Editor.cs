@@ -105,6 +105,9 @@ namespace Zenrovik.Start
                 case "material":
                     AddMaterial(Rest(words, 1));
                     break;
+                case "select":
+                    Select(words);
+                    break;
                 case "bone":
                     AddBone(words);
                     break;
@@ -730,6 +733,41 @@ namespace Zenrovik.Start
             command.GetModifyHotspotLayout().MoveDelta(delta);
             command.UpdateHotspotData();
             output.WriteLine($"dragged layout {command.SelectedHotspotIndexing} by {Format((Vector3)delta)}");
+        }
+
+        /// <summary>
+        /// `select &lt;walker&gt; [id ...]`: the selection tool's loop, ring, grow and isolate picks. The
+        /// walker is a tracker class (EdgeLoopTracker 3) or a static method of ElementSelectionImpl or
+        /// EdMeshUtility (ExecuteIsolateFaceSelect, FindRingEdges 3), given the modeller's mesh, its
+        /// selection and the IDs; the elements it yields, up to the first repeat, are of the kind its
+        /// name starts with (Vertex, Edge, Face) and become the selection through ElemSelectionCommand.
+        /// </summary>
+        private void Select(string[] words)
+        {
+            var edMesh = Modeler.GetEdMesh();
+            var ids = new Queue<int>(words.Skip(2).Select(w => int.Parse(w, CultureInfo.InvariantCulture)));
+            object Value(ParameterInfo p) => p.ParameterType == typeof(EdMesh) ? edMesh : p.ParameterType == typeof(EdElemSelection) ? Modeler.SourceMesh.ElemSelection
+                : p.ParameterType == typeof(int) && ids.Count > 0 ? ids.Dequeue() : p.HasDefaultValue ? p.DefaultValue : throw new ArgumentException($"'{words[1]}' needs a value for {p.Name}.");
+            bool Fills(ParameterInfo[] parameters) => parameters.Count(p => p.ParameterType == typeof(int) && !p.HasDefaultValue) <= ids.Count
+                && parameters.All(p => p.ParameterType == typeof(EdMesh) || p.ParameterType == typeof(EdElemSelection) || p.ParameterType == typeof(int) || p.HasDefaultValue);
+            var tracker = typeof(UMXTracker).Assembly.GetTypes().FirstOrDefault(t => t.Name == words.ElementAtOrDefault(1) && typeof(UMXTracker).IsAssignableFrom(t))
+                ?.GetConstructors().FirstOrDefault(c => Fills(c.GetParameters()));
+            var method = typeof(ElementSelectionImpl).GetMethods().Concat(typeof(EdMeshUtility).GetMethods())
+                .FirstOrDefault(m => m.IsStatic && m.Name == words.ElementAtOrDefault(1) && m.ReturnType == typeof(List<int>) && Fills(m.GetParameters()));
+            if (tracker == null && method == null)
+                throw new ArgumentException($"'select' needs a tracker or selection method and its IDs, not '{string.Join(" ", words.Skip(1))}'.");
+            var walked = (IEnumerable<int>)(tracker != null ? tracker.Invoke(tracker.GetParameters().Select(Value).ToArray()) : method.Invoke(null, method.GetParameters().Select(Value).ToArray()));
+            var seen = new HashSet<int>();
+            var elements = walked.TakeWhile(seen.Add).ToArray();
+            string kind = new[] { "Vertex", "Edge", "Face" }.Where(k => words[1].Contains(k)).OrderBy(k => words[1].IndexOf(k)).First();
+            Run(new ElemSelectionCommand
+            {
+                ModelerMesh = Modeler,
+                VertexIDs = kind == "Vertex" ? elements : new int[0],
+                EdgeIDs = kind == "Edge" ? elements : new int[0],
+                FaceIDs = kind == "Face" ? elements : new int[0],
+            });
+            output.WriteLine($"selected {(kind == "Vertex" ? "vertices" : kind.ToLowerInvariant() + "s")} [{string.Join(",", elements)}]");
         }
 
         /// <summary>

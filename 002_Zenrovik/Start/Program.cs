@@ -35,6 +35,11 @@
  *                                          automatic hotspot UVs, as its inspector does
  *   drag <dx,dy>                           the UV editor's drag of the layout that the last
  *                                          HotspotLayoutTranslateCommand took
+ *   select <walker> [id ...]               the selection tool's loop, ring, grow and isolate picks:
+ *                                          a tracker (EdgeLoopTracker 3, FaceLoopTracker 0 1) or a
+ *                                          method of ElementSelectionImpl or EdMeshUtility
+ *                                          (ExecuteIsolateFaceSelect, FindRingEdges 3); what it
+ *                                          yields becomes the selection by ElemSelectionCommand
  *   material <name>                        adds a material slot (the default material so named), as
  *                                          the modeller's inspector does, and rebuilds
  *   classic <file>                         makes a classic modeller object from its JSON in the

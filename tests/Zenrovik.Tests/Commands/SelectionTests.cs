@@ -73,6 +73,13 @@ namespace Zenrovik.Tests.Commands
             Assert.Equal(new[] { edMesh.FindEdgeID(0, 3), middle, edMesh.FindEdgeID(2, 5) }.OrderBy(e => e),
                 new EdgeRingTracker(edMesh, middle).OrderBy(e => e));
             Assert.Equal(3, EdMeshUtility.FindRingEdges(edMesh, middle).Count);
+
+            // Faces: the row from face 0 through face 1, the faces around face 0 by its edges, and
+            // the island that a selected corner vertex spreads to.
+            Assert.Equal(new[] { 0, 1 }, new FaceLoopTracker(edMesh, 0, 1).Distinct().ToArray());
+            Assert.Equal(new[] { 0, 1, 2 }, new FaceGrowTracker(edMesh, 0).OrderBy(f => f));
+            modeler.Run(new ElemSelectionCommand { VertexIDs = new[] { 0 } });
+            Assert.Equal(Enumerable.Range(0, 9), ElementSelectionImpl.ExecuteIsolateVertexSelect(edMesh, Selection).OrderBy(v => v));
         }
     }
 }
