@@ -587,6 +587,10 @@ namespace Zenrovik.Start
             if (type == typeof(EdMesh))
                 return text.Length == 0 ? Modeler.GetEdMesh() : (Parse(text, typeof(UMXModifier)) as FFDModifier)?.CageMesh.GetEdMesh()
                     ?? throw new ArgumentException($"modifier '{text}' has no cage.");
+            // Another command's new faces (IBoolean2DShelf) by its class: the last such command run.
+            if (type == typeof(IBoolean2DShelf))
+                return Enumerable.Range(0, UMXCommandService.Commands.CurrentIndex).Reverse().Select(i => UMXCommandService.GetCommand(UMXCommandService.Commands[i]))
+                    .FirstOrDefault(c => c.GetType().Name == text && c is IBoolean2DShelf) ?? throw new ArgumentException($"no {text} has run whose new faces to take.");
             if (typeof(UMXModifier).IsAssignableFrom(type))
                 return Enumerable.Range(0, Modeler.Modifiers.Count).Select(i => Modeler.Modifiers[i]).FirstOrDefault(m => m.Name == text)
                     ?? throw new ArgumentException($"no modifier named '{text}'.");

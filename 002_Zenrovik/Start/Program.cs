@@ -7,7 +7,9 @@
  *                                          sets a field of the object or struct set before;
  *                                          components and matrices by their path under the modeller,
  *                                          empty for the modeller, %20 for a space; an EdMesh by
- *                                          an FFD modifier's name is its cage; a PlaneEx as
+ *                                          an FFD modifier's name is its cage; another command's
+ *                                          new faces (IBoolean2DShelf) by its class name are the
+ *                                          last such command's (NewFacesCommand=InsetCommand); a PlaneEx as
  *                                          nx,ny,nz,d; an AnimationCurve as time:value,...; a
  *                                          Dictionary as key:value,...; other values as their constructor's arguments
  *                                          a;b or a struct's fields a;b; a modifier by its name); the

@@ -70,5 +70,21 @@ namespace Zenrovik.Tests.Libraries
             // the crossings (2,1) and (1,2); the wall's edge is split at (2,1) too.
             Assert.Equal(new[] { "(0,0) (2,0) (2,1) (1,1) (1,2) (0,2)", "(1,1) (2,1) (2,2) (1,2)", "(1,2) (2,2) (2,1) (3,1) (3,3) (1,3)", "(2,0,1) (2,2,1) (2,2) (2,1) (2,0)" }, Faces());
         }
+
+        [Fact]
+        public void GlueTakesTheNewFacesOfAnInset()
+        {
+            Build(Squares, new[] { 0, 1, 2, 3 }, new[] { 4, 5, 6, 7 });
+            var inset = Run(new InsetCommand(), c => c.Assign(new[] { 1 }, -0.5f, true, true));
+            var glue = new Boolean2DCommand();
+            Apply(glue, () => glue.Assign(true, inset));
+
+            // The inset face (1.5..2.5) cuts its overlap out of the quad below; the inset's side
+            // faces stay (seven faces in all).
+            var faces = Faces();
+            Assert.Contains("(0,0) (2,0) (2,1.5) (1.5,1.5) (1.5,2) (0,2)", faces);
+            Assert.Contains("(1.5,1.5) (2,1.5) (2,2) (1.5,2)", faces);
+            Assert.Equal(7, faces.Length);
+        }
     }
 }
