@@ -15,7 +15,9 @@
  * into a new modeller object. A modifier is named by its Name in the modeller's stack, and a
  * property command's NewValue is read as the type of the property it sets.
  * A shelf command's values that name the parameters of its Assign are handed to Assign after it
- * executes, before its shelf is updated, as the editor's tools do.
+ * executes, before its shelf is updated, as the editor's tools do; the command's own Check of them
+ * runs first. `select` walks the selection trackers into the selection, `material` adds a
+ * material slot, and `load` takes the pack's version.
  */
 using System;
 using System.Collections;
