@@ -15,7 +15,9 @@
  * into a new modeller object. A modifier is named by its Name in the modeller's stack, and a
  * property command's NewValue is read as the type of the property it sets.
  * A shelf command's values that name the parameters of its Assign are handed to Assign after it
- * executes, before its shelf is updated, as the editor's tools do.
+ * executes, before its shelf is updated, as the editor's tools do; the command's own Check of them
+ * runs first. `select` walks the selection trackers into the selection, `material` adds a
+ * material slot, and `load` takes the pack's version.
  */
 using System;
 using System.Collections;
@@ -85,7 +87,7 @@ namespace Zenrovik.Start
                     Save(Argument(words));
                     break;
                 case "load":
-                    Load(Argument(words));
+                    Load(Argument(words), words.Length > 2 ? (UMXObjectData.UMXObjectDataVersion)int.Parse(words[2], CultureInfo.InvariantCulture) : UMXObjectData.UMXObjectDataVersion.Version5);
                     break;
                 case "print":
                     Print();
@@ -101,6 +103,12 @@ namespace Zenrovik.Start
                     break;
                 case "classic":
                     Classic(Argument(words));
+                    break;
+                case "material":
+                    AddMaterial(Rest(words, 1));
+                    break;
+                case "select":
+                    Select(words);
                     break;
                 case "bone":
                     AddBone(words);
@@ -230,7 +238,19 @@ namespace Zenrovik.Start
             {
                 modelerCommand.ModelerMesh = Modeler;
             }
-            Run(command, () => assign?.Invoke(command, assignArguments));
+            // The tool runs the command's own Check of the Assign values first and drops a refused one.
+            var check = assign == null ? null : type.GetMethod("Check");
+            if (check != null && !(bool)check.Invoke(command, check.GetParameters().Select(p => p.ParameterType == typeof(EdMesh)
+                ? Modeler.GetEdMesh() : assignArguments[Array.FindIndex(assign.GetParameters(), a => a.Name == p.Name)]).ToArray()))
+            {
+                output.WriteLine($"refused: {type.Name}.Check({string.Join(" ", assignArguments.Select(Format))})");
+                return;
+            }
+            Run(command, () =>
+            {
+                StartModify(command, assignArguments);
+                assign?.Invoke(command, assignArguments);
+            });
         }
 
         private void Run(ICommand command, Action executed = null)
@@ -470,14 +490,26 @@ namespace Zenrovik.Start
 
         /// <summary>
         /// The editor's tools update a shelf command's shelf after it runs and after each change of
-        /// its input (a brush's dab), and queue the modeller's rebuild.
+        /// its input (a brush's dab, a drag step), and queue the modeller's rebuild.
         /// </summary>
         private static void UpdateShelf(ICommand command)
         {
-            if (command is EdMeshShelfCommand shelfCommand)
+            (command as EdMeshShelfCommand)?.UpdateMesh();
+            (command as UMXModelerCommandBase)?.EnqueueLateEdMeshBuilding();
+        }
+
+        /// <summary>
+        /// The weight-paint tool starts each vertex that a dab reaches for the first time before
+        /// the brush's Assign takes the dab's vertices.
+        /// </summary>
+        private static void StartModify(object command, object[] arguments)
+        {
+            if (command is BoneWeightBrushCommand brush && arguments?.FirstOrDefault() is Dictionary<int, float> vertices)
             {
-                shelfCommand.UpdateMesh();
-                shelfCommand.EnqueueLateEdMeshBuilding();
+                foreach (int vertexID in vertices.Keys.Where(v => !brush.startValue.ContainsKey(v)))
+                {
+                    brush.StartModify(vertexID);
+                }
             }
         }
 
@@ -504,6 +536,7 @@ namespace Zenrovik.Start
                 {
                     continue;
                 }
+                StartModify(target, values);
                 method.Invoke(target, values);
                 UpdateShelf(lastCommand);
                 output.WriteLine($"called: {target}.{name}");
@@ -552,6 +585,14 @@ namespace Zenrovik.Start
                 var p = Floats(text);
                 return new PlaneEx(new Vector3(p[0], p[1], p[2]), p[3]);
             }
+            // An EdMesh by a modifier's name is that FFD's cage (whose points the FFD tool drags).
+            if (type == typeof(EdMesh))
+                return text.Length == 0 ? Modeler.GetEdMesh() : (Parse(text, typeof(UMXModifier)) as FFDModifier)?.CageMesh.GetEdMesh()
+                    ?? throw new ArgumentException($"modifier '{text}' has no cage.");
+            // Another command's new faces (IBoolean2DShelf) by its class: the last such command run.
+            if (type == typeof(IBoolean2DShelf))
+                return Enumerable.Range(0, UMXCommandService.Commands.CurrentIndex).Reverse().Select(i => UMXCommandService.GetCommand(UMXCommandService.Commands[i]))
+                    .FirstOrDefault(c => c.GetType().Name == text && c is IBoolean2DShelf) ?? throw new ArgumentException($"no {text} has run whose new faces to take.");
             if (typeof(UMXModifier).IsAssignableFrom(type))
                 return Enumerable.Range(0, Modeler.Modifiers.Count).Select(i => Modeler.Modifiers[i]).FirstOrDefault(m => m.Name == text)
                     ?? throw new ArgumentException($"no modifier named '{text}'.");
@@ -571,6 +612,19 @@ namespace Zenrovik.Start
             }
             if (type == typeof(Color32))
                 return (Color32)(Color)Parse(text, typeof(Color));
+            // A curve's keys as time:value, a dictionary's entries as key:value, apart by ','.
+            var entries = text.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(entry => entry.Split(':'));
+            if (type == typeof(AnimationCurve))
+                return new AnimationCurve(entries.Select(k => new Keyframe(float.Parse(k[0], invariant), float.Parse(k[1], invariant))).ToArray());
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>))
+            {
+                var dictionary = (IDictionary)Activator.CreateInstance(type);
+                foreach (var entry in entries)
+                {
+                    dictionary.Add(Parse(entry[0], type.GetGenericArguments()[0]), Parse(entry[1], type.GetGenericArguments()[1]));
+                }
+                return dictionary;
+            }
             // Vectors and lists in an array or list stand apart by ';'.
             var element = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : type;
             char separator = element.IsArray || element.IsGenericType || element.IsValueType && !element.IsPrimitive && !element.IsEnum ? ';' : ',';
@@ -643,15 +697,19 @@ namespace Zenrovik.Start
             output.WriteLine($"saved {file} ({objectData.DataStream.Length} bytes, version {(int)objectData.DataVersion})");
         }
 
-        public void Load(string file)
+        /// <summary>
+        /// Reads the data pack in the file as the UMXObjectData asset holds it: the stream with its
+        /// version beside it, which picks the loader (an older pack's by OldDataPack).
+        /// </summary>
+        public void Load(string file, UMXObjectData.UMXObjectDataVersion version)
         {
             var objectData = ScriptableObject.CreateInstance<UMXObjectData>();
             objectData.DataType = UMXObjectData.UMXObjectDataType.UMXModifierStackList;
-            objectData.DataVersion = UMXObjectData.UMXObjectDataVersion.Version5;
+            objectData.DataVersion = version;
             objectData.DataStream = File.ReadAllBytes(file);
             UMXObjectDataSerializer.LoadObject(Modeler, objectData);
             Modeler.Build(true);
-            output.WriteLine($"loaded {file}");
+            output.WriteLine($"loaded {file} (version {(int)version})");
         }
 
         /// <summary>
@@ -681,6 +739,52 @@ namespace Zenrovik.Start
             command.GetModifyHotspotLayout().MoveDelta(delta);
             command.UpdateHotspotData();
             output.WriteLine($"dragged layout {command.SelectedHotspotIndexing} by {Format((Vector3)delta)}");
+        }
+
+        /// <summary>
+        /// `select &lt;walker&gt; [id ...]`: the selection tool's loop, ring, grow and isolate picks. The
+        /// walker is a tracker class (EdgeLoopTracker 3) or a static method of ElementSelectionImpl or
+        /// EdMeshUtility (ExecuteIsolateFaceSelect, FindRingEdges 3), given the modeller's mesh, its
+        /// selection and the IDs; the elements it yields, up to the first repeat, are of the kind its
+        /// name starts with (Vertex, Edge, Face) and become the selection through ElemSelectionCommand.
+        /// </summary>
+        private void Select(string[] words)
+        {
+            var edMesh = Modeler.GetEdMesh();
+            var ids = new Queue<int>(words.Skip(2).Select(w => int.Parse(w, CultureInfo.InvariantCulture)));
+            object Value(ParameterInfo p) => p.ParameterType == typeof(EdMesh) ? edMesh : p.ParameterType == typeof(EdElemSelection) ? Modeler.SourceMesh.ElemSelection
+                : p.ParameterType == typeof(int) && ids.Count > 0 ? ids.Dequeue() : p.HasDefaultValue ? p.DefaultValue : throw new ArgumentException($"'{words[1]}' needs a value for {p.Name}.");
+            bool Fills(ParameterInfo[] parameters) => parameters.Count(p => p.ParameterType == typeof(int) && !p.HasDefaultValue) <= ids.Count
+                && parameters.All(p => p.ParameterType == typeof(EdMesh) || p.ParameterType == typeof(EdElemSelection) || p.ParameterType == typeof(int) || p.HasDefaultValue);
+            var tracker = typeof(UMXTracker).Assembly.GetTypes().FirstOrDefault(t => t.Name == words.ElementAtOrDefault(1) && typeof(UMXTracker).IsAssignableFrom(t))
+                ?.GetConstructors().FirstOrDefault(c => Fills(c.GetParameters()));
+            var method = typeof(ElementSelectionImpl).GetMethods().Concat(typeof(EdMeshUtility).GetMethods())
+                .FirstOrDefault(m => m.IsStatic && m.Name == words.ElementAtOrDefault(1) && m.ReturnType == typeof(List<int>) && Fills(m.GetParameters()));
+            if (tracker == null && method == null)
+                throw new ArgumentException($"'select' needs a tracker or selection method and its IDs, not '{string.Join(" ", words.Skip(1))}'.");
+            var walked = (IEnumerable<int>)(tracker != null ? tracker.Invoke(tracker.GetParameters().Select(Value).ToArray()) : method.Invoke(null, method.GetParameters().Select(Value).ToArray()));
+            var seen = new HashSet<int>();
+            var elements = walked.TakeWhile(seen.Add).ToArray();
+            string kind = new[] { "Vertex", "Edge", "Face" }.Where(k => words[1].Contains(k)).OrderBy(k => words[1].IndexOf(k)).First();
+            Run(new ElemSelectionCommand
+            {
+                ModelerMesh = Modeler,
+                VertexIDs = kind == "Vertex" ? elements : new int[0],
+                EdgeIDs = kind == "Edge" ? elements : new int[0],
+                FaceIDs = kind == "Face" ? elements : new int[0],
+            });
+            output.WriteLine($"selected {(kind == "Vertex" ? "vertices" : kind.ToLowerInvariant() + "s")} [{string.Join(",", elements)}]");
+        }
+
+        /// <summary>
+        /// The modeller's inspector adding a material slot: a copy of the default material by the
+        /// name given goes into the modeller's materials, and the modeller is rebuilt with it.
+        /// </summary>
+        public void AddMaterial(string name)
+        {
+            Modeler.Materials.Add(new Material(EditorMaterials.DefaultMaterial) { name = name });
+            UMXLateProcessor.EnqueueLateEdMeshBuilding(Modeler, Modeler.SourceMesh);
+            output.WriteLine($"materials: {string.Join(", ", Modeler.Materials.Select((m, i) => $"[{i}] {m.name}"))}");
         }
 
         /// <summary>
@@ -728,6 +832,11 @@ namespace Zenrovik.Start
             var modifiers = Modeler.Modifiers;
             output.WriteLine($"modifiers: {modifiers.Count}" + string.Concat(Enumerable.Range(0, modifiers.Count)
                 .Select(i => $" [{i}] {modifiers[i].GetType().Name}{(modifiers[i].IsEnabled ? "" : " (disabled)")}")));
+            foreach (var ffd in Enumerable.Range(0, modifiers.Count).Select(i => modifiers[i]).OfType<FFDModifier>())
+            {
+                var cage = ffd.CageMesh.GetEdMesh();
+                output.WriteLine($"  cage of {ffd.Name}: {string.Join(" ", new VertexIter(cage).Select(v => $"v{v} {Format(cage.VertexPool.GetPos(v))}"))}");
+            }
 
             var operated = Modeler.SourceMesh.GetOperatedEdMesh();
             if (operated != null && operated != edMesh)
