@@ -31,7 +31,8 @@
  *   classic <file>                         makes a classic modeller object from its JSON in the
  *                                          file and migrates it into the modeller
  *   ui ...                                 open the UI framework's example window, send it mouse
- *                                          and key events and print what it drew (see UserInterface)
+ *                                          (click, press, drag, release) and key events and print
+ *                                          what it drew (see UserInterface)
  * Empty lines and lines starting with # are skipped. Each line is followed by one editor tick.
  */
 using System;

@@ -6,12 +6,15 @@
  * so events carry them multiplied by Scale. The lines:
  *   ui open                            shows the example window
  *   ui click <x> <y> [left|right|middle] [double]   presses and releases a mouse button
+ *   ui press|release <x> <y> [left|right|middle]    presses or releases it alone (a drag between)
  *   ui move <x> <y>                    moves the mouse
  *   ui drag <x> <y>                    moves the mouse with the left button held
  *   ui type <text>                     types the text into the focused element
  *   ui key <KeyCode> [shift] [control] [alt]        presses and releases a key
  *   ui wait <seconds>                  runs frames for that long (animations advance)
- *   ui print                           prints what the last repaint drew
+ *   ui print                           prints what the last repaint drew: each drawing's kind, its
+ *                                      rect in screen pixels (x, y, width, height: Scale times the
+ *                                      units), its text and (disabled) when it was drawn disabled
  *   ui close                           closes the window and releases the application
  */
 using System;
@@ -59,8 +62,10 @@ namespace Zenrovik.Start
                     Close();
                     break;
                 case "click":
+                case "press":
+                case "release":
                     RequireOpen();
-                    Click(Position(words, 2), words.Length > 4 ? Button(words[4]) : 0, Array.IndexOf(words, "double") > 0 ? 2 : 1);
+                    Click(Position(words, 2), words.Length > 4 ? Button(words[4]) : 0, Array.IndexOf(words, "double") > 0 ? 2 : 1, words[1]);
                     break;
                 case "move":
                     RequireOpen();
@@ -146,13 +151,15 @@ namespace Zenrovik.Start
             }
         }
 
-        private void Click(Vector2 position, int button, int clickCount)
+        private void Click(Vector2 position, int button, int clickCount, string kind)
         {
             if (position != mousePosition)
                 Send(new Event { type = EventType.MouseMove, mousePosition = position });
             mousePosition = position;
-            Send(new Event { type = EventType.MouseDown, mousePosition = position, button = button, clickCount = clickCount });
-            Send(new Event { type = EventType.MouseUp, mousePosition = position, button = button, clickCount = clickCount });
+            if (kind != "release")
+                Send(new Event { type = EventType.MouseDown, mousePosition = position, button = button, clickCount = clickCount });
+            if (kind != "press")
+                Send(new Event { type = EventType.MouseUp, mousePosition = position, button = button, clickCount = clickCount });
         }
 
         private void Key(string[] words)

@@ -1,11 +1,13 @@
 /*
- * Keys and text through the `ui` lines: editing a text box, the window's keyboard container
- * moving focus on Tab and pressing its default and cancel buttons on Return and Escape; and the
- * application services that the application finds by reflection when it starts.
+ * Keys, text and clicks through the `ui` lines: a slider set by a click, editing a text box, the
+ * window's keyboard container moving focus on Tab and pressing its default and cancel buttons on
+ * Return and Escape; and the application services that the application finds by reflection when
+ * it starts.
  */
 using Xunit;
 using Zenrovik.UModeler.UI;
 using Zenrovik.UModeler.UI.Controls;
+using Zenrovik.UModeler.UI.Data;
 using Zenrovik.UModeler.UI.Input;
 using Zenrovik.UModeler.UI.Runtimes;
 
@@ -58,6 +60,17 @@ namespace Zenrovik.Tests.UI
             Assert.True(second.IsKeyboardFocused);
             Ui("ui key Return", "ui key Escape");
             Assert.Equal((1, 1), (ok, cancel));
+        }
+
+        [Fact]
+        public void SliderTakesTheValueWhereItIsClicked()
+        {
+            var slider = new Slider { Range = new RangeFloat(0, 10), Value = 5 };
+            Open(new Window { Content = new StackPanel { Items = { slider } } });
+
+            var rect = RenderContext.GetActualRect(slider);
+            Ui($"ui click {rect.X + rect.Width * 0.75f} {rect.Y + rect.Height / 2}");
+            Assert.Equal(7.5f, slider.Value, 1);
         }
 
         public interface IClock

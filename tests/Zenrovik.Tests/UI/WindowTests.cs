@@ -1,9 +1,11 @@
 /*
  * What the runtime application shows: windows and a modal dialog opened and closed (the last by
- * its title bar's close button), a popup and a context menu over the window (a menu item's action
- * run by a click), and a modeless view found from its view model by a ViewSelector.
+ * its title bar's close button), a window moved by its title and resized by its grip, a popup and
+ * a context menu over the window (a menu item's action run by a click), and a modeless view found
+ * from its view model by a ViewSelector.
  */
 using System.Linq;
+using UnityEngine.StandIn;
 using Xunit;
 using Zenrovik.UModeler.UI;
 using Zenrovik.UModeler.UI.Controls;
@@ -38,6 +40,17 @@ namespace Zenrovik.Tests.UI
             Assert.Contains(main, RuntimeApplication.Current.Windows);
             Ui("ui click 12 13");
             Assert.Empty(RuntimeApplication.Current.Windows);
+        }
+
+        [Fact]
+        public void WindowMovesByItsTitleAndResizesByItsGrip()
+        {
+            Open(new Window { Title = "main" });
+
+            Ui("ui press 100 10", "ui drag 150 40", "ui release 150 40");
+            Assert.Equal(new UnityEngine.Rect(100, 60, 800, 600), GUIDrawRecorder.Records[0].Rect);
+            Ui("ui press 448 328", "ui drag 498 358", "ui release 498 358");
+            Assert.Equal(new UnityEngine.Rect(100, 60, 900, 660), GUIDrawRecorder.Records[0].Rect);
         }
 
         [Fact]

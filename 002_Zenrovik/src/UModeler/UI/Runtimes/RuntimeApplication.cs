@@ -267,6 +267,8 @@ namespace Zenrovik.UModeler.UI.Runtimes
                 var renderRect = activeWindowRenderContext.RenderRect;
             }
 
+            // Elements lay out in units: drawn at Scale screen pixels a unit, as the events above read them.
+            GUI.matrix = Matrix4x4.Scale(new Vector3(this.Scale, this.Scale, 1));
             RenderGUI(eventType, this.renderList.ToArray());
 
             foreach (var item in this.windowRemoveList.Distinct())
