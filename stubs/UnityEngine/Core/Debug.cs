@@ -17,6 +17,14 @@ namespace UnityEngine
 
         public static void LogException(Exception exception) => Write("Exception: ", exception);
 
+        // Unity's internal entries with a file and line, which loggers find by reflection. The console
+        // lists an entry by its first line; the stack trace after it is the entry's detail.
+        internal static void LogInformation(string message, string file, int line, int column) => Write(null, message.Split('\n')[0].TrimEnd());
+
+        internal static void LogCompilerWarning(string message, string file, int line, int column) => Write("Warning: ", message.Split('\n')[0].TrimEnd());
+
+        internal static void LogCompilerError(string message, string file, int line, int column) => Write("Error: ", message.Split('\n')[0].TrimEnd());
+
         /// <summary>Logs an error when the condition fails, as Unity does; it does not throw.</summary>
         public static void Assert(bool condition)
         {

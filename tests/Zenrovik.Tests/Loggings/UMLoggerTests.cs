@@ -1,12 +1,14 @@
 /*
  * UMLogger delivers entries to a FileAppender on the thread it was initialized on; the appender
  * drops entries below its level, writes tags before the message and an exception's type and
- * message after the entry line.
+ * message after the entry line. The editor bootstrap registers the console's appender, which
+ * prints each entry's line until the bootstrap is released.
  */
 using System;
 using System.IO;
 using System.Reflection;
 using Xunit;
+using Zenrovik.Tests.CyneZa;
 using Zenrovik.UModeler.Loggings;
 using Zenrovik.UModeler.Loggings.Appenders;
 
@@ -45,6 +47,31 @@ namespace Zenrovik.Tests.Loggings
             Assert.Contains("InvalidOperationException: broken state", text);
             Assert.Contains("[Debug] [ComputeShader] picker entry", text);
             Directory.Delete(directory, true);
+        }
+
+        [Fact]
+        public void EditorConsolePrintsEntriesWhileTheBootstrapRuns()
+        {
+            var console = new StringWriter();
+            var previous = Console.Out;
+            Console.SetOut(console);
+            try
+            {
+                using (new ModelerEditor())
+                {
+                    UMLogger.Warning("shown warning", "tag");
+                    UMLogger.ErrorException(new InvalidOperationException("broken state"));
+                }
+                UMLogger.Warning("released warning");
+            }
+            finally
+            {
+                Console.SetOut(previous);
+            }
+
+            Assert.Contains("Warning: [tag] shown warning" + Environment.NewLine, console.ToString());
+            Assert.Contains("Error: InvalidOperationException: broken state" + Environment.NewLine, console.ToString());
+            Assert.DoesNotContain("released warning", console.ToString());
         }
     }
 }

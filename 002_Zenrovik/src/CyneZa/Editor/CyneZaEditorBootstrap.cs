@@ -1,8 +1,8 @@
 /*
  * What the editor part of the extension does when the editor loads it, before any modeller
- * object wakes up: start the logger on the editor thread, make the editor Application current,
- * start the command service on it, give the runtime its ways to create, parent, destroy and
- * record objects, and tell CyneZaEditableMesh which objects are live modellers (those in a loaded
+ * object wakes up: start the logger on the editor thread with the editor console's appender
+ * (every tag shown), make the editor Application current, start the command service on it, give
+ * the runtime its ways to create, parent, destroy and record objects, and tell CyneZaEditableMesh which objects are live modellers (those in a loaded
  * scene, not in a prefab asset), start the modeller registry, and let data packs link to
  * assets. After each command the editor queues a rebuild of the meshes it
  * touched; Update is the editor's tick that replays undo/redo, runs the queued rebuilds and the
@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Zenrovik.CyneZa.Runtime;
 using Zenrovik.UModeler.Loggings;
+using Zenrovik.UModeler.Loggings.Appenders;
 using UnityEngine;
 using Application = Zenrovik.UModeler.UI.Application;
 using Object = UnityEngine.Object;
@@ -25,12 +26,17 @@ namespace Zenrovik.CyneZa.Editor
 
         public static bool IsInitialized => Application != null;
 
+        private static UnityLogAppender logAppender;
+
         public static CyneZaEditorApplication Initialize()
         {
             if (IsInitialized)
                 throw new InvalidOperationException($"'{nameof(CyneZaEditorBootstrap)}' has already been initialized.");
 
             UMLogger.Initialize();
+            LoggingTags.IsTagsEnabled = true;
+            // The console's appender links to files under the project folder, the parent of Assets.
+            UMLogger.Appenders.Add(logAppender = new UnityLogAppender(System.IO.Path.GetDirectoryName(UnityEngine.Application.dataPath)));
 
             Application = new CyneZaEditorApplication();
             Zenrovik.UModeler.UI.Application.Current = Application;
@@ -66,6 +72,7 @@ namespace Zenrovik.CyneZa.Editor
             if (!IsInitialized)
                 return;
 
+            UMLogger.Appenders.Remove(logAppender);
             CyneZaEditableMesh.CheckActivateDelegate = null;
             CyneZaEditableMesh.OnEdMeshModifiedDelegate = null;
             UMXCommandService.Executed -= OnCommandExecuted;
