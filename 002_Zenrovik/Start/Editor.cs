@@ -260,7 +260,8 @@ namespace Zenrovik.Start
 
         /// <summary>
         /// A settings class by name with Property=value pairs: sets its static properties, as the
-        /// editor's settings panels do. False when the name is no settings class.
+        /// editor's settings panels do, then prints its [UMProperty] values. False when the name is
+        /// no settings class.
         /// </summary>
         private bool SetSettings(string[] words)
         {
@@ -272,6 +273,7 @@ namespace Zenrovik.Start
                 SetStaticProperty(type, name, text);
             }
             output.WriteLine($"set: {type.Name} {string.Join(" ", words.Skip(1))}");
+            output.WriteLine("  " + string.Join(" ", type.GetProperties(BindingFlags.Public | BindingFlags.Static).Where(p => p.IsDefined(typeof(UMPropertyAttribute), false)).Select(p => $"{p.Name}={Format(p.GetValue(null))}")));
             return true;
         }
 

@@ -1,13 +1,15 @@
 /*
  * UMPropertyContext reads a class's [UMProperty] members into descriptors: a stored value is
  * loaded, a missing one takes the default and is stored, and later changes are committed to the
- * store in the descriptor's serialization form. A static settings class works the same way.
+ * store in the descriptor's serialization form. A static settings class works the same way, and
+ * a colour setting is stored as HTML text.
  */
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using UnityEngine;
 using Xunit;
+using Zenrovik.CyneZa.Runtime;
 using Zenrovik.UModeler.Models;
 
 namespace Zenrovik.Tests.Models
@@ -113,6 +115,21 @@ namespace Zenrovik.Tests.Models
                 Assert.Equal(0.5f, GridSettings.Step);
                 GridSettings.Step = 2f;
                 Assert.Equal(2f, store.Values["Tests.Grid.Misc.Step"]);
+            }
+        }
+
+        [Fact]
+        public void ColorSettingIsStoredAsHtmlText()
+        {
+            var store = new Store();
+            using (var context = new UMPropertyContext(typeof(MaterialSettings), store))
+            {
+                string key = context.Descriptors["MaterialColor"].Key;
+                Assert.Equal("#999999FF", store.Values[key]);
+
+                store.Values[key] = "#0000ff";
+                context.Update("MaterialColor");
+                Assert.Equal(Color.blue, MaterialSettings.MaterialColor);
             }
         }
     }

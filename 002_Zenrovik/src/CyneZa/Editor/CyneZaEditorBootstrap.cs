@@ -2,11 +2,12 @@
  * What the editor part of the extension does when the editor loads it, before any modeller
  * object wakes up: start the logger on the editor thread with the editor console's appender
  * (every tag shown), make the editor Application current, start the command service on it, give
- * the runtime its ways to create, parent, destroy and record objects, and tell CyneZaEditableMesh which objects are live modellers (those in a loaded
- * scene, not in a prefab asset), start the modeller registry, and let data packs link to
- * assets. After each command the editor queues a rebuild of the meshes it
- * touched; Update is the editor's tick that replays undo/redo, runs the queued rebuilds and the
- * delayed calls. Release undoes the set-up.
+ * the runtime its ways to create, parent, destroy and record objects, and tell CyneZaEditableMesh
+ * which objects are live modellers (those in a loaded scene, not in a prefab asset), start the
+ * modeller registry, let data packs link to assets, and keep a property context over each
+ * [UMSettings] class (no store: each starts at its defaults). After each command the editor
+ * queues a rebuild of the meshes it touched; Update is the editor's tick that replays undo/redo,
+ * runs the queued rebuilds and the delayed calls. Release undoes the set-up.
  */
 using System;
 using System.Collections.Generic;
@@ -14,6 +15,7 @@ using System.Linq;
 using Zenrovik.CyneZa.Runtime;
 using Zenrovik.UModeler.Loggings;
 using Zenrovik.UModeler.Loggings.Appenders;
+using Zenrovik.UModeler.Models;
 using UnityEngine;
 using Application = Zenrovik.UModeler.UI.Application;
 using Object = UnityEngine.Object;
@@ -27,6 +29,8 @@ namespace Zenrovik.CyneZa.Editor
         public static bool IsInitialized => Application != null;
 
         private static UnityLogAppender logAppender;
+
+        private static readonly List<UMPropertyContext> settingsContexts = new List<UMPropertyContext>();
 
         public static CyneZaEditorApplication Initialize()
         {
@@ -64,6 +68,15 @@ namespace Zenrovik.CyneZa.Editor
             CyneZaEditableMesh.CheckActivateDelegate = IsLiveModeler;
             CyneZaEditableMesh.OnEdMeshModifiedDelegate = (edMesh, modificationType) => Application.SetDirty(edMesh);
 
+            // The editor's contexts read the settings store; with the context's empty serializer
+            // nothing is stored, so Reset gives each setting its default.
+            foreach (var type in typeof(CyneZaEditorBootstrap).Assembly.GetTypes().Where(t => t.IsDefined(typeof(UMSettingsAttribute), false)))
+            {
+                var context = new UMPropertyContext(type);
+                context.Reset();
+                settingsContexts.Add(context);
+            }
+
             return Application;
         }
 
@@ -73,6 +86,8 @@ namespace Zenrovik.CyneZa.Editor
                 return;
 
             UMLogger.Appenders.Remove(logAppender);
+            settingsContexts.ForEach(context => context.Dispose());
+            settingsContexts.Clear();
             CyneZaEditableMesh.CheckActivateDelegate = null;
             CyneZaEditableMesh.OnEdMeshModifiedDelegate = null;
             UMXCommandService.Executed -= OnCommandExecuted;

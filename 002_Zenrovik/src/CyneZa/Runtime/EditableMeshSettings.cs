@@ -134,7 +134,7 @@ namespace Zenrovik.CyneZa.Runtime
         /// lightmap UV generation, and turns off auto-unwrap. Disabling reverses each of these, so
         /// values set by hand are overwritten either way.
         /// </summary>
-        [DependencyProperty(nameof(WhiteBoxMode))]
+        [OnPropertyChanged(nameof(WhiteBoxMode), SupressWarning = true)]
         public static void ToggleWhiteBoxMode(bool enable)
         {
             AutoGenerateMeshCollider = enable;

@@ -769,15 +769,15 @@ namespace Zenrovik.CyneZa.Runtime
             PropertyChanged?.Invoke(null, new PropertyChangedEventArgs(propertyName));
         }
 
-        public static ObservableCollection<string> Samplers;
+        public static ObservableCollection<string> Samplers = new ObservableCollection<string>();
 
-        public static ObservableCollection<string> Models;
+        public static ObservableCollection<string> Models = new ObservableCollection<string>();
 
-        public static ObservableCollection<string> ControlnetModelList;
+        public static ObservableCollection<string> ControlnetModelList = new ObservableCollection<string>();
 
-        public static ObservableCollection<string> ControlnetModulelList;
+        public static ObservableCollection<string> ControlnetModulelList = new ObservableCollection<string>();
 
-        public static ObservableCollection<string> UpscalerList;
+        public static ObservableCollection<string> UpscalerList = new ObservableCollection<string>();
 
         [UMProperty(DefaultValue = "Assets/")]
         public static string RecentExportPath

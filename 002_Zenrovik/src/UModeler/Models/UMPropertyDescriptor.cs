@@ -92,7 +92,7 @@ namespace Zenrovik.UModeler.Models
             var descriptorType = propertyInfo.GetDescriptorType() ?? GetDescriptorType(propertyType);
             if (descriptorType == null)
             {
-                throw new ArgumentException($"Type '{propertyInfo.PropertyType}' of Property '{propertyInfo.DeclaringType.FullName}{propertyType.Name}' is an unsupported type.", nameof(propertyInfo));
+                throw new ArgumentException($"Type '{propertyInfo.PropertyType}' of Property '{propertyInfo.DeclaringType.FullName}.{propertyInfo.Name}' is an unsupported type.", nameof(propertyInfo));
             }
             if (descriptorType is null)
             {
