@@ -749,6 +749,7 @@ namespace Zenrovik.Start
                 return;
             }
             output.WriteLine($"built mesh: vertices {mesh.vertexCount}, triangles {mesh.triangles.Length / 3}, submeshes {mesh.subMeshCount}, normals {mesh.normals.Length}, bounds {Format(mesh.bounds.center)} size {Format(mesh.bounds.size)}");
+            output.WriteLine($"built normals: {string.Join(" ", mesh.normals.Select(n => Format(n)))}");
             if (Modeler.HotspotObject != null)
             {
                 output.WriteLine($"built uv: {string.Join(" ", mesh.uv.Select(uv => Format((Vector3)uv)))}");

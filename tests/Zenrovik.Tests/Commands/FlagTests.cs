@@ -5,6 +5,7 @@
  * ones it changed.
  */
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 using Zenrovik.CyneZa.Editor.Modelings;
@@ -67,6 +68,29 @@ namespace Zenrovik.Tests.Commands
             Assert.Equal(0, faces.GetSmoothingMask(0) & faces.GetSmoothingMask(3));
             modeler.Undo();
             Assert.Equal(7, faces.GetSmoothingMask(0));
+        }
+
+        /// <summary>
+        /// The kinds of normal in the built mesh, told apart by their height.
+        /// </summary>
+        private int BuiltNormals() => modeler.Mesh.GetRenderableMesh().SharedMesh.normals.Select(n => Mathf.Round(n.y * 100)).Distinct().Count();
+
+        [Fact]
+        public void SmoothingGroupsAndSharpEdgesRebuildTheNormalsAndTheirUndoToo()
+        {
+            // Tilt the far row: faces 2 and 3 stand at 45 degrees to faces 0 and 1.
+            modeler.Execute(new TranslateElementCommand(modeler.EdMesh, modeler.Mesh, new List<int> { 6, 7, 8 }, new Dictionary<int, float>(), Vector3.zero))
+                .UpdatePosition(new Vector3(0, 1, 0), Quaternion.identity, Vector3.one);
+            modeler.Tick();
+            Assert.Equal(2, BuiltNormals());
+            modeler.Run(new SetSmoothingGroupCommand { FaceIDs = new[] { 0, 1, 2, 3 }, SmoothingGroupMask = 1 });
+            Assert.Equal(3, BuiltNormals());
+            modeler.Run(new MarkSharpEdgeCommand { EdgeIDs = new[] { modeler.EdMesh.FindEdgeID(3, 4), modeler.EdMesh.FindEdgeID(4, 5) } });
+            Assert.Equal(2, BuiltNormals());
+            modeler.Undo();
+            Assert.Equal(3, BuiltNormals());
+            modeler.Undo();
+            Assert.Equal(2, BuiltNormals());
         }
 
         [Fact]

@@ -229,6 +229,7 @@ namespace Zenrovik.CyneZa.Runtime
             if ((inModificationType & UMXCommandModificationType.EdMesh) == UMXCommandModificationType.EdMesh)
             {
                 MeshBuildVersion.RefreshVersion(inHint);
+                GetEdMesh().UpdateAllLoopPosNormalUVs(inHint);
             }
 
             if ((inModificationType & UMXCommandModificationType.RiggingTree) == UMXCommandModificationType.RiggingTree)

@@ -12,6 +12,8 @@ namespace Zenrovik.CyneZa.Editor.Modelings
         [SerializeField]
         public bool isMarkSharpEdge = true;
 
+        public override EdBuildHint BuildHint => EdBuildHint.All;
+
         protected override void OnExecute(UMXCommandContext commandContext)
         {
             var pool = GetPool();
