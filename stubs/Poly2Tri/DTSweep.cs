@@ -17,9 +17,10 @@ namespace UMX3rdParty.Poly2Tri
         {
             // Each package point carries the position of its source point in this list.
             List<TriangulationPoint> sources = new List<TriangulationPoint>();
-            Lib.Triangulatable input = ToLibrary(tcx.Triangulatable, sources);
+            Lib.Triangulatable input;
             try
             {
+                input = ToLibrary(tcx.Triangulatable, sources);
                 Lib.P2T.Triangulate(Lib.TriangulationAlgorithm.DTSweep, input);
             }
             catch (Exception)

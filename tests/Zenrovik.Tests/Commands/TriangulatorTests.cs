@@ -1,7 +1,7 @@
 /*
  * Faces triangulated as the modeller builds its Unity mesh: a triangle stays one, a quad with a
  * reflex corner is split along the diagonal inside it, a concave n-gon and a face with a hole go
- * through Poly2Tri. The built triangles cover exactly the face's area and wind with its normal.
+ * through Poly2Tri (a hole Poly2Tri refuses leaves the outline fanned). The built triangles cover exactly the face's area and wind with its normal.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -63,6 +63,17 @@ namespace Zenrovik.Tests.Commands
 
             Assert.Equal((8, 12f), BuiltTriangles());
             Undo();
+            Assert.Equal((2, 16f), BuiltTriangles());
+        }
+
+        [Fact]
+        public void HoleOfTwoVerticesFallsBackToTheOutline()
+        {
+            BuildFace(modeler, new Vector3(0, 0), new Vector3(4, 0), new Vector3(4, 4), new Vector3(0, 4));
+            Run(new CreateVertexCommand(new Vector3(1, 1)));
+            Run(new CreateVertexCommand(new Vector3(2, 2)));
+            Run(new CreateFaceHoleCommand(0, new List<int> { 4, 5 }));
+
             Assert.Equal((2, 16f), BuiltTriangles());
         }
     }
