@@ -77,6 +77,18 @@ namespace Zenrovik.Tests.Libraries
         }
 
         [Fact]
+        public void ProjectionSkipsAFaceNotUnwrappedAndUndoes()
+        {
+            Run(new UVUnwrapCommand(modeler, new[] { 0 }, 0, false));
+            var before = UV(0, 4);
+            Run(new UVPlaneUnwrapCommand(modeler, Matrix4x4.identity, AllFaces, 0, UVPlaneUnwrapCommand.ProjectionAxis.Z, false));
+            Near(new Vector2(1f, 1f), UV(0, 4));
+            Assert.False(new EdFaceHelper(edMesh, 1).GetUnwrappedChannel(0));
+            Undo();
+            Near(before, UV(0, 4));
+        }
+
+        [Fact]
         public void PositionToolsMoveTheChosenUVsAndUndoPutsThemBack()
         {
             UnwrapOnPlane();

@@ -39,6 +39,7 @@ namespace Zenrovik.CyneZa.Runtime
             if (OriginalUVs != null)
                 return;
 
+            UVIDs = UVIDs.Where(uvID => uvID != -1).ToArray(); // a face not unwrapped in UVChannel has no UV there
             OriginalUVs = UVIDs.Select(uvID => GetEdMesh().UVPool.GetUV(uvID)).ToArray();
             var loopIDs = new HashSet<int>();
             foreach (int uvID in UVIDs.Distinct())
