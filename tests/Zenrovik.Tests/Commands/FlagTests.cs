@@ -94,6 +94,17 @@ namespace Zenrovik.Tests.Commands
         }
 
         [Fact]
+        public void UndoOfAChangedUVParamGivesBackTheOneBefore()
+        {
+            var cylinder = new FaceUVParam { uvParamType = FaceUVParam.FaceUVParamType.Cylinder, uvScale = Vector2.one };
+            modeler.Run(new SetUVParamCommand { FaceIDs = new[] { 0, 1 }, UVParam = cylinder });
+            modeler.Run(new SetUVParamCommand { FaceIDs = new[] { 0, 1 }, UVParam = new FaceUVParam { uvParamType = FaceUVParam.FaceUVParamType.Sphere, uvScale = Vector2.one } });
+            modeler.Undo();
+            var uvParams = Pool<EdFaceUVParamPool>();
+            Assert.Equal(cylinder, uvParams.GetUVParam(uvParams.GetExtraID(1), 0));
+        }
+
+        [Fact]
         public void FaceColoursCustomNormalsUVParamsAndMaterialsAreSetAndUndone()
         {
             modeler.Run(new SetFaceColorCommand { FaceIDs = new[] { 0, 1 }, Color = new Color32(255, 0, 0, 255) });

@@ -226,6 +226,7 @@ namespace Zenrovik.CyneZa.Runtime
 
 		public void SetUVParam(int id, FaceUVParam faceUVParam)
 		{
+			faceUVParams[id].uvParams = new List<FaceUVParam>(faceUVParams[id].uvParams); // a command's backup may hold the old list
 			int index = FindChannel(id, faceUVParam.uvChannel);
 
 			if (index != -1)
