@@ -1,6 +1,6 @@
 /*
  * Hotspot UV as the editor drives it: the Hotspot* commands through UMXCommandService on the
- * editor's active hotspot, with undo; the modeller's automatic hotspot UVs after its options
+ * editor's active hotspot, with undo; the modeller's automatic hotspot UVs when it takes a layout, when the layout moves and after its options
  * come back from a data pack; then the rules that pick a layout for a face (direction, axis,
  * length, the choice between layouts) and the UV overlay that drops broken layouts.
  */
@@ -120,6 +120,32 @@ namespace Zenrovik.Tests.Hotspot
             var uvs = loaded.GetRenderableMesh().SharedMesh.uv;
             Assert.Equal(new Vector2(0.5f, 0.5f), new Vector2(uvs.Min(uv => uv.x), uvs.Min(uv => uv.y)));
             Assert.Equal(Vector2.one, new Vector2(uvs.Max(uv => uv.x), uvs.Max(uv => uv.y)));
+        }
+
+        [Fact]
+        public void ModellerRebuildsItsHotspotUVsWhenItTakesTheLayoutAndWhenTheLayoutMoves()
+        {
+            CreateLayout(Vector2.zero, new Vector2(0.5f, 0.5f), null);
+            Build(new[] { new Vector3(0, 0, 0), new Vector3(0, 1, 0), new Vector3(1, 1, 0), new Vector3(1, 0, 0) }, new[] { 0, 1, 2, 3 });
+            // The inspector picks the layout for channel 0.
+            modeler.localOptions.AutoHotspotChannel = 1;
+            modeler.HotspotObject = hotspot;
+            modeler.GetEdMesh().autoHotspotUVChannel = 1;
+            modeler.GetEdMesh().autoHotspot = hotspot;
+            Tick();
+            Assert.Equal(new Vector2(0.5f, 0.5f), BuiltUVs().Max);
+
+            var translate = Run(new HotspotLayoutTranslateCommand());
+            translate.GetModifyHotspotLayout().MoveDelta(new Vector2(0.25f, 0.25f));
+            translate.UpdateHotspotData();
+            Tick();
+            Assert.Equal(new Vector2(0.75f, 0.75f), BuiltUVs().Max);
+        }
+
+        private (Vector2 Min, Vector2 Max) BuiltUVs()
+        {
+            var uvs = modeler.GetRenderableMesh().SharedMesh.uv;
+            return (new Vector2(uvs.Min(uv => uv.x), uvs.Min(uv => uv.y)), new Vector2(uvs.Max(uv => uv.x), uvs.Max(uv => uv.y)));
         }
 
         [Fact]

@@ -156,6 +156,13 @@ namespace Zenrovik.CyneZa.Runtime
 
         [SerializeField]
         internal CyneZaHotspot hotspotObject;
+
+        /// <summary>
+        /// The hotspot layout and UV channels that the hotspot UVs were last built for; Update
+        /// follows the layout's changes while the modeller uses it.
+        /// </summary>
+        private CyneZaHotspot takenHotspot;
+        private byte takenHotspotChannel;
         #endregion
 
         #region   SaveData
@@ -1288,6 +1295,25 @@ namespace Zenrovik.CyneZa.Runtime
                 this.OnTransform?.Invoke();
                 this.transform.hasChanged = false;
             }
+
+            // A modeller that takes a hotspot layout (or other channels) rebuilds its hotspot
+            // UVs, and again whenever the layout changes.
+            if (this.hotspotObject != this.takenHotspot || this.localOptions.AutoHotspotChannel != this.takenHotspotChannel)
+            {
+                if (this.takenHotspot != null)
+                    this.takenHotspot.ModifiedHotspotLayout -= this.HotspotObject_ModifiedHotspotLayout;
+                this.takenHotspot = this.hotspotObject;
+                this.takenHotspotChannel = this.localOptions.AutoHotspotChannel;
+                if (this.takenHotspot != null)
+                    this.takenHotspot.ModifiedHotspotLayout += this.HotspotObject_ModifiedHotspotLayout;
+                this.HotspotObject_ModifiedHotspotLayout(this, EventArgs.Empty);
+            }
+        }
+
+        private void HotspotObject_ModifiedHotspotLayout(object sender, EventArgs e)
+        {
+            if (this != null && this.SourceMesh != null)
+                UMXLateProcessor.EnqueueLateEdMeshBuilding(this, this.SourceMesh, UMXCommandModificationType.EdMesh, EdBuildHint.Positions | EdBuildHint.UVs);
         }
         #endregion
 

@@ -2298,7 +2298,7 @@ namespace Zenrovik.CyneZa.Runtime
                 }
             }
 
-            if (edMesh.autoHotspotUVChannel != 0 && edMesh.autoHotspotUVChannel != 0 && edMesh.autoHotspot != null)
+            if (edMesh.autoHotspotUVChannel != 0 && facePool.Faces.Length != 0 && edMesh.autoHotspot != null)
             {
                 var faces = facePool.Faces;
 
