@@ -56,6 +56,7 @@ namespace zenrovik.UModeler
                     outLoop = loop,
                     innerLoops = new LoopMigration[0],
                     faceMaterialIDs = polygon.materialID,
+                    faceSmoothingGroupIDs = polygon.smoothingGroups,
                 });
             }
 
@@ -66,7 +67,7 @@ namespace zenrovik.UModeler
                 UVVertexIDs = uvVertexIDs.ToArray(),
                 faceDatas = faces.ToArray(),
                 materials = umodeler.materials,
-                mirrorData = new MirrorMigrationData(),
+                mirrorData = umodeler.mirror,
                 assetPath = string.Empty,
             };
         }

@@ -1,8 +1,9 @@
 /*
  * Classic migration as the editor runs it: a classic modeller object (made from the JSON in
  * classic.json, as the start's `classic` line makes it) is migrated into a modeller through the
- * classic library's migrator, as one undoable command; an object that is not a classic one is
- * left alone; and the classic mesh's packed polygon stream is decoded after deserialization.
+ * classic library's migrator, as one undoable command, its materials, smoothing groups and
+ * mirror with it; an object that is not a classic one is left alone; and the classic mesh's
+ * packed polygon stream is decoded after deserialization.
  */
 using System.IO;
 using System.Linq;
@@ -36,6 +37,32 @@ namespace Zenrovik.Tests.Classic
             UMXCommandService.GetCommand(UMXCommandService.Commands[0]).IsUndo = true;
             Tick();
             Assert.Empty(new VertexIter(modeler.GetEdMesh()));
+        }
+
+        [Fact]
+        public void MaterialsSmoothingGroupsAndMirrorComeIntoTheModeller()
+        {
+            var classic = new GameObject("UModeler").AddComponent<zenrovik.UModeler.UModeler>();
+            JsonUtility.FromJsonOverwrite(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "Classic", "classic.json")), classic);
+            classic.materials = new Material[2];
+            classic.polygons[1].materialID = 1;
+            classic.polygons[1].smoothingGroups = 4;
+            classic.mirror.normal = Vector3.right;
+            classic.mirror.distance = 2f;
+
+            Assert.True(UModelerClassicMigration.Migrate(classic, modeler));
+            Tick();
+
+            // The two classic slots follow the modeller's own one.
+            Assert.Equal(3, modeler.Materials.Count);
+            Assert.Equal(2, modeler.GetEdMesh().FacePool.GetMatID(1));
+            Assert.Equal(4, modeler.GetEdMesh().FacePool.GetSmoothingMask(1));
+            var mirror = Assert.IsType<MirrorModifier>(Assert.Single(modeler.Modifiers));
+            Assert.Equal(Vector3.right, mirror.MirrorPlaneNormal);
+            Assert.Equal(2f, mirror.MirrorDistance);
+
+            Undo();
+            Assert.Empty(modeler.Modifiers);
         }
 
         [Fact]
