@@ -127,6 +127,21 @@ namespace Zenrovik.Tests.Painting
         }
 
         [Fact]
+        public void UndoPutsARemovedLayerBackAndDropsACreatedMask()
+        {
+            paint.AddLayer(TexturePaintLayer.Type.Paint, 1, "Base", Color.white, 0, 0);
+            paint.AddLayer(TexturePaintLayer.Type.Fill, 2, "Top", Color.white, 0, 0);
+            int before = paint.HistoryPos;
+            paint.CreateMask(2, Color.white, null, true);
+            paint.RemoveLayer(1, true);
+
+            paint.UpdateHistory(before);
+            Assert.Equal(new[] { 2, 1 }, paint.RootLayer.Childs.Select(l => l.id));
+            Assert.Equal(TexturePaintLayer.Type.Paint, paint.GetLayer(1).type);
+            Assert.DoesNotContain(paint.GetLayer(2).Bitmaps, b => b.channel == "mask");
+        }
+
+        [Fact]
         public void ChannelRules()
         {
             var layer = AddSelectedLayer(1, "Base");

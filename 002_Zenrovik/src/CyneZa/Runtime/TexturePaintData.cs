@@ -1678,12 +1678,15 @@ namespace Zenrovik.CyneZa.Runtime
                 }
             }
 
-            // A mask removed in the dropped range is recreated black before the pixel replay, so
-            // the replay has a texture to draw into.
+            // A mask or layer removed in the dropped range is recreated (a mask black, a layer from
+            // its record) before the pixel replay, so the replay has a texture to draw into.
             for (int i = end; i < current; i++) {
                 History item = history[i];
                 if (item.command == Command.RemoveMask) {
                     CreateMask(item.layerid, Color.black, null, false);
+                }
+                else if (item.command == Command.RemoveLayer && GetLayer(item.layerid) == null) {
+                    AddNewLayer(item.layerid, item.layertype, item.layername, BlendType.Normal, item.color, item.group, item.current_order);
                 }
             }
 
@@ -1700,8 +1703,7 @@ namespace Zenrovik.CyneZa.Runtime
                         exec = true;
                         break;
                     }
-                    if (item.layerid == layerid && item.command == Command.RemoveChannel) {
-                        AddNewLayer(item.layerid, item.layertype, item.layername, BlendType.Normal, item.color, item.group, item.index);
+                    if (item.layerid == layerid && item.command == Command.RemoveLayer) {
                         exec = true;
                         break;
                     }
@@ -1712,12 +1714,15 @@ namespace Zenrovik.CyneZa.Runtime
                 }
             }
 
-            // Structural reverts run after the pixel replay: added or duplicated layers are
-            // removed, and moved or removed layers go back to their old group and index.
+            // Structural reverts run after the pixel replay: added or duplicated layers and created
+            // masks are removed, and moved or removed layers go back to their old group and index.
             for (int i = end; i < current; i++) {
                 History item = history[i];
                 if (item.command == Command.AddLayer || item.command == Command.DuplicateLayer) {
                     RemoveLayer(item.layerid, false);
+                }
+                else if (item.command == Command.CreateMask) {
+                    RemoveMaskInternal(item.layerid);
                 }
                 else if (item.command == Command.ChageLayerGroupAndOrder) {
                     var l = GetLayer(item.layerid);
