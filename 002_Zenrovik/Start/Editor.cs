@@ -105,7 +105,7 @@ namespace Zenrovik.Start
                     Classic(Argument(words));
                     break;
                 case "material":
-                    AddMaterial(Rest(words, 1));
+                    AddMaterial(Rest(words, 1, "material name"));
                     break;
                 case "select":
                     Select(words);
@@ -140,10 +140,10 @@ namespace Zenrovik.Start
             return words[1];
         }
 
-        private static string Rest(string[] words, int start)
+        private static string Rest(string[] words, int start, string what = "modeller object name")
         {
             if (words.Length <= start)
-                throw new ArgumentException($"'{words[0]}' needs a modeller object name.");
+                throw new ArgumentException($"'{words[0]}' needs a {what}.");
             return string.Join(" ", words.Skip(start));
         }
 

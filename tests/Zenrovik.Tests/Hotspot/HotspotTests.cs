@@ -17,7 +17,8 @@ namespace Zenrovik.Tests.Hotspot
     public class HotspotTests : ModelerEditor
     {
         private static readonly PlaneEx Side = new PlaneEx(Vector3.forward, 0f);
-        private static readonly PlaneEx Top = new PlaneEx(Vector3.up, 0f);
+        // A floor's plane as the hotspot pass hands it to the rules: reversed, as its UV frame.
+        private static readonly PlaneEx Top = new PlaneEx(Vector3.down, 0f);
 
         private readonly CyneZaHotspot hotspot;
 
@@ -142,6 +143,21 @@ namespace Zenrovik.Tests.Hotspot
             Assert.Equal(new Vector2(0.75f, 0.75f), BuiltUVs().Max);
         }
 
+        [Fact]
+        public void AutomaticPassPutsAFloorFacingUpIntoTheTopLayout()
+        {
+            CreateLayout(Vector2.zero, new Vector2(0.5f, 0.5f), new HotspotAxisRule { AxisType = HotspotAxisRule.HotspotAxis.TopOnly, LimitAngle = 1f });
+            CreateLayout(new Vector2(0.5f, 0.5f), Vector2.one, new HotspotAxisRule { AxisType = HotspotAxisRule.HotspotAxis.BottomOnly, LimitAngle = 1f });
+            Build(new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 0, 1), new Vector3(0, 0, 1) }, new[] { 0, 3, 2, 1 });
+            modeler.localOptions.AutoHotspotChannel = 1;
+            modeler.HotspotObject = hotspot;
+            modeler.GetEdMesh().autoHotspotUVChannel = 1;
+            modeler.GetEdMesh().autoHotspot = hotspot;
+            Tick();
+            Assert.Equal(Vector3.up, modeler.GetRenderableMesh().SharedMesh.normals[0]);
+            Assert.Equal((Vector2.zero, new Vector2(0.5f, 0.5f)), BuiltUVs());
+        }
+
         private (Vector2 Min, Vector2 Max) BuiltUVs()
         {
             var uvs = modeler.GetRenderableMesh().SharedMesh.uv;
@@ -151,7 +167,7 @@ namespace Zenrovik.Tests.Hotspot
         [Fact]
         public void DirectionRuleAllowsOnlyTheFlaggedTurnsOfTheFace()
         {
-            // On a wall facing +z the plane's right is +x: +Y keeps the layout up, +X turns it left.
+            // On the plane of normal +z (a wall facing -z, as the pass hands it) right is +x: +Y keeps the layout up, +X turns it left.
             Assert.True(Optimal(Layout(new HotspotUVDirectRule { YPlus = true, XPlus = true }), Side, Vector2.one, 0f, out var rotation, out var priority));
             Assert.Equal(Rotation.Up | Rotation.Left, rotation);
             Assert.Equal(1f, priority);

@@ -200,7 +200,7 @@ namespace Zenrovik.CyneZa.Runtime {
 			}
 			faceNormal.Normalize();
 
-			PlaneEx planeNormal = new PlaneEx(faceNormal, 0);
+			PlaneEx planeNormal = new PlaneEx(-faceNormal, 0);
 			foreach (int faceID in faceIDs) {
 				foreach (int loopID in new FaceLoopIter(edMesh, faceID)) {
 					EdLoopHelper edLoopHelper = new EdLoopHelper(edMesh, loopID);

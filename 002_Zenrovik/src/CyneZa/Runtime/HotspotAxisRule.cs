@@ -37,6 +37,8 @@ namespace Zenrovik.CyneZa.Runtime
         bool IHotspotFilterRule.Filtered(AABB aabb, Vector3[] planePos, Vector2[] planeUV, int[] outlineIndices,
             PlaneEx plane, ref IHotspotFilterRule.Rotation allowRotation, ref float priorty)
         {
+            // The hotspot pass hands the face's reversed plane (its UV frame): the face itself faces the other way.
+            plane.Normal = -plane.Normal;
             float minAngle = 180;
             List<float> angleList = new List<float>();
 
