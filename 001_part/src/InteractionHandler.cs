@@ -245,6 +245,10 @@ public class InteractionHandler : MonoBehaviour
             case 1:
                 GM.SN.hNamePanel.SetActive(true);
                 GM.SN.hoverName.text = hoverObject.name;
+                if(hovPeep && hovPeep.gameObject != hoverObject)
+                {
+                    hovPeep.outline.enabled = false;
+                }
                 hovPeep = hoverObject.GetComponent<Peep>();
                 hovPeep.outline.enabled = true;
                 hovPeep.outline.OutlineColor = Color.cyan;
@@ -252,6 +256,10 @@ public class InteractionHandler : MonoBehaviour
             case 2:
                 GM.SN.hNamePanel.SetActive(true);
                 GM.SN.hoverName.text = hoverObject.name+" "+hoverObject.GetComponent<Target>().itemType.ToString();
+                if(hovPeep)
+                {
+                    hovPeep.outline.enabled = false;
+                }
                 hovPeep = hoverObject.GetComponent<Peep>();
                 hovTarget = hoverObject.GetComponent<Target>();
                 hovTarget.outline.enabled = true;
@@ -302,9 +310,8 @@ public class InteractionHandler : MonoBehaviour
                 // its previous value.
                 newTime = Time.time - starttime;
                 hitObj = hit.transform.gameObject;
-                holdObject = hit.transform.gameObject;
                 hitPos = hit.point;
-                if (clickTime > 0.3f && (hit.transform.gameObject != holdObject))
+                if (clickTime > 0.3f || (hit.transform.gameObject != holdObject))
                 {
                     doubleclick = false;
                     hitName = hit.transform.gameObject.name;
@@ -321,6 +328,7 @@ public class InteractionHandler : MonoBehaviour
                 }
                 // This runs on every left press that hits a collider, single or double, and each
                 // listener filters on the flags itself.
+                holdObject = hit.transform.gameObject;
                 ParseWhatHitType();
             }
         }
@@ -366,7 +374,7 @@ public class InteractionHandler : MonoBehaviour
                 }
                 // Right-clicking a hovered target whose itemState reads Idle clears the target
                 // selection. Targets in any other state stay selected.
-                if(!trackedit && hovTarget && (hovTarget.gameObject == hoverObject) && target && (target.itemState.ToString() == "Idle"))
+                if(!trackedit && hovTarget && (hovTarget.gameObject == hoverObject) && (hoverObject == selectedTarget) && target && (target.itemState.ToString() == "Idle"))
                 {
                     ResetSelectedTarget();    //target one
                 }
@@ -759,6 +767,7 @@ public class InteractionHandler : MonoBehaviour
 	    hitObj=null;
         holdObject=null;
         selectedTarget = null;
+        target = null;
     }
     /// <summary>
     /// Full reset run by a right double-click. It hides both panels and deselects the peep and the
@@ -911,6 +920,7 @@ public class InteractionHandler : MonoBehaviour
             mousein = false;
         }
         bool wasedged=false;
+        moveX = 0f; moveY = 0f;
         if(mpos.x >= Screen.width * (1 - edgeThreshold))
         {
             camFollow=false;

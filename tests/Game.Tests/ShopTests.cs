@@ -6,6 +6,7 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
 using Xunit;
 
 public class ShopTests : GameTest
@@ -105,6 +106,26 @@ public class ShopTests : GameTest
         p.Do("mouse Ground right double");
         Assert.Null(GM.IH.selectedPeep);
         Assert.Null(GM.IH.selectedTarget);
+    }
+
+    [Fact]
+    public void QuickClicksOnTwoObjectsAreNoDoubleClick()
+    {
+        p.Do("mouse Worker left");
+        Vector3 before = Find("Worker").transform.position;
+        p.Do("mouse cell 3 2");
+        Devices.PressMouse(0);
+        p.Frame();
+        Devices.ReleaseMouse(0);
+        p.Frame();
+        Vector3 desk = Camera.main.WorldToScreenPoint(Find("Desk").GetComponent<Collider>().bounds.center);
+        Devices.MoveMouse(desk.x, desk.y);
+        p.Frame();
+        Devices.PressMouse(0);
+        p.Frame();
+        Devices.ReleaseMouse(0);
+        p.Wait(4);
+        Assert.Equal(before, Find("Worker").transform.position);
     }
 
     [Fact]
