@@ -298,11 +298,11 @@ public class Peep : MonoBehaviour
                         if (poi && poi.transform.parent.name == "TrkPoi" && !CUS.driving)
                         {
                             print("at track");
-                            int ccount = GM.SIM.cars.Count - 1;
+                            int ccount = GM.SIM.cars.Count;
                             int crand = UnityEngine.Random.Range(0, ccount);
                             CUS.myCar = GameObject.Instantiate(GM.SIM.cars[crand]);
                             CUS.myCar.transform.position = GM.TINV.titems[0].PartPos;
-                            CUS.myCar.gameObject.transform.rotation = Quaternion.Euler(transform.rotation.x, GM.TINV.titems[0].Yrot, transform.rotation.z);
+                            CUS.myCar.gameObject.transform.rotation = Quaternion.Euler(transform.eulerAngles.x, GM.TINV.titems[0].Yrot, transform.eulerAngles.z);
                             CUS.driving = true;
                             CUS.TrackTimer();
                         }
