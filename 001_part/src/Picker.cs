@@ -86,6 +86,13 @@ public class Picker : MonoBehaviour
                 GM.IH.validCell = null;
             }
         }
+        else
+        {
+            GM.TINV.TIUI.valid = false;
+            GM.TINV.TIUI.validObj.SetActive(false);
+            GM.TINV.TIUI.notvalidObj.SetActive(true);
+            GM.IH.validCell = null;
+        }
 
         // Check if the ray hits anything
    
