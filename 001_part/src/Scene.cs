@@ -102,7 +102,7 @@ public class Scene : MonoBehaviour
 			lab_day.text = "Day "+ GM.days.ToString();
 			
 			StartCoroutine(Loading());
-			GM.IM.Loading.SetActive(false);
+			GM.IM.Loading.SetActive(true);
 			print("scene load");
 			SceneManager.SetActiveScene(SceneManager.GetSceneByName("Shop"));
 		}
