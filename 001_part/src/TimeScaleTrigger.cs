@@ -38,6 +38,7 @@ public class TimeScaleTrigger : MonoBehaviour
     // Slow-mo zone
     private void OnTriggerEnter(Collider otherObject)
     {
+        sp = playerVehicle.GetComponent<Rigidbody>().velocity.magnitude;
         if (sp >= timeSpeedTrigger)
         {
             Time.timeScale = timeScaleAmount;

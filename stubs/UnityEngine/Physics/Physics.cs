@@ -52,6 +52,7 @@ namespace UnityEngine
     {
         public bool useGravity = true;
         public bool isKinematic;
+        public Vector3 velocity;
     }
 
     public static class Physics
