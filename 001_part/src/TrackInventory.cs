@@ -130,7 +130,7 @@ public class TrackInventory: MonoBehaviour
     public void RemovetrackItem(string tpartname, int quantity)
     {
         var existingItem = titems.Find(titem => titem.TPartName == tpartname);
-        print("q " + existingItem.Quantity);
+        print("q " + existingItem?.Quantity);
         // A piece leaves the list only when its quantity lands exactly on zero; placed pieces
         // carry 1, so removing 1 deletes it.
         if (existingItem != null && existingItem.Quantity > 0)
