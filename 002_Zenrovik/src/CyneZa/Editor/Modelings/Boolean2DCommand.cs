@@ -512,6 +512,7 @@ namespace Zenrovik.CyneZa.Editor.Modelings
 
         private void GenerateGraph()
         {
+            edgeGraph.Clear();
             foreach (var edgeKey in booleanRecreateEdges)
             {
                 int cost = (booleanAllEdges.Contains(edgeKey)) ? 1000 : 1;
@@ -662,7 +663,7 @@ namespace Zenrovik.CyneZa.Editor.Modelings
                 for (int j = 0; j < AffectFaceHoles[i].Item2.Count; j++)
                 {
                     EdLoop current = edMeshShelf.GetBackupLoop(AffectFaceHoles[i].Item2[j]);
-                    AffectFaceHoles[i].Item2[j] = current.vertex;
+                    AffectFaceHoles[i].Item2[j] = GetLoopVertex(AffectFaceHoles[i].Item2[j]);
                     if (current.uv != -1)
                     {
                         uvList.Add(current.uv);
@@ -693,6 +694,7 @@ namespace Zenrovik.CyneZa.Editor.Modelings
 
             AffectFaceIDs.Clear();
             AffectFaceHoleIDs.Clear();
+            KillVertexIDs.Clear();
             KillFaceIDs.Clear();
             KillFaceHoleIDs.Clear();
 
@@ -775,9 +777,10 @@ namespace Zenrovik.CyneZa.Editor.Modelings
             }
             this.IsGlue = IsGlue;
             this.RemoveBooleanFace = RemoveBooleanFace;
-            if (this.newFacesCommand != newFacesCommand)
+            if (this.newFacesCommand != newFacesCommand || FaceIDs != null)
             {
                 this.newFacesCommand = newFacesCommand;
+                GetShelf().SetShelfStageClear(EdMeshShelf.ShelfStage.Initailize);
             }
             FaceIDs = null;
         }
