@@ -135,6 +135,11 @@ namespace Zenrovik.CyneZa.Editor.Modelings
                         return false;    
                     }
 
+                    if (collectEdgeID == edgeID)
+                    {
+                        return true;
+                    }
+
                     prevVertexID = startEdgeHelper.GetAnotherVID(prevVertexID);
                     startEdgeHelper = new EdEdgeHelper(edMesh, collectEdgeID);
 
