@@ -105,6 +105,7 @@ namespace Zenrovik.CyneZa.Editor.Modelings
             SplitEdges.Clear();
             booleanAllEdges.Clear();
             booleanRecreateEdges.Clear();
+            BooleanFaces.Clear();
             CollectBoolean();
         }
 
@@ -280,6 +281,7 @@ namespace Zenrovik.CyneZa.Editor.Modelings
 
         private void GenerateGraph()
         {
+            edgeGraph.Clear();
             foreach (EdEdgeKey key in booleanRecreateEdges)
             {
                 int overwrite = booleanAllEdges.Contains(key) ? 1000 : 1;
