@@ -10,12 +10,14 @@ namespace Zenrovik.CyneZa.Editor.Modelings
     {
         public Quaternion idleNormalRotation = Quaternion.identity;
         public Quaternion NormalRotation = Quaternion.identity;
+        public Quaternion[] NormalRotations;
 
         protected override void OnExecute(UMXCommandContext commandContext)
         {
             if (commandContext.IsRedoing)
             {
-                SetCustomNormalRotation(this.NormalRotation);
+                // Each loop gets back its own rotation where one was kept for every loop.
+                SetCustomNormalRotation(this.NormalRotation, NormalRotations?.Length == LoopIDs.Length ? NormalRotations : null);
             }
             
         }
@@ -28,6 +30,8 @@ namespace Zenrovik.CyneZa.Editor.Modelings
         public Quaternion UpdateCustomNormalRotation(Vector3 faceNormal, Quaternion normalRotation)
         {
             var pool = GetPool();
+            if (NormalRotations == null || NormalRotations.Length != LoopIDs.Length)
+                NormalRotations = new Quaternion[LoopIDs.Length];
             for (int i = 0; i < LoopIDs.Length; i++)
             {
                 int id = pool.GetExtraID(LoopIDs[i]);
@@ -48,13 +52,14 @@ namespace Zenrovik.CyneZa.Editor.Modelings
 
                 }
                 NormalRotation = pool.GetNormalRotation(id);
+                NormalRotations[i] = NormalRotation;
                 
             }
 
             UpdateHint();
             return NormalRotation;
         }
-        public void SetCustomNormalRotation(Quaternion direction)
+        public void SetCustomNormalRotation(Quaternion direction, Quaternion[] rotations = null)
         {
             var pool = GetPool();
             for (int i = 0; i < LoopIDs.Length; i++)
@@ -67,7 +72,7 @@ namespace Zenrovik.CyneZa.Editor.Modelings
                  
                 }
 
-                pool.SetNormalRotation(id, direction);
+                pool.SetNormalRotation(id, rotations != null ? rotations[i] : direction);
             }
 
             UpdateHint();
