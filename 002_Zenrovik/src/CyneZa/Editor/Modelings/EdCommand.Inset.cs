@@ -524,12 +524,14 @@ public class InsetCommand : EdMeshShelfCommand, IEdMeshShelfExecutor, IBoolean2D
 									uvIDs.Add(this.FaceLoopUVIDs[faceCount + i]);
 									uvIDs.Add(faceUVIDs[i]);
 									uvIDs.Add(faceUVIDs[prvIndex]);
-									this.GetShelf().CreateFace(vIDs, uvIDs, -1, null, false, default);
+									var bridgeFace = this.GetShelf().CreateFace(vIDs, uvIDs, -1, null, false, default);
+									this.GetEdMesh().AddFaceBVH(bridgeFace);
 								}
 							}
 							else if (this.Bridge)
 							{
-								this.GetShelf().CreateFace(vIDs, null, -1, null, false, default);
+								var bridgeFace = this.GetShelf().CreateFace(vIDs, null, -1, null, false, default);
+								this.GetEdMesh().AddFaceBVH(bridgeFace);
 							}
 						}
 					}
