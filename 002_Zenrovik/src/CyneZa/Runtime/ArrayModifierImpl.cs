@@ -50,8 +50,8 @@ namespace Zenrovik.CyneZa.Runtime
                             // Check if its an Edgeloop 
                             if (radFaceIter.Count() == 0)
                             {
-                                var v0ID = outEdMesh.CreateVertex(inEdMesh.VertexPool.GetPos(edge.V0ID) + normalizeDir * length);
-                                var v1ID = outEdMesh.CreateVertex(inEdMesh.VertexPool.GetPos(edge.V1ID) + normalizeDir * length);
+                                var v0ID = GetOrCreateVertex(inEdMesh, outEdMesh, newVertexIDMap, edge.V0ID, inEdMesh.VertexPool.GetPos(edge.V0ID) + normalizeDir * length);
+                                var v1ID = GetOrCreateVertex(inEdMesh, outEdMesh, newVertexIDMap, edge.V1ID, inEdMesh.VertexPool.GetPos(edge.V1ID) + normalizeDir * length);
                                 outEdMesh.CreateEdge(v0ID, v1ID, -1, out _);
                             }
                             else
@@ -166,8 +166,8 @@ namespace Zenrovik.CyneZa.Runtime
                             // Check if its an Edgeloop 
                             if (radFaceIter.Count() == 0)
                             {
-                                var v0ID = outEdMesh.CreateVertex(rot * inEdMesh.VertexPool.GetPos(edge.V0ID) + normalizeDir);
-                                var v1ID = outEdMesh.CreateVertex(rot * inEdMesh.VertexPool.GetPos(edge.V1ID) + normalizeDir);
+                                var v0ID = GetOrCreateVertex(inEdMesh, outEdMesh, newVertexIDMap, edge.V0ID, rot * inEdMesh.VertexPool.GetPos(edge.V0ID) + normalizeDir);
+                                var v1ID = GetOrCreateVertex(inEdMesh, outEdMesh, newVertexIDMap, edge.V1ID, rot * inEdMesh.VertexPool.GetPos(edge.V1ID) + normalizeDir);
                                 outEdMesh.CreateEdge(v0ID, v1ID, -1, out _);
                             }
                             else
@@ -231,6 +231,24 @@ namespace Zenrovik.CyneZa.Runtime
             outEdMesh.UpdateAllLoopPosNormalUVs(EdBuildHint.Positions | EdBuildHint.UVs);
             outEdMesh.InvalidateCache();
             return outEdMesh;
+        }
+
+        private static int GetOrCreateVertex(EdMesh inEdMesh, EdMesh outEdMesh, Dictionary<int, int> vertexIDMap, int vertexID, Vector3 pos)
+        {
+            if (!vertexIDMap.TryGetValue(vertexID, out var newVertexID))
+            {
+                newVertexID = outEdMesh.CreateVertex(pos);
+                if (inEdMesh.VertexPool.IsBoneWeightsBufferEnabled)
+                {
+                    outEdMesh.VertexPool.SetBoneWeight(newVertexID, inEdMesh.VertexPool.GetBoneWeight(vertexID));
+                }
+                if (inEdMesh.VertexPool.IsColorsEnabled)
+                {
+                    outEdMesh.VertexPool.SetColor(newVertexID, inEdMesh.VertexPool.GetColor(vertexID));
+                }
+                vertexIDMap.Add(vertexID, newVertexID);
+            }
+            return newVertexID;
         }
 
         private static List<float> CalculateLinearOffset(LinearArrayModifier.Properties properties)
