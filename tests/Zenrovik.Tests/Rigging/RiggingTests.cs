@@ -225,6 +225,17 @@ namespace Zenrovik.Tests.Rigging
         }
 
         [Fact]
+        public void AvatarHumanBoneUndoesAgainAfterARedo()
+        {
+            Run(new AvatarHumanBoneCommand(modeler, LeftArm, (int)HumanBodyBones.LeftUpperArm));
+            Run(new AvatarHumanBoneCommand(modeler, LeftArm, (int)HumanBodyBones.LeftLowerArm));
+            SetUndo(1, true);
+            SetUndo(1, false);
+            SetUndo(1, true);
+            Assert.Equal((int)HumanBodyBones.LeftUpperArm, Rigging.RiggingExtraDataCollection[LeftArm].GetExtraData<AvatarHumanBoneExtraData>().avatarHumanBoneIndex);
+        }
+
+        [Fact]
         public void DataPackKeepsRiggingWeightsAndBoneExtraData()
         {
             Run(new BoneWeightCommand(new[] { 0 }, LeftArm, 1f));

@@ -111,7 +111,7 @@ namespace Zenrovik.CyneZa.Runtime
             {
                 if (BackupAvatarHumanBoneData != null)
                 {
-                    sourceMesh.RiggingData.RiggingExtraDataCollection[BoneIndex].SetExtraData(BackupAvatarHumanBoneData);
+                    sourceMesh.RiggingData.RiggingExtraDataCollection[BoneIndex].SetExtraData(BackupAvatarHumanBoneData.Clone());
                     return;
                 }
                 sourceMesh.RiggingData.RiggingExtraDataCollection[BoneIndex].RemoveExtraData<AvatarHumanBoneExtraData>();
