@@ -788,7 +788,7 @@ namespace Zenrovik.CyneZa.Runtime
                     polygon[offset + i] = polygon[offset + i + 1];
                 }
                 polygon[offset + count - 1] = p;
-                if (!IsConvex(vertices, polygon, offset, count)) break;
+                if (IsConvex(vertices, polygon, offset, count)) break;
             } while (c++ < count);
         }
 
