@@ -459,7 +459,7 @@ namespace Zenrovik.CyneZa.Runtime
                     var n         = bvs[nodeIndex].parent;
                     if (UpdateBound(n, nodeIndex))
                     {
-                        if (n >> 6 == offset >> 6)
+                        if (n >> 6 == offset >> 6 && n < nodeIndex)
                         {
                             mask |= (1UL << (63 - (n & 63)));
                         }
