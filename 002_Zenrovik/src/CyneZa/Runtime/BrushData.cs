@@ -33,7 +33,11 @@ namespace Zenrovik.CyneZa.Runtime
         /// <returns></returns>
         public static float DistanceOnPixel(Vector3 pos0, Vector3 pos1)
         {
-            Camera camera = Camera.current;
+            return DistanceOnPixel(Camera.current, pos0, pos1);
+        }
+
+        private static float DistanceOnPixel(Camera camera, Vector3 pos0, Vector3 pos1)
+        {
             if (camera == null)
                 return 0;
 
@@ -94,9 +98,9 @@ namespace Zenrovik.CyneZa.Runtime
             switch (sizeType)
             {
                 case BrushSizeType.Distance:
-                    return DistanceOnPixel(pickCenterPos, pickCenterPos + sceneCamera.transform.right * brushRadiusDistance);
+                    return DistanceOnPixel(sceneCamera, pickCenterPos, pickCenterPos + sceneCamera.transform.right * brushRadiusDistance);
                 case BrushSizeType.DistanceCentimeter:
-                    return DistanceOnPixel(pickCenterPos, pickCenterPos + sceneCamera.transform.right * brushRadiusDistance / 100f);
+                    return DistanceOnPixel(sceneCamera, pickCenterPos, pickCenterPos + sceneCamera.transform.right * brushRadiusDistance / 100f);
                 case BrushSizeType.Pixel:
                     return brushRadiusPixel;
             }
