@@ -11,7 +11,7 @@ namespace Zenrovik.CyneZa.Runtime
         public CameraPixelRectHolder()
         {
             pixelY = Camera.current.pixelRect.y;
-            pixelHeight = Camera.current.pixelRect.height + pixelY;
+            pixelHeight = Camera.current.pixelRect.height;
             Camera.current.pixelRect = new Rect(
                 Camera.current.pixelRect.x, 0.0f, Camera.current.pixelRect.width, Camera.current.pixelRect.height + pixelY);
         }
