@@ -16,7 +16,7 @@ namespace Zenrovik.CyneZa.Runtime.Collections
         }
 
         public BindableCollection(IList<T> list)
-            : base(list)
+            : base()
         {
             Attach(list);
         }
@@ -131,6 +131,11 @@ namespace Zenrovik.CyneZa.Runtime.Collections
         private IList<T> list;
         private void Base_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
+            if (list == null)
+            {
+                return;
+            }
+
             var collectionChangedAction = e.Action;
 
             switch (collectionChangedAction)
@@ -263,11 +268,28 @@ namespace Zenrovik.CyneZa.Runtime.Collections
 
             switch (e.Action)
             {
+                case System.Collections.Specialized.NotifyCollectionChangedAction.Add:
+                    {
+                        if (e.NewStartingIndex <= oldIndex)
+                        {
+                            currentIndex += e.NewItems.Count;
+                        }
+                    }
+                    break;
+
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Move:
                     {
                         if (e.OldStartingIndex == oldIndex)
                         {
                             currentIndex = e.NewStartingIndex;
+                        }
+                        else if (e.OldStartingIndex < oldIndex && e.NewStartingIndex >= oldIndex)
+                        {
+                            currentIndex--;
+                        }
+                        else if (e.OldStartingIndex > oldIndex && e.NewStartingIndex <= oldIndex)
+                        {
+                            currentIndex++;
                         }
                     }
                     break;
@@ -300,6 +322,8 @@ namespace Zenrovik.CyneZa.Runtime.Collections
             if (index < currentIndex)
             {
                 currentIndex--;
+                OnPropertyChanged(new PropertyChangedEventArgs(nameof(CurrentIndex)));
+                OnPropertyChanged(new PropertyChangedEventArgs(nameof(CurrentItem)));
             }
         }
 
