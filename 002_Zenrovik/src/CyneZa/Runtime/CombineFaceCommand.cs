@@ -75,10 +75,13 @@ namespace Zenrovik.CyneZa.Runtime
                     continue;
                 }
 
-                allDeleteFaceIDs.AddRange(faceIDs);
-
                 //내부 Edge를 가진 Loop를 모두 제거함
                 loopIDs.RemoveWhere(loopID => innerEdges.Contains(GetEdMesh().LoopPool.GetEdgeID(loopID)));
+                if (loopIDs.Count == 0)
+                {
+                    Debug.LogError("Wrong Loop");
+                    continue;
+                }
 
                 List<int> vertexIDs = new List<int>();
                 //첫번째 Loop의 LoopID를 뽑는다
@@ -108,7 +111,7 @@ namespace Zenrovik.CyneZa.Runtime
                     if (loopIDNext == Primitive.InvalidID)
                     {
                         Debug.LogError("Wrong Loop");
-                        return;
+                        break;
                     }
 
                     //loopIDs 에서 loopIDNext 제거
@@ -117,6 +120,11 @@ namespace Zenrovik.CyneZa.Runtime
                     //Vertex의 VertexID를 vertexIDs에 넣는다.
                     vertexIDs.Add(vertexIDCurr);
                 }
+
+                if (loopIDs.Count > 0)
+                    continue;
+
+                allDeleteFaceIDs.AddRange(faceIDs);
 
                 for (int i = 0; i < vertexIDs.Count; i++)
                 {
