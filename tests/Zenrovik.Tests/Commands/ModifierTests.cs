@@ -128,6 +128,18 @@ namespace Zenrovik.Tests.Commands
         }
 
         [Fact]
+        public void InsertedModifierGoesAboveTheSelectedOneAndUndoes()
+        {
+            var push = Insert(typeof(PushModifier));
+            var array = Insert(typeof(LinearArrayModifier));
+            Run(new SelectModifierCommand { NewModifier = push });
+            var bend = Insert(typeof(BendModifier));
+            Assert.Equal(new[] { array, bend, push }, modeler.Modifiers.ToArray());
+            Undo();
+            Assert.Equal(new[] { array, push }, modeler.Modifiers.ToArray());
+        }
+
+        [Fact]
         public void SavedDataPackGivesBackEveryModifiersSettings()
         {
             var settings = new (Type type, string property, object value)[]

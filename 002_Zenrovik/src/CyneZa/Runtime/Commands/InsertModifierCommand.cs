@@ -53,8 +53,8 @@ namespace Zenrovik.CyneZa.Runtime.Commands
 
             var descriptor = UMXModifierDescriptor.GetDescriptor(ModifierType);
 
-            int insertIndex = NewIndex == -1 ? 0 : NewIndex;
             int oldIndex = modifiers.CurrentIndex;
+            int insertIndex = NewIndex == -1 ? Math.Max(oldIndex, 0) : NewIndex;
 
             UMXModifier modifier;
 
@@ -80,7 +80,7 @@ namespace Zenrovik.CyneZa.Runtime.Commands
         {
             var modifiers = ModelerMesh.Modifiers;
 
-            int index = NewIndex == -1 ? 0 : NewIndex;
+            int index = NewIndex == -1 ? Math.Max(OldIndex, 0) : NewIndex;
             int oldIndex = OldIndex;
 
             modifiers.CurrentIndex = -1;
