@@ -308,7 +308,7 @@ namespace Zenrovik.CyneZa.Runtime
         public static EdMeshModifiedDelegate OnEdMeshModifiedDelegate;
 
         /// <summary>
-        /// Set by PrepareSave only when a modifier stack was moved aside; PostSave restores the
+        /// Set by PrepareSave once it has moved the references aside; PostSave restores the
         /// pushed references only while it is set.
         /// </summary>
         private bool isStackSaving = false;
@@ -924,12 +924,12 @@ namespace Zenrovik.CyneZa.Runtime
 
             this.sourceMeshPush = this.sourceMesh;
             this.sourceMesh = null;
+            this.isStackSaving = true;
 
             if (this.modifierStack != null)
             {
                 this.modifierStackPush = this.modifierStack;
                 this.modifierStack = null;
-                this.isStackSaving = true;
             }
         }
 
@@ -1109,7 +1109,7 @@ namespace Zenrovik.CyneZa.Runtime
             // This check runs after the load block whether or not loading happened, so an already
             // loaded object still gets its bone tree validated and handed to the rigging render
             // helper.
-            if (this.SourceMesh.EnableRiggingData)
+            if (this.SourceMesh?.EnableRiggingData == true)
             {
                 if (!this.SourceMesh.RiggingData.BoneTree.IsValidate())
                 {
