@@ -123,6 +123,7 @@ namespace Zenrovik.CyneZa.Runtime.DataPackV0
             uvPool.Serialize(cloneMesh.UVPool);
             normalPool.Serialize(cloneMesh.NormalPool);
             buildVersion = cloneMesh.BuildVersion.ToString();
+            UnityEngine.Object.DestroyImmediate(cloneMesh);
         }
 
         //--------------------------------------------------------------------------
@@ -386,6 +387,7 @@ namespace Zenrovik.CyneZa.Runtime.DataPackV0
             {
                 entryLoop[i] = facePool.GetEntryLoopID(i);
                 entryHole[i] = facePool.GetEntryHoleID(i);
+                renderableFlags[i] = facePool.Get(i).renderableFlags;
                 smoothingMask[i] = facePool.GetSmoothingMask(i);
                 matID[i] = facePool.GetMatID(i);
             }

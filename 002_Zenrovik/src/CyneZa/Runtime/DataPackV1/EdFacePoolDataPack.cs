@@ -30,6 +30,7 @@ namespace Zenrovik.CyneZa.Runtime.DataPackV1
             {
                 this.entryLoop[i] = facePool.GetEntryLoopID(i);
                 this.entryHole[i] = facePool.GetEntryHoleID(i);
+                this.renderableFlags[i] = facePool.Get(i).renderableFlags;
                 this.smoothingMask[i] = facePool.GetSmoothingMask(i);
                 this.matID[i] = facePool.GetMatID(i);
             }

@@ -83,6 +83,7 @@ namespace Zenrovik.CyneZa.Runtime.DataPackV1
             extraPool = extraPacks.ToArray();
 
             buildVersion = cloneMesh.BuildVersion.ToString();
+            UnityEngine.Object.DestroyImmediate(cloneMesh);
         }
 
         // 将Pack里存储的数据反序列化到MeshObject，并做合法性检查
