@@ -87,7 +87,7 @@ namespace Zenrovik.CyneZa.Runtime.DataPackV1
             {
                 modelerMesh.Modifiers.Clear();
                 modelerMesh.Modifiers.Initialize(modelerMesh);
-                for (var i = 0; i < this.modifiers.Length; ++i)
+                for (var i = 0; i < this.modifiers?.Length; ++i)
                 {
                     OperatorModifier modifier = (OperatorModifier) modelerMesh.Modifiers.DeserializeInsertModifier(modelerMesh, i, this.modifiers[i].ModifierType);
                     this.modifiers[i].Deserialize(modifier);
