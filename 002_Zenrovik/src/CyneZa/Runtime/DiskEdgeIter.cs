@@ -18,6 +18,8 @@ namespace Zenrovik.CyneZa.Runtime
                 return;
             }
 
+            edgeIDs.Add(curEdgeID);
+
             int loopCnt;
             for (loopCnt = 0; loopCnt < endEdgeID; loopCnt++)
             {
