@@ -238,16 +238,16 @@ namespace Zenrovik.CyneZa.Runtime
                             v[2] = vertexPool.Positions[loopPool.GetVertexID(triLoops[j * 3 + 2])];
 
                             var barycentric = MathUtility.GetBarycentricCoords(newFace1VertexPoses[i], v);
-                            // Coordinates that sum to 1 within 0.001 are taken as the containing
+                            // Coordinates that are all non-negative within 0.001 are taken as the containing
                             // triangle, and the search stops at the first one found.
-                            if (Comparer.IsEquivalent(barycentric.x + barycentric.y + barycentric.z, 1f, 0.001f))
+                            if (barycentric.x >= -0.001f && barycentric.y >= -0.001f && barycentric.z >= -0.001f)
                             {
                                 v_to_p = barycentric;
                                 triUsedIndex = j;
                                 break;
                             }
 
-                            if (minDistance < barycentric.sqrMagnitude)
+                            if (barycentric.sqrMagnitude < minDistance)
                             {
                                 minDistance = barycentric.sqrMagnitude;
                                 v_to_p = barycentric;

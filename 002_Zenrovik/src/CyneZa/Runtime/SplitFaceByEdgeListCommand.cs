@@ -201,10 +201,8 @@ namespace Zenrovik.CyneZa.Runtime
                             var tempPos = vertices.Positions[vertexIDsRange[i]];
 
                             Vector3 barycentricCoords = MathUtility.GetBarycentricCoords(tempPos, triangle);
-                            if (
-                                Comparer.IsEquivalent(barycentricCoords.x + barycentricCoords.y +
-                                    barycentricCoords.z, 1f, 0.001f)
-                                )
+                            if (barycentricCoords.x >= -0.001f && barycentricCoords.y >= -0.001f &&
+                                barycentricCoords.z >= -0.001f)
                             {
                                 maxScalarBarycentricCoords = barycentricCoords;
                                 maxScalarTriangleIndex = t;
