@@ -128,7 +128,7 @@ namespace Zenrovik.CyneZa.Runtime
             {
                 var headLoop = new EdLoopBackupHelper(edMeshBackup, LoopID);
                 var nextLoop = new EdLoopBackupHelper(edMeshBackup, headLoop.RadialNextID);
-                return LoopID != nextLoop.GetID() && LoopID != nextLoop.RadialNextID;
+                return LoopID != nextLoop.GetID() && LoopID == nextLoop.RadialNextID;
             }
             else
             {
