@@ -67,7 +67,7 @@ namespace Zenrovik.CyneZa.Runtime
             {
                 var loopHelper = new EdLoopHelper(edMesh, LoopID);
                 var nextLoopHelper = new EdLoopHelper(edMesh, loopHelper.RadialNextID);
-                bool notLinked = (LoopID != nextLoopHelper.GetID()) && (LoopID != nextLoopHelper.RadialNextID);
+                bool notLinked = (LoopID != nextLoopHelper.GetID()) && (LoopID == nextLoopHelper.RadialNextID);
 
                 return notLinked;
             }
