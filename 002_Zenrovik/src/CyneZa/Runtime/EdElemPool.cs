@@ -144,7 +144,7 @@ namespace Zenrovik.CyneZa.Runtime
         {
             if (destPool.headers == null || destPool.headers.Length != this.headers.Length)
             {
-                destPool.AllocHeap(this.headers.Length, false);
+                destPool.OnAllocHeap(this.headers.Length, false);
             }
             Array.Copy(this.headers, destPool.headers, this.headers.Length);
             this.deadElemStack.Clone(destPool.deadElemStack);
