@@ -951,7 +951,7 @@ namespace Zenrovik.CyneZa.Runtime
             {
                 uvIslandIDs.Add(GetEdMesh().MeshCache.GetFaceUVIslandID(
                     GetEdMesh().LoopPool.GetFaceID(selectedLoopID),
-                    0));
+                    UVChannel));
             }
             return uvIslandIDs.ToList();
         }
@@ -1591,11 +1591,13 @@ namespace Zenrovik.CyneZa.Runtime
         }
 
         /// <summary>
-        /// Unions rather than replaces, so IDs already in the sets stay and duplicates in the lists
-        /// collapse.
+        /// Replaces the sets with the list contents, so duplicates in the lists collapse.
         /// </summary>
         void DeserializeSelection()
         {
+            vertexIDs.Clear();
+            edgeIDs.Clear();
+            faceIDs.Clear();
             vertexIDs.UnionWith(serializeVertexIDs);
             edgeIDs.UnionWith(serializeEdgeIDs);
             faceIDs.UnionWith(serializeFaceIDs);
