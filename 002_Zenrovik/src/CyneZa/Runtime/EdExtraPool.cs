@@ -69,7 +69,13 @@ namespace Zenrovik.CyneZa.Runtime
         protected void SetKeyID(int extraID, int keyID)
         {
             // A key already mapped to another slot only logs an error, and the slot does not get
-            // that key; mapping the same slot again changes nothing.
+            // that key; mapping the same slot again changes nothing. A stale dictionary is not
+            // asked: the key is written, and the next lookup rebuilds it from the headers.
+            if (indexCacheDirty)
+            {
+                OnSetKeyID(extraID, keyID);
+                return;
+            }
             if (indexCache.TryGetValue(keyID, out var id))
             {
                 if (extraID != id) Debug.LogError("Duplicate Key ");
@@ -127,6 +133,7 @@ namespace Zenrovik.CyneZa.Runtime
 
         public void KillByKeyID(int keyID)
         {
+            UpdateIndexCache();
             if (indexCache.TryGetValue(keyID, out var extraID))
             {
                 Kill(extraID);
