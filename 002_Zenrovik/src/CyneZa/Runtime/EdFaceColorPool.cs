@@ -152,7 +152,7 @@ namespace Zenrovik.CyneZa.Runtime
             {
                 if (headers[i].alive)
                 {
-                    faceColors[i].faceID = idMapper.LoopIDMapper[faceColors[i].faceID];
+                    faceColors[i].faceID = idMapper.FaceIDMapper[faceColors[i].faceID];
                 }
             }
             SetIndexCacheDirty();
@@ -170,7 +170,7 @@ namespace Zenrovik.CyneZa.Runtime
             InitHeader(entity_id, header.alive);
             if (header.alive)
             {
-                faceColors[entity_id].faceID = edgeSeam.faceID + elemOffset.lOffset;
+                faceColors[entity_id].faceID = edgeSeam.faceID + elemOffset.fOffset;
                 faceColors[entity_id].color32 = edgeSeam.color32;
             }
         }
