@@ -26,6 +26,18 @@ namespace Zenrovik.Tests.Commands
         }
 
         [Fact]
+        public void ATriangleIsNotDegenerate()
+        {
+            foreach (var corner in new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 1, 0) })
+            {
+                Run(new CreateVertexCommand(corner));
+            }
+            Run(new CreateFaceCommand(new List<int> { 0, 1, 2 }));
+            Assert.Equal(0.5f, new EdFaceHelper(Mesh, 0).CalculateArea(), 4);
+            Assert.False(Mesh.CheckAllDegenerateTriangles());
+        }
+
+        [Fact]
         public void CreatedEdgeFaceHoleAndUVAreBuiltAndUndone()
         {
             BuildQuadWithHole();

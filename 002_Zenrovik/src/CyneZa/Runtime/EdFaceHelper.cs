@@ -206,7 +206,7 @@ namespace Zenrovik.CyneZa.Runtime
                     edFaceColorPoolInsert.SetColor(insertID, edFaceColor.color32);
                 }
             }
-            EdFaceUVParamPool edFaceUVParamPool = GetEdMesh().GetExtraPool<EdFaceUVParamPool>(false);
+            EdFaceUVParamPool edFaceUVParamPool = parentFace.GetEdMesh().GetExtraPool<EdFaceUVParamPool>(false);
             if (edFaceUVParamPool != null)
             {
                 int uvParamID = edFaceUVParamPool.GetExtraID(parentFace.GetID());
@@ -664,7 +664,7 @@ namespace Zenrovik.CyneZa.Runtime
             Vector3 areaSum = Vector3.zero, vertexPosI = vertexPosList[vertexPosList.Count - 1];
             for (int i = 0; i < area_i; i++)
             {
-                areaSum += Vector3.Cross(vertexPosI - vertexPosList[i], vertexPosList[(i + 1) % area_i] - vertexPosList[i]);
+                areaSum += Vector3.Cross(vertexPosList[i + 1] - vertexPosList[0], vertexPosList[i + 2] - vertexPosList[0]);
                 vertexPosI = vertexPosList[i];
             }
             return areaSum.magnitude * 0.5f;
