@@ -72,7 +72,7 @@ namespace Zenrovik.CyneZa.Runtime
 
         public override string ToString()
         {
-            return GetEdMesh().GetUV(GetID()).ToString();
+            return GetEdMesh().GetFaceHole(GetID()).ToString();
         }
     }
 }
