@@ -138,8 +138,8 @@ namespace Zenrovik.CyneZa.Runtime
 				{
 					faceHoles[i].face = idMapper.FaceIDMapper[faceHoles[i].face];
 					faceHoles[i].entryLoop = idMapper.LoopIDMapper[faceHoles[i].entryLoop];
-					faceHoles[i].nextHole = idMapper.FaceHoleIDMapper[faceHoles[i].nextHole];
-					faceHoles[i].prevHole = idMapper.FaceHoleIDMapper[faceHoles[i].prevHole];
+					faceHoles[i].nextHole = faceHoles[i].nextHole != -1 ? idMapper.FaceHoleIDMapper[faceHoles[i].nextHole] : -1;
+					faceHoles[i].prevHole = faceHoles[i].prevHole != -1 ? idMapper.FaceHoleIDMapper[faceHoles[i].prevHole] : -1;
 				}
 			}
 		}
