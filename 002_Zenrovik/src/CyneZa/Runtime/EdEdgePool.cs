@@ -141,6 +141,7 @@ namespace Zenrovik.CyneZa.Runtime
                 edges[newID].v0DLNextEdge = edge.v0DLNextEdge + elemOffset.eOffset;
                 edges[newID].v1DLPrevEdge = edge.v1DLPrevEdge + elemOffset.eOffset;
                 edges[newID].v1DLNextEdge = edge.v1DLNextEdge + elemOffset.eOffset;
+                edges[newID].renderableFlags = edge.renderableFlags;
             }
         }
 

@@ -573,6 +573,7 @@ namespace Zenrovik.CyneZa.Runtime
                 faces[newId].entryHole = face.entryHole != -1 ? face.entryHole + elemOffset.hOffset : -1;
 
                 faces[newId].unwrappedChannel = face.unwrappedChannel;
+                faces[newId].renderableFlags = face.renderableFlags;
 
                 SetMatID(newId, materialID);
                 SetSmoothingGroup(newId, face.smoothingMask);
@@ -664,14 +665,21 @@ namespace Zenrovik.CyneZa.Runtime
         }
 
         /// <summary>
-        /// 재접힘 여부에 대한 Bit mask에서 uvChannel 비트를 켭니다.
+        /// 재접힘 여부에 대한 Bit mask에서 uvChannel 비트를 켜거나 끕니다.
         /// </summary>
         /// <param name="id"></param>
         /// <param name="unwrapped"></param>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public void SetUnwrapChannel(int id, bool unwrapped, int uvChannel)
         {
-            faces[id].unwrappedChannel |= (byte)(1 << uvChannel);
+            if (unwrapped)
+            {
+                faces[id].unwrappedChannel |= (byte)(1 << uvChannel);
+            }
+            else
+            {
+                faces[id].unwrappedChannel &= (byte)~(1 << uvChannel);
+            }
         }
 
         /// <summary>
