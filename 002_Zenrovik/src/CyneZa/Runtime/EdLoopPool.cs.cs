@@ -65,6 +65,10 @@ namespace Zenrovik.CyneZa.Runtime
             base.Clone(destPool);
             Array.Copy(loops, destPool.loops, loops.Length);
             destPool.MultiUVChannelUVIDs = MultiUVChannelUVIDs.Clone();
+            if (destPool.multiUVs != null)
+            {
+                destPool.MultiUVChannelUVIDs.SyncMultiUVID(ref destPool.multiUVs);
+            }
         }
         //destPool의 크기가 커졌을 때 초기화 할 부분을 위해 Copy를 작성하였다.
         public void Copy(EdLoopPool destPool)
@@ -84,6 +88,10 @@ namespace Zenrovik.CyneZa.Runtime
 
             //디폴트 uv는 여기서 알 수 없으므로, uv를 업데이트 할수는 없다.
             destPool.MultiUVChannelUVIDs = MultiUVChannelUVIDs.Clone();
+            if (destPool.multiUVs != null)
+            {
+                destPool.MultiUVChannelUVIDs.SyncMultiUVID(ref destPool.multiUVs);
+            }
         }
 
         public void UpdateElement(System.Collections.Generic.List<EdElemHeader> headers, System.Collections.Generic.List<EdLoop> inLoops)
@@ -260,8 +268,12 @@ namespace Zenrovik.CyneZa.Runtime
         //Loop중에서 해당 uv를 갖고 있는게 있는무 찾는다. (멀티 UV를 고려함).
         public bool ContainUV(int id, int uvID)
         {
-            // Only channels whose array is present and non-empty are checked; id must be within
-            // those arrays.
+            // The default uv is checked first; then only channels whose array is present and
+            // non-empty are checked; id must be within those arrays.
+            if (loops[id].uv == uvID)
+            {
+                return true;
+            }
             for (int i = 0; i < MaxUVChannel; i++)
             {
                 if (MultiUVs[i] != null && MultiUVs[i].Length != 0)
@@ -497,12 +509,16 @@ namespace Zenrovik.CyneZa.Runtime
 
                 public void ClearDead(int id, int offsetedID, EdElemDeadOffsetBuffers offsetBuffers)
                 {
-                    // Disabled channels and unassigned (-1) ids are skipped; otherwise the id is
+                    // Disabled channels are skipped and unassigned (-1) ids stay -1; otherwise the id is
                     // shifted down by the dead UV count before it, so id 9 with uBuffer[9] = 2
                     // becomes 7.
                     if (GetMultiUVEnabled() && MultiUVID[id] != -1)
                     {
                         MultiUVID[offsetedID] = MultiUVID[id] - offsetBuffers.uBuffer[MultiUVID[id]];
+                    }
+                    else if (GetMultiUVEnabled())
+                    {
+                        MultiUVID[offsetedID] = -1;
                     }
                 }
 
