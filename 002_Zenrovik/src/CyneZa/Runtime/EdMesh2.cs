@@ -177,6 +177,7 @@ namespace Zenrovik.CyneZa.Runtime
 
             meshCache.MarkAllHintsAll();
             meshCache.InvalidateAllFaceCache();
+            boundBoxCacheInvalidation = true;
         }
 
         public void ClearDead()
@@ -1105,6 +1106,7 @@ namespace Zenrovik.CyneZa.Runtime
         public void KillFaceHole(int id)
         {
             faceHolePool.Kill(id);
+            KillFaceHoleExtraPool(id);
         }
 
         public void KillUV(int id)
