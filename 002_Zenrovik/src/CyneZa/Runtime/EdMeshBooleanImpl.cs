@@ -130,6 +130,7 @@ namespace Zenrovik.CyneZa.Runtime {
 			EdMeshUtility.TransformMatrix4X4(m, modelers[0].gameObject.transform.worldToLocalMatrix);
 			MeshUVCleaning(m);
 			for (int i = 2; i < modelers.Length; i++) {
+				EdMeshUtility.TransformMatrix4X4(m, modelers[0].gameObject.transform.localToWorldMatrix);
 				center = ResetForm(m, modelers[i], out modelerAMesh, out modelerBMesh);
 				bspTreeB = CreateBSPTree(modelerBMesh);
 				clipMeshA = ClipMesh(modelerAMesh, bspTreeB, true, false, true);
@@ -374,6 +375,7 @@ namespace Zenrovik.CyneZa.Runtime {
 			AddMeshData(m2, m3, vertexMap, uvMap2, new FindVertexOnEdge(m1), materialOffset, intersectFace2, intersectFaces3);
 			var targetMesh = ScriptableObject.CreateInstance<EdMesh>();
 			CleanupMesh(m3, targetMesh, intersectFaces3);
+			UnityEngine.Object.DestroyImmediate(m3);
 			return targetMesh;
 		}
 
@@ -880,20 +882,28 @@ namespace Zenrovik.CyneZa.Runtime {
 		/// </summary>
 		private class VertexMap {
 			private const float Epsilon = 0.001f;
+			private const float CellScale = 1024;
 			readonly Dictionary<uint, int> head = new Dictionary<uint, int>();
 			readonly List<Vector3> vertices = new List<Vector3>();
 			readonly List<int> nextVertex = new List<int>();
 			readonly List<int> ids = new List<int>();
 
 			public bool TryGetValue(Vector3 v, out int id) {
-				var h = Hash(v);
-				if (head.TryGetValue(h, out int eid)) {
-					while (eid != -1) {
-						if (IsEqual(vertices[eid], v)) {
-							id = ids[eid];
-							return true;
+				var c = Cell(v);
+				int r = Mathf.CeilToInt(Epsilon * CellScale);
+				for (int x = c.x - r; x <= c.x + r; x++) {
+					for (int y = c.y - r; y <= c.y + r; y++) {
+						for (int z = c.z - r; z <= c.z + r; z++) {
+							if (head.TryGetValue(Hash(new Vector3Int(x, y, z)), out int eid)) {
+								while (eid != -1) {
+									if (IsEqual(vertices[eid], v)) {
+										id = ids[eid];
+										return true;
+									}
+									eid = nextVertex[eid];
+								}
+							}
 						}
-						eid = nextVertex[eid];
 					}
 				}
 				id = -1;
@@ -913,8 +923,11 @@ namespace Zenrovik.CyneZa.Runtime {
 			}
 
 			private static uint Hash(Vector3 v) {
-				const float scale = 1024;
-				return Hash(new Vector3Int(Mathf.RoundToInt(v.x * scale), Mathf.RoundToInt(v.y * scale), Mathf.RoundToInt(v.z * scale)));
+				return Hash(Cell(v));
+			}
+
+			private static Vector3Int Cell(Vector3 v) {
+				return new Vector3Int(Mathf.RoundToInt(v.x * CellScale), Mathf.RoundToInt(v.y * CellScale), Mathf.RoundToInt(v.z * CellScale));
 			}
 
 			private static uint Hash(Vector3Int v) {
