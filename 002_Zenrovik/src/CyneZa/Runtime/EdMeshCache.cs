@@ -922,6 +922,7 @@ namespace Zenrovik.CyneZa.Runtime
                         for (int i = 0; i < 1000; ++i)  //infinity loop defense
                         {
                             centerPoint += firstLoop.VertexPos;
+                            ++centerPointCount;
 
                             var first = secondLoop.VertexPos - firstLoop.VertexPos;
                             var second = prevLoop.VertexPos - firstLoop.VertexPos;
@@ -1683,6 +1684,7 @@ namespace Zenrovik.CyneZa.Runtime
 
             var edgeIterRange = Partitioner.Create(0, edges.Length);
             var edgeOnly = new HashSet<int>(OnlyEdges);
+            var prevEdgeOnly = new HashSet<int>(OnlyEdges);
             bool isOnlyEdge = OnlyEdges.Count > 0;
             object edgeLock = new object();
             var edgeSeamPool = edMesh.GetExtraPool<EdEdgeFlagPool>(false);
@@ -1708,7 +1710,7 @@ namespace Zenrovik.CyneZa.Runtime
                                 }
                                 else if (isOnlyEdge)
                                 {
-                                    if (edgeOnly.Contains(edgeID))
+                                    if (prevEdgeOnly.Contains(edgeID))
                                     {
                                         tlIntersectEdges.Add(edgeID);
                                     }
@@ -1819,6 +1821,7 @@ namespace Zenrovik.CyneZa.Runtime
                 bounds.Reset();
                 var vertexOnly = CollectionCacheManager.GetElemIDTypeHashSet();
                 vertexOnly.UnionWith(OnlyVertices);
+                var prevVertexOnly = new HashSet<int>(OnlyVertices);
 
                 bool isOnlyVertex = OnlyVertices.Count > 0;
                 object boundsLock = new object();
@@ -1853,7 +1856,7 @@ namespace Zenrovik.CyneZa.Runtime
                                     {
                                         if (isOnlyVertex)
                                         {
-                                            if (vertexOnly.Contains(vertexID))
+                                            if (prevVertexOnly.Contains(vertexID))
                                             {
                                                 tlIntersectVertices.Add(vertexID);
                                             }
@@ -2046,6 +2049,7 @@ namespace Zenrovik.CyneZa.Runtime
 
             if (loops.Length != 0)
             {
+                UpdateAllPlanes();
                 var loopIterRange = Partitioner.Create(0, loops.Length);
 
                 UMXParallel.ForEach(loopIterRange,
