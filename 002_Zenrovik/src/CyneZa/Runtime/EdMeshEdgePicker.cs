@@ -49,7 +49,7 @@ namespace Zenrovik.CyneZa.Runtime
             uint threadGroupSizeX, threadGroupSizeY, threadGroupSizeZ;
             shader.GetKernelThreadGroupSizes(_kernel, out threadGroupSizeX, out threadGroupSizeY, out threadGroupSizeZ);
 
-            dispatchCount = (int) Mathf.CeilToInt(vertex.Length / 2 / threadGroupSizeX);
+            dispatchCount = (int) Mathf.CeilToInt(vertex.Length / 2 / (float) threadGroupSizeX);
 
             shader.SetBuffer(_kernel, "vertexBuffer", vertexBuffer);
             shader.SetBuffer(_kernel, "resultBuffer", resultBuffer);
