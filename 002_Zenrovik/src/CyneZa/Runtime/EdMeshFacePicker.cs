@@ -58,6 +58,12 @@ namespace Zenrovik.CyneZa.Runtime
             var colors = pickMesh.colors32;
             var triangles = pickMesh.triangles;
 
+            vertexBuffer?.Release();
+            trianglesBuffer?.Release();
+            extraBuffer?.Release();
+            resultBuffer?.Release();
+            resultCountBuffer?.Release();
+
             vertexBuffer = new ComputeBuffer(vertices.Length, sizeof(float) * 3);
             vertexBuffer.SetData(vertices);
 
@@ -67,7 +73,7 @@ namespace Zenrovik.CyneZa.Runtime
             extraBuffer = new ComputeBuffer(colors.Length, sizeof(float));
             extraBuffer.SetData(colors);
 
-            resultBuffer = new ComputeBuffer(Mathf.Min(maxGroupCount, triangles.Length / 3), sizeof(float), type: ComputeBufferType.Append);
+            resultBuffer = new ComputeBuffer(triangles.Length / 3, sizeof(float), type: ComputeBufferType.Append);
 
             _kernel = shader.FindKernel("CSMain");
             shader.GetKernelThreadGroupSizes(_kernel, out var x, out _, out _);
