@@ -188,12 +188,13 @@ namespace Zenrovik.CyneZa.Runtime
             loopID = currentLoopID = edMesh.EdgePool.GetLoopID(currentEdgeID);
             while (true)
             {
-                if (edMesh.LoopPool.GetVertexID(currentLoopID) == vertexID)
+                if (currentLoopID != -1 && edMesh.LoopPool.GetVertexID(currentLoopID) == vertexID)
                 {
                     yield return currentLoopID;
                 }
-                currentLoopID = edMesh.LoopPool.GetRadialNextID(currentLoopID);
-                if (currentLoopID == loopID)
+                if (currentLoopID != -1)
+                    currentLoopID = edMesh.LoopPool.GetRadialNextID(currentLoopID);
+                if (currentLoopID == -1 || currentLoopID == loopID)
                 {
                     if (edMesh.EdgePool.GetV0ID(currentEdgeID) == vertexID)
                         currentEdgeID = edMesh.EdgePool.GetV0DLNextEdgeID(currentEdgeID);
@@ -229,12 +230,13 @@ namespace Zenrovik.CyneZa.Runtime
             walkerLoopID = edMesh.EdgePool.GetLoopID(walkerEdgeID);
             while (true)
             {
-                if (edMesh.LoopPool.GetVertexID(walkerLoopID) == vertexID)
+                if (walkerLoopID != -1 && edMesh.LoopPool.GetVertexID(walkerLoopID) == vertexID)
                 {
                     meshIter(walkerLoopID);
                 }
-                walkerLoopID = edMesh.LoopPool.GetRadialNextID(walkerLoopID);
-                if (walkerLoopID == beginLoopID)
+                if (walkerLoopID != -1)
+                    walkerLoopID = edMesh.LoopPool.GetRadialNextID(walkerLoopID);
+                if (walkerLoopID == -1 || walkerLoopID == beginLoopID)
                 {
                     if (edMesh.EdgePool.GetV0ID(walkerEdgeID) == vertexID)
                         walkerEdgeID = edMesh.EdgePool.GetV0DLNextEdgeID(walkerEdgeID);
