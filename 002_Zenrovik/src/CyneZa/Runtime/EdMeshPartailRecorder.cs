@@ -82,7 +82,7 @@ namespace Zenrovik.CyneZa.Runtime {
                 if (edgeID != -1) {
                     int loopIDT = edMesh.EdgePool.GetLoopID(edgeID), loopIDI = loopIDT;
                     do {
-                        if (RecordEdgeIndices.Add(edgeID) == true) {
+                        if (RecordEdgeIndices.Add(edgeID) == true && loopIDT != -1) {
                             do {
                                 if (edMesh.LoopPool.GetVertexID(loopIDI) == vertexID) {
                                     RecordLoopIndices.Add(loopIDI);
