@@ -150,8 +150,9 @@ namespace Zenrovik.CyneZa.Runtime
         {
             var extraPools = edMesh.ExtraPools;
 
-            if (ExtraPartialPool.Count > 0)
+            if (extraPools != null)
             {
+                ExtraPartialPool.Clear();
                 ExtraPartialPoolDictionary.Clear();
                 foreach (var extraPool in extraPools)
                 {
@@ -161,6 +162,7 @@ namespace Zenrovik.CyneZa.Runtime
 
                     IExtraPoolBackup newPool = Activator.CreateInstance(partialPoolType.MakeGenericType(generic)) as IExtraPoolBackup;
                     newPool.SetPool(extraPool);
+                    ExtraPartialPool.Add(newPool);
                     ExtraPartialPoolDictionary.Add(newPool.GetPool(), newPool);
                 }
             }
