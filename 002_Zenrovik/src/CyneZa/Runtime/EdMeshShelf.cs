@@ -600,11 +600,14 @@ namespace Zenrovik.CyneZa.Runtime
 				else
 				{
 					//표면과 연결되지 않은 엣지의 경우
+					BackupVertex(edgeHelper.V0ID);
+					BackupVertex(edgeHelper.V1ID);
 					edgeHelper.DeleteDiskEdge(edgeHelper.V0ID);
 					edgeHelper.DeleteDiskEdge(edgeHelper.V1ID);
 					foreach (var vID in new[]{edgeHelper.V0ID, edgeHelper.V1ID})
 					{
 						// kill vertex
+						RecordVertex(vID);
 						if (edMesh.VertexPool.GetEdgeID(vID) == -1)
 						{
 							KillIDSet.VertexIDSet.Add(vID);
@@ -677,6 +680,8 @@ namespace Zenrovik.CyneZa.Runtime
 			
 			if (loopHelper.RadialNextID == (int)loopID)
 			{
+				BackupVertex(edgeHelper.V0ID);
+				BackupVertex(edgeHelper.V1ID);
 				EdVertexHelper v0 = new EdVertexHelper(edMesh, edgeHelper.V0ID);
 				EdVertexHelper v1 = new EdVertexHelper(edMesh, edgeHelper.V1ID);
 				edgeHelper.DeleteDiskEdge(edgeHelper.V0ID);
@@ -727,6 +732,7 @@ namespace Zenrovik.CyneZa.Runtime
 					{
 						EdUVHelper uvHelper = new EdUVHelper(edMesh, uvID);
 						
+						BackupUV(uvHelper.GetID());
 						loopHelper.SetUVID(-1, i);
 						if (uvHelper.CountLoops(i) == 0)
 						{
