@@ -115,6 +115,19 @@ namespace Zenrovik.Tests.Commands
         }
 
         [Fact]
+        public void MovePivotOfATurnedModelerLeavesItsChildInPlace()
+        {
+            var transform = modeler.Mesh.transform;
+            modeler.Run(new TranslateTransformCommand { Transform = transform, Pos = Vector3.up, Rot = Quaternion.Euler(0, 90, 0), Scale = new Vector3(2, 2, 2) });
+            var child = new GameObject("Child").transform;
+            child.SetParent(transform);
+            child.position = new Vector3(3, 0, 0);
+
+            modeler.Run(new MovePivotCommand { NewPosition = new Vector3(1, 1, 1) });
+            Near(new Vector3(3, 0, 0), child.position);
+        }
+
+        [Fact]
         public void TranslateTransformsUndoesToTheTransformsBeforeTheDrag()
         {
             var transform = modeler.Mesh.transform;

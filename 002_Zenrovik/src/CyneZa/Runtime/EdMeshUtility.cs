@@ -170,7 +170,7 @@ public class EdMeshUtility
         {
             for (int i = 0; i < modelerMesh.transform.childCount; ++i)
             {
-                modelerMesh.transform.GetChild(i).position = worldTransform.MultiplyPoint(modelerMesh.transform.GetChild(i).position);
+                modelerMesh.transform.GetChild(i).position = pivotMoveMat.MultiplyPoint(modelerMesh.transform.GetChild(i).position);
             }
         }
     }
@@ -420,7 +420,7 @@ public class EdMeshUtility
             foreach (var vID in new VertexIter(edMesh))
             {
                 var vH = new EdVertexHelper(edMesh, vID);
-                if (!edMesh.EdgePool.IsValid(vH.EdgeID))
+                if (!edMesh.EdgePool.IsValid(vH.EdgeID) && vH.EdgeID != -1)
                 {
                     Debug.LogError($"Vertex ({vID})'s Edge ({vH.EdgeID}) is invalid.");
                     vH.EdgeID = -1;
