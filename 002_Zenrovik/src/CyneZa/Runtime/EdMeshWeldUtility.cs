@@ -50,6 +50,19 @@ namespace Zenrovik.CyneZa.Runtime
                             if (Vector3.Distance(pos, vertexPool.GetPos(vertexID2)) < distance)
                             {
                                 weldMap.Add(vertexID2, vertexID);
+                                adjFaces.Clear();
+                                EdVertexHelper edVertex2 = new EdVertexHelper(edMesh, vertexID2);
+                                edVertex2.CollectAllFaceIDs(ref adjFaces);
+                                foreach (var faceID2 in adjFaces)
+                                {
+                                    using (var faceIter = new FaceVertexIter(edMesh, faceID2, false).GetEnumerator())
+                                    {
+                                        while (faceIter.MoveNext())
+                                        {
+                                            adjVertices.Add(faceIter.Current);
+                                        }
+                                    }
+                                }
                                 continue;
                             }
                         }
