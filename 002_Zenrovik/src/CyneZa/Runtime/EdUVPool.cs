@@ -123,12 +123,13 @@ namespace Zenrovik.CyneZa.Runtime
 
 					int newID = i - offset;
 
+					bool validVertex = true;
 					if (edUVs[i].vertex == -1 || offsetBuffers.vBuffer.Length <= edUVs[i].vertex)
 					{
 						Zenrovik.UModeler.Loggings.UMLogger.Warning(
 							$"Wrong VertexID {edUVs[i].vertex} in UVID {i}.",
 							nameof(EdUVPool));
-						continue;
+						validVertex = false;
 					}
 
 					Debug.Assert((prevID == -1) || (newID - prevID == 1));
@@ -136,7 +137,10 @@ namespace Zenrovik.CyneZa.Runtime
 					edUVs[newID] = edUVs[i];
 					uvs[newID] = uvs[i];
 
-					edUVs[newID].ApplyOffset(offsetBuffers);
+					if (validVertex)
+					{
+						edUVs[newID].ApplyOffset(offsetBuffers);
+					}
 
 					prevID = newID;
 
