@@ -134,7 +134,9 @@ namespace Zenrovik.CyneZa.Runtime{
             foreach (int edgeID in edgeIDs) {
                 scale += (GetEdMeshBackup().VertexGetPos(GetEdMeshBackup().EdgeGetV0ID(edgeID)) - GetEdMeshBackup().VertexGetPos(GetEdMeshBackup().EdgeGetV1ID(edgeID))).magnitude;
             }
-            scale /= edgeIDs.Count;
+            if (edgeIDs.Count > 0) {
+                scale /= edgeIDs.Count;
+            }
 
             return normal.normalized * scale;
         }
