@@ -208,7 +208,8 @@ namespace Zenrovik.CyneZa.Runtime
                 edgeLength += (GetEdMesh().VertexPool.GetPos(GetEdMesh().EdgePool.GetV0ID(edgeID)) -
                               GetEdMesh().VertexPool.GetPos(GetEdMesh().EdgePool.GetV1ID(edgeID))).magnitude;
             }
-            edgeLength /= edgeIDs.Count;
+            if (edgeIDs.Count > 0)
+                edgeLength /= edgeIDs.Count;
 
             return normal.normalized * edgeLength;
         }
@@ -234,7 +235,7 @@ namespace Zenrovik.CyneZa.Runtime
         public HashSet<int> FindAllUVs(int matID = -1)
         {
             HashSet<int> uvIDs = new HashSet<int>();
-            FindAllUVs(ref uvIDs, matID, -1);
+            FindAllUVs(ref uvIDs, 0, matID);
             return uvIDs;
         }
 
