@@ -89,7 +89,7 @@ namespace Zenrovik.CyneZa.Runtime
             set => obj.SetField(ref alwaysEnableGridSnap, value, nameof(AlwaysEnableGridSnap));
         }
 
-        private static bool createUnderRoot = true;
+        private static bool createUnderRoot = false;
         [UMProperty(DefaultValue = false, OtherKey = "CyneZa.Ed Mesh.CreateUnderRoot")]
         public static bool CreateUnderRoot
         {
