@@ -97,14 +97,14 @@ namespace Zenrovik.CyneZa.Runtime
             faceShader = Shader.Find(faceShaderName);
             uvFaceShader = Shader.Find(uvFaceShaderName);
 
-            vertexShaderMaterial = new Material(vertexShader);
-            edgeShaderMaterial = new Material(edgeShader);
-            faceShaderMaterial = new Material(faceShader);
+            if(vertexShaderMaterial == null) vertexShaderMaterial = new Material(vertexShader);
+            if(edgeShaderMaterial == null) edgeShaderMaterial = new Material(edgeShader);
+            if(faceShaderMaterial == null) faceShaderMaterial = new Material(faceShader);
 
-            uvVertexShaderMaterial = new Material(uvVertexShader);
-            uvEdgeShaderMaterial = new Material(uvEdgeShader);
-            uvEdgePaintingShaderMaterial = new Material(uvEdgePaintingShader);
-            uvFaceShaderMaterial = new Material(uvFaceShader);
+            if(uvVertexShaderMaterial == null) uvVertexShaderMaterial = new Material(uvVertexShader);
+            if(uvEdgeShaderMaterial == null) uvEdgeShaderMaterial = new Material(uvEdgeShader);
+            if(uvEdgePaintingShaderMaterial == null) uvEdgePaintingShaderMaterial = new Material(uvEdgePaintingShader);
+            if(uvFaceShaderMaterial == null) uvFaceShaderMaterial = new Material(uvFaceShader);
             
             defaultMaterial = GetDefaultMaterial();
             xRayMaterial = GetXRayMaterial();
