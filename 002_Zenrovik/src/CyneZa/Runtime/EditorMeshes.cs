@@ -750,7 +750,7 @@ namespace Zenrovik.CyneZa.Runtime
 							}
 						}
 
-						if (checkHighlight)
+						if (checkSelection)
 						{
 							checkHighlight = false;
 							editorUVFaceMesh.HighlightID = edMesh.FacePool.IsAlive (edElemSelection.HighlightUVFaceID) ? edElemSelection.HighlightUVFaceID : -1;
@@ -835,6 +835,10 @@ namespace Zenrovik.CyneZa.Runtime
 
                 for (int i = 0; i < editorMeshes.Length; i++)
                 {
+                    if (editorMeshes[i] != null && editorMeshes[i].editorMesh != null)
+                    {
+                        UnityEngine.Object.DestroyImmediate (editorMeshes[i].editorMesh);
+                    }
                     editorMeshes[i] = null;
                 }
             }
@@ -1864,14 +1868,14 @@ namespace Zenrovik.CyneZa.Runtime
 							}
 						}
 
-						if (checkHighlight)
+						if (checkSelection)
 						{
 							checkHighlight = false;
 							editorFaceMesh.HighlightID = edMesh.FacePool.IsAlive (edElemSelection.HighlightFaceID) ? edElemSelection.HighlightFaceID : -1;
 							if (editorFaceMesh.HighlightID != -1)
 							{
 								Vector4 highlightColor = HighlightColor;
-								highlightColor.z *=  0.25f;
+								highlightColor.w *=  0.25f;
 								foreach (var lp in new FaceLoopIter(edMesh, editorFaceMesh.HighlightID,false))
 								{
 									colors[lp] = highlightColor;
