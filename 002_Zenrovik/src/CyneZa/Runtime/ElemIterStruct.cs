@@ -68,6 +68,7 @@ namespace Zenrovik.CyneZa.Runtime
             walkerEdgeID = inEdMesh.VertexGetEdgeID(inVertexID);
             if (walkerEdgeID == -1)
                 return;
+            edgeIDs.Add(walkerEdgeID);
 
             int i = 0;
             for (; i < _EdgeVisitBufferSize; i++)
