@@ -51,7 +51,7 @@ namespace Zenrovik.CyneZa.Runtime
             RiggingBoneTree.RiggingBone parent = riggingBone.GetParent(riggingBones);
             while (dist < float.Epsilon && parent != null)
             {
-                dist = Vector3.Distance(worldToLocalMatrix.MultiplyPoint(parent.GetStart(riggingBones)), endPosition);
+                dist = Vector3.Distance(parent.GetStart(riggingBones), endPosition);
                 parent = parent.GetParent(riggingBones);
             }
 
@@ -70,6 +70,7 @@ namespace Zenrovik.CyneZa.Runtime
         {
             return new EnvelopeBoneExtraData()
             {
+                IsEnable = IsEnable,
                 startPosition = startPosition,
                 endPosition = endPosition,
                 startRadius = startRadius,
