@@ -25,6 +25,8 @@ namespace Zenrovik.CyneZa.Runtime
 
             OriginalOuterEdgeVertexIDs.Clear();
             OriginalOuterEdgeUVIDs.Clear();
+            OriginalInnerLoopEdgeVertexIDs.Clear();
+            OriginalInnerLoopEdgeUVIDs.Clear();
 
             base.InitailizeShelf();
 
