@@ -79,7 +79,8 @@ namespace Zenrovik.CyneZa.Runtime
 
 			for (int i = 0; i < points.Length; i++)
 			{
-				Debug.Assert(mesh.CreateVertex(points[i]) == i);
+				int vertexIndex = mesh.CreateVertex(points[i]);
+				Debug.Assert(vertexIndex == i);
 			}
 
 			int area = segment * segment;
