@@ -100,6 +100,22 @@ namespace Zenrovik.Tests.Commands
         }
 
         [Fact]
+        public void FfdBendsAFlatQuad()
+        {
+            var quad = NewModeler("quad");
+            BuildFace(quad, Vector3.zero, Vector3.right, new Vector3(1, 0, 1), Vector3.forward);
+            Run(new InsertModifierCommand { ModifierType = typeof(FFD2x2x2Modifier), ModifierName = "FFD" }, quad);
+            var cage = ((FFDModifier)quad.Modifiers[0]).CageMesh.GetEdMesh();
+            var far = new VertexIter(cage).Where(v => cage.VertexPool.GetPos(v).z == 1).ToList();
+            var move = new TranslateElementCommand(cage, quad, far, new Dictionary<int, float>(), new Vector3(0.5f, 0, 1));
+            UMXCommandService.Execute(move);
+            move.UpdatePosition(Vector3.up, Quaternion.identity, Vector3.one);
+            Tick();
+
+            Assert.Contains(Key(new Vector3(1, 1, 1)), BuiltVertices(quad));
+        }
+
+        [Fact]
         public void StackCommandsMoveSelectRemoveAndCollapseWithUndo()
         {
             var push = Insert(typeof(PushModifier));

@@ -23,9 +23,9 @@ namespace Zenrovik.CyneZa.Runtime
             foreach (int vertexIndex in new VertexIter(outEdMesh)) 
             {
                 Vector3 worldPos = outEdMesh.VertexPool.GetPos(vertexIndex);//获得当前顶点的局部坐标
-                float u = (worldPos.x - boundMin.x) / bound.x;//将局部坐标转换为0-1空间
-                float v = (worldPos.y - boundMin.y) / bound.y;
-                float h = (worldPos.z - boundMin.z) / bound.z;
+                float u = bound.x != 0f ? (worldPos.x - boundMin.x) / bound.x : 0f;//将局部坐标转换为0-1空间
+                float v = bound.y != 0f ? (worldPos.y - boundMin.y) / bound.y : 0f;
+                float h = bound.z != 0f ? (worldPos.z - boundMin.z) / bound.z : 0f;
 
 
                 if (u >= -0.00001f && u <= 1.00001f
