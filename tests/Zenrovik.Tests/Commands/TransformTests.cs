@@ -168,5 +168,21 @@ namespace Zenrovik.Tests.Commands
             modeler.Undo();
             Assert.Equal(faces + 1, new FaceIter(modeler.EdMesh).Count());
         }
+
+        [Fact]
+        public void FollowInstantSweepsAnOpenPathAlongItsEdgesOnly()
+        {
+            int faces = new FaceIter(modeler.EdMesh).Count();
+            var path = new[] { new Vector3(0, 5, 0), new Vector3(4, 5, 0), new Vector3(4, 5, 1), new Vector3(0, 5, 1) }
+                .Select(p => modeler.Run(new CreateVertexCommand(p)).NewVertexID).ToList();
+            // The profile lies nearer the gap between the path's ends than any of its edges.
+            var profile = new[] { new Vector3(0.5f, 4.8f, -0.2f), new Vector3(0.5f, 5.2f, -0.2f), new Vector3(0.5f, 5.2f, 0.2f), new Vector3(0.5f, 4.8f, 0.2f) }
+                .Select(p => modeler.Run(new CreateVertexCommand(p)).NewVertexID).ToList();
+            int profileFace = modeler.Run(new CreateFaceCommand(profile)).NewFaceID;
+
+            modeler.Run(new FollowInstantCommand(path, profileFace, true));
+            // Four sides along each of the three path edges and a cap at each end.
+            Assert.Equal(faces + 14, new FaceIter(modeler.EdMesh).Count());
+        }
     }
 }

@@ -84,7 +84,7 @@ namespace Zenrovik.CyneZa.Runtime
                 interPos.Add(v0.Pos);
 
                 float d = Vector3.Distance(center, c);
-                if (minDist > d)
+                if (minDist > d && !(IsOpenPath && i == PathVertexIDs.Length - 1))
                 {
                     minDist = d;
                     nearestVertexIndex = i;
