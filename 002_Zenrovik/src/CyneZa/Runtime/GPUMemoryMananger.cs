@@ -79,6 +79,11 @@ public class GPUMemoryMananger
 
         public override void Dispose()
         {
+            if (renderTexture != null)
+            {
+                renderTexture.Release();
+                UnityEngine.Object.Destroy(renderTexture);
+            }
             renderTexture = null;
         }
 
@@ -173,6 +178,8 @@ public class GPUMemoryMananger
 
         public override void Dispose()
         {
+            if (texture2D != null)
+                UnityEngine.Object.Destroy(texture2D);
             texture2D = null;
         }
 
