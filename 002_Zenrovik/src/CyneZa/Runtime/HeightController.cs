@@ -67,7 +67,7 @@ namespace Zenrovik.CyneZa.Runtime
                 float dot = Vector3.Dot(FloorPlane.Normal, axis[i]);
                 if (Mathf.Abs(dot) < minDot)
                 {
-                    minDot = dot;
+                    minDot = Mathf.Abs(dot);
                     minDotTpye = i;
                 }
             }
