@@ -147,7 +147,7 @@ namespace Zenrovik.CyneZa.Runtime
 			float cameraDist = Vector3.Distance(cam.transform.position, v0);
 			float vtxArrowCapSize = 0.025f * cameraDist;
 			float q2VtxArrowCapSize = 0.025f * Vector3.Distance(cam.transform.position, v1);
-			DrawArrowCap(v0 + (vtxArrowCapSize * (v1 - v0).normalized * 0.01f), Quaternion.FromToRotation(Vector3.forward, (v0 - v1).normalized), vtxArrowCapSize);
+			DrawArrowCap(v0 + (vtxArrowCapSize * (v1 - v0).normalized * 0.5f), Quaternion.FromToRotation(Vector3.forward, (v0 - v1).normalized), vtxArrowCapSize);
 			DrawArrowCap(v1 + (q2VtxArrowCapSize  * (v0 - v1).normalized * 0.5f), Quaternion.FromToRotation(Vector3.forward, (v1 - v0).normalized), q2VtxArrowCapSize);
 			DrawAALine(v0, v1, 2f);
 		}
