@@ -30,7 +30,8 @@ namespace Zenrovik.CyneZa.Runtime
             foreach (var loopID in new FaceLoopIter(GetEdMesh(), faceID, false))
                 EdMeshUtility.KillLoop(GetEdMesh(), loopID);
 
-            if (killHoleInFaceCommands.Count == 0)
+            var isFirstExecute = killHoleInFaceCommands.Count == 0;
+            if (isFirstExecute)
             {
                 foreach (var holeFaceID in new FaceHoleInFaceIter(GetEdMesh(), faceID))
                 {
@@ -47,6 +48,7 @@ namespace Zenrovik.CyneZa.Runtime
                 if (uvParamExtraID != -1)
                 {
                     uvParamPool.KillExtraID(uvParamExtraID);
+                    if (isFirstExecute)
                     killHoleInFaceCommands.Add(new RemoveUVParamCommand()
                         { FaceIDs = new[] { faceID }, ModelerMesh = GetModeler() });
                 }
@@ -58,6 +60,7 @@ namespace Zenrovik.CyneZa.Runtime
                 if (colorExtraID != -1)
                 {
                     colorPool.KillExtraID(colorExtraID);
+                    if (isFirstExecute)
                     killHoleInFaceCommands.Add(new RemoveFaceColorCommand()
                         { FaceIDs = new[] { faceID }, ModelerMesh = GetModeler() });
                 }
