@@ -142,6 +142,16 @@ namespace Zenrovik.Tests.Painting
         }
 
         [Fact]
+        public void RectangleSelectionTakesATriangleItCutsOnEverySide()
+        {
+            // Clipped by the rectangle's four sides in turn, the triangle becomes a seven-sided polygon.
+            var mesh = new Mesh { vertices = new Vector3[3], uv = new[] { new Vector2(1.25f, 0.75f), new Vector2(-0.75f, -0.5f), new Vector2(0.5f, 1.25f) }, triangles = new[] { 0, 1, 2 } };
+            var selection = new MeshSelection(mesh, 0);
+
+            Assert.Equal(1, selection.GatherPolygon(new Rect(0, 0, 1, 1), null)[0]);
+        }
+
+        [Fact]
         public void ChannelRules()
         {
             var layer = AddSelectedLayer(1, "Base");

@@ -15,7 +15,7 @@ namespace Zenrovik.CyneZa.Runtime
         EdMesh edMesh;
         int materialIndex;
         private static float[] _d = new float[6];
-        private static Vector2[] _v1 = new Vector2[12];
+        private static Vector2[] _v1 = new Vector2[13];
 
         private class SpanBlock
         {
@@ -52,6 +52,15 @@ namespace Zenrovik.CyneZa.Runtime
             {
                 m_Texture.Dispose();
                 m_Texture = null;
+            }
+
+            if (m_Mesh != null)
+            {
+                if (Application.isPlaying)
+                    UnityEngine.Object.Destroy(m_Mesh);
+                else
+                    UnityEngine.Object.DestroyImmediate(m_Mesh);
+                m_Mesh = null;
             }
         }
 
