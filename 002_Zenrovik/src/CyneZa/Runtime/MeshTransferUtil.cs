@@ -15,12 +15,14 @@ namespace Zenrovik.CyneZa.Runtime {
       var colors = mesh.colors;
       var triangles = mesh.triangles;
       var boneWeights = skinnedMeshRenderer.sharedMesh.boneWeights;
+      Object.DestroyImmediate(mesh);
 
       var itargetTM = targetTM;
+      var targetInverseTM = targetTM.inverse;
       var itargetInverseTM = skinnMatrix;
       for (var i = 0; i < vertices.Length; i++) {
         vertices[i] = itargetInverseTM.MultiplyPoint(vertices[i]);
-        normals[i] = itargetInverseTM.MultiplyVector(normals[i]);
+        if (i < normals.Length) normals[i] = itargetInverseTM.MultiplyVector(normals[i]);
       }
 
       PlaneEx[] planes = new PlaneEx[triangles.Length / 3];
@@ -95,11 +97,11 @@ namespace Zenrovik.CyneZa.Runtime {
           Vector3[] barycenterVertices = new Vector3[] { vertices[targetIndices[0]], vertices[targetIndices[1]], vertices[targetIndices[2]] };
 
           if (vertices != null) {
-            targetVertices = new Vector3[] { itargetTM.MultiplyPoint(vertices[targetIndices[0]]), itargetTM.MultiplyPoint(vertices[targetIndices[1]]), itargetTM.MultiplyPoint(vertices[targetIndices[2]]) };
+            targetVertices = new Vector3[] { targetInverseTM.MultiplyPoint(vertices[targetIndices[0]]), targetInverseTM.MultiplyPoint(vertices[targetIndices[1]]), targetInverseTM.MultiplyPoint(vertices[targetIndices[2]]) };
           }
 
-          if (normals != null) {
-            targetNormals = new Vector3[] { itargetTM.MultiplyVector(normals[targetIndices[0]]), itargetTM.MultiplyVector(normals[targetIndices[1]]), itargetTM.MultiplyVector(normals[targetIndices[2]]) };
+          if (normals != null && normals.Length > 0) {
+            targetNormals = new Vector3[] { targetInverseTM.MultiplyVector(normals[targetIndices[0]]), targetInverseTM.MultiplyVector(normals[targetIndices[1]]), targetInverseTM.MultiplyVector(normals[targetIndices[2]]) };
           }
 
           if (tangents != null && tangents.Length > 0) {
