@@ -367,6 +367,8 @@ namespace Zenrovik.CyneZa.Runtime
             {
                 sum += item.Value;
             }
+            if (sum <= 0f)
+                return;
             foreach (var item in sorted)
             {
                 indices.Add(this.sourceIndexToIndex[item.Key]);
@@ -377,14 +379,18 @@ namespace Zenrovik.CyneZa.Runtime
         /// <summary>
         /// Callback that MeshTransfer calls for each target vertex. A non-null vertices array marks
         /// a hit on the source mesh, and its weights are blended by MixWeights and applied. A miss,
-        /// or an empty bone map, gives the vertex the pool's default bind weight instead.
+        /// an empty bone map, or a blend with no kept weight gives the vertex the pool's default
+        /// bind weight instead.
         /// </summary>
         void TransferWeight(Vector3[] vertices, Vector3[] normals, Vector4[] tangents, Vector2[] uv, Color[] colors, BoneWeight[] boneWeights, int[] indices, Vector3 barycentric, ref EdVertexHelper targetVertex)
         {
             if (vertices != null && sourceIndexToIndex.Count > 0) // hit vertex
             {
                 MixWeights(boneWeights, barycentric, out var resultIndices, out var resultWeights);
-                this.ModelerMesh.GetEdMesh().VertexPool.ApplyBoneWeight(targetVertex.GetID(), resultIndices, resultWeights);
+                if (resultIndices.Count > 0)
+                    this.ModelerMesh.GetEdMesh().VertexPool.ApplyBoneWeight(targetVertex.GetID(), resultIndices, resultWeights);
+                else
+                    this.ModelerMesh.GetEdMesh().VertexPool.SetBoneWeight(targetVertex.GetID(), this.ModelerMesh.GetEdMesh().VertexPool.defaultBindBoneWeight);
             }
             else
             {
