@@ -192,13 +192,7 @@ namespace Zenrovik.CyneZa.Runtime
                 Quaternion rotation = Quaternion.AngleAxis(this.properties.angle, Vector3.up);
                 for (int index = 0; index < this.PlaneRect.Length; ++index)
                 {
-                    if (properties.mirrorOriginType == MirrorOriginType.World)
-                        this.PlaneRect[index] -= mirrorPlaneInitCenter;
-
                     this.PlaneRect[index] = rotation * this.PlaneRect[index];
-
-                    if (properties.mirrorOriginType == MirrorOriginType.World)
-                        this.PlaneRect[index] += mirrorPlaneInitCenter;
                 }             
             }
 
