@@ -153,7 +153,8 @@ namespace Zenrovik.CyneZa.Runtime.OldDataPack
 
         public static void UMXObjectDataOldDeserializer(CyneZaEditableMesh modelerMesh, BinaryReader binaryReader)
         {
-            Debug.Assert(binaryReader.ReadInt32() == 3);     // PackV3
+            int packVersion = binaryReader.ReadInt32();
+            Debug.Assert(packVersion == 3);     // PackV3
 
             int dataStructureSourceJsonLen = binaryReader.ReadInt32();
             // Skip
@@ -549,7 +550,8 @@ namespace Zenrovik.CyneZa.Runtime.OldDataPack
 
         public static void LoadObjectModifierStackV4(CyneZaEditableMesh modelerMesh, BinaryReader binaryReader)
         {
-            Debug.Assert(binaryReader.ReadInt32() == 4);     // PackV4
+            int packVersion = binaryReader.ReadInt32();
+            Debug.Assert(packVersion == 4);     // PackV4
 
             int dataStructureSourceJsonLen = binaryReader.ReadInt32();
             // Skip
@@ -715,7 +717,8 @@ namespace Zenrovik.CyneZa.Runtime.OldDataPack
 
         public static void LoadObjectModifierStackV3(CyneZaEditableMesh modelerMesh, BinaryReader binaryReader)
         {
-            Debug.Assert(binaryReader.ReadInt32() == 3);     // PackV3
+            int packVersion = binaryReader.ReadInt32();
+            Debug.Assert(packVersion == 3);     // PackV3
 
             int modifierDataStructureJsonLen = binaryReader.ReadInt32();
             {
