@@ -35,7 +35,7 @@ namespace Zenrovik.CyneZa.Runtime
             set { obj.SetField(ref vertexOverlaySize, value, "VertexOverlaySize"); }
         }
 
-        private static Color vertexColor = new Color32(82, 82, 82, 107);
+        private static Color vertexColor = new Color32(31, 31, 31, 255);
         [UMProperty(DefaultValue = "#1F1F1FFF", OtherKey = "CyneZa.Ed Mesh.VertexColor")]
         [AffectsSceneView]
         public static Color VertexColor
