@@ -52,7 +52,8 @@ namespace Zenrovik.CyneZa.Runtime
             this.UVHeaders.Clear();
             this.VertexHeaders.Clear();
             this.FaceHeaders.Clear();
-            this.FaceHeaders.Clear();
+            this.FaceColorsHeaders.Clear();
+            this.FaceUVParamHeaders.Clear();
             this.FaceHoleHeaders.Clear();
             this.LoopHeaders.Clear();
             this.EdgeHeaders.Clear();
@@ -64,7 +65,11 @@ namespace Zenrovik.CyneZa.Runtime
 
             this.Edges.Clear();
             this.Loops.Clear();
+            for (int i = 1; i < 8; ++i)
+                this.LoopsMultiChannelUV[i].Clear();
             this.Faces.Clear();
+            this.FaceColors.Clear();
+            this.FaceUVParams.Clear();
             this.FaceHoles.Clear();
             this.UVs.Clear();
             this.UVCoords.Clear(); // by EdUVHelper
