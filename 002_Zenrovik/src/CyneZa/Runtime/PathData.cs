@@ -49,7 +49,7 @@ namespace Zenrovik.CyneZa.Runtime
         /// </summary>
         public void GoParent()
         {
-            if (pathNames.Length > 0)
+            if (pathNames?.Length > 0)
                 Array.Resize(ref pathNames, pathNames.Length - 1);
         }
 
@@ -74,12 +74,22 @@ namespace Zenrovik.CyneZa.Runtime
 
         public override bool Equals(object obj)
         {
-            return this == (PathData)obj;
+            return obj is PathData other && this == other;
         }
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                var hash = 17;
+                if (pathNames != null)
+                {
+                    foreach (var p in pathNames)
+                        hash = hash * 31 + (p == null ? 0 : StringComparer.CurrentCulture.GetHashCode(p));
+                }
+
+                return hash;
+            }
         }
 
         /// <summary>
@@ -88,7 +98,7 @@ namespace Zenrovik.CyneZa.Runtime
         /// </summary>
         public bool IsChild()
         {
-            foreach (var p in pathNames)
+            foreach (var p in pathNames ?? new String[0])
             {
                 if (String.Compare(p, "..") == 0)
                     return false;
@@ -257,7 +267,7 @@ namespace Zenrovik.CyneZa.Runtime
                 return foundTransform;
             }
 
-            if (fromTransform == null)
+            if (fromTransform == null && String.Compare(pathNames[0], "/") != 0)
             {
                 searchFailedIndexOf = 0;
                 lastSearchedTransform = null;
