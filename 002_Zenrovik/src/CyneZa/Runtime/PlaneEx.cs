@@ -264,7 +264,8 @@ namespace Zenrovik.CyneZa.Runtime
             {
                 this.right = Vector3.Cross(this.normal, Vector3.down);
             }
-            this.forward = Vector3.Cross(this.normal, this.right);
+            this.right.Normalize();
+            this.forward = Vector3.Cross(this.normal, this.right).normalized;
 
 
             this.axisMatrix.m = new Matrix4x4();
@@ -291,15 +292,9 @@ namespace Zenrovik.CyneZa.Runtime
 
         public override int GetHashCode()
         {
-            // Combines the stored fields, the axis matrix and IsValid; Normal and Distance hash
-            // the same fields a second time.
+            // Equality uses tolerances, so no field can be hashed consistently; every plane
+            // shares one hash code.
             var hashCode = -1103097826;
-            hashCode = hashCode * -1521134295 + this.normal.GetHashCode();
-            hashCode = hashCode * -1521134295 + this.distance.GetHashCode();
-            hashCode = hashCode * -1521134295 + this.axisMatrix.GetHashCode();
-            hashCode = hashCode * -1521134295 + this.IsValid.GetHashCode();
-            hashCode = hashCode * -1521134295 + this.Normal.GetHashCode();
-            hashCode = hashCode * -1521134295 + this.Distance.GetHashCode();
             return hashCode;
         }
     }
