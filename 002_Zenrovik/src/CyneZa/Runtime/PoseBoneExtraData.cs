@@ -86,8 +86,8 @@ namespace Zenrovik.CyneZa.Runtime
 		internal PoseBoneExtraData Clone()
 		{
 			var clone = new PoseBoneExtraData();
-			clone.slot = slot;
-			clone.transform = transform;
+			clone.slot = new List<int>(slot);
+			clone.transform = new List<Vector3>(transform);
 
 			return clone;
 		}
