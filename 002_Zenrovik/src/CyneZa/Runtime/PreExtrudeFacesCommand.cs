@@ -27,9 +27,12 @@ namespace Zenrovik.CyneZa.Runtime
             extrudeCommand.Assign(selected);
             extrudeCommand.UpdateMesh();
 
-            ElemSelectionCommand elemCommand = new ElemSelectionCommand(
+            if (SelectFaces)
+            {
+                ElemSelectionCommand elemCommand = new ElemSelectionCommand(
                     new RenderableElemIDs(null, null, extrudeCommand.DetachedFaceIDs, null, null)) { ModelerMesh = GetModeler() };
                 ExecuteAndAddCommand(elemCommand);
+            }
         }
 
         public override void BackupData()
