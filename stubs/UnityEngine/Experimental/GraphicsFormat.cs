@@ -5,6 +5,7 @@ namespace UnityEngine.Experimental.Rendering
     {
         None = 0,
         R8_SRGB = 1,
+        R8_UNorm = 5,
         B8G8R8A8_SRGB = 58,
         R32G32B32A32_SFloat = 52,
     }

@@ -37,7 +37,7 @@ namespace Zenrovik.CyneZa.Runtime
             {
                 case RenderTextureFormat.ARGB32: return UnityEngine.Experimental.Rendering.GraphicsFormat.B8G8R8A8_SRGB;
                 case RenderTextureFormat.ARGBFloat: return UnityEngine.Experimental.Rendering.GraphicsFormat.R32G32B32A32_SFloat;
-                case RenderTextureFormat.R8: return UnityEngine.Experimental.Rendering.GraphicsFormat.R8_SRGB;
+                case RenderTextureFormat.R8: return UnityEngine.Experimental.Rendering.GraphicsFormat.R8_UNorm;
                 default: return UnityEngine.Experimental.Rendering.GraphicsFormat.None;
             }
         }
