@@ -1,7 +1,7 @@
 /*
  * Holds the vertex, edge and face IDs to draw, plus soft vertex IDs with a separate list of
- * weights. The fields are readonly, so the list instances never change, and callers fill or clear
- * their contents instead.
+ * weights. The fields are not readonly so the serializer can store and restore them; callers fill
+ * or clear the list contents rather than replacing the lists.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -12,16 +12,16 @@ namespace Zenrovik.CyneZa.Runtime
     public class RenderableElemIDs
     {
         [SerializeField]
-        public readonly List<int> vertexIDs = new List<int>();
+        public List<int> vertexIDs = new List<int>();
         [SerializeField]
-        public readonly List<int> edgeIDs = new List<int>();
+        public List<int> edgeIDs = new List<int>();
         [SerializeField]
-        public readonly List<int> faceIDs = new List<int>();
+        public List<int> faceIDs = new List<int>();
 
         [SerializeField]
-        public readonly List<int> softVertexIDs = new List<int>();
+        public List<int> softVertexIDs = new List<int>();
         [SerializeField]
-        public readonly List<float> softVertexWeights = new List<float>();
+        public List<float> softVertexWeights = new List<float>();
 
         public RenderableElemIDs()
         {
