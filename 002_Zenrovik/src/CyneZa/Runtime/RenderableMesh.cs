@@ -163,6 +163,7 @@ namespace Zenrovik.CyneZa.Runtime
         {
             if (sharedMesh != null && sourceSharedMesh != null && sourceSharedMesh.vertices != null)
             {
+                sharedMesh.Clear();
                 sharedMesh.indexFormat = sourceSharedMesh.indexFormat;
                 sharedMesh.SetVertices(sourceSharedMesh.vertices);
                 sharedMesh.SetNormals(sourceSharedMesh.normals);
