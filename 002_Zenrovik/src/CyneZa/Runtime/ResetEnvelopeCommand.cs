@@ -20,6 +20,7 @@ namespace Zenrovik.CyneZa.Runtime
         {
             ModelerMesh = modelerMesh;
             backupEnvelopeData = null;
+            BoneIndex = inBoneIndex;
             if (ModelerMesh.SourceMesh != null && BoneIndex != -1)
             {
                 BoneIndex = inBoneIndex;
