@@ -215,6 +215,13 @@ namespace Zenrovik.Tests.Rigging
         }
 
         [Fact]
+        public void SelectingABoneListsItOnce()
+        {
+            Rigging.BoneTree.RiggingBones[LeftArm].IsSelected = true;
+            Assert.Equal(new[] { "LeftArm" }, Rigging.BoneTree.SelectedBones.Select(b => b.transform.name));
+        }
+
+        [Fact]
         public void AvatarHumanBoneMapsABoneIntoTheHumanDescription()
         {
             Run(new AvatarHumanBoneCommand(modeler, LeftArm, (int)HumanBodyBones.LeftUpperArm));

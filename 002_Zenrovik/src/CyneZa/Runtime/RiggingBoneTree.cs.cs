@@ -274,9 +274,9 @@ namespace Zenrovik.CyneZa.Runtime
                 // Each bone's handler is detached while its flag changes, so the tree's handler
                 // does not rewrite selectedBones during the loop, and is then attached again;
                 // SelectionChanged is raised once at the end.
-                if (selectedBones != null)
+                if (SelectedBones != null)
                 {
-                    foreach (var selectedBone in selectedBones)
+                    foreach (var selectedBone in SelectedBones)
                     {
                         Debug.Assert(selectedBone != null);
                         if (selectedBone != null)
@@ -374,6 +374,7 @@ namespace Zenrovik.CyneZa.Runtime
             for (int i = 0; i < riggingBones.Count; i++)
             {
                 Restore(riggingBones[i], riggingBoneBackupList[i]);
+                riggingBones[i].PropertyChanged += RiggingBone_PropertyChanged;
             }
             // Dropping the cache makes SelectedBones rebuild from the restored IsSelected flags.
             selectedBones = null;
@@ -447,7 +448,10 @@ namespace Zenrovik.CyneZa.Runtime
                 List<RiggingBone> selection = SelectedBones.ToList();
                 if (riggingBone.IsSelected)
                 {
-                    selection.Add(riggingBone);
+                    if (!selection.Contains(riggingBone))
+                    {
+                        selection.Add(riggingBone);
+                    }
                 }
                 else
                 {
