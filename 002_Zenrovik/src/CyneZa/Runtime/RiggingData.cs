@@ -424,7 +424,7 @@ namespace Zenrovik.CyneZa.Runtime
                 {
                     if (humanSkeletonBone.ContainsKey(humanName))
                     {
-                        Debug.LogWarning(string.Format("The bones are overlapping. Bone [{0}] and Bone [{1}] are both assigned to Bone [{2}].", humanSkeletonBone[humanName], AllBonesTransform[i].name, humanName));
+                        Debug.LogWarning(string.Format("The bones are overlapping. Bone [{0}] and Bone [{1}] are both assigned to Bone [{2}].", humanSkeletonBone[humanName].BoneName, AllBonesTransform[i].name, humanName));
                         mapDup = true;
                     }
                     else
@@ -806,7 +806,7 @@ namespace Zenrovik.CyneZa.Runtime
                 }
             }
 
-            for (int i = 0; i < AllTransformNames.allBonesPoseName.Length; i++)
+            for (int i = 0; i < AllTransformNames.allBonesPoseName?.Length; i++)
             {
                 if (this.allBonesTransform[i] == null)
                 {
@@ -814,10 +814,10 @@ namespace Zenrovik.CyneZa.Runtime
                 }
             }
 
-            if (this.allBonesPoseLocalTRS == null || AllTransformNames.allBonesPoseName.Length != this.AllBonesPoseLocalTRSLength)
+            if (this.allBonesPoseLocalTRS == null || AllTransformNames.allBonesPoseName?.Length != this.AllBonesPoseLocalTRSLength)
             {
                 AllocAllBonesPoseLocalTRS();
-                for (int i = 0; i < AllTransformNames.allBonesPoseName.Length; i++)
+                for (int i = 0; i < AllTransformNames.allBonesPoseName?.Length; i++)
                 {
                     if (this.allBonesTransform[i] != null)
                     {
