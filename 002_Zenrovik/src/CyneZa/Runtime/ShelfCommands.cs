@@ -120,7 +120,7 @@ namespace Zenrovik.CyneZa.Runtime
             for (int i = 0, x = 0; x < xCount && i < count; x++)
             {
                 float xMin = x * dx;
-                for (int y = 0; y < yCount && i < count; y++)
+                for (int y = 0; y < yCount && i < count; y++, i++)
                 {
                     float yMin = y * dy;
 
@@ -195,7 +195,7 @@ namespace Zenrovik.CyneZa.Runtime
 
             if (!UVFitFull)
             {
-                if (scaleW > scaleH)
+                if (scaleH != 0 && (scaleW > scaleH || scaleW == 0))
                 {
                     scaleW = scaleH;
                 }
