@@ -238,13 +238,14 @@ namespace Zenrovik.CyneZa.Runtime
         {
             int[] vertices = new int[4];
             int[] uvIDs = new int[4];
+            bool useUVs = parentFace.IsUnwrapped && borderUV0 != null && borderUV1 != null;
             for (int i = 0; i < segments; i++)
             {
                 vertices[0] = borderVertex0[i];
                 vertices[1] = borderVertex1[i];
                 vertices[2] = borderVertex1[i + 1];
                 vertices[3] = borderVertex0[i + 1];
-                if (parentFace.IsUnwrapped)
+                if (useUVs)
                 {
                     uvIDs[0] = borderUV0[i];
                     uvIDs[1] = borderUV1[i];
@@ -252,7 +253,7 @@ namespace Zenrovik.CyneZa.Runtime
                     uvIDs[3] = borderUV0[i + 1];
                 }
 
-                int faceIndex = outEdMesh.CreateFace(vertices, parentFace.IsUnwrapped ? uvIDs : null);
+                int faceIndex = outEdMesh.CreateFace(vertices, useUVs ? uvIDs : null);
                 EdFaceHelper faceHelper = new EdFaceHelper(outEdMesh, faceIndex);
                 faceHelper.InheritFace(parentFace);
             }
