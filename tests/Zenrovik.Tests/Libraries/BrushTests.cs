@@ -55,5 +55,13 @@ namespace Zenrovik.Tests.Libraries
 
             Assert.Equal(others, Positions(edMesh).Where((p, i) => i != 4).ToArray());
         }
+
+        [Fact]
+        public void SmoothLeavesALooseVertexWhereItIs()
+        {
+            int loose = Run(new CreateVertexCommand(new Vector3(1f, 2f, 0f))).NewVertexID;
+            Run(new SmoothCommand { VertexIDs = new[] { loose }, Strengths = new[] { 1f } });
+            Assert.Equal(new Vector3(1f, 2f, 0f), modeler.GetEdMesh().VertexPool.GetPos(loose));
+        }
     }
 }

@@ -37,6 +37,10 @@ namespace Zenrovik.CyneZa.Runtime
                 int VID = newVertices[i];
                 var VHelper = new EdVertexHelper(edMesh, VID);
                 VHelper.FindAllEdgeIDs(out var edgeIDs);
+                if (edgeIDs.Count == 0)
+                {
+                    continue;
+                }
                 var NewPos = Vector3.zero;
                 foreach (var edgeID in edgeIDs)
                 {
