@@ -99,6 +99,17 @@ namespace Zenrovik.Tests.Commands
         }
 
         [Fact]
+        public void SplitEdgeCutsALooseEdgeInTwo()
+        {
+            int edge = Run(new CreateEdgeCommand(0, 2)).NewEdgeID;
+            var split = Run(new SplitEdgeCommand(edge, new Vector3(0.5f, 0.5f, 0)));
+
+            Assert.Equal(-1, EdgeBetween(0, 2));
+            Assert.NotEqual(-1, EdgeBetween(0, split.NewVertexID));
+            Assert.NotEqual(-1, EdgeBetween(split.NewVertexID, 2));
+        }
+
+        [Fact]
         public void SplitFaceCutsAlongTheDiagonalOrAPath()
         {
             // The tool's check refuses a cut to a vertex off the face (4) and takes the diagonal.

@@ -145,7 +145,8 @@ namespace Zenrovik.CyneZa.Runtime
 
             if (OnlyEdgesVertexIDs.Count == 2)
             {
-                GetShelf().CreateEdge(OnlyEdgesVertexIDs[0], OnlyEdgesVertexIDs[1], -1);
+                GetShelf().CreateEdge(OnlyEdgesVertexIDs[0], NewVertexID, -1);
+                GetShelf().CreateEdge(NewVertexID, OnlyEdgesVertexIDs[1], -1);
             }
             for (int faceDataIndex = 0; faceDataIndex < OriginalFaceDatas.Count; ++faceDataIndex)
             {
