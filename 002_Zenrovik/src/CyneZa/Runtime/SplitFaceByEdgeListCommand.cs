@@ -183,7 +183,7 @@ namespace Zenrovik.CyneZa.Runtime
                     EdMeshCache.GetTriangulate(GetShelf().GetEdMesh(), FaceID, out var triangulate, out var triangulateIndexCount);
                     for (int i = 0; i < vertexIDsRange.Count; i++)
                     {
-                        float maxScalar = float.MaxValue;
+                        float maxScalar = float.MinValue;
                         int maxScalarTriangleIndex = -1;
                         Vector3 maxScalarBarycentricCoords = Vector3.zero;
 
@@ -255,7 +255,7 @@ namespace Zenrovik.CyneZa.Runtime
                     }
                 }
 
-                if (Face0VertexIDs[0] == vertexIDs[0] && Face1VertexIDs[Face1VertexIDs.Count - 1] == vertexIDs[vertexIDs.Count - 1])
+                if (Face1VertexIDs[0] == vertexIDs[0] && Face1VertexIDs[Face1VertexIDs.Count - 1] == vertexIDs[vertexIDs.Count - 1])
                 {
                     Face1VertexIDs.AddRange(vertexIDsRangeReverse);
                     if (IsUnwrapped)
