@@ -26,10 +26,13 @@ namespace Zenrovik.CyneZa.Runtime
 
             Color32[] result = new Color32[size * size];
 
-            // The length must be a multiple of 4, or reading c+3 goes out of range.
+            // A trailing partial group is padded with zero bytes.
             for (int c = 0; c < polygonlist.Length; c += 4)
             {
-                result[c / 4] = new Color32(polygonlist[c], polygonlist[c + 1], polygonlist[c + 2], polygonlist[c + 3]);
+                result[c / 4] = new Color32(polygonlist[c],
+                    c + 1 < polygonlist.Length ? polygonlist[c + 1] : (byte)0,
+                    c + 2 < polygonlist.Length ? polygonlist[c + 2] : (byte)0,
+                    c + 3 < polygonlist.Length ? polygonlist[c + 3] : (byte)0);
             }
 
             // Only a change in size releases the old texture, and a texture of the same size is
