@@ -287,15 +287,19 @@ namespace Zenrovik.CyneZa.Runtime
 
                  for ( int i = 0; i < Count; i++)
                  {
-                     _ref.Add(UnityEngine.Object.Instantiate(this[i]));
-                     _ref[i].UpdateLinkSync(inModeler);
+                     _ref.Add(this[i] is null ? null : UnityEngine.Object.Instantiate(this[i]));
+                     if (!(_ref[i] is null))
+                         _ref[i].UpdateLinkSync(inModeler);
                  }
 
-                 Clear();
-
-                 for (int i = 0; i < _ref.Count; i++)
+                 using (new ReadOnlyScope(this))
                  {
-                     Insert(i, _ref[i]);
+                     Clear();
+
+                     for (int i = 0; i < _ref.Count; i++)
+                     {
+                         Insert(i, _ref[i]);
+                     }
                  }
              }         
         }
