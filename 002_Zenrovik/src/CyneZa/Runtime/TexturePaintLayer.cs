@@ -579,6 +579,11 @@ namespace Zenrovik.CyneZa.Runtime
         {
             Bitmaps.Refresh();
             Properties.Refresh(GetProperty);
+            foreach (var item in Properties)
+            {
+                item.PropertyChanged -= PaintProperty_PropertyChanged;
+                item.PropertyChanged += PaintProperty_PropertyChanged;
+            }
         }
 
         /// <summary>
