@@ -139,7 +139,7 @@ namespace Zenrovik.CyneZa.Runtime
                         //이 경우 notify를 일으켜줄 필요 없다 지금 붙어있는거랑 값이 동일
                         envelopeBoneExtraData = new EnvelopeBoneExtraData();
                         envelopeBoneExtraData.Init(sourceMesh.RiggingData.BoneTree.RiggingBones, sourceMesh.RiggingData.BoneTree.RiggingBones[inBoneIndex]);
-                        sourceMesh.RiggingData.RiggingExtraDataCollection[BoneIndex].SetExtraData(envelopeBoneExtraData);
+                        sourceMesh.RiggingData.RiggingExtraDataCollection[BoneIndex].SetExtraData(envelopeBoneExtraData.Clone());
                     }
                 }
             }
