@@ -134,7 +134,7 @@ namespace Zenrovik.CyneZa.Runtime
         {
             // Does nothing until deserialization makes command differ from the instance the setter
             // stored.
-            if (originalCommand != null && originalCommand != command)
+            if (originalCommand != null && command != null && originalCommand != command)
             {
                 Copy(command, originalCommand);
             }
@@ -159,7 +159,7 @@ namespace Zenrovik.CyneZa.Runtime
         {
             // Points an existing registry entry for the deserialized command at this wrapper, then
             // syncs the original instance.
-            if (CommandObjectByCommand.ContainsKey(command))
+            if (command != null && CommandObjectByCommand.ContainsKey(command))
             {
                 CommandObjectByCommand[command] = this;
             }
