@@ -106,7 +106,7 @@ namespace Zenrovik.CyneZa.Runtime
 
         public override void RestoreData()
         {
-            var sourceMesh = ModelerMesh.SourceMesh;
+            var sourceMesh = ModelerMesh != null ? ModelerMesh.SourceMesh : null;
             if(sourceMesh != null && BoneIndex != -1)
             {
                 if (BackupAvatarHumanBoneData != null)

@@ -27,7 +27,7 @@ namespace Zenrovik.CyneZa.Runtime
         }
         protected override void OnUndo(UMXCommandContext commandContext)
         {
-            var sourceMesh = GetModeler().SourceMesh;
+            var sourceMesh = GetModeler() != null ? GetModeler().SourceMesh : null;
             if (sourceMesh != null)
             {
                 if (BoneIndex != -1)
@@ -162,7 +162,7 @@ namespace Zenrovik.CyneZa.Runtime
         }
         public override void RestoreData()
         {
-            var sourceMesh = ModelerMesh.SourceMesh;
+            var sourceMesh = ModelerMesh != null ? ModelerMesh.SourceMesh : null;
             if (sourceMesh != null)
             {
                 if (BoneIndex != -1)

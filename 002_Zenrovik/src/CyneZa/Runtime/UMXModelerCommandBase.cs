@@ -59,7 +59,7 @@ namespace Zenrovik.CyneZa.Runtime
 
         protected virtual EdMesh GetEdMesh()
         {
-            return ModelerMesh.GetEdMesh();
+            return ModelerMesh != null ? ModelerMesh.GetEdMesh() : null;
         }
         public CyneZaEditableMesh GetModeler()
         {
@@ -144,7 +144,10 @@ namespace Zenrovik.CyneZa.Runtime
             base.OnPostUndo();
             RestoreData();
             EnqueueLateEdMeshBuilding();
-            GetModeler().SetDirty(ModificationType, BuildHint, GetEdMesh());
+            if (GetModeler() != null)
+            {
+                GetModeler().SetDirty(ModificationType, BuildHint, GetEdMesh());
+            }
         }
         public virtual IUMXBuildObject GetBuildObject()
         {
