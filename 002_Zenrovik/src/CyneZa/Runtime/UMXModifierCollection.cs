@@ -87,10 +87,13 @@ namespace Zenrovik.CyneZa.Runtime {
 
 		public bool Remove(UMXModifier item) {
 			// The selected modifier has to be replaced as CurrentItem before it can be removed.
-			if (modifiers.IndexOf(item) == currentIndex) {
+			var itemIndex = modifiers.IndexOf(item);
+			if (itemIndex != -1 && itemIndex == currentIndex) {
 				throw new ArgumentException("selected modifier cannot remove.", "index");
 			}
-			return modifiers.Remove(item);
+			var removed = modifiers.Remove(item);
+			currentIndex = currentModifier != null ? modifiers.IndexOf(currentModifier) : -1;
+			return removed;
 		}
 
 		public void RemoveAt(int index) {
@@ -98,10 +101,12 @@ namespace Zenrovik.CyneZa.Runtime {
 				throw new ArgumentException("selected modifier cannot remove.", nameof(index));
 			}
 			modifiers.RemoveAt(index);
+			currentIndex = currentModifier != null ? modifiers.IndexOf(currentModifier) : -1;
 		}
 
 		public void Move(int oldIndex, int newIndex) {
 			modifiers.Move(oldIndex, newIndex);
+			currentIndex = currentModifier != null ? modifiers.IndexOf(currentModifier) : -1;
 		}
 
 		public int IndexOf(UMXModifier item) {
@@ -254,6 +259,14 @@ namespace Zenrovik.CyneZa.Runtime {
 			// otherwise only the mesh reference is kept.
 			if (modelerMesh.IsCheckActivate()) {
 				modifierList.RemoveAll(a => a == null);
+				modifiers.CollectionChanged -= Modifiers_CollectionChanged;
+				for (var i = modifiers.Count - 1; i >= 0; i--) {
+					if (modifiers[i] == null) {
+						modifiers.RemoveAt(i);
+					}
+				}
+				modifiers.CollectionChanged += Modifiers_CollectionChanged;
+				currentIndex = currentModifier != null ? modifiers.IndexOf(currentModifier) : -1;
 
 				foreach (var modifier in modifierList) {
 					modifier.Initialize(modelerMesh);
