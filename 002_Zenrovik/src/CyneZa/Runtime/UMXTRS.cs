@@ -57,7 +57,7 @@ namespace Zenrovik.CyneZa.Runtime
         {
             position = inTransform.position;
             rotation = inTransform.rotation;
-            scale = inTransform.localScale;
+            scale = inTransform.lossyScale;
         }
 
         public UMXTRS(Vector3 position, Quaternion rotation, Vector3 scale)
