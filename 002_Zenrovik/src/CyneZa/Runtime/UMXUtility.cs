@@ -92,7 +92,7 @@ namespace Zenrovik.CyneZa.Runtime
                     vertexIDs.InsertRange(listidx, newVertexList);
                     if (addedUVIDs.Count == addedVertexIDs.Count)
                     {
-                        var newUVList = RotateList(addedUVIDs, add0idx, true);
+                        var newUVList = RotateList(addedUVIDs, add1idx, true);
                         uvIDs.InsertRange(listidx, newUVList);
                     }
                 }
@@ -335,8 +335,8 @@ namespace Zenrovik.CyneZa.Runtime
                 return false;
 
             Vector3d diff = v2 - v0;
-            double u = Vector3d.Dot(Vector3d.Cross(diff, v1), cross1) / cross1Length;
-            double t = Vector3d.Dot(Vector3d.Cross(diff, edge), cross1) / cross1Length;
+            double u = -Vector3d.Dot(Vector3d.Cross(diff, v1), cross1) / (cross1Length * cross1Length);
+            double t = -Vector3d.Dot(Vector3d.Cross(diff, edge), cross1) / (cross1Length * cross1Length);
 
             Vector3d rayIntersection = v0 + v1 * t;
             Vector3d edgeIntersection = Vector3d.Project(rayIntersection - v2, edge) + v2;
@@ -367,7 +367,7 @@ namespace Zenrovik.CyneZa.Runtime
                 if (MathUtility.Rayhit(localRay,
                         edMesh.VertexPool.GetPos(edMesh.LoopPool.GetVertexID(vertexIDs[0])),
                         edMesh.VertexPool.GetPos(edMesh.LoopPool.GetVertexID(vertexIDs[1])),
-                        edMesh.VertexPool.GetPos(edMesh.LoopPool.GetVertexID(vertexIDs[2])), out outT))
+                        edMesh.VertexPool.GetPos(edMesh.LoopPool.GetVertexID(vertexIDs[2])), out outT) && outT >= 0.0f)
                     return true;
             }
 
