@@ -153,6 +153,15 @@ namespace Zenrovik.Tests.Libraries
         }
 
         [Fact]
+        public void AutolayoutFitsAFaceWithNoPlacedNeighbourIntoTheUnitSquare()
+        {
+            Run(new UVAutolayoutUnwrapCommand(modeler, new List<int> { 3 }, new List<int>(), 0));
+            var uvs = new FaceLoopIter(edMesh, 3).Select(l => (Vector2)new EdLoopHelper(edMesh, l).GetUV(0)).ToArray();
+            Near(Vector2.zero, new Vector2(uvs.Min(uv => uv.x), uvs.Min(uv => uv.y)));
+            Near(Vector2.one, new Vector2(uvs.Max(uv => uv.x), uvs.Max(uv => uv.y)));
+        }
+
+        [Fact]
         public void AutolayoutChannelsAndUVParameters()
         {
             Run(new SetEnableMultiChannelUVCommand { UVChannel = 1, ChannelEnable = true });

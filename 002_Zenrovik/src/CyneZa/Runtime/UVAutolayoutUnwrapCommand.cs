@@ -27,7 +27,7 @@ namespace Zenrovik.CyneZa.Runtime
 
         protected override void ExecuteCommandsImpl()
         {
-            var cancelCommand = new UVUnwrapCancelCommand(GetModeler());
+            var cancelCommand = new UVUnwrapCancelCommand(GetModeler(), null, UVChannel);
             ExecuteAndAddCommand(cancelCommand);
             var targetFaceIDs = new HashSet<int>(FaceIDs);
             var placedIDs = new HashSet<int>();
@@ -47,7 +47,7 @@ namespace Zenrovik.CyneZa.Runtime
 
             var unwrapCommand = new UVUnwrapCommand(GetModeler(), targetFaceIDs, UVChannel, true);
             ExecuteAndAddCommand(unwrapCommand);
-            var planeUnwrapCommand = new UVPlaneUnwrapCommand(GetModeler(), Matrix4x4.identity, targetFaceIDs, GetSelection().UVChannel,
+            var planeUnwrapCommand = new UVPlaneUnwrapCommand(GetModeler(), Matrix4x4.identity, targetFaceIDs, UVChannel,
                                                               UVPlaneUnwrapCommand.ProjectionAxis.Normal, true, false);
             ExecuteAndAddCommand(planeUnwrapCommand);
 
@@ -94,7 +94,7 @@ namespace Zenrovik.CyneZa.Runtime
                     {
                         if (targetEntryEdgeID != GetEdMesh().LoopPool.GetEdgeID(targetLoopID))
                             continue;
-                        var moveVerticesCommand = new UVMoveSewCommand(new[] { targetLoopID }, new[] { targetEntryLoopID }, GetSelection().UVChannel)
+                        var moveVerticesCommand = new UVMoveSewCommand(new[] { targetLoopID }, new[] { targetEntryLoopID }, UVChannel)
                                                   { ModelerMesh = GetModeler() };
                         ExecuteAndAddCommand(moveVerticesCommand);
                         break;
@@ -121,7 +121,7 @@ namespace Zenrovik.CyneZa.Runtime
                         refSize.z = 0;
                     }
                     AABB placedBB = new AABB(Vector3.zero, refSize);
-                    var fitCommand = new UVFitBoundaryCommand(GetModeler(), placedBB, GetModeler().GetSelection().GetSelectedFaceIDs(), GetSelection().UVChannel, false);
+                    var fitCommand = new UVFitBoundaryCommand(GetModeler(), placedBB, new HashSet<int> { targetID }, UVChannel, false);
                     ExecuteAndAddCommand(fitCommand);
                 }
                 targetFaceIDs.Remove(targetID);
