@@ -73,6 +73,8 @@ namespace Zenrovik.CyneZa.Runtime
                 PlaneEx plane = new PlaneEx(normalSum.normalized, 0);
                 for (var i = 0; i < SelectedFaceIDs.Length; i++)
                 {
+                    if (!new EdFaceHelper(GetEdMesh(), SelectedFaceIDs[i]).GetUnwrappedChannel(this.UVChannel))
+                        continue;
                     PlaneUnwrap(SelectedFaceIDs[i], plane);
                 }
             }
