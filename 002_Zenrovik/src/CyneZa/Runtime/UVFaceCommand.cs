@@ -33,6 +33,10 @@ namespace Zenrovik.CyneZa.Runtime
 			{
 				FaceIDs = inFaceIDs.ToArray();
 			}
+			else
+			{
+				FaceIDs = new int[0];
+			}
 			Unwrapped = inUnwrapped;
 		}
 
