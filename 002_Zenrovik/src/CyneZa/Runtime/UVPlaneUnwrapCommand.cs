@@ -166,7 +166,7 @@ namespace Zenrovik.CyneZa.Runtime
 
 		private void ViewportUnwrap(int faceID, Matrix4x4 matrix)
 		{
-			Matrix4x4 mat = matrix * WorldToCameraMatrix;
+			Matrix4x4 mat = WorldToCameraMatrix * matrix;
 			using (IEnumerator<int> enumerator = new FaceAndHoleLoopIter(GetEdMesh(), faceID).GetEnumerator())
 			{
 				while (enumerator.MoveNext())
