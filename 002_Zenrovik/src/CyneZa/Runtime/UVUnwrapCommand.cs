@@ -203,6 +203,10 @@ namespace Zenrovik.CyneZa.Runtime
 			for (int i = 0; i < SelectedFaceIDs.Length; i++)
 			{
 				EdFaceHelper faceHelper = new EdFaceHelper(GetEdMesh(), SelectedFaceIDs[i]);
+				if (faceHelper.GetUnwrappedChannel(UVChannel))
+				{
+					continue;
+				}
 
 				foreach (int loopID in new FaceAndHoleLoopIter(GetEdMesh(), faceHelper.GetID()))
 				{
