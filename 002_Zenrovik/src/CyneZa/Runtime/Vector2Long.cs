@@ -49,6 +49,6 @@ namespace Zenrovik.CyneZa.Runtime
             => (a.x * b.x) + (a.y * b.y);
 
         public static Vector2Long operator *(Vector2Long a, double b)
-            => new Vector2Long(a.x * b, a.y * b);
+            => new Vector2Long((long)Math.Round(a.x * b, MidpointRounding.AwayFromZero), (long)Math.Round(a.y * b, MidpointRounding.AwayFromZero));
     }
 }
