@@ -32,9 +32,14 @@ namespace Zenrovik.CyneZa.Runtime
                 currentLoopID = EdBuilder.InvalidID;
                 loopID = edMesh.EdgePool.GetLoopID(currentEdgeID);
 
-                if (loopID == EdBuilder.InvalidID)
+                while (loopID == EdBuilder.InvalidID)
                 {
-                    return false;
+                    if (EdgeNext() == false)
+                    {
+                        return false;
+                    }
+
+                    loopID = edMesh.EdgePool.GetLoopID(currentEdgeID);
                 }
             }
 
