@@ -287,7 +287,7 @@ namespace Zenrovik.CyneZa.Runtime
                         checkUVs[i] = true;
                         for(int j = i + 1; j < uvSet.Count; j++)
                         {
-                            if(LinkedUVIDs[uvSet[i]].Contains(uvSet[j]))
+                            if(!checkUVs[j] && LinkedUVIDs[uvSet[i]].Contains(uvSet[j]))
                             {
                                 temp.Add(uvSet[j]);
                                 checkUVs[j] = true;
@@ -360,7 +360,8 @@ namespace Zenrovik.CyneZa.Runtime
             foreach (var edgeVertexIDs in edgesVertices)
             {
                 var vertsSelectOnly = edgeVertexIDs.Select(a => VertexGroupID.ContainsKey(a) && newVertexIDs.ContainsKey(VertexGroupID[a]) ? newVertexIDs[VertexGroupID[a]] : a).Distinct();
-                GetShelf().CreateEdge(vertsSelectOnly.First(), vertsSelectOnly.Last());
+                if (vertsSelectOnly.Count() == 2)
+                    GetShelf().CreateEdge(vertsSelectOnly.First(), vertsSelectOnly.Last());
             }
 
             weldedVerticesIDs = verticesIDs;
