@@ -137,7 +137,7 @@ namespace Zenrovik.UModeler.Loggings.Appenders
                 var method = match.Groups[1].Value;
                 var path = match.Groups[2].Value;
                 var line = match.Groups[3].Value;
-                var combinedPath = projectPath + path;
+                var combinedPath = Path.Combine(projectPath, path);
                 if (File.Exists(combinedPath))
                 {
                     return $"{method} (at <a href=\"{combinedPath}\" line=\"{line}\">{path}:{line}</a>)";
