@@ -110,6 +110,7 @@ namespace Zenrovik.UModeler.Models
 
         public void Refresh()
         {
+            SetEventInfo(null);
             var tuple = propertyInstance.GetSourceInstance(SourceName);
             sourceInstance   = tuple.Item1;
             sourceMemberInfo = tuple.Item2;
