@@ -97,8 +97,8 @@ namespace Zenrovik.UModeler.Models {
 					throw new ValidationException($"Field '{name}' is an array, but ElementType '{elementType}' is not of type '{typeof(IList<ISupportInitialize>)}', so Attribute '{tagName}' is not available.");
 				}
 			}
-			// IListかつIDisposableで無い
-			else if (typeof(IList).IsAssignableFrom(fieldType) && !typeof(IDisposable).IsAssignableFrom(fieldType)) {
+			// IListかつISupportInitializeで無い
+			else if (typeof(IList).IsAssignableFrom(fieldType) && !typeof(ISupportInitialize).IsAssignableFrom(fieldType)) {
 				if (fieldType.GenericTypeArguments.Length != 1) {
 					throw new ValidationException($"Field '{name}' does not have a GenericType of 1, so Attribute '{tagName}' is not available.");
 				}
