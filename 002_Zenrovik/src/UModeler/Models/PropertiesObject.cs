@@ -190,7 +190,7 @@ namespace Zenrovik.UModeler.Models
                 return;
             }
 
-            if (force || CorrectValue(propertyName, ref value) || !object.Equals(field, value))
+            if (CorrectValue(propertyName, ref value) || force || !object.Equals(field, value))
             {
                 // 1. On Validate
                 InvokePropertyValidateMethod(value, propertyName);
