@@ -94,10 +94,10 @@ namespace Zenrovik.UModeler.Models.TypeConverters
 
                 // The non-short-circuit & runs all four parses, so vx through vw are definitely
                 // assigned for the retry. These parses use the current culture.
-                if (float.TryParse(components[0].Trim(), out float vx) &
-                    float.TryParse(components[1].Trim(), out float vy) &
-                    float.TryParse(components[2].Trim(), out float vz) &
-                    float.TryParse(components[3].Trim(), out float vw))
+                if (float.TryParse(components[0].Trim(), NumberStyles.Float, CultureInfo.CurrentCulture, out float vx) &
+                    float.TryParse(components[1].Trim(), NumberStyles.Float, CultureInfo.CurrentCulture, out float vy) &
+                    float.TryParse(components[2].Trim(), NumberStyles.Float, CultureInfo.CurrentCulture, out float vz) &
+                    float.TryParse(components[3].Trim(), NumberStyles.Float, CultureInfo.CurrentCulture, out float vw))
                 {
                     valid = true;
                 }

@@ -94,8 +94,8 @@ namespace Zenrovik.UModeler.Models.TypeConverters
 
                 // The single & makes both TryParse calls run, so vx and vy are definitely assigned
                 // and can be reused by the retry. These parses use the current culture.
-                if (float.TryParse(components[0].Trim(), out float vx) &
-                    float.TryParse(components[1].Trim(), out float vy))
+                if (float.TryParse(components[0].Trim(), NumberStyles.Float, CultureInfo.CurrentCulture, out float vx) &
+                    float.TryParse(components[1].Trim(), NumberStyles.Float, CultureInfo.CurrentCulture, out float vy))
                 {
                     valid = true;
                 }

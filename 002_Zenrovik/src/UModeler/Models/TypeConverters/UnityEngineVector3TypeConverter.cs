@@ -99,9 +99,9 @@ namespace Zenrovik.UModeler.Models.TypeConverters
                 // The single & runs all three TryParse calls, so vx, vy and vz are all definitely
                 // assigned and the retry below can reuse them. These parses use the current
                 // culture, not the culture argument.
-                if (float.TryParse(components[0].Trim(), out float vx) &
-                    float.TryParse(components[1].Trim(), out float vy) &
-                    float.TryParse(components[2].Trim(), out float vz))
+                if (float.TryParse(components[0].Trim(), NumberStyles.Float, CultureInfo.CurrentCulture, out float vx) &
+                    float.TryParse(components[1].Trim(), NumberStyles.Float, CultureInfo.CurrentCulture, out float vy) &
+                    float.TryParse(components[2].Trim(), NumberStyles.Float, CultureInfo.CurrentCulture, out float vz))
                 {
                     valid = true;
                 }
