@@ -36,6 +36,7 @@ namespace Zenrovik.Tests.Models
             private int size;
             private Vector3 offset;
             private Type kind;
+            private int width;
 
             public Brush()
             {
@@ -53,6 +54,9 @@ namespace Zenrovik.Tests.Models
 
             [UMProperty(Key = "brush.kind")]
             public Type Kind { get => kind; set => obj.SetField(ref kind, value); }
+
+            [UMProperty(DefaultValue = 4, OtherKey = "brush.oldWidth")]
+            public int Width { get => width; set => obj.SetField(ref width, value); }
         }
 
         [UMPropertyGroup("Tests.Grid")]
@@ -104,6 +108,18 @@ namespace Zenrovik.Tests.Models
 
             brush.Size = 20;
             Assert.Equal(12, store.Values["Tests.Brush.Brush.Size"]);
+        }
+
+        [Fact]
+        public void PropertyWithAnOldKeyTakesItsDefaultWhenNeitherKeyIsStored()
+        {
+            var store = new Store();
+            var brush = new Brush();
+            using (new UMPropertyContext(brush, store))
+            {
+                Assert.Equal(4, brush.Width);
+                Assert.Equal(4, store.Values["Tests.Brush.Brush.Width"]);
+            }
         }
 
         [Fact]

@@ -329,8 +329,7 @@ namespace Zenrovik.UModeler.Models
 
                 // Moves a value from an old key. For example, if Key is missing and OtherKey holds
                 // 3, the property becomes 3, 3 is saved under Key, and OtherKey is deleted.
-                // Whenever OtherKey is set, the method returns here even if neither key exists, so
-                // no default is applied.
+                // If neither key exists, the method falls through to apply the default.
                 if (!string.IsNullOrEmpty(descriptor.OtherKey))
                 {
                     serializationValue = PropertySerializer.GetValue(descriptor.OtherKey, serializationValueType);
@@ -342,8 +341,8 @@ namespace Zenrovik.UModeler.Models
                         _value = descriptor.ConvertToSerialization(_value);
                         PropertySerializer.SetValue(key, serializationValueType, _value);
                         PropertySerializer.DeleteValue(descriptor.OtherKey);
+                        return;
                     }
-                    return;
                 }
             }
             catch (Exception e)
@@ -555,7 +554,7 @@ namespace Zenrovik.UModeler.Models
         {
             // An empty name means the whole object changed, so every property is committed and the
             // notice is forwarded.
-            if (e.PropertyName == string.Empty)
+            if (string.IsNullOrEmpty(e.PropertyName))
             {
                 Commit();
                 OnPropertyChanged(e);
