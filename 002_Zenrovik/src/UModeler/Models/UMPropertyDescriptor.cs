@@ -401,7 +401,7 @@ namespace Zenrovik.UModeler.Models
                 var type = value?.GetType();
                 if (value == null)
                 {
-                    if (propertyType.IsClass == false)
+                    if (propertyType.IsClass == false && propertyType.IsInterface == false)
                     {
                         throw new NotSupportedException(string.Format("Type '{0}' 에 'null' 값을 사용할 수 없습니다.", propertyType));
                     }
