@@ -64,7 +64,7 @@ namespace Zenrovik.UModeler.Models {
 					return descriptor;
 				}
 
-				throw new NotImplementedException();
+				throw new KeyNotFoundException(name);
 			}
 		}
 
