@@ -182,13 +182,13 @@ namespace Zenrovik.UModeler.Models
         private void AddHandler(EventHandler handler)
         {
             var del = Delegate.CreateDelegate(eventInfo.EventHandlerType, handler.Target, handler.Method);
-            eventInfo.AddEventHandler(sourceInstance.Instance, del);
+            eventInfo.GetAddMethod(true).Invoke(sourceInstance.Instance, new object[] { del });
         }
 
         private void RemoveHandler(EventHandler handler)
         {
             var del = Delegate.CreateDelegate(eventInfo.EventHandlerType, handler.Target, handler.Method);
-            eventInfo.RemoveEventHandler(sourceInstance.Instance, del);
+            eventInfo.GetRemoveMethod(true).Invoke(sourceInstance.Instance, new object[] { del });
         }
 
         private void SetEventInfo(EventInfo eventInfo)

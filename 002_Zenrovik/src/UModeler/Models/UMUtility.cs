@@ -126,7 +126,7 @@ namespace Zenrovik.UModeler.Models
         {
             foreach (var dependency in descriptor.Dependencies)
             {
-                var target = nodes.Single(i => i.PropertyName == dependency);
+                var target = nodes.SingleOrDefault(i => i.PropertyName == dependency);
                 if (target != null)
                 {
                     yield return target;
@@ -310,14 +310,14 @@ namespace Zenrovik.UModeler.Models
         {
             ValidatePropertyClass(staticType);
             var eventInfo = staticType.GetEvent("PropertyChanged", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
-            eventInfo.AddEventHandler(null, handler);
+            eventInfo.GetAddMethod(true).Invoke(null, new object[] { handler });
         }
 
         public static void DetachPropertyChangedEvent(Type staticType, PropertyChangedEventHandler handler)
         {
             ValidatePropertyClass(staticType);
             var eventInfo = staticType.GetEvent("PropertyChanged", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
-            eventInfo.RemoveEventHandler(null, handler);
+            eventInfo.GetRemoveMethod(true).Invoke(null, new object[] { handler });
         }
 
         public static BindingFlags GetBindingFlags(Type type)
