@@ -62,14 +62,13 @@ namespace Zenrovik.UModeler.Models
             {
                 ValidationAttribute[] attributes = validationsByPropertyName[propertyName];
                 PropertyInfo propertyInfo = propertyInfoByPropertyName[propertyName];
+                T field = value;
                 foreach (ValidationAttribute attribute in attributes)
                 {
                     try
                     {
-                        T field = value;
                         object newValue = attribute.Correct(instance.Instance, propertyInfo, value);
                         value = (T)newValue;
-                        return !object.Equals(field, newValue);
                     }
                     catch (ArgumentNullException e)
                     {
@@ -81,6 +80,7 @@ namespace Zenrovik.UModeler.Models
                         throw new ArgumentException($"Value '{valueText}' is not available for Property '{Type.FullName}.{propertyName}'.", "value", e);
                     }
                 }
+                return !object.Equals(field, value);
             }
 
             return false;
@@ -114,7 +114,7 @@ namespace Zenrovik.UModeler.Models
             {
                 try
                 {
-                    attribute.Correct(instance, propertyInfo, value);
+                    value = attribute.Correct(instance, propertyInfo, value);
                 }
                 catch (Exception e)
                 {
