@@ -50,17 +50,17 @@ namespace Zenrovik.UModeler.Models
 
         protected override object OnCorrect(object instance, PropertyInfo propertyInfo, object value)
         {
-            // The int branch truncates the bound. With Min 1.5 the value 1 is below it and comes
-            // back as (int)1.5, which is 1.
+            // The int branch rounds the lower bound up and the upper bound down. With Min 1.5 the
+            // value 1 is below it and comes back as 2.
             if (value is int _value)
             {
                 if (_value < Min)
                 {
-                    return (int)Min;
+                    return Mathf.CeilToInt(Min);
                 }
                 else if (_value > Max)
                 {
-                    return (int)Max;
+                    return Mathf.FloorToInt(Max);
                 }
 
                 return _value;
