@@ -83,6 +83,8 @@ namespace Zenrovik.UModeler.UI
 
                 case NotifyCollectionChangedAction.Reset:
                     collection.Clear();
+                    foreach (var sourceItem in sourceCollection)
+                        collection.Add(GetItem(sourceItem));
                     break;
             }
         }
