@@ -91,7 +91,6 @@ namespace Zenrovik.UModeler.UI
                 conditionList.Remove(condition);
                 CollectionChanged?.Invoke(this,
                     new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove,
-                    new ConditionBase[0],
                     new ConditionBase[] { condition }));
                 return true;
             }
