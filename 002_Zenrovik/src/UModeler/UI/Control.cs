@@ -220,7 +220,7 @@ namespace Zenrovik.UModeler.UI
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
-            if (e.ClickCount == 2)
+            if (e.ClickCount >= 2)
                 OnMouseDoubleClick(e);
 
             if (!e.Handled)
