@@ -115,7 +115,7 @@ namespace Zenrovik.UModeler.UI.Controls
 
         private static void IsDefaultPropertyValidateCallback(Button button, bool value)
         {
-            if (button.IsCancel)
+            if (value && button.IsCancel)
             {
                 throw new ArgumentException("IsCancel is true");
             }
@@ -123,7 +123,7 @@ namespace Zenrovik.UModeler.UI.Controls
 
         private static void IsCancelPropertyValidateCallback(Button button, bool value)
         {
-            if (button.IsDefault)
+            if (value && button.IsDefault)
             {
                 throw new ArgumentException("IsDefault is true");
             }
