@@ -218,7 +218,7 @@ namespace Zenrovik.UModeler.UI.Controls
         protected virtual void OnDropDownOpened(UIElementEventArgs e)
         {
             this.InvokeEvent(DropDownOpenedEvent, UIElementEventArgs.Empty);
-            if(this.popup.Content != null)
+            if(this.popup?.Content != null)
             {
                 this.popup.Content.PreviewKeyDown += this.PopupContent_PreviewKeyDown;
             }
@@ -230,7 +230,7 @@ namespace Zenrovik.UModeler.UI.Controls
         /// <param name="e">The event data.</param>
         protected virtual void OnDropDownClosed(UIElementEventArgs e)
         {
-            if (this.popup.Content != null)
+            if (this.popup?.Content != null)
             {
                 this.popup.Content.PreviewKeyDown -= this.PopupContent_PreviewKeyDown;
             }
@@ -264,6 +264,7 @@ namespace Zenrovik.UModeler.UI.Controls
                     comboBox.popup.Closed += comboBox.Popup_Closed;
                 }
 
+                comboBox.SelectingIndex = -1;
                 comboBox.OnDropDownClosed(UIElementEventArgs.Empty);
             }
 
@@ -276,6 +277,7 @@ namespace Zenrovik.UModeler.UI.Controls
                     comboBox.popup.Opened += comboBox.Popup_Opened;
                 }
 
+                comboBox.SelectingIndex = comboBox.SelectedIndex;
                 comboBox.OnDropDownOpened(UIElementEventArgs.Empty);
             }
         }
