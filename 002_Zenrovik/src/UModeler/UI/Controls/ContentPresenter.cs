@@ -45,6 +45,12 @@ namespace Zenrovik.UModeler.UI.Controls
                     this.templatedParent.PropertyChanged += this.VisualParent_PropertyChanged;
                 }
 
+                this.dataTemplate = null;
+                this.UpdateChild();
+            }
+            else if (e.Property == SourceProperty)
+            {
+                this.dataTemplate = null;
                 this.UpdateChild();
             }
         }
