@@ -133,7 +133,7 @@ namespace Zenrovik.UModeler.UI.Controls
                 {
                     if (value.Value < 0)
                     {
-                        throw new ArgumentNullException("'GridLength.Value' must be greater than or equal to zero.", "value");
+                        throw new ArgumentOutOfRangeException("value", "'GridLength.Value' must be greater than or equal to zero.");
                     }
                     break;
                 }
@@ -141,7 +141,7 @@ namespace Zenrovik.UModeler.UI.Controls
                 {
                     if (value.Value <= 0)
                     {
-                        throw new ArgumentNullException("'GridLength.Value' must be greater than zero", "value");
+                        throw new ArgumentOutOfRangeException("value", "'GridLength.Value' must be greater than zero");
                     }
                     break;
                 }
