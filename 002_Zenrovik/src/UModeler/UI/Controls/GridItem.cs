@@ -36,6 +36,7 @@ namespace Zenrovik.UModeler.UI.Controls
         {
             this.grid.Loaded -= this.Grid_Loaded;
             this.grid.Unloaded -= this.Grid_Unloaded;
+            this.frameworkElement.PropertyChanged -= this.FrameworkElement_PropertyChanged;
         }
 
         public void Measure(Size availableSize)
