@@ -100,7 +100,7 @@ namespace Zenrovik.UModeler.UI.Controls
         {
             base.OnMouseMove(e);
 
-            if (e.IsPressed(MouseButtons.Left))
+            if (e.IsPressed(MouseButtons.Left) && this.RenderContext?.CapturedElement == this)
             {
                 if (this.grid != null)
                 {
