@@ -484,7 +484,9 @@ namespace Zenrovik.UModeler.UI.Controls
                         var index   = e.OldStartingIndex + i;
                         var newItem = e.NewItems[i];
 
-                        this.containerList[index].DataContext   = newItem;
+                        var container   = this.containerList[index];
+                        this.OnReleaseContainer(container, container.DataContext);
+                        this.OnInitializeContainer(container, newItem);
                     }
                     break;
                 case NotifyCollectionChangedAction.Reset:
@@ -533,7 +535,8 @@ namespace Zenrovik.UModeler.UI.Controls
                     }
                     break;
                 case NotifyCollectionChangedAction.Remove:
-                    foreach(var item in e.OldItems) this.itemList.Remove(item);
+                    if(e.OldStartingIndex < 0) foreach(var item in e.OldItems) this.itemList.Remove(item);
+                    else for(var i = e.OldItems.Count - 1; i >= 0; --i) this.itemList.RemoveAt(e.OldStartingIndex + i);
                     break;
                 case NotifyCollectionChangedAction.Move:
                     this.itemList.Move(e.OldStartingIndex, e.NewStartingIndex);
@@ -549,6 +552,7 @@ namespace Zenrovik.UModeler.UI.Controls
                     break;
                 case NotifyCollectionChangedAction.Reset:
                     this.itemList.Clear();
+                    if(this.ItemsSource != null) this.itemList.AddRange(this.ItemsSource);
                     break;
             }
         }
