@@ -95,6 +95,16 @@ namespace Zenrovik.Tests.UI
             Assert.Equal(300, scroll.ContentSize.Height);
         }
 
+        [Fact]
+        public void PanelMarksALoneItemFirstAndLast()
+        {
+            var lone = new Border { Width = 40, Height = 20 };
+            Open(new Window { Content = new StackPanel { Items = { lone } } });
+
+            Assert.True(Panel.GetIsFirst(lone));
+            Assert.True(Panel.GetIsLast(lone));
+        }
+
         private static Rect Relative(FrameworkElement element, FrameworkElement parent)
         {
             var rect = RenderContext.GetActualRect(element);

@@ -191,13 +191,16 @@ namespace Zenrovik.UModeler.UI.Controls
 						{
 							item.SetValue(IsFirstPropertyKey, true);
 						}
-						else if (item == last)
+						else
+						{
+							item.ResetValue(IsFirstPropertyKey);
+						}
+						if (item == last)
 						{
 							item.SetValue(IsLastPropertyKey, true);
 						}
 						else
 						{
-							item.ResetValue(IsFirstPropertyKey);
 							item.ResetValue(IsLastPropertyKey);
 						}
 					}
