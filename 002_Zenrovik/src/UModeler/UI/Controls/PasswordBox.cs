@@ -455,7 +455,7 @@ namespace Zenrovik.UModeler.UI.Controls
 
         private static void PasswordCharPropertyValidateCallback(PasswordBox passwordBox, char value)
         {
-            if (!char.IsSymbol(value))
+            if (!char.IsSymbol(value) && !char.IsPunctuation(value))
             {
                 throw new ArgumentException(string.Format("Property '{0}' can only contain symbolic characters.", PasswordCharProperty));
             }
