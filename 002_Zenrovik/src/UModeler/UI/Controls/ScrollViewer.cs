@@ -123,7 +123,7 @@ namespace Zenrovik.UModeler.UI.Controls
             if (isHositontal || isVertical)
             {
                 if (isHositontal)
-                    availableSize.Height -= RenderContext.VerticalScrollbar;
+                    availableSize.Height -= RenderContext.HorizontalScrollbar;
                 if (isVertical)
                     availableSize.Width -= RenderContext.VerticalScrollbar;
                 Size availableSize2 = element is { } ? element.MeasureSize(availableSize) : Size.Empty;
@@ -131,7 +131,7 @@ namespace Zenrovik.UModeler.UI.Controls
                 availableSize.Height = float.IsPositiveInfinity(availableSize.Height) ? availableSize2.Height : availableSize.Height;
             }
 
-            return new Size(100f, 100f);
+            return availableSize;
         }
         
         protected override Size OnArrange(Size availableSize)
