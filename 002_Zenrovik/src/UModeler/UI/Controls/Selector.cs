@@ -68,12 +68,12 @@ namespace Zenrovik.UModeler.UI.Controls
         }
 
         /// <summary>
-        /// Acts only when the current index is above zero, so a selection already on the first
-        /// entry is left alone.
+        /// Acts whenever Items is not empty and the current index is not zero, so a selection
+        /// already on the first entry is left alone.
         /// </summary>
         public void SelectFirst()
         {
-            if (SelectedIndex > 0)
+            if (SelectedIndex != 0 && Items.Count > 0)
             {
                 (GetContainerByIndex(0) as SelectorItem)?.Select();
             }
