@@ -297,7 +297,7 @@ namespace Zenrovik.UModeler.UI.Controls
 
                 if (targetSelectorItem.IsContainer)
                 {
-                    if (state < 0.2f)
+                    if (state < 0.25f)
                         return MoveState.InsertBefore;
 
                     if (state >= 0.25 && state < 0.75f)
