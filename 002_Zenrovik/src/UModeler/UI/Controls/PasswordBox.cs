@@ -230,8 +230,7 @@ namespace Zenrovik.UModeler.UI.Controls
             {
                 throw new InvalidOperationException(string.Format("Property '{0}' != '{1}', so Method '{2}' cannot be executed.", nameof(IsEnabled), true, nameof(ClearSelection)));
             }
-            editor.selectIndex = 0;
-            editor.cursorIndex = 0;
+            editor.selectIndex = editor.cursorIndex;
             UpdateSelection();
         }
 

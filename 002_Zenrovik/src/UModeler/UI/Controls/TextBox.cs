@@ -218,8 +218,7 @@ namespace Zenrovik.UModeler.UI.Controls
             if (!IsEnabled)
                 throw new InvalidOperationException($"Property '{nameof(IsEnabled)}' != '{true}', so Method '{nameof(ClearSelection)}' cannot be executed.");
 
-            editor.selectIndex = 0;
-            editor.cursorIndex = 0;
+            editor.selectIndex = editor.cursorIndex;
 
             UpdateSelection();
         }
@@ -402,7 +401,7 @@ namespace Zenrovik.UModeler.UI.Controls
 
             if (!e.Handled && (e.KeyCode != KeyCode.Tab && e.KeyCode != KeyCode.Return && e.KeyCode != KeyCode.KeypadEnter))
             {
-                if (e.Character == 0 && RenderContext.CompositionString.Length > 0)
+                if (!IsReadOnly && e.Character == 0 && RenderContext.CompositionString.Length > 0)
                 {
                     editor.ReplaceSelection(string.Empty);
 
