@@ -199,7 +199,7 @@ namespace Zenrovik.UModeler.UI.Controls
         }
         private static void IsThreeStatePropertyChangedCallback(ToggleButton togglebutton, bool oldValue, bool newValue)
         {
-            if (newValue)
+            if (newValue || !togglebutton.IsChecked.HasValue)
                 togglebutton.RefreshValue(IsCheckedProperty);
         }
         private static void IsRadioModePropertyChangedCallback(ToggleButton togglebutton, bool oldValue, bool newValue)
