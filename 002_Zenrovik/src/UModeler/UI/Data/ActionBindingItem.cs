@@ -31,6 +31,8 @@ namespace Zenrovik.UModeler.UI.Data {
 		}
 		
 		public void Dispose() {
+			this.canPropertyItem.ValueChanged -= CanPropertyItem_ValueChanged;
+			(this.canPropertyItem as IDisposable)?.Dispose();
 			Element.RefreshValue(Property);
 		}
 
@@ -261,7 +263,7 @@ namespace Zenrovik.UModeler.UI.Data {
 
 			object[] args = parameterList.ToArray();
 			
-			if(methodInfo.ReturnType == typeof(void)) {
+			if(!typeof(Task).IsAssignableFrom(methodInfo.ReturnType)) {
 				this.Invoke(args);
 			}
 			else {
