@@ -202,6 +202,11 @@ namespace Zenrovik.UModeler.UI.Data
                     var path = paths[i];
 
                     source = BindingUtility.GetValue(source, path);
+
+                    if (source == null || source is System.DBNull)
+                    {
+                        return;
+                    }
                 }
 
                 BindingUtility.SetValue(source, paths.Last(), value);
@@ -245,6 +250,11 @@ namespace Zenrovik.UModeler.UI.Data
                 var isStatic = (source is Type);
                 var type = source as Type;
                 var propertyInfo = GetPropertyInfo(type ?? source.GetType(), name, isStatic);
+
+                if (propertyInfo == null)
+                {
+                    throw new System.InvalidOperationException(string.Format("Property '{0}' does not exist in source '{1}'.", name, source));
+                }
 
                 if (propertyInfo.CanWrite == false)
                 {
