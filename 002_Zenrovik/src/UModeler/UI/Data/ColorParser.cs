@@ -122,7 +122,8 @@ namespace Zenrovik.UModeler.UI.Data
                 if (byte.TryParse(rt, out var r) &&
                     byte.TryParse(gt, out var g) &&
                     byte.TryParse(bt, out var b) &&
-                    double.TryParse(at, NumberStyles.Float, CultureInfo.InvariantCulture, out var a))
+                    double.TryParse(at, NumberStyles.Float, CultureInfo.InvariantCulture, out var a) &&
+                    a >= 0 && a <= 1)
                 {
                     color = Color.FromArgb((byte)(a * 255), r, g, b);
                     return true;
@@ -148,7 +149,8 @@ namespace Zenrovik.UModeler.UI.Data
                 if (byte.TryParse(rt, out var r) &&
                     byte.TryParse(gt, out var g) &&
                     byte.TryParse(bt, out var b) &&
-                    double.TryParse(at, NumberStyles.Float, CultureInfo.InvariantCulture, out var a))
+                    double.TryParse(at, NumberStyles.Float, CultureInfo.InvariantCulture, out var a) &&
+                    a >= 0 && a <= 1)
                 {
                     color = Color.FromArgb((byte)(a * 255), r, g, b);
                     return true;
