@@ -46,7 +46,7 @@ namespace Zenrovik.UModeler.UI.Data {
 				throw new ArgumentNullException("name");
 			}
 			
-			this.path = @namespace + '.' + name;
+			this.path = @namespace.Replace(".", "/") + "/" + name;
 		}
 
 		public ResourcePath(string path) {
