@@ -34,6 +34,11 @@ namespace Zenrovik.UModeler.UI
                         return false;
 
                     case '?':
+                        if (value.Length == i)
+                        {
+                            return false;
+                        }
+
                         continue;
 
                     default:
