@@ -84,7 +84,7 @@ namespace Zenrovik.UModeler.UI
 
 			if (notifyCollectionChanged != null)
 			{
-				this.childsByParent.Add(hierarchy.Childs, hierarchy.Parent);
+				this.childsByParent.Add(hierarchy.Childs, hierarchy);
 				notifyCollectionChanged.CollectionChanged += this.Childs_CollectionChanged;
 			}
 		}
@@ -348,6 +348,8 @@ namespace Zenrovik.UModeler.UI
 						{
 							if (item.IsExpanded)
 								this.RemoveChilds(item);
+
+							this.Remove(item);
 						}
 					}
 					break;
