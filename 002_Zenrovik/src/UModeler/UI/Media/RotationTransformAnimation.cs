@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 namespace Zenrovik.UModeler.UI.Media
@@ -43,12 +44,10 @@ namespace Zenrovik.UModeler.UI.Media
 
 		private RotationTransform GetTransform(FrameworkElement frameworkElement)
 		{
-			if (!transformByElement.ContainsKey(frameworkElement))
-				transformByElement.Add(frameworkElement, new RotationTransform());
-			return transformByElement[frameworkElement];
+			return transformByElement.GetValue(frameworkElement, key => new RotationTransform());
 		}
 
-		private static readonly Dictionary<FrameworkElement, RotationTransform> transformByElement =
-			new Dictionary<FrameworkElement, RotationTransform>();
+		private static readonly ConditionalWeakTable<FrameworkElement, RotationTransform> transformByElement =
+			new ConditionalWeakTable<FrameworkElement, RotationTransform>();
 	}
 }

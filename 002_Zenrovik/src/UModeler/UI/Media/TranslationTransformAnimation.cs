@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 namespace Zenrovik.UModeler.UI.Media
@@ -54,12 +55,10 @@ namespace Zenrovik.UModeler.UI.Media
 
 		private TranslationTransform GetTransform(FrameworkElement frameworkElement)
 		{
-			if (!transformByElement.ContainsKey(frameworkElement))
-				transformByElement.Add(frameworkElement, new TranslationTransform());
-			return transformByElement[frameworkElement];
+			return transformByElement.GetValue(frameworkElement, key => new TranslationTransform());
 		}
 
-		private static readonly Dictionary<FrameworkElement, TranslationTransform> transformByElement =
-			new Dictionary<FrameworkElement, TranslationTransform>();
+		private static readonly ConditionalWeakTable<FrameworkElement, TranslationTransform> transformByElement =
+			new ConditionalWeakTable<FrameworkElement, TranslationTransform>();
 	}
 }
