@@ -103,6 +103,31 @@ namespace Zenrovik.Tests.UI
             Assert.Equal("disabled", label.Tag);
         }
 
+        [Fact]
+        public void PropertyTriggerWatchesAnAncestor()
+        {
+            var style = new Style(typeof(Label))
+            {
+                [FrameworkElement.TagProperty] = "plain",
+                Triggers =
+                {
+                    new PropertyTrigger(FrameworkElement.IsEnabledProperty, false)
+                    {
+                        Target = typeof(StackPanel),
+                        TargetType = PropertyTarget.Ancestor,
+                        Setters = { { FrameworkElement.TagProperty, "off" } },
+                    },
+                },
+            };
+            var label = new Label { Style = style };
+            var panel = new StackPanel { Items = { label } };
+            Open(new Window { Content = panel });
+
+            Assert.Equal("plain", label.Tag);
+            panel.IsEnabled = false;
+            Assert.Equal("off", label.Tag);
+        }
+
         private sealed class CaptionTemplate : ContentTemplate<Button>
         {
             protected override FrameworkElement OnCreateTemplate(Button templatedParent)

@@ -23,7 +23,6 @@ namespace Zenrovik.UModeler.UI
             }
             set
             {
-                PropertyTriggerUtility.Validate(value, targetType);
                 target = value;
             }
         }
@@ -38,7 +37,6 @@ namespace Zenrovik.UModeler.UI
             }
             set
             {
-                PropertyTriggerUtility.Validate(target, value);
                 targetType = value;
             }
         }
@@ -51,6 +49,7 @@ namespace Zenrovik.UModeler.UI
         protected override void OnValidate(Type elementType)
         {
             base.OnValidate(elementType);
+            PropertyTriggerUtility.Validate(target, targetType);
 
             if (Property.ElementType.IsAssignableFrom(elementType) == false)
             {

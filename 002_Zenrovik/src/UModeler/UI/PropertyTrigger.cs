@@ -34,7 +34,6 @@ namespace Zenrovik.UModeler.UI
             }
             set
             {
-                PropertyTriggerUtility.Validate(value, targetType);
                 target = value;
             }
         }
@@ -47,7 +46,6 @@ namespace Zenrovik.UModeler.UI
             }
             set
             {
-                PropertyTriggerUtility.Validate(target, value);
                 targetType = value;
             }
         }
@@ -65,6 +63,7 @@ namespace Zenrovik.UModeler.UI
         protected override void OnValidate(Type elementType)
         {
             base.OnValidate(elementType);
+            PropertyTriggerUtility.Validate(target, targetType);
         }
     }
 }
