@@ -16,7 +16,7 @@ namespace Zenrovik.UModeler.UI
                     return frameworkElement.TemplatedParent;
                 case PropertyTarget.Ancestor:
                     var ancestorType = target as Type;
-                    for (var tempElement = frameworkElement; tempElement != null; tempElement = tempElement.VisualParent)
+                    for (FrameworkElement tempElement = frameworkElement.VisualParent; tempElement != null; tempElement = tempElement.VisualParent)
                     {
                         if (ancestorType.IsAssignableFrom(tempElement.GetType()))
                         {
