@@ -91,7 +91,7 @@ namespace Zenrovik.UModeler.UI.RenderDatas
 
         protected virtual void OnRenderPush(Rect rect, GUIStyle style)
         {
-            base.OnRender(rect);
+            base.OnRenderPush(rect);
 
             if (frameworkElement.ClipToBounds)
             {
