@@ -151,11 +151,13 @@ namespace Zenrovik.UModeler.UI.RenderDatas
                 }
                 else
                 {
-                    imageContent = GUIContent.none;
+                    imageSize = Size.Empty;
+                    imageContent = new GUIContent();
                 }
             }
             else
             {
+                imageSize = Size.Empty;
                 imageContent = new GUIContent($"{image.ImageSource}");
             }
 
@@ -195,7 +197,7 @@ namespace Zenrovik.UModeler.UI.RenderDatas
             else
             {
                 imageSize = Size.Empty;
-                imageContent = GUIContent.none;
+                imageContent = new GUIContent();
             }
         }
     }
