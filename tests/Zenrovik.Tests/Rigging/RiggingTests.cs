@@ -215,6 +215,13 @@ namespace Zenrovik.Tests.Rigging
         }
 
         [Fact]
+        public void SelectingABoneListsItOnce()
+        {
+            Rigging.BoneTree.RiggingBones[LeftArm].IsSelected = true;
+            Assert.Equal(new[] { "LeftArm" }, Rigging.BoneTree.SelectedBones.Select(b => b.transform.name));
+        }
+
+        [Fact]
         public void AvatarHumanBoneMapsABoneIntoTheHumanDescription()
         {
             Run(new AvatarHumanBoneCommand(modeler, LeftArm, (int)HumanBodyBones.LeftUpperArm));
@@ -222,6 +229,17 @@ namespace Zenrovik.Tests.Rigging
             var description = Rigging.GetHumanDescription().Value;
             Assert.Equal(new[] { "Hips=Hips", "LeftUpperArm=LeftArm" }, description.human.Select(h => $"{h.humanName}={h.boneName}"));
             Assert.True(AvatarBuilder.BuildHumanAvatar(modeler.gameObject, description).isValid);
+        }
+
+        [Fact]
+        public void AvatarHumanBoneUndoesAgainAfterARedo()
+        {
+            Run(new AvatarHumanBoneCommand(modeler, LeftArm, (int)HumanBodyBones.LeftUpperArm));
+            Run(new AvatarHumanBoneCommand(modeler, LeftArm, (int)HumanBodyBones.LeftLowerArm));
+            SetUndo(1, true);
+            SetUndo(1, false);
+            SetUndo(1, true);
+            Assert.Equal((int)HumanBodyBones.LeftUpperArm, Rigging.RiggingExtraDataCollection[LeftArm].GetExtraData<AvatarHumanBoneExtraData>().avatarHumanBoneIndex);
         }
 
         [Fact]

@@ -106,12 +106,12 @@ namespace Zenrovik.CyneZa.Runtime
 
         public override void RestoreData()
         {
-            var sourceMesh = ModelerMesh.SourceMesh;
+            var sourceMesh = ModelerMesh != null ? ModelerMesh.SourceMesh : null;
             if(sourceMesh != null && BoneIndex != -1)
             {
                 if (BackupAvatarHumanBoneData != null)
                 {
-                    sourceMesh.RiggingData.RiggingExtraDataCollection[BoneIndex].SetExtraData(BackupAvatarHumanBoneData);
+                    sourceMesh.RiggingData.RiggingExtraDataCollection[BoneIndex].SetExtraData(BackupAvatarHumanBoneData.Clone());
                     return;
                 }
                 sourceMesh.RiggingData.RiggingExtraDataCollection[BoneIndex].RemoveExtraData<AvatarHumanBoneExtraData>();

@@ -20,6 +20,7 @@ namespace Zenrovik.CyneZa.Runtime
         {
             ModelerMesh = modelerMesh;
             backupEnvelopeData = null;
+            BoneIndex = inBoneIndex;
             if (ModelerMesh.SourceMesh != null && BoneIndex != -1)
             {
                 BoneIndex = inBoneIndex;
@@ -49,7 +50,7 @@ namespace Zenrovik.CyneZa.Runtime
 
         public override void RestoreData()
         {
-            var sourceMesh = ModelerMesh.SourceMesh;
+            var sourceMesh = ModelerMesh != null ? ModelerMesh.SourceMesh : null;
             if (sourceMesh != null && BoneIndex != -1)
             {
                 if (BackupEnvelopeData != null)

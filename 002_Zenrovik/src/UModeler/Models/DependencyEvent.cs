@@ -110,6 +110,7 @@ namespace Zenrovik.UModeler.Models
 
         public void Refresh()
         {
+            SetEventInfo(null);
             var tuple = propertyInstance.GetSourceInstance(SourceName);
             sourceInstance   = tuple.Item1;
             sourceMemberInfo = tuple.Item2;
@@ -181,13 +182,13 @@ namespace Zenrovik.UModeler.Models
         private void AddHandler(EventHandler handler)
         {
             var del = Delegate.CreateDelegate(eventInfo.EventHandlerType, handler.Target, handler.Method);
-            eventInfo.AddEventHandler(sourceInstance.Instance, del);
+            eventInfo.GetAddMethod(true).Invoke(sourceInstance.Instance, new object[] { del });
         }
 
         private void RemoveHandler(EventHandler handler)
         {
             var del = Delegate.CreateDelegate(eventInfo.EventHandlerType, handler.Target, handler.Method);
-            eventInfo.RemoveEventHandler(sourceInstance.Instance, del);
+            eventInfo.GetRemoveMethod(true).Invoke(sourceInstance.Instance, new object[] { del });
         }
 
         private void SetEventInfo(EventInfo eventInfo)
