@@ -69,19 +69,7 @@ namespace Zenrovik.CyneZa.Runtime
                                             EdLoopHelper loopHelper = new EdLoopHelper(inEdMesh, loopID);
 
                                             // Create new Vertex
-                                            if (!newVertexIDMap.TryGetValue(loopHelper.VertexID, out var newVertexID))
-                                            {
-                                                newVertexID = outEdMesh.CreateVertex(inEdMesh.VertexPool.GetPos(loopHelper.VertexID) + normalizeDir * length);
-                                                if (inEdMesh.VertexPool.IsBoneWeightsBufferEnabled)
-                                                {
-                                                    outEdMesh.VertexPool.SetBoneWeight(newVertexID, inEdMesh.VertexPool.GetBoneWeight(loopHelper.VertexID));
-                                                }
-                                                if (inEdMesh.VertexPool.IsColorsEnabled)
-                                                {
-                                                    outEdMesh.VertexPool.SetColor(newVertexID, inEdMesh.VertexPool.GetColor(loopHelper.VertexID));
-                                                }
-                                                newVertexIDMap.Add(loopHelper.VertexID, newVertexID);
-                                            }
+                                            var newVertexID = GetOrCreateVertex(inEdMesh, outEdMesh, newVertexIDMap, loopHelper.VertexID, inEdMesh.VertexPool.GetPos(loopHelper.VertexID) + normalizeDir * length);
                                             newLoopVertID.Add(newVertexID);
 
                                             // Create new UV
@@ -185,19 +173,7 @@ namespace Zenrovik.CyneZa.Runtime
                                             EdLoopHelper loopHelper = new EdLoopHelper(inEdMesh, loopID);
 
                                             // Create new Vertex
-                                            if (!newVertexIDMap.TryGetValue(loopHelper.VertexID, out var newVertexID))
-                                            {
-                                                newVertexID = outEdMesh.CreateVertex(rot * inEdMesh.VertexPool.GetPos(loopHelper.VertexID) + normalizeDir);
-                                                if (inEdMesh.VertexPool.IsBoneWeightsBufferEnabled)
-                                                {
-                                                    outEdMesh.VertexPool.SetBoneWeight(newVertexID, inEdMesh.VertexPool.GetBoneWeight(loopHelper.VertexID));
-                                                }
-                                                if (inEdMesh.VertexPool.IsColorsEnabled)
-                                                {
-                                                    outEdMesh.VertexPool.SetColor(newVertexID, inEdMesh.VertexPool.GetColor(loopHelper.VertexID));
-                                                }
-                                                newVertexIDMap.Add(loopHelper.VertexID, newVertexID);
-                                            }
+                                            var newVertexID = GetOrCreateVertex(inEdMesh, outEdMesh, newVertexIDMap, loopHelper.VertexID, rot * inEdMesh.VertexPool.GetPos(loopHelper.VertexID) + normalizeDir);
                                             newLoopVertID.Add(newVertexID);
 
                                             // Create new UV

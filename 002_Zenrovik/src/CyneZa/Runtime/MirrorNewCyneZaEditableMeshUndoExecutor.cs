@@ -95,25 +95,7 @@ namespace Zenrovik.CyneZa.Runtime
 									{
 										var loop = new EdLoopHelper(inEdMesh, lid);
 
-										int newVertexID;
-										if (!srcIDToDestIDVertexMap.TryGetValue(loop.VertexID, out newVertexID))
-										{
-											Vector3 pos = inEdMesh.VertexPool.GetPos(loop.VertexID);
-											newVertexID = newEdMesh.CreateVertex(GetMirrorPos(inMirrorPlane, pos, SelfTM, newTM));
-											{
-												// Copy Vertex Data
-												if (inEdMesh.VertexPool.IsBoneWeightsBufferEnabled)
-												{
-													newEdMesh.VertexPool.SetBoneWeight(newVertexID, inEdMesh.VertexPool.GetBoneWeight(loop.VertexID));
-												}
-
-												if (inEdMesh.VertexPool.IsColorsEnabled)
-												{
-													newEdMesh.VertexPool.SetColor(newVertexID, inEdMesh.VertexPool.GetColor(loop.VertexID));
-												}
-											}
-											srcIDToDestIDVertexMap.Add(loop.VertexID, newVertexID);
-										}
+										int newVertexID = GetOrCreateMirrorVertex(srcIDToDestIDVertexMap, inEdMesh, newEdMesh, loop.VertexID, inMirrorPlane, SelfTM, newTM);
 
 										vertexIDs.Add(newVertexID);
 
