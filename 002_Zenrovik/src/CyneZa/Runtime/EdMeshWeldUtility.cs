@@ -8,6 +8,24 @@ namespace Zenrovik.CyneZa.Runtime
         public static void EdMeshWeldEdge(EdMesh edMesh, EdMesh edMeshWedling, float distance)
         {
         }
+        // Adds the vertices of every face around the vertex to adjVertices.
+        private static void CollectFaceVertices(EdMesh edMesh, int vertexID, HashSet<int> adjFaces, HashSet<int> adjVertices)
+        {
+            adjFaces.Clear();
+            EdVertexHelper edVertex = new EdVertexHelper(edMesh, vertexID);
+            edVertex.CollectAllFaceIDs(ref adjFaces);
+            foreach (var faceID in adjFaces)
+            {
+                using (var iter = new FaceVertexIter(edMesh, faceID, false).GetEnumerator())
+                {
+                    while (iter.MoveNext())
+                    {
+                        var v = iter.Current;
+                        adjVertices.Add(v);
+                    }
+                }
+            }
+        }
         public static void EdMeshWeldVertex(EdMesh edMesh, float distance)
         {
             var vertexPool = edMesh.VertexPool;
@@ -27,20 +45,7 @@ namespace Zenrovik.CyneZa.Runtime
                 if (vertexPool.IsAlive(vertexID) && !weldMap.ContainsKey(vertexID))
                 {
                     adjVertices.Clear();
-                    adjFaces.Clear();
-                    EdVertexHelper edVertex = new EdVertexHelper(edMesh, vertexID);
-                    edVertex.CollectAllFaceIDs(ref adjFaces);
-                    foreach (var faceID in adjFaces)
-                    {
-                        using (var iter = new FaceVertexIter(edMesh, faceID, false).GetEnumerator())
-                        {
-                            while (iter.MoveNext())
-                            {
-                                var v = iter.Current;
-                                adjVertices.Add(v);
-                            }
-                        }
-                    }
+                    CollectFaceVertices(edMesh, vertexID, adjFaces, adjVertices);
 
                     var pos = vertexPool.GetPos(vertexID);
                     for (int vertexID2 = vertexID + 1; vertexID2 < vertexPool.GetArrayLastIndex(); vertexID2++)
@@ -50,19 +55,7 @@ namespace Zenrovik.CyneZa.Runtime
                             if (Vector3.Distance(pos, vertexPool.GetPos(vertexID2)) < distance)
                             {
                                 weldMap.Add(vertexID2, vertexID);
-                                adjFaces.Clear();
-                                EdVertexHelper edVertex2 = new EdVertexHelper(edMesh, vertexID2);
-                                edVertex2.CollectAllFaceIDs(ref adjFaces);
-                                foreach (var faceID2 in adjFaces)
-                                {
-                                    using (var faceIter = new FaceVertexIter(edMesh, faceID2, false).GetEnumerator())
-                                    {
-                                        while (faceIter.MoveNext())
-                                        {
-                                            adjVertices.Add(faceIter.Current);
-                                        }
-                                    }
-                                }
+                                CollectFaceVertices(edMesh, vertexID2, adjFaces, adjVertices);
                                 continue;
                             }
                         }
