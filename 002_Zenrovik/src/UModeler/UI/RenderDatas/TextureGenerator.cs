@@ -236,7 +236,7 @@ namespace Zenrovik.UModeler.UI.RenderDatas {
                             l.b * l.a + r.b * (1 - l.a),
                             r.a));
                         maskData[pt.x - 1, y1] = true;
-                        if (spanLeft && pt.x - 1 == 0)
+                        if (spanLeft && pt.x > 0)
                             spanLeft = false;
                     }
                     if (spanRight == false && pt.x < bmp.width - 1 && maskData[pt.x + 1, y1] == targetColor) {
