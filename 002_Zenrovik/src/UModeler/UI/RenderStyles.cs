@@ -605,7 +605,7 @@ namespace Zenrovik.UModeler.UI
         {
             get;
         }
-            = new Style(typeof(Slider))
+            = new Style(typeof(HeaderedContentControl))
             {
                 [ContentControl.ContentTemplateProperty] = HeaderedContentControlContentTemplate.Default
             };
