@@ -105,8 +105,18 @@ namespace Zenrovik.UModeler.UI.Runtimes
             {
                 item.Dispose();
             }
+            foreach (var item in this.topmostList.ToArray())
+            {
+                item.Dispose();
+            }
+            foreach (var item in this.contextMenuList.ToArray())
+            {
+                item.Dispose();
+            }
             this.windowList.Clear();
+            this.topmostList.Clear();
             this.contextMenuList.Clear();
+            this.renderList.Clear();
 
             this.Release(false);
             current = null;
@@ -478,7 +488,7 @@ namespace Zenrovik.UModeler.UI.Runtimes
             if (window != null)
             {
                 var renderContext = RenderContext.GetRenderContext(window) as RuntimeRenderContext;
-                if (window.Topmost)
+                if (this.topmostList.Contains(renderContext))
                 {
                     this.topmostList.Remove(renderContext);
                     this.topmostList.Add(renderContext);
@@ -498,6 +508,12 @@ namespace Zenrovik.UModeler.UI.Runtimes
         {
             // 테스트 : 창
             foreach (var item in this.windowList)
+            {
+                if (item.RequiresRepaint) return true;
+            }
+
+            // 테스트 : 팝업
+            foreach (var item in this.topmostList)
             {
                 if (item.RequiresRepaint) return true;
             }
