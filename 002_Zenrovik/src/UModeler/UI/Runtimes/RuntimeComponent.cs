@@ -88,6 +88,11 @@ namespace Zenrovik.UModeler.UI.Runtimes
 
         private void OnApplicationFocus(bool hasFocus)
         {
+            if (this.application == null)
+            {
+                return;
+            }
+
             if (hasFocus)
             {
                 this.application.Activate();
