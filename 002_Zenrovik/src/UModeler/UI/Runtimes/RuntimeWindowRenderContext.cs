@@ -102,6 +102,7 @@ namespace Zenrovik.UModeler.UI.Runtimes
         protected override void OnDisposed(EventArgs e)
         {
             this.Window.Activated -= this.Window_Activated;
+            this.Window.PropertyChanged -= this.Window_PropertyChanged;
             base.OnDisposed(e);
         }
 
