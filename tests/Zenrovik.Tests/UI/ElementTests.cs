@@ -1,9 +1,11 @@
 /*
  * The element tree: registered, inherited and attached properties with their change callbacks,
  * mouse events bubbling through the visual parents to instance and class handlers, and the
- * rects that the layout panels arrange in a shown window.
+ * rects that the layout panels arrange in a shown window, and the order in which a panel draws
+ * its items by their ZIndex.
  */
 using System.Collections.Generic;
+using System.Linq;
 using Xunit;
 using Zenrovik.UModeler.UI;
 using Zenrovik.UModeler.UI.Controls;
@@ -103,6 +105,23 @@ namespace Zenrovik.Tests.UI
 
             Assert.True(Panel.GetIsFirst(lone));
             Assert.True(Panel.GetIsLast(lone));
+        }
+
+        [Fact]
+        public void PanelDrawsAnItemMovedByItsZIndexBeforeTheHigherOnes()
+        {
+            var items = new[] { "a", "b", "c", "d" }.Select((text, i) => new Label { Text = text, [Panel.ZIndexProperty] = i }).ToArray();
+            var panel = new StackPanel();
+            foreach (var item in items)
+            {
+                panel.Items.Add(item);
+            }
+            Open(new Window { Content = panel });
+
+            Panel.SetZIndex(items[1], 2);
+            Ui("ui wait 0.1");
+
+            Assert.Equal(new[] { "a", "c", "b", "d" }, Drawn());
         }
 
         private static Rect Relative(FrameworkElement element, FrameworkElement parent)

@@ -150,7 +150,7 @@ namespace Zenrovik.UModeler.Collections
                     break;
                 }
 
-                newIndex = i;
+                newIndex = i > index ? i - 1 : i;
             }
 
             if (index != newIndex)

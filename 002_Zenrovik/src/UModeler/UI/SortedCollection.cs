@@ -118,7 +118,7 @@ namespace Zenrovik.UModeler.UI {
                 if (!Equals(item, other) && (comparison(item, other) >= 0)) {
                     break;
                 }
-                newIndex = i;
+                newIndex = i > oldIndex ? i - 1 : i;
             }
 
             // When the item is already in place, the Move and its change notification are skipped.
