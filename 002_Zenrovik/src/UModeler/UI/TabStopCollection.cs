@@ -58,7 +58,7 @@ namespace Zenrovik.UModeler.UI
                 {
                     var control2 = this[i];
                     var keyboardContainer = KeyboardContainerUtility.GetKeyboardContainer(control2);
-                    if (keyboardContainer != null && keyboardContainer.Owner == control2 && keyboardContainer.PrevTabStop(null))
+                    if (keyboardContainer != null && keyboardContainer.Owner == control2 && control2.IsVisible && control2.IsEnabled && keyboardContainer.PrevTabStop(null))
                     {
                         return true;
                     }
