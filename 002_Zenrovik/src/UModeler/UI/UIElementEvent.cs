@@ -463,7 +463,7 @@ namespace Zenrovik.UModeler.UI
 
             this.UpdateFinalValue(setter.Property, data);
 
-            setter.Changed += this.PropertySetter_Changed;
+            data.SetterList.LastOrDefault().Changed += this.PropertySetter_Changed;
         }
 
         internal void RemovePropertySetter(UIElementPropertySetter setter)
@@ -842,7 +842,7 @@ namespace Zenrovik.UModeler.UI
         {
             if (this.propertyDescriptorCollection == null)
             {
-                this.propertyDescriptorCollection = Create(this);
+                return ((System.ComponentModel.ICustomTypeDescriptor)this).GetProperties();
             }
 
             return this.propertyDescriptorCollection;
