@@ -477,7 +477,7 @@ namespace Zenrovik.UModeler.UI {
 			if(value != null) {
 				if(type.IsAssignableFrom(value.GetType()) == false)
 					return false;
-			} else if(type.IsValueType)
+			} else if(Nullable.GetUnderlyingType(type) == null && type.IsValueType)
 				return false;
 			return true;
 		}
