@@ -122,8 +122,16 @@ namespace Zenrovik.UModeler.UI
             if (component is UIElement uiElement)
             {
                 this.isChanging = true;
-                uiElement.SetValue(this.property, value);
-                this.isChanging = false;
+                try
+                {
+                    uiElement.SetValue(this.property, value);
+                }
+                finally
+                {
+                    this.isChanging = false;
+                }
+
+                this.OnValueChanged(component, new PropertyChangedEventArgs(this.Name));
                 return;
             }
 
