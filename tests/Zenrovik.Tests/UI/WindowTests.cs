@@ -2,7 +2,7 @@
  * What the runtime application shows: windows and a modal dialog opened and closed (the last by
  * its title bar's close button), a window moved by its title and resized by its grip, a popup and
  * a context menu over the window (a menu item's action run by a click), and a modeless view found
- * from its view model by a ViewSelector.
+ * from its view model by a ViewSelector (shown again, it keeps its one window).
  */
 using System.Linq;
 using UnityEngine.StandIn;
@@ -109,6 +109,9 @@ namespace Zenrovik.Tests.UI
             Assert.IsType<NotesView>(window.Content);
             Assert.True(notes.IsVisible);
             Assert.Contains("notes", Drawn());
+
+            notes.Show(RuntimeApplication.Current);
+            Assert.Same(window, RuntimeApplication.Current.Windows.Last());
 
             notes.Close();
             Ui("ui wait 0.1");

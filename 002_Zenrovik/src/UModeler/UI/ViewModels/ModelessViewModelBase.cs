@@ -119,7 +119,7 @@ namespace Zenrovik.UModeler.UI.ViewModels
 
         /// <summary>
         /// Shows this instance in a new window.
-        /// If this instance is already shown, a warning is logged and a new window is shown.
+        /// If this instance is already shown, a warning is logged and the existing window is activated.
         /// </summary>
         /// <param name="application">The new parent <see cref="Application"/>.</param>
         /// <exception cref="System.ArgumentNullException"/>
@@ -138,7 +138,8 @@ namespace Zenrovik.UModeler.UI.ViewModels
             if (this.window != null)
             {
                 Debug.LogWarning($"'{this}' is already in the shown state.");
-                this.window = null;
+                this.window.Activate();
+                return;
             }
 
             // The model is set as DataContext because that is how the static Window handlers in
