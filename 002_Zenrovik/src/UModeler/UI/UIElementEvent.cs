@@ -840,12 +840,7 @@ namespace Zenrovik.UModeler.UI
 
         System.ComponentModel.PropertyDescriptorCollection System.ComponentModel.ICustomTypeDescriptor.GetProperties(Attribute[] attributes)
         {
-            if (this.propertyDescriptorCollection == null)
-            {
-                return ((System.ComponentModel.ICustomTypeDescriptor)this).GetProperties();
-            }
-
-            return this.propertyDescriptorCollection;
+            return ((System.ComponentModel.ICustomTypeDescriptor)this).GetProperties();
         }
 
         object System.ComponentModel.ICustomTypeDescriptor.GetPropertyOwner(System.ComponentModel.PropertyDescriptor pd)
