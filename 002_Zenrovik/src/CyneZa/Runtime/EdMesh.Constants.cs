@@ -1,5 +1,5 @@
 /*
- * The rest of EdMesh (its pools and operations are in EdMesh2.cs): the ID that stands for "no
+ * The rest of EdMesh (its pools and operations are in EdMesh.cs): the ID that stands for "no
  * element", as in EdBuilder and Primitive.
  */
 namespace Zenrovik.CyneZa.Runtime
