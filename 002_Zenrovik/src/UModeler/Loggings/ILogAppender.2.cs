@@ -1,7 +1,0 @@
-namespace Zenrovik.UModeler.Loggings
-{
-    public interface ILogAppender
-    {
-        void Append(UMLogInfo logInfo, AppendContext appendContext);
-    }
-}
