@@ -1,5 +1,5 @@
 /*
- * Issue 7, group 1: the create and delete commands on a modeller, through UMXCommandService, read
+ * The create and delete commands on a modeller, through UMXCommandService, read
  * back from its EdMesh and built Unity mesh, with undo and redo.
  */
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 /*
- * Issue 7, group 3: duplicates and linear and radial arrays of vertices, edges and faces, each
+ * Duplicates and linear and radial arrays of vertices, edges and faces, each
  * through UMXCommandService on a modeller, read back from its EdMesh, undone and redone.
  */
 using System.Collections.Generic;

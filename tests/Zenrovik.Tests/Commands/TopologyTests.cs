@@ -1,5 +1,5 @@
 /*
- * Issue 7, group 2: the topology commands on two quads side by side (face 0 over vertices 0..3,
+ * The topology commands on two quads side by side (face 0 over vertices 0..3,
  * face 1 over 1,4,5,2), each through UMXCommandService, a shelf command run by its Assign and
  * UpdateMesh as the editor's tools run it, read back from the EdMesh and built mesh, undone and
  * redone.
