@@ -36,20 +36,20 @@ namespace Zenrovik.UModeler.UI.RenderDatas
         {
             if (this.CanDraw(x, y, a))
             {
-                int num1 = (int)x;
-                int num2 = (int)((double)(this.Texture.height - 1) - y);
-                float num3 = a.HasValue ? (float)(a.Value / 255d) : 1f;
-                Color color1 = a.HasValue ? new Color(this.Color.r, this.Color.g, this.Color.b, this.Color.a * num3) : this.Color;
-                this.Texture.SetPixel(num1, num2, color1);
-                this.maskData[num1, num2] = true;
+                int pixelX = (int)x;
+                int pixelY = (int)(this.Texture.height - 1 - y);
+                float alpha = a.HasValue ? (float)(a.Value / 255d) : 1f;
+                Color color = a.HasValue ? new Color(this.Color.r, this.Color.g, this.Color.b, this.Color.a * alpha) : this.Color;
+                this.Texture.SetPixel(pixelX, pixelY, color);
+                this.maskData[pixelX, pixelY] = true;
             }
         }
 
         private bool CanDraw(double x, double y, double? a)
         {
-            if (this.Texture == null || x < 0.0 || x >= (double)this.Texture.width || (y < 0.0 || y >= (double)this.Texture.height))
+            if (this.Texture == null || x < 0.0 || x >= this.Texture.width || (y < 0.0 || y >= this.Texture.height))
                 return false;
-            foreach (ITextureDrawingMask mask in (IEnumerable<ITextureDrawingMask>)this.Masks)
+            foreach (ITextureDrawingMask mask in this.Masks)
             {
                 if (!mask.Test(x, y, a))
                     return false;
