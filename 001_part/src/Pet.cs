@@ -84,8 +84,8 @@ public class Pet : MonoBehaviour
         switch(currentType)
         {
             case PetType.Cat:
-                float wait4 = Random.Range(5f, 30);
-            TimersManager.SetTimer(this, wait4, RollForState,
+                float firstRollWait = Random.Range(5f, 30);
+            TimersManager.SetTimer(this, firstRollWait, RollForState,
 false, true);
 
 

@@ -352,11 +352,11 @@ public class Scene : MonoBehaviour
 	{
 		if(GM.IH.target)
 		{
-			int underscoreIndex = GM.IH.target.itemName.ToString().IndexOf('#');
+			int hashIndex = GM.IH.target.itemName.ToString().IndexOf('#');
 		
-			if(underscoreIndex != -1) 
+			if(hashIndex != -1) 
 			{
-				targetName.text = GM.IH.target.itemName.ToString().Substring(0, underscoreIndex);
+				targetName.text = GM.IH.target.itemName.ToString().Substring(0, hashIndex);
 			}
 			
 			else
