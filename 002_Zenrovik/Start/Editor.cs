@@ -821,7 +821,7 @@ namespace Zenrovik.Start
                 // The UV of each loop in the first channel, where the face is unwrapped.
                 if (new EdFaceHelper(edMesh, f).GetUnwrappedChannel(0))
                 {
-                    output.WriteLine($"    uv {string.Join(" ", new FaceLoopIter(edMesh, f).Select(l => new EdLoopHelper(edMesh, l)).Select(l => $"uv{l.GetUVID(0)} {Format((Vector2)l.GetUV(0))}"))}");
+                    output.WriteLine($"    uv {string.Join(" ", new FaceLoopIter(edMesh, f).Select(l => new EdLoopHelper(edMesh, l)).Select(l => $"uv{l.GetUVID(0)} {Format(l.GetUV(0))}"))}");
                 }
             }
 

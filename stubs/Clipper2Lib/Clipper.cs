@@ -36,7 +36,7 @@ namespace UMX3rdParty.Clipper2Lib
 
         static Paths64 BooleanOp(Lib.ClipType clipType, Paths64 subject, Paths64 clip, FillRule fillRule)
         {
-            Lib.Paths64 solution = Lib.Clipper.BooleanOp(clipType, ToLib(subject), ToLib(clip), (Lib.FillRule)(int)fillRule);
+            Lib.Paths64 solution = Lib.Clipper.BooleanOp(clipType, ToLib(subject), ToLib(clip), (Lib.FillRule)fillRule);
 
             var inputPoints = new Dictionary<(long, long), Point64>();
             AddPoints(inputPoints, subject);

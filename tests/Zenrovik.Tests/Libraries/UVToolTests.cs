@@ -156,7 +156,7 @@ namespace Zenrovik.Tests.Libraries
         public void AutolayoutFitsAFaceWithNoPlacedNeighbourIntoTheUnitSquare()
         {
             Run(new UVAutolayoutUnwrapCommand(modeler, new List<int> { 3 }, new List<int>(), 0));
-            var uvs = new FaceLoopIter(edMesh, 3).Select(l => (Vector2)new EdLoopHelper(edMesh, l).GetUV(0)).ToArray();
+            var uvs = new FaceLoopIter(edMesh, 3).Select(l => new EdLoopHelper(edMesh, l).GetUV(0)).ToArray();
             Near(Vector2.zero, new Vector2(uvs.Min(uv => uv.x), uvs.Min(uv => uv.y)));
             Near(Vector2.one, new Vector2(uvs.Max(uv => uv.x), uvs.Max(uv => uv.y)));
         }
@@ -170,7 +170,7 @@ namespace Zenrovik.Tests.Libraries
             // Each face unwrapped on its own plane and placed beside the others.
             Run(new UVAutolayoutUnwrapCommand(modeler, AllFaces.ToList(), new List<int>(), 0));
             Assert.All(AllFaces, f => Assert.True(new EdFaceHelper(edMesh, f).GetUnwrappedChannel(0)));
-            var centres = AllFaces.Select(f => new FaceLoopIter(edMesh, f).Aggregate(Vector2.zero, (c, l) => c + (Vector2)new EdLoopHelper(edMesh, l).GetUV(0) / 4f)).ToArray();
+            var centres = AllFaces.Select(f => new FaceLoopIter(edMesh, f).Aggregate(Vector2.zero, (c, l) => c + new EdLoopHelper(edMesh, l).GetUV(0) / 4f)).ToArray();
             Assert.Equal(4, centres.Distinct().Count());
 
             var pool = edMesh.GetExtraPool<EdFaceUVParamPool>();
