@@ -94,12 +94,12 @@ namespace UnityEngine
             return Collider.all.FindAll(c => c.isActiveAndEnabled);
         }
 
+        internal static void Reset() { touching.Clear(); }
+
         /// <summary>
         /// Called by the frame driver after the updates: sends OnTriggerEnter/OnTriggerExit(Collider)
         /// to both sides of each pair of overlapping boxes where one is a trigger and one has a Rigidbody.
         /// </summary>
-        internal static void Reset() { touching.Clear(); }
-
         internal static void Step()
         {
             List<Collider> live = Live();
