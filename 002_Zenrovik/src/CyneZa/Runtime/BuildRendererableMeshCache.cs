@@ -75,7 +75,7 @@ namespace Zenrovik.CyneZa.Runtime
 
             if (hint.CheckHint(EdBuildHint.UVs))
             {
-                for (int i = 0; i < 8; ++i)
+                for (int i = 0; i < EdLoopPool.MaxUVChannel; ++i)
                 {
                     if (cache.IsUVEnable(i))
                     {

@@ -226,7 +226,7 @@ namespace Zenrovik.CyneZa.Runtime
             // 1) 논리적 UV가 물리적 UV를 넘는 경우. 깨진 논리적UV를 채널 전체에 대하여 삭제한다.
             foreach (int id in new LoopIter(edMesh))
             {
-                for (int c = 1; c < 8; ++c)
+                for (int c = 1; c < EdLoopPool.MaxUVChannel; ++c)
                 {
                     if (edMesh.LoopPool.GetMultiUVEnabled(c))
                     {
@@ -249,7 +249,7 @@ namespace Zenrovik.CyneZa.Runtime
             // 2) 채널 전체 참조가 끊김. 채널 전체 폴리곤의 논리적 UV 소실
             foreach (int faceID in new FaceIter(edMesh))
             {
-                for (int c = 1; c < 8; ++c)
+                for (int c = 1; c < EdLoopPool.MaxUVChannel; ++c)
                 {
                     if (edMesh.LoopPool.GetMultiUVEnabled(c))
                     {
@@ -315,7 +315,7 @@ namespace Zenrovik.CyneZa.Runtime
                 }
             }
 
-            for (int c = 1; c < 8; c++)
+            for (int c = 1; c < EdLoopPool.MaxUVChannel; c++)
             {
                 if (mesh.LoopPool.GetMultiUVEnabled(c))
                 {
@@ -341,7 +341,7 @@ namespace Zenrovik.CyneZa.Runtime
             {
                 UpdateUnwrappedUV0(mesh, faceID);
 
-                for (int c = 1; c < 8; c++)
+                for (int c = 1; c < EdLoopPool.MaxUVChannel; c++)
                 {
                     if (mesh.LoopPool.GetMultiUVEnabled(c))
                     {
@@ -370,7 +370,7 @@ namespace Zenrovik.CyneZa.Runtime
                 }
             }
 
-            for (int c = 1; c < 8; c++)
+            for (int c = 1; c < EdLoopPool.MaxUVChannel; c++)
             {
                 if (mesh.LoopPool.GetMultiUVEnabled(c))
                 {
@@ -402,7 +402,7 @@ namespace Zenrovik.CyneZa.Runtime
                 }
             }
 
-            for (int c = 1; c < 8; c++)
+            for (int c = 1; c < EdLoopPool.MaxUVChannel; c++)
             {
                 if (mesh.LoopPool.GetMultiUVEnabled(c))
                 {

@@ -208,7 +208,7 @@ namespace Zenrovik.CyneZa.Runtime
                     AddEdge(loopset.GetEdgeID(loopID), edMesh);
                     AddLoop(loopID, edMesh);
                     EdLoopHelper loopElem = new EdLoopHelper(edMesh, loopID);
-                    for (int i = 0; i < 8; ++i)
+                    for (int i = 0; i < EdLoopPool.MaxUVChannel; ++i)
                     {
                         if (loopset.GetMultiUVEnabled(i))
                         {
@@ -239,7 +239,7 @@ namespace Zenrovik.CyneZa.Runtime
                         AddLoop(loopID, edMesh);
                         EdLoopHelper loopElem = new EdLoopHelper(edMesh, loopID);
 
-                        for (int i = 0; i < 8; ++i)
+                        for (int i = 0; i < EdLoopPool.MaxUVChannel; ++i)
                         {
                             if (loopset.GetMultiUVEnabled(i))
                             {

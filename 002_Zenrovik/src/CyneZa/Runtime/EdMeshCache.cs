@@ -222,13 +222,13 @@ namespace Zenrovik.CyneZa.Runtime
             }
 
             uvPoolEnabled[0] = true;
-            for (int i = 1; i < 8; ++i)
+            for (int i = 1; i < EdLoopPool.MaxUVChannel; ++i)
             {
                 uvPoolEnabled[i] = edMesh.LoopPool.GetMultiUVEnabled(i);
             }
             if (!uvPoolChanged)
             {
-                for (int i = 1; i < 8; ++i)
+                for (int i = 1; i < EdLoopPool.MaxUVChannel; ++i)
                 {
                     if (uvPoolEnabled[i] ^ (LoopUVs[i] != null))
                     {
@@ -239,7 +239,7 @@ namespace Zenrovik.CyneZa.Runtime
             }
             if (uvPoolChanged)
             {
-                for (int i = 1; i < 8; ++i)
+                for (int i = 1; i < EdLoopPool.MaxUVChannel; ++i)
                 {
                     if (uvPoolEnabled[i])
                     {
@@ -324,13 +324,13 @@ namespace Zenrovik.CyneZa.Runtime
             }
 
             uvPoolEnabled[0] = true;
-            for (int i = 1; i < 8; ++i)
+            for (int i = 1; i < EdLoopPool.MaxUVChannel; ++i)
             {
                 uvPoolEnabled[i] = edMesh.LoopPool.GetMultiUVEnabled(i);
             }
             if (!uvPoolChanged)
             {
-                for (int i = 1; i < 8; ++i)
+                for (int i = 1; i < EdLoopPool.MaxUVChannel; ++i)
                 {
                     if (uvPoolEnabled[i] ^ (faceUVIslandIDArray[i] != null))
                     {
@@ -346,7 +346,7 @@ namespace Zenrovik.CyneZa.Runtime
             }
             if (uvPoolChanged)
             {
-                for (int i = 1; i < 8; ++i)
+                for (int i = 1; i < EdLoopPool.MaxUVChannel; ++i)
                 {
                     if (uvPoolEnabled[i])
                     {
@@ -2071,7 +2071,7 @@ namespace Zenrovik.CyneZa.Runtime
                                     var faceNormal = edMesh.MeshCache.GetPlane(loopPool.GetFaceID(loopID)).Normal;
                                     LoopUVs[0][loopID] = UMXUtility.CalculateTexCoords(vertexPos, faceNormal);
                                 }
-                                for(int i = 1; i < 8; ++i)
+                                for(int i = 1; i < EdLoopPool.MaxUVChannel; ++i)
                                 {
                                     if (uvPoolEnabled[i])
                                     {
@@ -2462,7 +2462,7 @@ namespace Zenrovik.CyneZa.Runtime
                 if (face.unwrappedChannel == 0) continue;
 
                 var loopHelper = new EdLoopHelper(edMesh, face.entryLoop);
-                for (int channelBits = face.unwrappedChannel, channel = 0; channelBits != 0 && channel < 8; channelBits >>= 1, ++channel)
+                for (int channelBits = face.unwrappedChannel, channel = 0; channelBits != 0 && channel < EdLoopPool.MaxUVChannel; channelBits >>= 1, ++channel)
                 {
                     if ((channelBits & 1) == 0) continue;
 
@@ -2546,7 +2546,7 @@ namespace Zenrovik.CyneZa.Runtime
                 foreach (int loopID in new FaceAndHoleLoopIter(edMesh, faceID))
                 {
                     var loopHelper = new EdLoopHelper(edMesh, loopID);
-                    for (int channelBits = face.unwrappedChannel, channel = 0; channelBits != 0 && channel < 8; channelBits >>= 1, ++channel)
+                    for (int channelBits = face.unwrappedChannel, channel = 0; channelBits != 0 && channel < EdLoopPool.MaxUVChannel; channelBits >>= 1, ++channel)
                     {
                         if ((channelBits & 1) == 0) continue;
 

@@ -285,7 +285,7 @@ namespace Zenrovik.CyneZa.Runtime
 
                     EdLoopHelper loopHelper = new EdLoopHelper(edMesh, radialLoopID);
 
-                    for (int uvChannel = 0; uvChannel < 8; uvChannel++)
+                    for (int uvChannel = 0; uvChannel < EdLoopPool.MaxUVChannel; uvChannel++)
                     {
                         if (edMesh.LoopPool.GetMultiUVEnabled(uvChannel))
                         {
@@ -320,7 +320,7 @@ namespace Zenrovik.CyneZa.Runtime
 
                         EdLoopHelper loopHelper = new EdLoopHelper(edMesh, radialFaceHoleLoop);
 
-                        for (int uvChannel = 0; uvChannel < 8; uvChannel++)
+                        for (int uvChannel = 0; uvChannel < EdLoopPool.MaxUVChannel; uvChannel++)
                         {
                             if (edMesh.LoopPool.GetMultiUVEnabled(uvChannel))
                             {

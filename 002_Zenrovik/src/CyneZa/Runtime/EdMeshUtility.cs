@@ -295,7 +295,7 @@ public class EdMeshUtility
         }
 
         var lPool = edMesh.LoopPool;
-        for (int i = 0; i < 8; ++i)
+        for (int i = 0; i < EdLoopPool.MaxUVChannel; ++i)
         {
             if (lPool.GetMultiUVEnabled(i))
             {

@@ -381,7 +381,7 @@ namespace Zenrovik.CyneZa.Runtime
 
         public void ClearDead(EdElemDeadOffsetBuffers offsetBuffers)
         {
-            int exceptID = -1;
+            int exceptID = NonIndex;
             int newValidSize = 0;
             for (int i = 0; i < arrayValidSize; i++)
             {
@@ -847,7 +847,7 @@ namespace Zenrovik.CyneZa.Runtime
             {
                 for (var k = i + 1; k < indices.Count; k++)
                 {
-                    if (indices[i] == indices[k] && indices[i] != -1)
+                    if (indices[i] == indices[k] && indices[i] != NonIndex)
                     {
                         weights[i] += weights[k];
                         indices[k] = NonIndex;

@@ -3909,7 +3909,7 @@ namespace Zenrovik.CyneZa.Runtime
 
                 // The factor turns rotation into the radian angle that Mathf.Cos and Mathf.Sin
                 // expect.
-                float angle = 0.017453292f * rotation;
+                float angle = Mathf.Deg2Rad * rotation;
                 float cT = Mathf.Cos(angle);
                 float sT = Mathf.Sin(angle);
 
@@ -3944,7 +3944,7 @@ namespace Zenrovik.CyneZa.Runtime
         private static void DrawDecal2DInternal(RenderTexture target, Vector2 position, float rotation, float size, Texture srctexture, Color color, Texture masktexture)
         {
             using (var ctx = new TextureRenderingHelper()) {
-                float angle = 0.017453292f * rotation;
+                float angle = Mathf.Deg2Rad * rotation;
                 float cT = Mathf.Cos(angle);
                 float sT = Mathf.Sin(angle);
 

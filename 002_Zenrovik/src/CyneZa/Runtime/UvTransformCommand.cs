@@ -79,7 +79,7 @@ namespace Zenrovik.CyneZa.Runtime
 			PivotPos = vectorMove0;
 			Vector2 vectorMove = vectorMove1 - vectorMove0;
 			Vector2 vectorTarget = vectorTarget1 - vectorTarget0;
-			Rot = 0.017453292f /* Deg2Rad */ * Vector2.SignedAngle( vectorMove, vectorTarget );
+			Rot = Mathf.Deg2Rad * Vector2.SignedAngle( vectorMove, vectorTarget );
 			float scale = vectorTarget.magnitude / vectorMove.magnitude;
 			Scale = new Vector2( scale, scale );
 			Pos = vectorTarget0 - vectorMove0;
