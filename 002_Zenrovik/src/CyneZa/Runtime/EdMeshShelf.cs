@@ -678,7 +678,7 @@ namespace Zenrovik.CyneZa.Runtime
 			BackupLoop(loopHelper.GetID());
 			RecordEdge(edgeHelper.GetID());
 			
-			if (loopHelper.RadialNextID == (int)loopID)
+			if (loopHelper.RadialNextID == loopID)
 			{
 				BackupVertex(edgeHelper.V0ID);
 				BackupVertex(edgeHelper.V1ID);
@@ -764,7 +764,7 @@ namespace Zenrovik.CyneZa.Runtime
 			BackupVertex(edgeHelper.V1ID);
 			RecordEdge(edgeHelper.GetID());
 			
-			if (loopHelper.RadialNextID == (int)loopID)
+			if (loopHelper.RadialNextID == loopID)
 			{
 				edgeHelper.LoopID = -1;
 			}

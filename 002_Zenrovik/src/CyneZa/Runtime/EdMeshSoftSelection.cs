@@ -56,7 +56,7 @@ namespace Zenrovik.CyneZa.Runtime
             uint threadGroupSizeX, threadGroupSizeY, threadGroupSizeZ;
             shader.GetKernelThreadGroupSizes(_kernel, out threadGroupSizeX, out threadGroupSizeY, out threadGroupSizeZ);
             shader.SetInt("offset", 0);
-            dispatchCount = (int) Mathf.CeilToInt(vertex.Length / (float) threadGroupSizeX);
+            dispatchCount = Mathf.CeilToInt(vertex.Length / (float) threadGroupSizeX);
 
             shader.SetBuffer(_kernel, "vertexBuffer", vertexBuffer);
             shader.SetBuffer(_kernel, "selectVertexIDs", selectVertexIDsBuffer);

@@ -20,18 +20,16 @@ namespace Zenrovik.CyneZa.Runtime
 		protected override bool ProcessBrush(EdMesh edMesh, int[] newVertices, float[] newStrengths)
 		{
 			Plane plane = Plane;
-			float num = 1f;
 			for (int i = 0; i < newVertices.Length; i++)
 			{
 				int vertexID = newVertices[i];
 				EdVertexHelper edVertexHelper = new EdVertexHelper(edMesh, vertexID);
-				if (!backupVerteices.TryGetValue(vertexID, out Vector3 value))
+				if (!backupVerteices.TryGetValue(vertexID, out Vector3 originalPos))
 				{
-					value = edVertexHelper.Pos;
-					backupVerteices.Add(vertexID, value);
+					originalPos = edVertexHelper.Pos;
+					backupVerteices.Add(vertexID, originalPos);
 				}
-				Vector3 pos = value;
-				edVertexHelper.Pos = pos + plane.normal * ((0f - plane.GetDistanceToPoint(value)) * newStrengths[i] * num);
+				edVertexHelper.Pos = originalPos + plane.normal * ((0f - plane.GetDistanceToPoint(originalPos)) * newStrengths[i]);
 			}
 			return true;
 		}

@@ -47,15 +47,14 @@ namespace Zenrovik.CyneZa.Runtime
             }
 
             var localTM = CyneZaEditableMeshUtility.GetCurrentLocalTM();
-            Camera tempCamera = camera;
 
             // The camera's axes are moved into the current local space, so they can be compared
             // with the floor normal.
             var axis = new Vector3[]
             {
-                localTM.MultiplyVector(tempCamera.transform.right),
-                localTM.MultiplyVector(tempCamera.transform.up),
-                localTM.MultiplyVector(tempCamera.transform.forward)
+                localTM.MultiplyVector(camera.transform.right),
+                localTM.MultiplyVector(camera.transform.up),
+                localTM.MultiplyVector(camera.transform.forward)
             };
             int minDotTpye = 0;
             float minDot = 1f;

@@ -116,11 +116,10 @@ namespace Zenrovik.CyneZa.Runtime
         {
             EdMesh edMesh = GetEdMesh();
             const EdFaceHint hint = EdFaceHint.Plane | EdFaceHint.BoundBox | EdFaceHint.Triangles;
-            const EdFaceHint hint2 = EdFaceHint.Plane | EdFaceHint.BoundBox | EdFaceHint.Triangles;
 
             foreach (var faceID in FaceIDs)
             {
-                edMesh.MeshCache.MarkHintFace(faceID, hint2);
+                edMesh.MeshCache.MarkHintFace(faceID, hint);
             }
 
             foreach (var faceID in UpdateTriangulateFaceIDs)

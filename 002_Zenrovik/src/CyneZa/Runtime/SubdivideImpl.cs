@@ -94,9 +94,9 @@ namespace Zenrovik.CyneZa.Runtime
 					}
 					Vector3 faceCGVPos = AveragePos(loopedCrossingFaceVertexPositions);
 					int n = loopedCrossingFaceVertexPositions.Count;
-					float normalFactor = (n - 3f) / (float)n;
-					float faceFactor = 1f / (float)n;
-					float edgeFactor = 2f / (float)n;
+					float normalFactor = (n - 3f) / n;
+					float faceFactor = 1f / n;
+					float edgeFactor = 2f / n;
 
 					Vector3 newPos = normalFactor * vertexHelper.Pos + faceFactor * faceCGVPos + edgeFactor * edgeCGVPos;
 					dictFromCommonVertexIDToNewVertexIDs.Add(vertexID, outEdMesh.CreateVertex(newPos));

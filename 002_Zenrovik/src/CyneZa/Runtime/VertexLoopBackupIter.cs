@@ -101,12 +101,12 @@ namespace Zenrovik.CyneZa.Runtime
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return (IEnumerator)this;
+            return this;
         }
 
         public IEnumerator<int> GetEnumerator()
         {
-            return (IEnumerator<int>)this;
+            return this;
         }
 
         void IDisposable.Dispose()
