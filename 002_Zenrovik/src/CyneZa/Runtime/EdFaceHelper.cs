@@ -561,8 +561,8 @@ namespace Zenrovik.CyneZa.Runtime
             using (var eLoop = new FaceLoopIter(GetEdMesh(), faceID, false).GetEnumerator())
                 while (eLoop.MoveNext())
                 {
-                    int loopID2 = eLoop.Current;
-                    EdLoopHelper loop = new EdLoopHelper(GetEdMesh(), loopID2);
+                    int loopID = eLoop.Current;
+                    EdLoopHelper loop = new EdLoopHelper(GetEdMesh(), loopID);
                     list.Add(loop.GetUVID(uvChannel));
                 }
 

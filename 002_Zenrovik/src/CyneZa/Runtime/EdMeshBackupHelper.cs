@@ -20,32 +20,32 @@ namespace Zenrovik.CyneZa.Runtime
 		{
 			loopsList = new List<int>(collectFaceIDs.Length * 4);
 			faceUpdateList = new HashSet<int>();
-			foreach (int num in collectFaceIDs)
+			foreach (int faceID in collectFaceIDs)
 			{
-				using (IEnumerator<int> enumerator = new FaceLoopBackupIter(GetEdMeshBackup(), num, false).GetEnumerator())
+				using (IEnumerator<int> enumerator = new FaceLoopBackupIter(GetEdMeshBackup(), faceID, false).GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
-						int current = enumerator.Current;
-						EdLoopBackupHelper edLoopBackupHelper = new EdLoopBackupHelper(GetEdMeshBackup(), current);
+						int loopID = enumerator.Current;
+						EdLoopBackupHelper edLoopBackupHelper = new EdLoopBackupHelper(GetEdMeshBackup(), loopID);
 						EdEdgeBackupHelper edEdgeBackupHelper = new EdEdgeBackupHelper(GetEdMeshBackup(), edLoopBackupHelper.EdgeID);
-						loopsList.Add(current);
+						loopsList.Add(loopID);
 						edEdgeBackupHelper.JoinAllFaceIDs(ref faceUpdateList);
 					}
 				}
-				using (IEnumerator<int> enumerator = new FaceHoleInFaceBackupIter(GetEdMeshBackup(), num).GetEnumerator())
+				using (IEnumerator<int> enumerator = new FaceHoleInFaceBackupIter(GetEdMeshBackup(), faceID).GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
-						int current2 = enumerator.Current;
-						using (IEnumerator<int> enumerator2 = new FaceHoleLoopBackupIter(GetEdMeshBackup(), current2).GetEnumerator())
+						int faceHoleID = enumerator.Current;
+						using (IEnumerator<int> enumerator2 = new FaceHoleLoopBackupIter(GetEdMeshBackup(), faceHoleID).GetEnumerator())
 						{
 							while (enumerator2.MoveNext())
 							{
-								int current3 = enumerator2.Current;
-								EdLoopBackupHelper edLoopBackupHelper2 = new EdLoopBackupHelper(GetEdMeshBackup(), current3);
+								int holeLoopID = enumerator2.Current;
+								EdLoopBackupHelper edLoopBackupHelper2 = new EdLoopBackupHelper(GetEdMeshBackup(), holeLoopID);
 								EdEdgeBackupHelper edEdgeBackupHelper2 = new EdEdgeBackupHelper(GetEdMeshBackup(), edLoopBackupHelper2.EdgeID);
-								loopsList.Add(current3);
+								loopsList.Add(holeLoopID);
 								edEdgeBackupHelper2.JoinAllFaceIDs(ref faceUpdateList);
 							}
 						}

@@ -49,7 +49,7 @@ namespace Zenrovik.CyneZa.Runtime
             uint threadGroupSizeX, threadGroupSizeY, threadGroupSizeZ;
             shader.GetKernelThreadGroupSizes(_kernel, out threadGroupSizeX, out threadGroupSizeY, out threadGroupSizeZ);
 
-            dispatchCount = (int) Mathf.CeilToInt(vertex.Length / 2 / (float) threadGroupSizeX);
+            dispatchCount = Mathf.CeilToInt(vertex.Length / 2 / (float) threadGroupSizeX);
 
             shader.SetBuffer(_kernel, "vertexBuffer", vertexBuffer);
             shader.SetBuffer(_kernel, "resultBuffer", resultBuffer);
@@ -61,10 +61,10 @@ namespace Zenrovik.CyneZa.Runtime
         {
             float x = camera.pixelWidth * 0.5f / rect.width;
             float y = camera.pixelHeight * 0.5f / rect.height;
-            Matrix4x4 matrix4x1 = Matrix4x4.TRS(new Vector3(x - rect.xMin / rect.width, y - rect.yMin / rect.height, 0.0f), Quaternion.identity, new Vector3(x, -y, 1.0f));
-            Matrix4x4 matrix4x2 = matrix4x1 * camera.projectionMatrix;
-            Matrix4x4 matrix4x3 = camera.worldToCameraMatrix * localToWorldMatrix;
-            Matrix4x4 projTM = matrix4x2 * matrix4x3;
+            Matrix4x4 pixelRectMatrix = Matrix4x4.TRS(new Vector3(x - rect.xMin / rect.width, y - rect.yMin / rect.height, 0.0f), Quaternion.identity, new Vector3(x, -y, 1.0f));
+            Matrix4x4 pixelProjectionMatrix = pixelRectMatrix * camera.projectionMatrix;
+            Matrix4x4 localToCameraMatrix = camera.worldToCameraMatrix * localToWorldMatrix;
+            Matrix4x4 projTM = pixelProjectionMatrix * localToCameraMatrix;
             Matrix4x4 inverse = localToWorldMatrix.inverse;
             Vector3 forward = inverse.MultiplyVector(camera.transform.forward);
             Vector3 position = inverse.MultiplyPoint(camera.transform.position);

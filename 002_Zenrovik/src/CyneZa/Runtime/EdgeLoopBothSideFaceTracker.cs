@@ -23,8 +23,8 @@ namespace Zenrovik.CyneZa.Runtime
         {
             // Starting on V0 makes the first direction walk away from V0.
             lastVID = edMesh.EdgePool.GetV0ID(initElemID);
-            EdEdgeHelper temp = new EdEdgeHelper(edMesh, initElemID);
-            if (temp.CountConnectedFaces() == 2)
+            EdEdgeHelper edgeHelper = new EdEdgeHelper(edMesh, initElemID);
+            if (edgeHelper.CountConnectedFaces() == 2)
             {
                 int[] connectedFaces = new int[2];
                 int index = 0;

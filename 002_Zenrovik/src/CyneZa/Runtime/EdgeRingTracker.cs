@@ -25,7 +25,7 @@ namespace Zenrovik.CyneZa.Runtime
 		{
 			// Holds the face from before this step, so a step that finds no new face is recognised
 			// below.
-			int temp = currentFaceID;
+			int faceIDBeforeStep = currentFaceID;
 			if(currentFaceID == -1)
 			{
 				if(stepDir == 0)
@@ -71,7 +71,7 @@ namespace Zenrovik.CyneZa.Runtime
 			{
 				EdFaceHelper face = new EdFaceHelper(edMesh, currentFaceID);
 				// if target face is 4-gon.
-				if(temp != currentFaceID && face.VertexNum == 4)
+				if(faceIDBeforeStep != currentFaceID && face.VertexNum == 4)
 				{
 					Current = face.FindOppositeEdge(Current);
 					// Reaching the start edge again means the ring is closed, so the walk ends

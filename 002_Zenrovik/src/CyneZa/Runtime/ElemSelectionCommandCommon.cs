@@ -106,28 +106,28 @@ namespace Zenrovik.CyneZa.Runtime
 		{
 			EdElemSelection selection = GetSelection();
 			selection.DeselectAll();
-			int[] originalVertexIDs = OriginalVertexIDs;
-			foreach (int vertexID in originalVertexIDs)
+			int[] originalIDs = OriginalVertexIDs;
+			foreach (int vertexID in originalIDs)
 			{
 				selection.SelectVertexOnly(vertexID);
 			}
-			originalVertexIDs = OriginalEdgeIDs;
-			foreach (int edgeID in originalVertexIDs)
+			originalIDs = OriginalEdgeIDs;
+			foreach (int edgeID in originalIDs)
 			{
 				selection.SelectEdgeOnly(edgeID);
 			}
-			originalVertexIDs = OriginalFaceIDs;
-			foreach (int faceID in originalVertexIDs)
+			originalIDs = OriginalFaceIDs;
+			foreach (int faceID in originalIDs)
 			{
 				selection.SelectFaceOnly(faceID);
 			}
-			originalVertexIDs = OriginalUVIDs;
-			foreach (int uvid in originalVertexIDs)
+			originalIDs = OriginalUVIDs;
+			foreach (int uvid in originalIDs)
 			{
 				selection.SelectUVOnly(uvid);
 			}
-			originalVertexIDs = OriginalLoopIDs;
-			foreach (int loopID in originalVertexIDs)
+			originalIDs = OriginalLoopIDs;
+			foreach (int loopID in originalIDs)
 			{
 				selection.SelectLoopOnly(loopID);
 			}

@@ -141,14 +141,13 @@ namespace Zenrovik.CyneZa.Runtime
 		//     Camera to use.
 		public void DrawBothArrows(Camera camera, Vector3 v0, Vector3 v1)
 		{
-			Camera cam = camera;
 			v0 = CyneZaEditableMeshUtility.GetCurrentWorldTM().MultiplyPoint3x4(v0);
 			v1 = CyneZaEditableMeshUtility.GetCurrentWorldTM().MultiplyPoint3x4(v1);
-			float cameraDist = Vector3.Distance(cam.transform.position, v0);
-			float vtxArrowCapSize = 0.025f * cameraDist;
-			float q2VtxArrowCapSize = 0.025f * Vector3.Distance(cam.transform.position, v1);
-			DrawArrowCap(v0 + (vtxArrowCapSize * (v1 - v0).normalized * 0.5f), Quaternion.FromToRotation(Vector3.forward, (v0 - v1).normalized), vtxArrowCapSize);
-			DrawArrowCap(v1 + (q2VtxArrowCapSize  * (v0 - v1).normalized * 0.5f), Quaternion.FromToRotation(Vector3.forward, (v1 - v0).normalized), q2VtxArrowCapSize);
+			float cameraDist = Vector3.Distance(camera.transform.position, v0);
+			float v0ArrowCapSize = 0.025f * cameraDist;
+			float v1ArrowCapSize = 0.025f * Vector3.Distance(camera.transform.position, v1);
+			DrawArrowCap(v0 + (v0ArrowCapSize * (v1 - v0).normalized * 0.5f), Quaternion.FromToRotation(Vector3.forward, (v0 - v1).normalized), v0ArrowCapSize);
+			DrawArrowCap(v1 + (v1ArrowCapSize  * (v0 - v1).normalized * 0.5f), Quaternion.FromToRotation(Vector3.forward, (v1 - v0).normalized), v1ArrowCapSize);
 			DrawAALine(v0, v1, 2f);
 		}
 
@@ -226,13 +225,13 @@ namespace Zenrovik.CyneZa.Runtime
 			if (p0.x < pixelRect.xMax && p1.x >= pixelRect.xMin && p1.y < pixelRect.yMax && p0.y >= pixelRect.yMin)
 			{
 				IHandles iHandles = this;
-				float num = camera.nearClipPlane + 10f;
+				float depth = camera.nearClipPlane + 10f;
 				Vector3[] verts = new Vector3[]
 				{
-							camera.ScreenToWorldPoint(new Vector3(p0.x, p0.y, num)),
-							camera.ScreenToWorldPoint(new Vector3(p1.x, p0.y, num)),
-							camera.ScreenToWorldPoint(new Vector3(p1.x, p1.y, num)),
-							camera.ScreenToWorldPoint(new Vector3(p0.x, p1.y, num))
+							camera.ScreenToWorldPoint(new Vector3(p0.x, p0.y, depth)),
+							camera.ScreenToWorldPoint(new Vector3(p1.x, p0.y, depth)),
+							camera.ScreenToWorldPoint(new Vector3(p1.x, p1.y, depth)),
+							camera.ScreenToWorldPoint(new Vector3(p0.x, p1.y, depth))
 				};
 				Color color = iHandles.GetColor();
 				iHandles.SetColor(faceColor);
@@ -324,19 +323,19 @@ namespace Zenrovik.CyneZa.Runtime
 
 		public static float GetHandleSize(Matrix4x4 matrix, Vector3 position, float pixelSize)
 		{
-			Camera current = Camera.current;
-			if (current == null)
+			Camera camera = Camera.current;
+			if (camera == null)
 			{
 				return 20f;
 			}
 			position = matrix.MultiplyPoint(position);
-			Transform transform = current.transform;
-			Vector3 position2 = transform.position;
-			float d = Vector3.Dot(position - position2, transform.TransformDirection(new Vector3(0f, 0f, 1f)));
-			Vector3 a = current.WorldToScreenPoint(position2 + transform.TransformDirection(new Vector3(0f, 0f, d)));
-			Vector3 b = current.WorldToScreenPoint(position2 + transform.TransformDirection(new Vector3(1f, 0f, d)));
-			float magnitude = (a - b).magnitude;
-			return pixelSize / Mathf.Max(magnitude, 0.0001f);
+			Transform transform = camera.transform;
+			Vector3 cameraPosition = transform.position;
+			float d = Vector3.Dot(position - cameraPosition, transform.TransformDirection(new Vector3(0f, 0f, 1f)));
+			Vector3 a = camera.WorldToScreenPoint(cameraPosition + transform.TransformDirection(new Vector3(0f, 0f, d)));
+			Vector3 b = camera.WorldToScreenPoint(cameraPosition + transform.TransformDirection(new Vector3(1f, 0f, d)));
+			float screenDistance = (a - b).magnitude;
+			return pixelSize / Mathf.Max(screenDistance, 0.0001f);
 		}
 	}
 }

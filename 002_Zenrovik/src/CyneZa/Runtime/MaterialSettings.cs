@@ -45,11 +45,11 @@ namespace Zenrovik.CyneZa.Runtime {
         // null and the load is tried again on the next read.
         if (defaultMaterial == null)
         {
-          Material foo = Resources.Load(GraphicsSettings.currentRenderPipeline == null ? "Materials/CyneZa_Gray" :
+          Material material = Resources.Load(GraphicsSettings.currentRenderPipeline == null ? "Materials/CyneZa_Gray" :
             GraphicsSettings.currentRenderPipeline.GetType().Name.Contains("HDRenderPipelineAsset") ? "Materials/CyneZa_Gray_HDRP" :
             GraphicsSettings.currentRenderPipeline.GetType().Name.Contains("UniversalRenderPipelineAsset") ? "Materials/CyneZa_Gray_URP" :
             "Materials/CyneZa_Gray", typeof(Material)) as Material;
-          obj.SetField(ref defaultMaterial, foo);
+          obj.SetField(ref defaultMaterial, material);
         }
         return defaultMaterial;
       } 

@@ -81,8 +81,8 @@ namespace Zenrovik.CyneZa.Runtime {
 
 					while (targetLoopIDs.Count > 0) {
 						HashSet<int> resultLoopIDs = new HashSet<int>();
-						foreach (int result in floodingLoopIDs) {
-							EdLoopHelper loopHelper = new EdLoopHelper(GetEdMesh(), result);
+						foreach (int floodingLoopID in floodingLoopIDs) {
+							EdLoopHelper loopHelper = new EdLoopHelper(GetEdMesh(), floodingLoopID);
 							EdUVHelper edUVHelper = new EdUVHelper(GetEdMesh(), loopHelper.GetUVID(UVChannel));
 							EdUVHelper edUVPrevHelper = new EdUVHelper(GetEdMesh(), loopHelper.GetPrevLoopUVID(UVChannel));
 
@@ -122,8 +122,8 @@ namespace Zenrovik.CyneZa.Runtime {
 							break;
 					}
 
-					foreach (int result in targetUVIDs) {
-						EdUVHelper edUVHelper = new EdUVHelper(GetEdMesh(), result);
+					foreach (int uvID in targetUVIDs) {
+						EdUVHelper edUVHelper = new EdUVHelper(GetEdMesh(), uvID);
 						var newUV = edUVHelper.UV;
 
 						if (_alignmentAxis == UVAlignmentAxis.X) {

@@ -64,25 +64,25 @@ namespace Zenrovik.CyneZa.Runtime
 		{
 			Matrix4x4 localToWorldMatrix = GetModeler().transform.localToWorldMatrix;
 			Matrix4x4 worldToLocalMatrix = GetModeler().transform.worldToLocalMatrix;
-			PlaneEx plane2;
+			PlaneEx axisPlane;
 			switch (Axis)
 			{
 			case ProjectionAxis.X:
-				plane2 = new PlaneEx(worldToLocalMatrix.MultiplyVector(Vector3.right), 0f);
+				axisPlane = new PlaneEx(worldToLocalMatrix.MultiplyVector(Vector3.right), 0f);
 				break;
 			case ProjectionAxis.Y:
-				plane2 = new PlaneEx(worldToLocalMatrix.MultiplyVector(Vector3.up), 0f);
+				axisPlane = new PlaneEx(worldToLocalMatrix.MultiplyVector(Vector3.up), 0f);
 				break;
 			case ProjectionAxis.Z:
-				plane2 = new PlaneEx(worldToLocalMatrix.MultiplyVector(Vector3.forward), 0f);
+				axisPlane = new PlaneEx(worldToLocalMatrix.MultiplyVector(Vector3.forward), 0f);
 				break;
 			default:
-				plane2 = new PlaneEx(Vector3.up, 0f);
+				axisPlane = new PlaneEx(Vector3.up, 0f);
 				break;
 			}
 			if (ProjectionReverse)
 			{
-				plane2.Normal = -plane2.Normal;
+				axisPlane.Normal = -axisPlane.Normal;
 			}
 			if (Individual)
 			{
@@ -105,7 +105,7 @@ namespace Zenrovik.CyneZa.Runtime
 							}
 							break;
 						default:
-							plane = plane2;
+							plane = axisPlane;
 							break;
 					}
 					if (Axis != ProjectionAxis.View)
@@ -120,37 +120,37 @@ namespace Zenrovik.CyneZa.Runtime
 			}
 			else
 			{
-				PlaneEx plane3;
+				PlaneEx projectionPlane;
 				if (Axis == ProjectionAxis.Normal)
 				{
-					Vector3 zero = Vector3.zero;
+					Vector3 normalSum = Vector3.zero;
 					for (int j = 0; j < SelectedFaceIDs.Length; j++)
 					{
-						EdFaceHelper edFaceHelper2 = new EdFaceHelper(GetEdMesh(), SelectedFaceIDs[j]);
-						if (!edFaceHelper2.GetUnwrappedChannel(UVChannel))
+						EdFaceHelper faceHelper = new EdFaceHelper(GetEdMesh(), SelectedFaceIDs[j]);
+						if (!faceHelper.GetUnwrappedChannel(UVChannel))
 						{
-							Debug.LogWarning($"FaceID : {edFaceHelper2.GetID()} is not unwrapped");
+							Debug.LogWarning($"FaceID : {faceHelper.GetID()} is not unwrapped");
 						}
 						else
 						{
-							zero += edFaceHelper2.Plane.Normal;
+							normalSum += faceHelper.Plane.Normal;
 						}
 					}
-					plane3 = new PlaneEx(-zero.normalized, 0f);
+					projectionPlane = new PlaneEx(-normalSum.normalized, 0f);
 					if (ProjectionReverse)
 					{
-						plane3.Normal = -plane3.Normal;
+						projectionPlane.Normal = -projectionPlane.Normal;
 					}
 				}
 				else
 				{
-					plane3 = plane2;
+					projectionPlane = axisPlane;
 				}
 				if (Axis != ProjectionAxis.View)
 				{
 					for (int k = 0; k < SelectedFaceIDs.Length; k++)
 					{
-						PlaneUnwrap(SelectedFaceIDs[k], plane3);
+						PlaneUnwrap(SelectedFaceIDs[k], projectionPlane);
 					}
 				}
 				else
@@ -171,8 +171,8 @@ namespace Zenrovik.CyneZa.Runtime
 			{
 				while (enumerator.MoveNext())
 				{
-					int current = enumerator.Current;
-					EdLoopHelper edLoopHelper = new EdLoopHelper(GetEdMesh(), current);
+					int loopID = enumerator.Current;
+					EdLoopHelper edLoopHelper = new EdLoopHelper(GetEdMesh(), loopID);
 					EdUVHelper edUVHelper = new EdUVHelper(GetEdMesh(), edLoopHelper.GetUVID(UVChannel));
 					edUVHelper.UV = mat.MultiplyPoint3x4(edLoopHelper.VertexPos);
 				}

@@ -256,14 +256,14 @@ namespace Zenrovik.CyneZa.Runtime
 
             foreach (var vertices in vertexGroups)
             {
-                List<int> temp2 = vertices.Value;
+                List<int> groupVertexIDs = vertices.Value;
                 Vector3 newPos = Vector3.zero;
-                foreach (var item in temp2)
+                foreach (var item in groupVertexIDs)
                 {
                     newPos += VerticesPosition[item];
                 }
 
-                newPos /= temp2.Count;
+                newPos /= groupVertexIDs.Count;
 
                 NewVertexPositions.Add(vertices.Key, newPos);
             }

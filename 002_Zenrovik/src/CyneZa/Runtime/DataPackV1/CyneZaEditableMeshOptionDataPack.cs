@@ -53,31 +53,31 @@ namespace Zenrovik.CyneZa.Runtime.DataPackV1
 
 		public void Deserialize(ref CyneZaEditableMeshOptions options)
 		{
-			string val;
-			if (TryGetOptionValue("RecalculateTangents", out val))
+			string recalculateTangents;
+			if (TryGetOptionValue("RecalculateTangents", out recalculateTangents))
 			{
-				options.RecalculateTangents = bool.Parse(val);
+				options.RecalculateTangents = bool.Parse(recalculateTangents);
 			}
 
-			string val2;
-			if (TryGetOptionValue("AutoGenerateMeshCollider", out val2))
+			string autoGenerateMeshCollider;
+			if (TryGetOptionValue("AutoGenerateMeshCollider", out autoGenerateMeshCollider))
 			{
-				options.AutoGenerateMeshCollider = bool.Parse(val2);
+				options.AutoGenerateMeshCollider = bool.Parse(autoGenerateMeshCollider);
 			}
 
-			string val3;
-			if (TryGetOptionValue("SaveInSceneFolder", out val3))
+			string saveInSceneFolder;
+			if (TryGetOptionValue("SaveInSceneFolder", out saveInSceneFolder))
 			{
-				options.SaveInSceneFolder = bool.Parse(val3);
+				options.SaveInSceneFolder = bool.Parse(saveInSceneFolder);
 			}
 			else
 			{
 				options.SaveInSceneFolder = true;
 			}
-			string val4;
-			if (TryGetOptionValue("AutoHotspotChannel", out val4))
+			string autoHotspotChannel;
+			if (TryGetOptionValue("AutoHotspotChannel", out autoHotspotChannel))
 			{
-				options.AutoHotspotChannel = byte.Parse(val4);
+				options.AutoHotspotChannel = byte.Parse(autoHotspotChannel);
 			}
 		}
 	}
