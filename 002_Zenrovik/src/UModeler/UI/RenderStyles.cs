@@ -701,7 +701,7 @@ namespace Zenrovik.UModeler.UI
         }
             = new Style(typeof(Label))
             {
-                [Zenrovik.UModeler.UI.Controls.FontUtility.FontSizeProperty] = 18,
+                [Zenrovik.UModeler.UI.Controls.FontUtility.FontSizeProperty] = Zenrovik.UModeler.UI.Controls.FontUtility.HeadingLevel1,
                 [Zenrovik.UModeler.UI.Controls.FontUtility.FontStyleProperty] = UnityEngine.FontStyle.Bold,
                 [FrameworkElement.MarginProperty] = new Thickness(0, 0, 0, 6),
             };
@@ -712,7 +712,7 @@ namespace Zenrovik.UModeler.UI
         }
             = new Style(typeof(Label))
             {
-                [Zenrovik.UModeler.UI.Controls.FontUtility.FontSizeProperty] = 16,
+                [Zenrovik.UModeler.UI.Controls.FontUtility.FontSizeProperty] = Zenrovik.UModeler.UI.Controls.FontUtility.HeadingLevel2,
                 [Zenrovik.UModeler.UI.Controls.FontUtility.FontStyleProperty] = UnityEngine.FontStyle.Bold,
                 [FrameworkElement.MarginProperty] = new Thickness(0, 0, 0, 5),
             };
@@ -723,7 +723,7 @@ namespace Zenrovik.UModeler.UI
         }
             = new Style(typeof(Label))
             {
-                [Zenrovik.UModeler.UI.Controls.FontUtility.FontSizeProperty] = 14,
+                [Zenrovik.UModeler.UI.Controls.FontUtility.FontSizeProperty] = Zenrovik.UModeler.UI.Controls.FontUtility.HeadingLevel3,
                 [Zenrovik.UModeler.UI.Controls.FontUtility.FontStyleProperty] = UnityEngine.FontStyle.Bold,
                 [FrameworkElement.MarginProperty] = new Thickness(0, 0, 0, 4),
             };
@@ -734,7 +734,7 @@ namespace Zenrovik.UModeler.UI
         }
             = new Style(typeof(Label))
             {
-                [Zenrovik.UModeler.UI.Controls.FontUtility.FontSizeProperty] = 12,
+                [Zenrovik.UModeler.UI.Controls.FontUtility.FontSizeProperty] = Zenrovik.UModeler.UI.Controls.FontUtility.HeadingLevel4,
                 [Zenrovik.UModeler.UI.Controls.FontUtility.FontStyleProperty] = UnityEngine.FontStyle.Bold,
                 [FrameworkElement.MarginProperty] = new Thickness(0, 0, 0, 3),
             };
@@ -745,7 +745,7 @@ namespace Zenrovik.UModeler.UI
         }
             = new Style(typeof(Label))
             {
-                [Zenrovik.UModeler.UI.Controls.FontUtility.FontSizeProperty] = 10,
+                [Zenrovik.UModeler.UI.Controls.FontUtility.FontSizeProperty] = Zenrovik.UModeler.UI.Controls.FontUtility.HeadingLevel5,
                 [Zenrovik.UModeler.UI.Controls.FontUtility.FontStyleProperty] = UnityEngine.FontStyle.Bold,
                 [FrameworkElement.MarginProperty] = new Thickness(0, 0, 0, 2),
             };
@@ -756,7 +756,7 @@ namespace Zenrovik.UModeler.UI
         }
             = new Style(typeof(Label))
             {
-                [Zenrovik.UModeler.UI.Controls.FontUtility.FontSizeProperty] = 8,
+                [Zenrovik.UModeler.UI.Controls.FontUtility.FontSizeProperty] = Zenrovik.UModeler.UI.Controls.FontUtility.HeadingLevel6,
                 [Zenrovik.UModeler.UI.Controls.FontUtility.FontStyleProperty] = UnityEngine.FontStyle.Bold,
                 [FrameworkElement.MarginProperty] = new Thickness(0, 0, 0, 1),
             };
@@ -767,7 +767,7 @@ namespace Zenrovik.UModeler.UI
         }
             = new Style(typeof(Label))
             {
-                [Zenrovik.UModeler.UI.Controls.FontUtility.FontSizeProperty] = 12,
+                [Zenrovik.UModeler.UI.Controls.FontUtility.FontSizeProperty] = Zenrovik.UModeler.UI.Controls.FontUtility.Paragraph,
                 [FrameworkElement.MarginProperty] = new Thickness(0, 0, 0, 1),
             };
 

@@ -110,7 +110,7 @@ namespace Zenrovik.UModeler.UI.RenderDatas {
             float radius = cornerRadius.Top + Math.Max(thickness.Top - scale, 0) + Math.Max(thickness.Right - scale, 0);
             float diameter = radius * 2;
             Point a = new Point(textureLength - (diameter + 1), 0);
-            Point b = new Point(a.X + radius * 2, a.Y + radius * 2);
+            Point b = new Point(a.X + diameter, a.Y + diameter);
             var mask = new RectangleMask(new Rect(textureLength - radius, a.Y, radius, radius));
             graphics.SetMask(mask);
             graphics.PlotEllipseRectWidth2(a.X, a.Y, b.X, b.Y, thickness.Right + 0, thickness.Top);
@@ -120,7 +120,7 @@ namespace Zenrovik.UModeler.UI.RenderDatas {
             float radius = cornerRadius.Right + Math.Max(thickness.Right - scale, 0) + Math.Max(thickness.Bottom - scale, 0);
             float diameter = radius * 2;
             Point a = new Point(textureLength - (diameter + 1), textureLength - (diameter + 1));
-            Point b = new Point(a.X + radius * 2, a.Y + radius * 2);
+            Point b = new Point(a.X + diameter, a.Y + diameter);
             var mask = new RectangleMask(new Rect(textureLength - radius, textureLength - radius, radius, radius));
             graphics.SetMask(mask);
             graphics.PlotEllipseRectWidth2(a.X, a.Y, b.X, b.Y, thickness.Right, thickness.Bottom);
@@ -130,7 +130,7 @@ namespace Zenrovik.UModeler.UI.RenderDatas {
             float radius = cornerRadius.Bottom + Math.Max(thickness.Bottom - scale, 0) + Math.Max(thickness.Left - scale, 0);
             float diameter = radius * 2;
             Point a = new Point(0, textureLength - (diameter + 1));
-            Point b = new Point(a.X + radius * 2, a.Y + radius * 2);
+            Point b = new Point(a.X + diameter, a.Y + diameter);
             var mask = new RectangleMask(new Rect(a.X, textureLength - radius, radius, radius));
             graphics.SetMask(mask);
             graphics.PlotEllipseRectWidth2(a.X, a.Y, b.X, b.Y, thickness.Left, thickness.Bottom);
