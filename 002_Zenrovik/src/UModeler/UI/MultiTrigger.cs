@@ -28,7 +28,7 @@ namespace Zenrovik.UModeler.UI
         {
             base.OnValidate(elementType);
 
-            foreach (ConditionBase condition in (IEnumerable<ConditionBase>)this.Conditions)
+            foreach (ConditionBase condition in this.Conditions)
             {
                 condition.Validate(elementType);
             }

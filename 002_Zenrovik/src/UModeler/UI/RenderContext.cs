@@ -359,7 +359,7 @@ namespace Zenrovik.UModeler.UI {
                     for(var i = childs.Count - 1; i >= 0; i--) {
                         var child = childs[i];
                         var isBreak = false;
-                        foreach(var item in RenderContext.GetPreviewHitTest((FrameworkElement)child, point)) {
+                        foreach(var item in RenderContext.GetPreviewHitTest(child, point)) {
                             yield return item;
                             if(child == item) {
                                 isBreak = true;
@@ -387,7 +387,7 @@ namespace Zenrovik.UModeler.UI {
                     var renderData = child.RenderData;
                     var location = point - renderData.Location;
                     if(child.IsVisible && child.IsEnabled && child.HitTestInternal(location)) {
-                        foreach(var item in GetHitTest((FrameworkElement)child, point)) {
+                        foreach(var item in GetHitTest(child, point)) {
                             if(item.IsHitTestVisible) {
                                 yield return item;
                             }
@@ -626,7 +626,7 @@ namespace Zenrovik.UModeler.UI {
                 focusedElement.IsFocused = false;
                 focusedElement = null;
             }
-            FocusKeyboard((FrameworkElement)null);
+            FocusKeyboard(null);
         }
 
         /// <summary>
@@ -962,7 +962,7 @@ namespace Zenrovik.UModeler.UI {
                     ReleaseCapture();
                 }
                 if(keyboardFocusedElement != null) {
-                    FocusKeyboard((FrameworkElement)null);
+                    FocusKeyboard(null);
                 }
             }
         }
@@ -1113,11 +1113,11 @@ namespace Zenrovik.UModeler.UI {
                 if(isLayoutChanged || layoutRect != rect) {
                     Root.Measure(rect.Size);
                     var size = Root.DesiredSize;
-                    var pointX = rect;
+                    var arrangeRect = rect;
                     if(float.IsPositiveInfinity(rect.Height)) {
-                        pointX.Height = size.Height + Root.Margin.Vertical;
+                        arrangeRect.Height = size.Height + Root.Margin.Vertical;
                     }
-                    Root.Arrange(pointX);
+                    Root.Arrange(arrangeRect);
                     layoutRect = rect;
                     isLayoutChanged = false;
                 }
@@ -1162,12 +1162,7 @@ namespace Zenrovik.UModeler.UI {
         /// hover.
         /// </summary>
         private void OnPreviewEvent() {
-            var point = this.point;
-            var buttonStates = this.buttonStates;
-            var button = this.button;
             var keyCode = this.keyCode;
-            var modifiers = this.modifiers;
-            var clickCount = this.clickCount;
 
             switch(eventType) {
             case EventType.MouseDown:
@@ -1365,12 +1360,7 @@ namespace Zenrovik.UModeler.UI {
         /// bubbling step.
         /// </summary>
         private void OnEvent() {
-            var point = this.point;
-            var button = this.button;
-            var buttonStates = this.buttonStates;
             var keyCode = this.keyCode;
-            var modifiers = this.modifiers;
-            var clickCount = this.clickCount;
 
             switch(eventType) {
             case EventType.MouseDown:
@@ -1556,15 +1546,15 @@ namespace Zenrovik.UModeler.UI {
         /// Dispose, so nested scopes unwind in order.
         /// </summary>
         class CurrentApplicationScope : IDisposable {
-            private readonly Application application;
+            private readonly Application previousApplication;
 
             public CurrentApplicationScope(Application application) {
-                this.application = Application.Current;
+                this.previousApplication = Application.Current;
                 Application.Current = application;
             }
 
             public void Dispose() {
-                Application.Current = application;
+                Application.Current = previousApplication;
             }
         }
 

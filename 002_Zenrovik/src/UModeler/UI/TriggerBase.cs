@@ -85,13 +85,13 @@ namespace Zenrovik.UModeler.UI
 
         private void InvokeTrigger(FrameworkElement frameworkElement)
         {
-            foreach (var setter in (IEnumerable<UIElementPropertySetter>)Setters)
+            foreach (var setter in Setters)
             {
                 setter.Order = Order;
                 frameworkElement.AddPropertySetter(setter);
             }
 
-            foreach (var action in (IEnumerable<TriggerAction>)Actions)
+            foreach (var action in Actions)
             {
                 action.Enter(frameworkElement);
             }
@@ -99,12 +99,12 @@ namespace Zenrovik.UModeler.UI
 
         private void InvokeUntrigger(FrameworkElement frameworkElement)
         {
-            foreach (var setter in (IEnumerable<UIElementPropertySetter>)Setters)
+            foreach (var setter in Setters)
             {
                 frameworkElement.RemovePropertySetter(setter);
             }
 
-            foreach (var action in (IEnumerable<TriggerAction>)Actions)
+            foreach (var action in Actions)
             {
                 action.Exit(frameworkElement);
             }

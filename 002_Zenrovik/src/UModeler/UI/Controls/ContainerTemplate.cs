@@ -76,7 +76,7 @@ namespace Zenrovik.UModeler.UI.Controls
 
         protected override FrameworkElement OnCreate(ItemsControl itemsControl, object item)
         {
-            return (FrameworkElement)Activator.CreateInstance<T>();
+            return Activator.CreateInstance<T>();
         }
     }
 }

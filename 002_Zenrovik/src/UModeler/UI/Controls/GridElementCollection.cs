@@ -89,7 +89,7 @@ namespace Zenrovik.UModeler.UI.Controls
         public event NotifyCollectionChangedEventHandler CollectionChanged;
         void System.Collections.Generic.ICollection<GridElement>.CopyTo(GridElement[] array, int arrayIndex)
         {
-            ((ICollection<GridElement>)itemList).CopyTo(array, arrayIndex);
+            itemList.CopyTo(array, arrayIndex);
         }
         bool System.Collections.Generic.ICollection<GridElement>.IsReadOnly
         {

@@ -48,7 +48,7 @@ namespace Zenrovik.UModeler.UI.Data
                     byte.TryParse(gt, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var g) &&
                     byte.TryParse(bt, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var b))
                 {
-                    color = Color.FromArgb((byte)255, r, g, b);
+                    color = Color.FromArgb(255, r, g, b);
                     return true;
                 }
             }
@@ -98,7 +98,7 @@ namespace Zenrovik.UModeler.UI.Data
                     byte.TryParse(gt, out var g) &&
                     byte.TryParse(bt, out var b))
                 {
-                    color = Color.FromArgb((byte)255, r, g, b);
+                    color = Color.FromArgb(255, r, g, b);
                     return true;
                 }
             }

@@ -20,15 +20,13 @@ namespace Zenrovik.UModeler.UI.RenderDatas
             var layoutStyle1 = new UnityEngine.GUIStyle(UnityEngine.GUIStyle.none);
             layoutStyle1.stretchHeight = true;
             layoutStyle1.stretchWidth = true;
-            var layoutStyle2 = layoutStyle1;
             layoutStyle = layoutStyle1;
-            this.layoutStyle = layoutStyle2;
+            this.layoutStyle = layoutStyle1;
             var renderStyle1 = new UnityEngine.GUIStyle(UnityEngine.GUIStyle.none);
             renderStyle1.stretchHeight = true;
             renderStyle1.stretchWidth = true;
-            var renderStyle2 = renderStyle1;
             renderStyle = renderStyle1;
-            this.renderStyle = renderStyle2;
+            this.renderStyle = renderStyle1;
             this.scale = application.Scale;
         }
         public void UpdateFixedWidth(float width)

@@ -128,7 +128,7 @@ namespace Zenrovik.UModeler.UI.ViewModels
             {
                 // Repaint is forwarded only while the panel is visible, because a hidden panel has
                 // no window.
-                if ((ModelessViewModelBase.singleInstanceByType[instanceType] as ModelessViewModelBase) is ModelessViewModelBase modelessViewModelBase)
+                if (ModelessViewModelBase.singleInstanceByType[instanceType] is ModelessViewModelBase modelessViewModelBase)
                 {
                     if (modelessViewModelBase.IsVisible == true)
                     {
@@ -244,7 +244,7 @@ namespace Zenrovik.UModeler.UI.ViewModels
                     $"Type '{instanceType}' is not already in the shown state, so the Method '{nameof(CloseInstance)}' cannot be executed.");
             }
 
-            if ((ModelessViewModelBase.singleInstanceByType[instanceType] as ModelessViewModelBase) is ModelessViewModelBase instance)
+            if (ModelessViewModelBase.singleInstanceByType[instanceType] is ModelessViewModelBase instance)
             {
                 if (instance.IsVisible == false)
                 {
