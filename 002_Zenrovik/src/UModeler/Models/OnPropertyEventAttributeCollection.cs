@@ -70,15 +70,15 @@ namespace Zenrovik.UModeler.Models {
 						| BindingFlags.NonPublic           // non-public
 						| (isStatic ? BindingFlags.Static : BindingFlags.Instance); // 静的クラスなら静的、それ以外はインスタンス
 
-			var promotyName = attribute.PropertyName;
+			var propertyName = attribute.PropertyName;
 			// プロパティ名の場合
-			var promoty = parentType.GetProperty(promotyName, flags);
-			if (promoty != null) {
-				ValidateMethodInfo(attribute, memberInfo, promoty);
+			var propertyInfo = parentType.GetProperty(propertyName, flags);
+			if (propertyInfo != null) {
+				ValidateMethodInfo(attribute, memberInfo, propertyInfo);
 				return;
 			}
 
-			throw new ValidationException($"Type '{parentType.FullName}' does not have Property '{promotyName}'.");
+			throw new ValidationException($"Type '{parentType.FullName}' does not have Property '{propertyName}'.");
 		}
 
 		/// <summary>
@@ -88,8 +88,6 @@ namespace Zenrovik.UModeler.Models {
 		/// <param name="flags">メソッドの検索条件（バインディングフラグ）。</param>
 		/// <param name="type">検証対象の型。</param>
 		private static void Validate(IReadOnlyDictionary<string, (T attribute, MethodInfo method)[]> itemByPropertyName, BindingFlags flags, Type type) {
-			itemByPropertyName.SelectMany(item => item.Value);
-
 			// プロパティ名と属性メタデータのペア。
 			foreach (var pair in itemByPropertyName) {
 				var propertyName = pair.Key;
@@ -98,8 +96,8 @@ namespace Zenrovik.UModeler.Models {
 					throw new InvalidOperationException($"Type '{type}' does not have Property '{propertyName}'.");
 				}
 
-				foreach (var p2 in pair.Value) {
-					(T attribute, MethodInfo methodInfo) = (p2.attribute, p2.method);
+				foreach (var item in pair.Value) {
+					(T attribute, MethodInfo methodInfo) = (item.attribute, item.method);
 					ValidateMethodInfo(attribute, methodInfo, propertyInfo);
 				}
 			}

@@ -74,15 +74,15 @@ namespace Zenrovik.UModeler.Models
             ScopeUpdated?.Invoke(scopeAffection);
         }
 
-        private void InvokePropertyAction(MemberInfo obj)
+        private void InvokePropertyAction(MemberInfo memberInfo)
         {
             if (IsEnabled)
             {
-                if (obj is PropertyInfo propertyAttribute)
+                if (memberInfo is PropertyInfo propertyInfo)
                 {
-                    PropertyChanged?.Invoke(propertyAttribute.Name);
+                    PropertyChanged?.Invoke(propertyInfo.Name);
                 }
-                else if (obj is MethodInfo behaviorMethod)
+                else if (memberInfo is MethodInfo behaviorMethod)
                 {
                     instance.Invoke(behaviorMethod);
                 }
@@ -93,15 +93,15 @@ namespace Zenrovik.UModeler.Models
             }
         }
 
-        private void InvokeEventAction(MemberInfo obj, object[] arguments)
+        private void InvokeEventAction(MemberInfo memberInfo, object[] arguments)
         {
             if (IsEnabled)
             {
-                if (obj is PropertyInfo propertyInfo)
+                if (memberInfo is PropertyInfo propertyInfo)
                 {
                     PropertyChanged?.Invoke(propertyInfo.Name);
                 }
-                else if (obj is MethodInfo methodInfo)
+                else if (memberInfo is MethodInfo methodInfo)
                 {
                     if (methodInfo.GetParameters().Length == 0)
                     {

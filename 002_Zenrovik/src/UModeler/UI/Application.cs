@@ -641,16 +641,16 @@ namespace Zenrovik.UModeler.UI
             {
                 // Reads through the getter, so the saved value is whatever Current returned,
                 // including the DefaultCurrent fallback.
-                this.application = Current;
+                this.previousApplication = Current;
                 Current = application;
             }
 
             public void Dispose()
             {
-                Current = application;
+                Current = previousApplication;
             }
 
-            private readonly Application application;
+            private readonly Application previousApplication;
         }
 
         /// <summary>

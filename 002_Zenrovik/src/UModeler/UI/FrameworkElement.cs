@@ -575,16 +575,16 @@ namespace Zenrovik.UModeler.UI
                 {
                     return frameworkElement.Resources[key];
                 }
-                object resources = ResourceDictionaryUtility.FindResource(frameworkElement.GetType(), key);
-                if (resources != null)
+                object resource = ResourceDictionaryUtility.FindResource(frameworkElement.GetType(), key);
+                if (resource != null)
                 {
-                    return resources;
+                    return resource;
                 }
             }
-            object value2 = renderContext?.Application?.FindResource(key);
-            if (value2 != null)
+            object applicationResource = renderContext?.Application?.FindResource(key);
+            if (applicationResource != null)
             {
-                return value2;
+                return applicationResource;
             }
             return null;
         }
@@ -1592,8 +1592,8 @@ namespace Zenrovik.UModeler.UI
                     }
                 }
             }
-            var frameworkElementProperty = e.Property.GetSettings(GetType()) as FrameworkElementPropertySettings;
-            frameworkElementProperty?.InvokeDataContextChangedEvent(this, e.NewValue);
+            var settings = e.Property.GetSettings(GetType()) as FrameworkElementPropertySettings;
+            settings?.InvokeDataContextChangedEvent(this, e.NewValue);
         }
         protected virtual bool HitTest(Point point)
         {
@@ -1621,9 +1621,9 @@ namespace Zenrovik.UModeler.UI
             var key = StyleAttribute.GetKey(frameworkElement.GetType());
             if (key != null)
             {
-                if (frameworkElement.FindResource(key) is Style value2)
+                if (frameworkElement.FindResource(key) is Style keyedStyle)
                 {
-                    return value2;
+                    return keyedStyle;
                 }
             }
             return DBNull.Value;

@@ -43,17 +43,17 @@ namespace Zenrovik.UModeler.UI
                 throw new ArgumentException($"Type '{type}' must be static.", nameof(type));
             }
 
-            var list0 = type
+            var properties = type
                 .GetProperties(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
                 .Select(item => new { item, attribute = System.Attribute.GetCustomAttribute(item, typeof(StyleAttribute)) as StyleAttribute });
-            var list1 = list0.Where(a => a.attribute != null).Select(a => new { a.item, a.attribute });
+            var styledProperties = properties.Where(a => a.attribute != null).Select(a => new { a.item, a.attribute });
 
-            if (!list1.Any())
+            if (!styledProperties.Any())
             {
                 UMLogger.Warning($"Type '{type}' does not have Attribute '{typeof(StyleAttribute)}'.");
             }
 
-            foreach (var a in list1)
+            foreach (var a in styledProperties)
             {
                 this[a.attribute.Key] = a.item.GetValue(null);
             }

@@ -28,18 +28,18 @@ namespace Zenrovik.UModeler.UI
             {
                 for (var i = this.IndexOf(control) + 1; i < this.Count; i++)
                 {
-                    var control2 = this[i];
-                    var keyboardContainer = KeyboardContainerUtility.GetKeyboardContainer(control2);
+                    var candidate = this[i];
+                    var keyboardContainer = KeyboardContainerUtility.GetKeyboardContainer(candidate);
                     // A container owned by this very control gets the first chance to place focus
                     // inside itself; if it declines, the control itself may still take focus
                     // below.
-                    if (keyboardContainer != null && keyboardContainer.Owner == control2 && control2.IsVisible && control2.IsEnabled && keyboardContainer.NextTabStop(null))
+                    if (keyboardContainer != null && keyboardContainer.Owner == candidate && candidate.IsVisible && candidate.IsEnabled && keyboardContainer.NextTabStop(null))
                     {
                         return true;
                     }
-                    else if (control2.IsFocusable && control2.IsEnabled)
+                    else if (candidate.IsFocusable && candidate.IsEnabled)
                     {
-                        control2.Focus();
+                        candidate.Focus();
                         return true;
                     }
                 }
@@ -56,15 +56,15 @@ namespace Zenrovik.UModeler.UI
                 // item.
                 for (var i = index < 0 ? this.Count - 1 : index - 1; i >= 0; i--)
                 {
-                    var control2 = this[i];
-                    var keyboardContainer = KeyboardContainerUtility.GetKeyboardContainer(control2);
-                    if (keyboardContainer != null && keyboardContainer.Owner == control2 && control2.IsVisible && control2.IsEnabled && keyboardContainer.PrevTabStop(null))
+                    var candidate = this[i];
+                    var keyboardContainer = KeyboardContainerUtility.GetKeyboardContainer(candidate);
+                    if (keyboardContainer != null && keyboardContainer.Owner == candidate && candidate.IsVisible && candidate.IsEnabled && keyboardContainer.PrevTabStop(null))
                     {
                         return true;
                     }
-                    else if (control2.IsFocusable && control2.IsEnabled)
+                    else if (candidate.IsFocusable && candidate.IsEnabled)
                     {
-                        control2.Focus();
+                        candidate.Focus();
                         return true;
                     }
                 }

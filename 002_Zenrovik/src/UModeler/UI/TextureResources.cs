@@ -38,7 +38,7 @@ namespace Zenrovik.UModeler.UI
                     }
                 }
             }
-            return LoadIcon(name, false) as Texture2D;
+            return LoadIcon(name, false);
         }
 
         private static Texture2D LoadIcon(string name, bool isHigh)
@@ -203,11 +203,11 @@ namespace Zenrovik.UModeler.UI
         {
             if (string.IsNullOrEmpty(text) == false)
             {
-                text = (string)new IconPath(type, text);
+                text = new IconPath(type, text);
             }
             else
             {
-                text = (string)new IconPath(type);
+                text = new IconPath(type);
             }
 
             if (text != string.Empty)
@@ -231,19 +231,19 @@ namespace Zenrovik.UModeler.UI
         {
             if (Application.Current.PixelsPerPoint > 1)
             {
-                var textureL = LoadBuiltInIconHigh(name);
-                if (!(textureL is null))
+                var highTexture = LoadBuiltInIconHigh(name);
+                if (!(highTexture is null))
                 {
-                    size = new Size(textureL.width, textureL.height) * 0.5f;
-                    return textureL;
+                    size = new Size(highTexture.width, highTexture.height) * 0.5f;
+                    return highTexture;
                 }
             }
 
-            var textureH = LoadBuiltInIconLow(name);
-            if (!(textureH is null))
+            var lowTexture = LoadBuiltInIconLow(name);
+            if (!(lowTexture is null))
             {
-                size = new Size(textureH.width, textureH.height);
-                return textureH;
+                size = new Size(lowTexture.width, lowTexture.height);
+                return lowTexture;
             }
             else
             {
@@ -256,19 +256,19 @@ namespace Zenrovik.UModeler.UI
         {
             if (Application.Current.PixelsPerPoint > 1)
             {
-                var textureL = LoadHigh(path);
-                if (!(textureL is null))
+                var highTexture = LoadHigh(path);
+                if (!(highTexture is null))
                 {
-                    size = new Size(textureL.width, textureL.height) * 0.5f;
-                    return textureL;
+                    size = new Size(highTexture.width, highTexture.height) * 0.5f;
+                    return highTexture;
                 }
             }
 
-            var textureH = LoadLow(path);
-            if (!(textureH is null))
+            var lowTexture = LoadLow(path);
+            if (!(lowTexture is null))
             {
-                size = new Size(textureH.width, textureH.height);
-                return textureH;
+                size = new Size(lowTexture.width, lowTexture.height);
+                return lowTexture;
             }
 
             if (Application.Current.PixelsPerPoint > 1)

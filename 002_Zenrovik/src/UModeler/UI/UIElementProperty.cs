@@ -430,18 +430,18 @@ namespace Zenrovik.UModeler.UI {
 			settings.Attach(this);
 			settingsByType.Add(elementType, settings);
 			var baseType = elementType.BaseType;
-			var settings2 = settings;
+			var childSettings = settings;
 			while(baseType != null) {
 				if(settingsByType.ContainsKey(baseType)) {
-					var settings3 = settingsByType[baseType];
-					settings2.Parent = settings3;
-					settings2 = settings3;
+					var baseSettings = settingsByType[baseType];
+					childSettings.Parent = baseSettings;
+					childSettings = baseSettings;
 				}
 				baseType = baseType.BaseType;
 			}
-			foreach(var type2 in overrideByType.Keys.ToArray()) {
-				if(elementType.IsAssignableFrom(type2))
-					overrideByType.Remove(type2);
+			foreach(var overriddenType in overrideByType.Keys.ToArray()) {
+				if(elementType.IsAssignableFrom(overriddenType))
+					overrideByType.Remove(overriddenType);
 			}
 		}
 		public void AddOverride(Type ownerType, UIElementPropertySettings settings) {
@@ -458,18 +458,18 @@ namespace Zenrovik.UModeler.UI {
 			settings.Attach(this);
 			settingsByType.Add(ownerType, settings);
 			var baseType = ownerType.BaseType;
-			var settings2 = settings;
+			var childSettings = settings;
 			while(baseType != null) {
 				if(settingsByType.ContainsKey(baseType)) {
-					var settings3 = settingsByType[baseType];
-					settings2.Parent = settings3;
-					settings2 = settings3;
+					var baseSettings = settingsByType[baseType];
+					childSettings.Parent = baseSettings;
+					childSettings = baseSettings;
 				}
 				baseType = baseType.BaseType;
 			}
-			foreach(var type2 in overrideByType.Keys.ToArray()) {
-				if(ownerType.IsAssignableFrom(type2))
-					overrideByType.Remove(type2);
+			foreach(var overriddenType in overrideByType.Keys.ToArray()) {
+				if(ownerType.IsAssignableFrom(overriddenType))
+					overrideByType.Remove(overriddenType);
 			}
 		}
 		public bool Verify(object value) {
@@ -538,13 +538,13 @@ namespace Zenrovik.UModeler.UI {
 		}
 		internal UIElementPropertySettings GetSettings(Type type) {
 			if(!overrideByType.ContainsKey(type)) {
-				var type2 = type;
-				while(type2 != null && !settingsByType.ContainsKey(type2)) {
-					type2 = type2.BaseType;
+				var declaringType = type;
+				while(declaringType != null && !settingsByType.ContainsKey(declaringType)) {
+					declaringType = declaringType.BaseType;
 				}
-				if(type2 == null)
+				if(declaringType == null)
 					throw new ArgumentException(string.Format("'{0}' 에서 '{1}' 속성은 사용할 수 없습니다.", type.FullName, this), nameof(type));
-				overrideByType.Add(type, settingsByType[type2]);
+				overrideByType.Add(type, settingsByType[declaringType]);
 			}
 			return overrideByType[type];
 		}

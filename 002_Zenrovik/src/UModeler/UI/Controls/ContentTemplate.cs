@@ -75,10 +75,10 @@ namespace Zenrovik.UModeler.UI.Controls
                     this.contentByParent.Add(templatedParent, this.OnCreate(templatedParent));
                 }
 
-                FrameworkElement contentControl = this.contentByParent[templatedParent];
+                FrameworkElement content = this.contentByParent[templatedParent];
                 this.contentByParent.Remove(templatedParent);
 
-                return contentControl;
+                return content;
             }
             finally
             {

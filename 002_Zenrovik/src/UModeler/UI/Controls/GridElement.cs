@@ -125,7 +125,7 @@ namespace Zenrovik.UModeler.UI.Controls
             }
         }
 
-        private static void LengthPropertyValidateCallback(GridElement gridItem, GridLength value)
+        private static void LengthPropertyValidateCallback(GridElement gridElement, GridLength value)
         {
             switch (value.Type)
             {
@@ -148,9 +148,9 @@ namespace Zenrovik.UModeler.UI.Controls
             }
         }
 
-        private static void LengthPropertyChangedCallback(GridElement gridItem, GridLength oldValue, GridLength newValue)
+        private static void LengthPropertyChangedCallback(GridElement gridElement, GridLength oldValue, GridLength newValue)
         {
-            gridItem.Value = newValue.Value;
+            gridElement.Value = newValue.Value;
         }
     }
 }

@@ -110,38 +110,38 @@ namespace Zenrovik.UModeler.UI.Controls
 
                         if (point.X > 0)
                         {
-                            float a1 = this.nextRange.Length - point.X;
+                            float clampedLength = this.nextRange.Length - point.X;
 
                             if (!float.IsPositiveInfinity(this.next.MinLength))
                             {
-                                a1 = Math.Max(a1, this.next.MinLength);
+                                clampedLength = Math.Max(clampedLength, this.next.MinLength);
                             }
 
-                            float d = a1 - (this.nextRange.Length - point.X);
+                            float clampExcess = clampedLength - (this.nextRange.Length - point.X);
 
-                            float aa = point.X - d;
+                            float offset = point.X - clampExcess;
 
-                            this.next.Range = new RangeFloat(this.nextRange.Start + aa, this.nextRange.Length - aa);
-                            this.curr.Range = new RangeFloat(this.currRange.Start + aa, this.currRange.Length);
-                            this.prev.Range = new RangeFloat(this.prev.Range.Start, this.prevRange.Length + aa);
+                            this.next.Range = new RangeFloat(this.nextRange.Start + offset, this.nextRange.Length - offset);
+                            this.curr.Range = new RangeFloat(this.currRange.Start + offset, this.currRange.Length);
+                            this.prev.Range = new RangeFloat(this.prev.Range.Start, this.prevRange.Length + offset);
                             this.grid.ColumnArray.Update(this.prev, next);
                         }
                         else if (point.X < 0)
                         {
-                            float a1 = this.prevRange.Length + point.X;
+                            float clampedLength = this.prevRange.Length + point.X;
 
                             if (!float.IsPositiveInfinity(this.prev.MinLength))
                             {
-                                a1 = Math.Max(a1, this.prev.MinLength);
+                                clampedLength = Math.Max(clampedLength, this.prev.MinLength);
                             }
 
-                            float d = a1 - (this.prevRange.Length + point.X);
+                            float clampExcess = clampedLength - (this.prevRange.Length + point.X);
 
-                            float aa = point.X + d;
+                            float offset = point.X + clampExcess;
 
-                            this.prev.Range = new RangeFloat(this.prevRange.Start, this.prevRange.Length + aa);
-                            this.curr.Range = new RangeFloat(this.currRange.Start + aa, this.currRange.Length);
-                            this.next.Range = new RangeFloat(this.nextRange.Start + aa, this.nextRange.Length - aa);
+                            this.prev.Range = new RangeFloat(this.prevRange.Start, this.prevRange.Length + offset);
+                            this.curr.Range = new RangeFloat(this.currRange.Start + offset, this.currRange.Length);
+                            this.next.Range = new RangeFloat(this.nextRange.Start + offset, this.nextRange.Length - offset);
                             this.grid.ColumnArray.Update(this.prev, next);
                         }
 

@@ -84,11 +84,11 @@ namespace Zenrovik.UModeler.UI.Controls
             this.contentByParent.Add(templatedParent, frameworkElement);
         }
 
-        private static ChildCollection CollectRecursive(ItemsControl contentControl)
+        private static ChildCollection CollectRecursive(ItemsControl itemsControl)
         {
             ChildCollection childs = new ChildCollection();
 
-            foreach (FrameworkElement frameworkElement in contentControl.VisualChilds)
+            foreach (FrameworkElement frameworkElement in itemsControl.VisualChilds)
             {
                 CollectRecursive(childs, frameworkElement);
             }

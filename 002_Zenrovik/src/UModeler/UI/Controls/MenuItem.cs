@@ -190,9 +190,9 @@ namespace Zenrovik.UModeler.UI.Controls
             menuItem.UpdateCanExecute();
         }
 
-        private static void ActionParameterPropertyChangedCallback(MenuItem buttonBase, object oldValue, object newValue)
+        private static void ActionParameterPropertyChangedCallback(MenuItem menuItem, object oldValue, object newValue)
         {
-            buttonBase.UpdateCanExecute();
+            menuItem.UpdateCanExecute();
         }
     }
 }

@@ -251,11 +251,11 @@ namespace Zenrovik.UModeler.UI.Controls
                 throw new InvalidOperationException(string.Format("Property '{0}' != '{1}', so Method '{2}' cannot be executed.", nameof(IsEnabled), true, nameof(Delete)));
             }
             UpdateValidate();
-            var temp = editor.selectIndex;
-            var temp2 = editor.cursorIndex;
+            var selectIndex = editor.selectIndex;
+            var cursorIndex = editor.cursorIndex;
             editor.text = SecureStringToString(Password);
-            editor.cursorIndex = temp2;
-            editor.selectIndex = temp;
+            editor.cursorIndex = cursorIndex;
+            editor.selectIndex = selectIndex;
             editor.Delete();
             UpdateText();
             UpdateSelection();
@@ -269,11 +269,11 @@ namespace Zenrovik.UModeler.UI.Controls
                 throw new InvalidOperationException(string.Format("Property '{0}' != '{1}', so Method '{2}' cannot be executed.", nameof(IsEnabled), true, nameof(Backspace)));
             }
             UpdateValidate();
-            var temp = editor.selectIndex;
-            var temp2 = editor.cursorIndex;
+            var selectIndex = editor.selectIndex;
+            var cursorIndex = editor.cursorIndex;
             editor.text = SecureStringToString(Password);
-            editor.cursorIndex = temp2;
-            editor.selectIndex = temp;
+            editor.cursorIndex = cursorIndex;
+            editor.selectIndex = selectIndex;
             editor.Backspace();
             UpdateText();
             UpdateSelection();
@@ -286,11 +286,11 @@ namespace Zenrovik.UModeler.UI.Controls
             {
                 throw new InvalidOperationException(string.Format("Property '{0}' != '{1}', so Method '{2}' cannot be executed.", nameof(IsEnabled), true, nameof(Paste)));
             }
-            var temp = editor.selectIndex;
-            var temp2 = editor.cursorIndex;
+            var selectIndex = editor.selectIndex;
+            var cursorIndex = editor.cursorIndex;
             editor.text = SecureStringToString(Password);
-            editor.cursorIndex = temp2;
-            editor.selectIndex = temp;
+            editor.cursorIndex = cursorIndex;
+            editor.selectIndex = selectIndex;
             editor.Paste();
             UpdateText();
             UpdateSelection();
@@ -333,7 +333,7 @@ namespace Zenrovik.UModeler.UI.Controls
             {
                 this.TryFocus();
                 this.TryCaptureMouse();
-                editor.MoveCursorToPosition((Vector2)e.GetPoint(this));
+                editor.MoveCursorToPosition(e.GetPoint(this));
                 e.Handled = true;
             }
             UpdateValidate();
@@ -344,7 +344,7 @@ namespace Zenrovik.UModeler.UI.Controls
             base.OnPreviewMouseMove(e);
             if (!e.Handled && e.IsPressed(MouseButtons.Left))
             {
-                editor.SelectToPosition((Vector2)e.GetPoint(this));
+                editor.SelectToPosition(e.GetPoint(this));
                 e.Handled = true;
             }
             UpdateValidate();
@@ -366,7 +366,7 @@ namespace Zenrovik.UModeler.UI.Controls
             base.OnPreviewMouseDoubleClick(e);
             if (!e.Handled)
             {
-                editor.MoveCursorToPosition((Vector2)e.GetPoint(this));
+                editor.MoveCursorToPosition(e.GetPoint(this));
                 if (e.ClickCount == 2)
                 {
                     editor.SelectCurrentWord();
@@ -469,9 +469,9 @@ namespace Zenrovik.UModeler.UI.Controls
         {
             if (!isUpdating)
             {
-                var temp = SecureStringToString(Password);
-                var temp2 = IsPasswordVisible ? temp : string.Empty.PadRight(temp.Length, PasswordChar);
-                editor.text = temp2;
+                var password = SecureStringToString(Password);
+                var displayText = IsPasswordVisible ? password : string.Empty.PadRight(password.Length, PasswordChar);
+                editor.text = displayText;
             }
         }
 

@@ -108,7 +108,7 @@ namespace Zenrovik.UModeler.UI.Controls
             var rows = this.actualRows;
             // Cells split the size given to arrange, not the measured maximum child size. For
             // example, 100 by 40 over 3 columns and 2 rows gives cells of about 33.3 by 20.
-            var childRect = new Size(availableSize.Width / columns, availableSize.Height / rows);
+            var childSize = new Size(availableSize.Width / columns, availableSize.Height / rows);
             var orientation = Orientation;
 
             var index = 0;
@@ -117,7 +117,7 @@ namespace Zenrovik.UModeler.UI.Controls
                 // index 5 lands at x 2, y 1. With 3 rows in vertical mode, it lands at x 1, y 2.
                 var x = (orientation == Orientation.Horizontal) ? (index % columns) : (index / rows);
                 var y = (orientation == Orientation.Horizontal) ? (index / columns) : (index % rows);
-                var arrangeRect = new Rect(new Point(childRect.Width * x, childRect.Height * y), childRect);
+                var arrangeRect = new Rect(new Point(childSize.Width * x, childSize.Height * y), childSize);
 
                 element.Arrange(arrangeRect);
 

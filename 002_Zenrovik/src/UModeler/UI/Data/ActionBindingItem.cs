@@ -65,21 +65,21 @@ namespace Zenrovik.UModeler.UI.Data {
 		}
 
 		private static MethodInfo GetMethodInfo(ref object source, string sourcePath) {
-			object src1 = source;
-			object src2 = source;
+			object originalSource = source;
+			object syncSource = source;
 			MethodInfo syncMethodInfo;
-			if((syncMethodInfo = GetSyncMethodInfo(ref src2, sourcePath)) != null) {
-				source = src2;
+			if((syncMethodInfo = GetSyncMethodInfo(ref syncSource, sourcePath)) != null) {
+				source = syncSource;
 				return syncMethodInfo;
 			}
-			object src3 = source;
+			object asyncSource = source;
 			MethodInfo asyncMethodInfo;
-			if((asyncMethodInfo = GetAsyncMethodInfo(ref src3, sourcePath + "Async")) != null) {
-				source = src3;
+			if((asyncMethodInfo = GetAsyncMethodInfo(ref asyncSource, sourcePath + "Async")) != null) {
+				source = asyncSource;
 				return asyncMethodInfo;
 			}
 
-			Debug.LogError("Source '" + src1.GetType().FullName + "' does not have Method '" + sourcePath + "'.");
+			Debug.LogError("Source '" + originalSource.GetType().FullName + "' does not have Method '" + sourcePath + "'.");
 			return null;
 		}
 
@@ -87,17 +87,17 @@ namespace Zenrovik.UModeler.UI.Data {
 			MethodInfo methodInfo;
 			
 			if(source != null) {
-				string[] strArray = sourcePath.Split('.');
+				string[] names = sourcePath.Split('.');
 				object src = source;
-				for(int index = 0; index < strArray.Length; ++index) {
-					string name = strArray[index];
+				for(int index = 0; index < names.Length; ++index) {
+					string name = names[index];
 					if(source == null) {
 						return null;
 					}
 
 					Type type = source.GetType();
 
-					if(index == strArray.Length - 1) {
+					if(index == names.Length - 1) {
 						methodInfo = FindMethodWithParameter(type, name)
 							?? FindMethod(type, name);
 
@@ -167,17 +167,17 @@ namespace Zenrovik.UModeler.UI.Data {
 
 		private static MethodInfo GetAsyncMethodInfo(ref object source, string sourcePath) {
 			if(source != null) {
-				string[] strArray = sourcePath.Split('.');
+				string[] names = sourcePath.Split('.');
 				object src = source;
-				for(int index = 0; index < strArray.Length; ++index) {
-					string name = strArray[index];
+				for(int index = 0; index < names.Length; ++index) {
+					string name = names[index];
 					if(source == null) {
 						return null;
 					}
 
 					Type type = source.GetType();
 
-					if(index == strArray.Length - 1) {
+					if(index == names.Length - 1) {
 						Type[] types_WithoutParameter = new Type[0];
 						Type[] types_WithObjectParameter = new[] { typeof(object) };
 						

@@ -60,18 +60,18 @@ namespace Zenrovik.UModeler.UI.Data
 
             if (Mode == BindingMode.ReadWrite || Mode == BindingMode.ReadOnly)
             {
-                var value = bindingItemByElement[element].GetValue();
-                var value2 = value is System.DBNull ? FallbackValue : value;
+                var rawValue = bindingItemByElement[element].GetValue();
+                var value = rawValue is System.DBNull ? FallbackValue : rawValue;
 
                 if (ValueConverter != null)
                 {
                     var property = propertyByElement[element];
 
-                    return Convert(value2, property.PropertyType);
+                    return Convert(value, property.PropertyType);
                 }
                 else
                 {
-                    return value2;
+                    return value;
                 }
             }
             else
@@ -98,9 +98,9 @@ namespace Zenrovik.UModeler.UI.Data
 
         private void UIElement_PropertyChanged(object sender, UIElementPropertyChangedEventArgs e)
         {
-            bool flag = Mode == BindingMode.ReadWrite || Mode == BindingMode.WriteOnly;
+            bool canWriteBack = Mode == BindingMode.ReadWrite || Mode == BindingMode.WriteOnly;
 
-            if (e.IsReadOnly == false && flag && sender is UIElement element)
+            if (e.IsReadOnly == false && canWriteBack && sender is UIElement element)
             {
                 UIElementProperty property = propertyByElement[element];
 
@@ -108,9 +108,9 @@ namespace Zenrovik.UModeler.UI.Data
                 {
                     var bindingItem = bindingItemByElement[element];
                     object value = element.GetValue(e.Property);
-                    object value2 = ConvertBack(value, e.Property.PropertyType);
+                    object sourceValue = ConvertBack(value, e.Property.PropertyType);
 
-                    bindingItem.SetValue(value2);
+                    bindingItem.SetValue(sourceValue);
                 }
             }
         }

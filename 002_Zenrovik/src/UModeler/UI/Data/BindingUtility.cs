@@ -25,7 +25,7 @@ namespace Zenrovik.UModeler.UI.Data
 
                 if (value.StartsWith("("))
                 {
-                    var m = Regex.Match(value, $"{propertyPattern}");
+                    var m = Regex.Match(value, propertyPattern);
 
                     if (m.Success)
                     {
@@ -110,7 +110,7 @@ namespace Zenrovik.UModeler.UI.Data
                     break;
                 }
 
-                var backoup = source;
+                var owner = source;
 
                 if (path is string name)
                 {
@@ -144,17 +144,17 @@ namespace Zenrovik.UModeler.UI.Data
                     }
                 }
 
-                if (backoup is Type && ((Type)backoup).VerifyPropertyClass())
+                if (owner is Type && ((Type)owner).VerifyPropertyClass())
                 {
-                    items.Add(((Type)backoup, path));
+                    items.Add((owner, path));
                 }
-                else if (backoup is INotifyPropertyChanged)
+                else if (owner is INotifyPropertyChanged)
                 {
-                    items.Add(((INotifyPropertyChanged)backoup, path));
+                    items.Add((owner, path));
                 }
-                else if (backoup is UIElement)
+                else if (owner is UIElement)
                 {
-                    items.Add(((UIElement)backoup, path));
+                    items.Add((owner, path));
                 }
             }
 

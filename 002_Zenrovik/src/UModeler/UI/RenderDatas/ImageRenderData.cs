@@ -38,15 +38,15 @@ namespace Zenrovik.UModeler.UI.RenderDatas
 
             if (image.StretchType == StretchType.UniformToFill)
             {
-                Rect items = rect.UniformToFill(imageSize);
-                arrangedSize = items.Size;
+                Rect fillRect = rect.UniformToFill(imageSize);
+                arrangedSize = fillRect.Size;
                 return;
             }
 
             if (image.StretchType == StretchType.Uniform)
             {
-                Rect rect1 = rect.Uniform(imageSize);
-                arrangedSize = rect1.Size;
+                Rect uniformRect = rect.Uniform(imageSize);
+                arrangedSize = uniformRect.Size;
                 return;
             }
 
@@ -97,10 +97,10 @@ namespace Zenrovik.UModeler.UI.RenderDatas
 
             if (imageContent.tooltip != string.Empty)
             {
-                Texture bg = imageContent.image;
+                Texture savedImage = imageContent.image;
                 imageContent.image = null;
                 GUI.Label(imageRect, imageContent);
-                imageContent.image = bg;
+                imageContent.image = savedImage;
             }
         }
 
@@ -136,11 +136,11 @@ namespace Zenrovik.UModeler.UI.RenderDatas
             }
             else if (image.ImageSource is IconPath icon)
             {
-                CreateContent((string)icon);
+                CreateContent(icon);
             }
             else if (image.ImageSource is BuiltInIconPath builtInIcon)
             {
-                CreateContent((string)(IconPath)builtInIcon);
+                CreateContent((IconPath)builtInIcon);
             }
             else if (image.ImageSource is Texture texture)
             {

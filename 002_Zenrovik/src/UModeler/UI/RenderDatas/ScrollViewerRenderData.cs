@@ -11,29 +11,29 @@ namespace Zenrovik.UModeler.UI.RenderDatas
     internal class ScrollViewerRenderData<T> : ContentControlRenderData<T> where T : ScrollViewer
     {
         private readonly T scrollViewer;
-        private Styler si;
-        private Styler st;
+        private Styler scrollbarStyler;
+        private Styler thumbStyler;
         private GUIStyle backup;
         private GUIStyle backupThumb;
         private GUIStyle backupUp;
         private GUIStyle backupDown;
-        private GUIStyle si1 = new GUIStyle();
-        private GUIStyle si2 = new GUIStyle();
-        private GUIStyle st1 = new GUIStyle();
-        private GUIStyle st2 = new GUIStyle();
+        private GUIStyle scrollbarLayoutStyle = new GUIStyle();
+        private GUIStyle scrollbarRenderStyle = new GUIStyle();
+        private GUIStyle thumbLayoutStyle = new GUIStyle();
+        private GUIStyle thumbRenderStyle = new GUIStyle();
 
         public ScrollViewerRenderData(T scrollViewer, Application application) : base(scrollViewer, application)
         {
             this.scrollViewer = scrollViewer;
-            this.si = new Styler(application, out this.si1, out this.si2);
-            this.si.GenerateBackground(Thickness.Empty, Thickness.Empty, Colors.Transparent, RenderColors.ScrollViewer.Background);
-            this.si.UpdateFixedWidth(RenderContext.VerticalScrollbar);
-            this.si.UpdateStretchWidth(true);
-            this.si.UpdateStretchHeight(false);
-            this.si.UpdateMargin(new Thickness(-RenderContext.VerticalScrollbar * 0.5f, 0, 0, 0));
-            this.st = new Styler(application, out this.st1, out this.st2);
-            this.st.GenerateBackground(new Thickness(1f), new Thickness(3f), RenderColors.ScrollViewer.BackgroundThumb, RenderColors.ScrollViewer.BackgroundThumb);
-            this.st.UpdateFixedWidth(RenderContext.VerticalScrollbar);
+            this.scrollbarStyler = new Styler(application, out this.scrollbarLayoutStyle, out this.scrollbarRenderStyle);
+            this.scrollbarStyler.GenerateBackground(Thickness.Empty, Thickness.Empty, Colors.Transparent, RenderColors.ScrollViewer.Background);
+            this.scrollbarStyler.UpdateFixedWidth(RenderContext.VerticalScrollbar);
+            this.scrollbarStyler.UpdateStretchWidth(true);
+            this.scrollbarStyler.UpdateStretchHeight(false);
+            this.scrollbarStyler.UpdateMargin(new Thickness(-RenderContext.VerticalScrollbar * 0.5f, 0, 0, 0));
+            this.thumbStyler = new Styler(application, out this.thumbLayoutStyle, out this.thumbRenderStyle);
+            this.thumbStyler.GenerateBackground(new Thickness(1f), new Thickness(3f), RenderColors.ScrollViewer.BackgroundThumb, RenderColors.ScrollViewer.BackgroundThumb);
+            this.thumbStyler.UpdateFixedWidth(RenderContext.VerticalScrollbar);
         }
 
         protected override void OnRenderPush(Rect rect, GUIStyle style)
@@ -48,8 +48,8 @@ namespace Zenrovik.UModeler.UI.RenderDatas
                 backupThumb = GUI.skin.verticalScrollbarThumb;
                 backupUp = GUI.skin.verticalScrollbarUpButton;
                 backupDown = GUI.skin.verticalScrollbarDownButton;
-                GUI.skin.verticalScrollbar = si2;
-                GUI.skin.verticalScrollbarThumb = st2;
+                GUI.skin.verticalScrollbar = scrollbarRenderStyle;
+                GUI.skin.verticalScrollbarThumb = thumbRenderStyle;
                 GUI.skin.verticalScrollbarUpButton = emptyStyle;
                 GUI.skin.verticalScrollbarDownButton = emptyStyle;
             }
@@ -81,8 +81,8 @@ namespace Zenrovik.UModeler.UI.RenderDatas
                 backupThumb = GUI.skin.verticalScrollbarThumb;
                 backupUp = GUI.skin.verticalScrollbarUpButton;
                 backupDown = GUI.skin.verticalScrollbarDownButton;
-                GUI.skin.verticalScrollbar = si2;
-                GUI.skin.verticalScrollbarThumb = st2;
+                GUI.skin.verticalScrollbar = scrollbarRenderStyle;
+                GUI.skin.verticalScrollbarThumb = thumbRenderStyle;
                 GUI.skin.verticalScrollbarUpButton = emptyStyle;
                 GUI.skin.verticalScrollbarDownButton = emptyStyle;
             }

@@ -88,13 +88,13 @@ namespace Zenrovik.UModeler.UI.Views
 			var viewType = ViewModelBase.GetViewType(viewModel.GetType());
 			if (viewType != null)
 			{
-				var objView = Activator.CreateInstance(viewType);
-				this.viewByViewModel.Add(viewModel, objView);
+				var view = Activator.CreateInstance(viewType);
+				this.viewByViewModel.Add(viewModel, view);
 
 				// 뷰 모델이 사라지는 시점을 얻어 뷰를 정리합니다.
-				if (viewModel is ViewModelBase viewBase)
-					viewBase.Disposed += this.ViewModelBase_Disposed;
-				return objView;
+				if (viewModel is ViewModelBase viewModelBase)
+					viewModelBase.Disposed += this.ViewModelBase_Disposed;
+				return view;
 			}
 
 			return null;
