@@ -106,28 +106,23 @@ namespace Zenrovik.CyneZa.Runtime
 		{
 			EdElemSelection selection = GetSelection();
 			selection.DeselectAll();
-			int[] originalIDs = OriginalVertexIDs;
-			foreach (int vertexID in originalIDs)
+			foreach (int vertexID in OriginalVertexIDs)
 			{
 				selection.SelectVertexOnly(vertexID);
 			}
-			originalIDs = OriginalEdgeIDs;
-			foreach (int edgeID in originalIDs)
+			foreach (int edgeID in OriginalEdgeIDs)
 			{
 				selection.SelectEdgeOnly(edgeID);
 			}
-			originalIDs = OriginalFaceIDs;
-			foreach (int faceID in originalIDs)
+			foreach (int faceID in OriginalFaceIDs)
 			{
 				selection.SelectFaceOnly(faceID);
 			}
-			originalIDs = OriginalUVIDs;
-			foreach (int uvid in originalIDs)
+			foreach (int uvid in OriginalUVIDs)
 			{
 				selection.SelectUVOnly(uvid);
 			}
-			originalIDs = OriginalLoopIDs;
-			foreach (int loopID in originalIDs)
+			foreach (int loopID in OriginalLoopIDs)
 			{
 				selection.SelectLoopOnly(loopID);
 			}

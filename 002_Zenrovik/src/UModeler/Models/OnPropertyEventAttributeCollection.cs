@@ -96,8 +96,7 @@ namespace Zenrovik.UModeler.Models {
 					throw new InvalidOperationException($"Type '{type}' does not have Property '{propertyName}'.");
 				}
 
-				foreach (var item in pair.Value) {
-					(T attribute, MethodInfo methodInfo) = (item.attribute, item.method);
+				foreach (var (attribute, methodInfo) in pair.Value) {
 					ValidateMethodInfo(attribute, methodInfo, propertyInfo);
 				}
 			}

@@ -144,15 +144,7 @@ namespace Zenrovik.UModeler.UI.Data
                     }
                 }
 
-                if (owner is Type && ((Type)owner).VerifyPropertyClass())
-                {
-                    items.Add((owner, path));
-                }
-                else if (owner is INotifyPropertyChanged)
-                {
-                    items.Add((owner, path));
-                }
-                else if (owner is UIElement)
+                if ((owner is Type && ((Type)owner).VerifyPropertyClass()) || owner is INotifyPropertyChanged || owner is UIElement)
                 {
                     items.Add((owner, path));
                 }
