@@ -153,6 +153,11 @@ namespace Zenrovik.Tests.Commands
             Assert.Empty(new UVIter(Mesh));
             AssertUndoRedo(new[] { 6, 7, 2 }, new[] { 5, 6, 2 });
             Assert.Equal(3, BuiltTriangles());
+
+            // A vertex on no face is welded too.
+            var loose = Run(new CreateVertexCommand(new Vector3(2, 1.001f, 0))).NewVertexID;
+            Run(new WeldCommand(), c => c.Assign(new[] { loose, VertexAt(new Vector3(2, 1, 0)) }, 0.01f));
+            Assert.Equal(new[] { 5, 6, 2 }, Counts());
         }
 
         [Fact]

@@ -90,6 +90,7 @@ namespace Zenrovik.CyneZa.Runtime
                 vertex.CollectAllFaceIDs(ref allFaceIDs);
                 vertex.CollectAllFaceHoleIDs(ref allFaceHoleIDs);
                 vertex.CollectAllEdgeIDs(ref allRemoveEdgeIDs, false);
+                VerticesPosition.TryAdd(vertexID, GetEdMesh().VertexPool.GetPos(vertexID));
             }
 
             foreach (int faceID in allFaceIDs)
