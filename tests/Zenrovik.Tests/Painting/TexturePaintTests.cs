@@ -142,6 +142,21 @@ namespace Zenrovik.Tests.Painting
         }
 
         [Fact]
+        public void MergeCopiesNoMaskTheSourceLacksAndUndoReplaysTheSource()
+        {
+            paint.AddLayer(TexturePaintLayer.Type.Paint, 1, "Source", Color.white, 0, 0);
+            paint.AddLayer(TexturePaintLayer.Type.Paint, 2, "Merged", Color.white, 0, 1);
+            paint.MergeGroup(2, 1);
+            Assert.DoesNotContain(paint.GetLayer(2).Bitmaps, b => b.channel == "mask");
+
+            // Undoing a later record on the source replays its history across the merge record.
+            int merged = paint.HistoryPos;
+            paint.ClearLayer(1, "Albedo", Color.red);
+            paint.UpdateHistory(merged);
+            Assert.Equal(merged, paint.HistoryPos);
+        }
+
+        [Fact]
         public void RectangleSelectionTakesATriangleItCutsOnEverySide()
         {
             // Clipped by the rectangle's four sides in turn, the triangle becomes a seven-sided polygon.

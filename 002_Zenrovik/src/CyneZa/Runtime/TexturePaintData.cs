@@ -1665,6 +1665,7 @@ namespace Zenrovik.CyneZa.Runtime
                     && item.command != Command.RemoveLayer
                     && item.command != Command.ChageLayerGroupAndOrder
                     && item.command != Command.DuplicateLayer
+                    && item.command != Command.MergeGroup
                     && item.command != Command.SetResolution) {
                     // The first record of a channel is its start until a later keyframe replaces
                     // it. Example: ClearColor at 2, brush at 5, Snapshot at 9 and brush at 12 with
@@ -3311,7 +3312,7 @@ namespace Zenrovik.CyneZa.Runtime
                             }
                         }
 
-                        var mask = GetRenderTexture(src.id, "mask");
+                        var mask = GetBitmap(src, "mask") == null ? null : GetRenderTexture(src.id, "mask");
                         if (mask != null) {
                             var img = EncodePng(mask, true);
                             RestoreSnapshot(dest.id, "mask", img, true);
