@@ -145,5 +145,38 @@ namespace Zenrovik.Tests.CyneZa
             Assert.Equal(historyBefore, UMXCommandService.Commands.Count);
             Assert.False(UMXCommandService.IsTransactional);
         }
+
+        [Fact]
+        public void NormalPoolMovesItsLoopIDsByTheLoopOffsetAndMapper()
+        {
+            var pool = new EdNormalPool();
+            pool.Add(0, new EdElemHeader { alive = true }, new EdNormal { loopID = 2 }, Quaternion.identity, new EdElemOffset { vOffset = 10, lOffset = 20 });
+            Assert.Equal(22, pool.EdNormals[0].loopID);
+
+            var map = new System.Collections.Generic.Dictionary<int, int> { [22] = 5 };
+            var none = new System.Collections.Generic.Dictionary<int, int>();
+            pool.RemapIDs(new EdElemPoolIDMapper(new System.Collections.Generic.Dictionary<int, int> { [22] = 1 }, none, map, none, none, none));
+            Assert.Equal(5, pool.EdNormals[0].loopID);
+        }
+
+        [Fact]
+        public void BoneWeightsComeBackAfterThePoolShrankWhileTheyWereOff()
+        {
+            var edMesh = ScriptableObject.CreateInstance<EdMesh>();
+            for (int i = 0; i < 5; i++)
+            {
+                edMesh.CreateVertex(Vector3.one * i);
+            }
+            edMesh.EnableBoneWeights();
+            edMesh.DisableBoneWeights();
+            for (int i = 1; i < 5; i++)
+            {
+                edMesh.KillVertex(i);
+            }
+            edMesh.ClearDead();
+
+            edMesh.EnableBoneWeights();
+            Assert.Single(edMesh.VertexPool.BoneWeights);
+        }
     }
 }

@@ -89,7 +89,7 @@ namespace Zenrovik.CyneZa.Runtime
             {
                 if(headers[i].alive)
                 {
-                    edNormals[i].loopID = idMapper.VertexIDMapper[edNormals[i].loopID];
+                    edNormals[i].loopID = idMapper.LoopIDMapper[edNormals[i].loopID];
                 }
             }
         }
@@ -107,7 +107,7 @@ namespace Zenrovik.CyneZa.Runtime
 
             if (header.alive)
             {
-                edNormals[newID].loopID = rawNormal.loopID + elemOffset.vOffset;
+                edNormals[newID].loopID = rawNormal.loopID + elemOffset.lOffset;
                 Normals[newID] = uv;
             }
         }

@@ -510,7 +510,7 @@ namespace Zenrovik.CyneZa.Runtime
             if (boneWeights != null && boneWeights.Length != GetArrayCapacity())
             {
                 var tempBoneWeights = new BoneWeight[GetArrayCapacity()];
-                Array.Copy(boneWeights, tempBoneWeights, boneWeights.Length);
+                Array.Copy(boneWeights, tempBoneWeights, Math.Min(boneWeights.Length, tempBoneWeights.Length));
                 for (int i = boneWeights.Length; i < tempBoneWeights.Length; ++i)
                 {
                     tempBoneWeights[i] = defaultBindBoneWeight;
