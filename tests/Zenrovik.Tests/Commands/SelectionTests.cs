@@ -65,6 +65,16 @@ namespace Zenrovik.Tests.Commands
         }
 
         [Fact]
+        public void CloneIntoAKeptSnapshotReplacesItsSoftWeights()
+        {
+            Selection.GetSoftSelectedDistance()[4] = 0.5f;
+            var snapshot = Selection.Clone();
+            Selection.GetSoftSelectedDistance()[4] = 0.25f;
+            Selection.Clone(snapshot);
+            Assert.Equal(0.25f, snapshot.SoftSelectionWeightVertexIDs[4]);
+        }
+
+        [Fact]
         public void LoopAndRingTrackersWalkTheGrid()
         {
             var edMesh = modeler.EdMesh;

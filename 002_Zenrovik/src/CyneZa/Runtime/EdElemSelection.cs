@@ -349,9 +349,8 @@ namespace Zenrovik.CyneZa.Runtime
                 destSelection = new EdElemSelection();
             }
             CopySelection(destSelection);
-            // Dictionary.Add throws on a key that is already present, and CopySelection does not
-            // clear soft weights. A supplied destination must therefore hold no weight for these
-            // vertices.
+            // CopySelection does not clear soft weights, so the destination's own are dropped here.
+            destSelection.softSelectionWeightVertexIDs.Clear();
             foreach (var kv in softSelectionWeightVertexIDs)
             {
                 destSelection.softSelectionWeightVertexIDs.Add(kv.Key, kv.Value);

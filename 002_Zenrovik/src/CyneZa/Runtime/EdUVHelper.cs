@@ -49,7 +49,7 @@ namespace Zenrovik.CyneZa.Runtime
 
         public int UVChannel
         {
-            get => GetEdMesh().UVPool.GetVertexID(GetID());
+            get => GetUVChannel();
             set => GetEdMesh().UVPool.SetVertexID(GetID(), value);
         }
 
