@@ -39,6 +39,8 @@ namespace Zenrovik.Tests.Libraries
             var positions = Positions(subdivided);
             Assert.Equal(5f / 9f, positions.Max(p => Mathf.Min(Mathf.Abs(p.x), Mathf.Min(Mathf.Abs(p.y), Mathf.Abs(p.z)))), 3);
             Assert.Equal(2f, mesh.bounds.size.x, 3);
+            // The preview overlay draws the subdivided mesh's edges.
+            Assert.NotEmpty(modeler.Modifiers[0].GetEditorMeshes().GetEditorMesh(EditorMeshes.EditorMeshIndex.Edge).editorMesh.vertices);
 
             // The newest modifier sits on top of the stack and works on the subdivided mesh.
             Run(new InsertModifierCommand { ModifierType = typeof(DecimateModifier), ModifierName = "Decimate" });

@@ -87,7 +87,8 @@ namespace Zenrovik.CyneZa.Runtime
             {
                 subdividedEditorMeshes = new EditorMeshes();
             }
-            subdividedEditorMeshes.SetMode(EditorMeshes.DrawMode.Edge, EditorMeshes.DrawMode.None);
+            subdividedEditorMeshes.SetMode(PreviewOverlay ? EditorMeshes.DrawMode.Edge : EditorMeshes.DrawMode.None, EditorMeshes.DrawMode.None);
+            subdividedEditorMeshes.Build(subdividedMesh, null);
 
         }
 
