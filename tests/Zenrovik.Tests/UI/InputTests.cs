@@ -4,6 +4,7 @@
  * Return and Escape; and the application services that the application finds by reflection when
  * it starts.
  */
+using UnityEngine.StandIn;
 using Xunit;
 using Zenrovik.UModeler.UI;
 using Zenrovik.UModeler.UI.Controls;
@@ -33,6 +34,27 @@ namespace Zenrovik.Tests.UI
             Ui("ui type hllo", "ui key Home", "ui key RightArrow", "ui type e",
                "ui key End", "ui type !!", "ui key Backspace", "ui key Return");
             Assert.Equal("hello!", name.Text);
+
+            // A multiline box takes the newline that Return types.
+            name.Multiline = true;
+            GUIDrawRecorder.OnGUI(new UnityEngine.Event { type = UnityEngine.EventType.KeyDown, character = '\n' });
+            Ui("ui type ok");
+            Assert.Equal("hello!\nok", name.Text);
+        }
+
+        [Fact]
+        public void KeysReachTheRootBeforeAnyFocusAndTheWheelItsPreviewHandlers()
+        {
+            int keys = 0, wheels = 0, moves = 0;
+            var window = Open(new Window());
+            window.KeyDown += (sender, e) => keys++;
+            window.PreviewMouseWheel += (sender, e) => wheels++;
+            window.PreviewMouseMove += (sender, e) => moves++;
+
+            Ui("ui key A");
+            var rect = RenderContext.GetActualRect(window);
+            GUIDrawRecorder.OnGUI(new UnityEngine.Event { type = UnityEngine.EventType.ScrollWheel, mousePosition = new UnityEngine.Vector2(rect.X + 3, rect.Y + 3) * RuntimeApplication.Current.Scale, delta = UnityEngine.Vector2.up });
+            Assert.Equal((1, 1, 0), (keys, wheels, moves));
         }
 
         [Fact]

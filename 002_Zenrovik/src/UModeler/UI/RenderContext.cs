@@ -212,6 +212,7 @@ namespace Zenrovik.UModeler.UI {
             this.name = name ?? throw new ArgumentNullException(nameof(name));
             this.Root = control ?? throw new ArgumentNullException(nameof(control));
             this.Root.RenderContext = this;
+            this.keyboardFocusedElements = new FrameworkElement[] { this.Root };
             this.Type = type;
             this.renderDatas = new RenderDataCollection(control, this.CreateRenderData);
             this.OnInitialize();
@@ -1299,7 +1300,7 @@ namespace Zenrovik.UModeler.UI {
             var target = hitTest.LastOrDefault();
             var e = new MouseEventArgs(point, buttonStates, delta);
             foreach(var frameworkElement in hitTest) {
-                frameworkElement.InvokePreviewMouseMove(e);
+                frameworkElement.InvokePreviewMouseWheel(e);
                 if(e.Handled) {
                     eventType = EventType.Used;
                     Event.current.Use();

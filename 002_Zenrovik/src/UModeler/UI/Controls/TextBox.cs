@@ -445,7 +445,7 @@ namespace Zenrovik.UModeler.UI.Controls
                     case (char)25:
                         break;
 
-                    case '\n':
+                    case '\n' when !Multiline:
                       break;
 
                     default:
