@@ -50,8 +50,8 @@ namespace Zenrovik.CyneZa.Runtime
                             // Check if its an Edgeloop 
                             if (radFaceIter.Count() == 0)
                             {
-                                var v0ID = GetOrCreateVertex(inEdMesh, outEdMesh, newVertexIDMap, edge.V0ID, inEdMesh.VertexPool.GetPos(edge.V0ID) + normalizeDir * length);
-                                var v1ID = GetOrCreateVertex(inEdMesh, outEdMesh, newVertexIDMap, edge.V1ID, inEdMesh.VertexPool.GetPos(edge.V1ID) + normalizeDir * length);
+                                var v0ID = EdMeshUtility.GetOrCreateVertex(inEdMesh, outEdMesh, newVertexIDMap, edge.V0ID, inEdMesh.VertexPool.GetPos(edge.V0ID) + normalizeDir * length);
+                                var v1ID = EdMeshUtility.GetOrCreateVertex(inEdMesh, outEdMesh, newVertexIDMap, edge.V1ID, inEdMesh.VertexPool.GetPos(edge.V1ID) + normalizeDir * length);
                                 outEdMesh.CreateEdge(v0ID, v1ID, -1, out _);
                             }
                             else
@@ -69,7 +69,7 @@ namespace Zenrovik.CyneZa.Runtime
                                             EdLoopHelper loopHelper = new EdLoopHelper(inEdMesh, loopID);
 
                                             // Create new Vertex
-                                            var newVertexID = GetOrCreateVertex(inEdMesh, outEdMesh, newVertexIDMap, loopHelper.VertexID, inEdMesh.VertexPool.GetPos(loopHelper.VertexID) + normalizeDir * length);
+                                            var newVertexID = EdMeshUtility.GetOrCreateVertex(inEdMesh, outEdMesh, newVertexIDMap, loopHelper.VertexID, inEdMesh.VertexPool.GetPos(loopHelper.VertexID) + normalizeDir * length);
                                             newLoopVertID.Add(newVertexID);
 
                                             // Create new UV
@@ -154,8 +154,8 @@ namespace Zenrovik.CyneZa.Runtime
                             // Check if its an Edgeloop 
                             if (radFaceIter.Count() == 0)
                             {
-                                var v0ID = GetOrCreateVertex(inEdMesh, outEdMesh, newVertexIDMap, edge.V0ID, rot * inEdMesh.VertexPool.GetPos(edge.V0ID) + normalizeDir);
-                                var v1ID = GetOrCreateVertex(inEdMesh, outEdMesh, newVertexIDMap, edge.V1ID, rot * inEdMesh.VertexPool.GetPos(edge.V1ID) + normalizeDir);
+                                var v0ID = EdMeshUtility.GetOrCreateVertex(inEdMesh, outEdMesh, newVertexIDMap, edge.V0ID, rot * inEdMesh.VertexPool.GetPos(edge.V0ID) + normalizeDir);
+                                var v1ID = EdMeshUtility.GetOrCreateVertex(inEdMesh, outEdMesh, newVertexIDMap, edge.V1ID, rot * inEdMesh.VertexPool.GetPos(edge.V1ID) + normalizeDir);
                                 outEdMesh.CreateEdge(v0ID, v1ID, -1, out _);
                             }
                             else
@@ -173,7 +173,7 @@ namespace Zenrovik.CyneZa.Runtime
                                             EdLoopHelper loopHelper = new EdLoopHelper(inEdMesh, loopID);
 
                                             // Create new Vertex
-                                            var newVertexID = GetOrCreateVertex(inEdMesh, outEdMesh, newVertexIDMap, loopHelper.VertexID, rot * inEdMesh.VertexPool.GetPos(loopHelper.VertexID) + normalizeDir);
+                                            var newVertexID = EdMeshUtility.GetOrCreateVertex(inEdMesh, outEdMesh, newVertexIDMap, loopHelper.VertexID, rot * inEdMesh.VertexPool.GetPos(loopHelper.VertexID) + normalizeDir);
                                             newLoopVertID.Add(newVertexID);
 
                                             // Create new UV
@@ -207,24 +207,6 @@ namespace Zenrovik.CyneZa.Runtime
             outEdMesh.UpdateAllLoopPosNormalUVs(EdBuildHint.Positions | EdBuildHint.UVs);
             outEdMesh.InvalidateCache();
             return outEdMesh;
-        }
-
-        private static int GetOrCreateVertex(EdMesh inEdMesh, EdMesh outEdMesh, Dictionary<int, int> vertexIDMap, int vertexID, Vector3 pos)
-        {
-            if (!vertexIDMap.TryGetValue(vertexID, out var newVertexID))
-            {
-                newVertexID = outEdMesh.CreateVertex(pos);
-                if (inEdMesh.VertexPool.IsBoneWeightsBufferEnabled)
-                {
-                    outEdMesh.VertexPool.SetBoneWeight(newVertexID, inEdMesh.VertexPool.GetBoneWeight(vertexID));
-                }
-                if (inEdMesh.VertexPool.IsColorsEnabled)
-                {
-                    outEdMesh.VertexPool.SetColor(newVertexID, inEdMesh.VertexPool.GetColor(vertexID));
-                }
-                vertexIDMap.Add(vertexID, newVertexID);
-            }
-            return newVertexID;
         }
 
         private static List<float> CalculateLinearOffset(LinearArrayModifier.Properties properties)

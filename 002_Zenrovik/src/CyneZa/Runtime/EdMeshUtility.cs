@@ -258,6 +258,26 @@ public class EdMeshUtility
         return -1;
     }
 
+    // The copy of vertexID in outEdMesh, made at pos with the vertex's bone weight and color on
+    // the first call; vertexIDMap hands it back on the later ones.
+    public static int GetOrCreateVertex(EdMesh inEdMesh, EdMesh outEdMesh, Dictionary<int, int> vertexIDMap, int vertexID, Vector3 pos)
+    {
+        if (!vertexIDMap.TryGetValue(vertexID, out var newVertexID))
+        {
+            newVertexID = outEdMesh.CreateVertex(pos);
+            if (inEdMesh.VertexPool.IsBoneWeightsBufferEnabled)
+            {
+                outEdMesh.VertexPool.SetBoneWeight(newVertexID, inEdMesh.VertexPool.GetBoneWeight(vertexID));
+            }
+            if (inEdMesh.VertexPool.IsColorsEnabled)
+            {
+                outEdMesh.VertexPool.SetColor(newVertexID, inEdMesh.VertexPool.GetColor(vertexID));
+            }
+            vertexIDMap.Add(vertexID, newVertexID);
+        }
+        return newVertexID;
+    }
+
     public static void KillLoop(EdMesh edMesh, int loopID)
     {
         var loopHelper = new EdLoopHelper(edMesh, loopID);

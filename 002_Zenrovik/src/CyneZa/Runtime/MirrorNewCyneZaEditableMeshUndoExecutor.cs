@@ -72,8 +72,8 @@ namespace Zenrovik.CyneZa.Runtime
 							var radialFaces = new RadialFaceIter(inEdMesh, eid);
 							if (radialFaces.Count() == 0)
 							{
-								int v0ID = GetOrCreateMirrorVertex(srcIDToDestIDVertexMap, inEdMesh, newEdMesh, edgeForIteration.V0ID, inMirrorPlane, SelfTM, newTM);
-								int v1ID = GetOrCreateMirrorVertex(srcIDToDestIDVertexMap, inEdMesh, newEdMesh, edgeForIteration.V1ID, inMirrorPlane, SelfTM, newTM);
+								int v0ID = EdMeshUtility.GetOrCreateVertex(inEdMesh, newEdMesh, srcIDToDestIDVertexMap, edgeForIteration.V0ID, GetMirrorPos(inMirrorPlane, inEdMesh.VertexPool.GetPos(edgeForIteration.V0ID), SelfTM, newTM));
+								int v1ID = EdMeshUtility.GetOrCreateVertex(inEdMesh, newEdMesh, srcIDToDestIDVertexMap, edgeForIteration.V1ID, GetMirrorPos(inMirrorPlane, inEdMesh.VertexPool.GetPos(edgeForIteration.V1ID), SelfTM, newTM));
 								newEdMesh.CreateEdge(v0ID, v1ID, -1, out bool ret);
 							}
 							else
@@ -95,7 +95,7 @@ namespace Zenrovik.CyneZa.Runtime
 									{
 										var loop = new EdLoopHelper(inEdMesh, lid);
 
-										int newVertexID = GetOrCreateMirrorVertex(srcIDToDestIDVertexMap, inEdMesh, newEdMesh, loop.VertexID, inMirrorPlane, SelfTM, newTM);
+										int newVertexID = EdMeshUtility.GetOrCreateVertex(inEdMesh, newEdMesh, srcIDToDestIDVertexMap, loop.VertexID, GetMirrorPos(inMirrorPlane, inEdMesh.VertexPool.GetPos(loop.VertexID), SelfTM, newTM));
 
 										vertexIDs.Add(newVertexID);
 
@@ -141,26 +141,6 @@ namespace Zenrovik.CyneZa.Runtime
 			Vector3 vWorldPos = ToWorldSpace(toWorldTM, pos);
 			Vector3 outIWorldPos = vWorldPos - 2f * CalcDistanceToPoint(mirrorPlane, vWorldPos) * mirrorPlane.Normal;
 			return ToLocalSpace(toLocalTM, outIWorldPos);
-		}
-
-		private static int GetOrCreateMirrorVertex(Dictionary<int, int> map, EdMesh srcMesh, EdMesh destMesh, int srcID, PlaneEx mirrorPlane, Transform selfTM, Transform newTM)
-		{
-			int newID;
-			if (!map.TryGetValue(srcID, out newID))
-			{
-				newID = destMesh.CreateVertex(GetMirrorPos(mirrorPlane, srcMesh.VertexPool.GetPos(srcID), selfTM, newTM));
-				if (srcMesh.VertexPool.IsBoneWeightsBufferEnabled)
-				{
-					destMesh.VertexPool.SetBoneWeight(newID, srcMesh.VertexPool.GetBoneWeight(srcID));
-				}
-
-				if (srcMesh.VertexPool.IsColorsEnabled)
-				{
-					destMesh.VertexPool.SetColor(newID, srcMesh.VertexPool.GetColor(srcID));
-				}
-				map.Add(srcID, newID);
-			}
-			return newID;
 		}
 
 		private static Vector3 GetMirrorPivot(PlaneEx mirrorPlane, Vector3 pos)
