@@ -661,11 +661,10 @@ namespace Zenrovik.CyneZa.Runtime
                 Debug.LogWarning(string.Format("face {0} has {1} vertices", GetID(), vertexPosList.Count));
                 return 0;
             }
-            Vector3 areaSum = Vector3.zero, vertexPosI = vertexPosList[vertexPosList.Count - 1];
+            Vector3 areaSum = Vector3.zero;
             for (int i = 0; i < area_i; i++)
             {
                 areaSum += Vector3.Cross(vertexPosList[i + 1] - vertexPosList[0], vertexPosList[i + 2] - vertexPosList[0]);
-                vertexPosI = vertexPosList[i];
             }
             return areaSum.magnitude * 0.5f;
         }

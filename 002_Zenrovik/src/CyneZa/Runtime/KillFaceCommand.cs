@@ -49,8 +49,8 @@ namespace Zenrovik.CyneZa.Runtime
                 {
                     uvParamPool.KillExtraID(uvParamExtraID);
                     if (isFirstExecute)
-                    killHoleInFaceCommands.Add(new RemoveUVParamCommand()
-                        { FaceIDs = new[] { faceID }, ModelerMesh = GetModeler() });
+                        killHoleInFaceCommands.Add(new RemoveUVParamCommand()
+                            { FaceIDs = new[] { faceID }, ModelerMesh = GetModeler() });
                 }
             }
 
@@ -61,8 +61,8 @@ namespace Zenrovik.CyneZa.Runtime
                 {
                     colorPool.KillExtraID(colorExtraID);
                     if (isFirstExecute)
-                    killHoleInFaceCommands.Add(new RemoveFaceColorCommand()
-                        { FaceIDs = new[] { faceID }, ModelerMesh = GetModeler() });
+                        killHoleInFaceCommands.Add(new RemoveFaceColorCommand()
+                            { FaceIDs = new[] { faceID }, ModelerMesh = GetModeler() });
                 }
             }
 

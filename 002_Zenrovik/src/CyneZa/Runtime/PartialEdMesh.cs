@@ -65,7 +65,7 @@ namespace Zenrovik.CyneZa.Runtime
 
             this.Edges.Clear();
             this.Loops.Clear();
-            for (int i = 1; i < 8; ++i)
+            for (int i = 1; i < EdLoopPool.MaxUVChannel; ++i)
                 this.LoopsMultiChannelUV[i].Clear();
             this.Faces.Clear();
             this.FaceColors.Clear();
